@@ -1,0 +1,13 @@
+using net.zalvevex.wellania.namedpipe.messaging.command;
+using net.zalvevex.wellania.namedpipe.messaging.command.broadcast;
+
+namespace net.zalvevex.wellania.namedpipe.messaging
+{
+    public class ServerMessageServiceContext : AbstractMessageServiceContext
+    {
+
+        public CommandInvokersContext<BroadcastCommandInvoker> BroadcastCommandInvokersContext { get; private set; }
+
+        public ServerMessageServiceContext() {}
+    }
+}

@@ -1,0 +1,10 @@
+namespace net.zalvevex.wellania.namedpipe.messaging.logging
+{
+    class ConsoleLoggerFactory : ILoggerFactory
+    {
+        public ILogger CreateLogger(string name)
+        {
+            return new ConsoleLogger(name);
+        }
+    }
+}

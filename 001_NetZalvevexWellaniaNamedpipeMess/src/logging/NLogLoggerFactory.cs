@@ -1,0 +1,10 @@
+namespace net.zalvevex.wellania.namedpipe.messaging.logging
+{
+    class NLogLoggerFactory : ILoggerFactory
+    {
+        public ILogger CreateLogger(string name)
+        {
+            return new NLogLogger(name);
+        }
+    }
+}

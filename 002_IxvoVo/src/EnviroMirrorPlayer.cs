@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members, so attaching it adds no behaviour to a GameObject.
+/// </summary>
+public class EnviroMirrorPlayer : MonoBehaviour {
+
+}

@@ -1,0 +1,21 @@
+namespace UnigineApp.Messaging.Command.Invokeable
+{
+
+using net.zalvevex.wellania.namedpipe.messaging.message;
+
+	// Cannot be invoked directly.
+	public class GetWindowHeightCommandInvokeable : AbstractUnityCommandInvokeable {
+
+		public const string TYPE = "GET_WIN_H";
+
+		public GetWindowHeightCommandInvokeable() : base (TYPE)
+		{
+		}
+
+		public override void invoke(MessageData args, MessageDataBuilder returned) {
+			// Any call to this handler fails with InvalidOperationException.
+			throw new System.InvalidOperationException("Call not expected");
+		}
+	}
+
+}
