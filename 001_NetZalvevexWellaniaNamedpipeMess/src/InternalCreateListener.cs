@@ -76,9 +76,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging
 
             else if (MissingMessageCommandInvokeable.TYPE.Equals(ctx.Type))
             {
-                // A missing-message type is served by the shutdown invokeable, the same as a
-                // shutdown request.
-                return new ShutdownCommandInvokeable(this.messageService);
+                return new MissingMessageCommandInvokeable(this.messageService);
             }
 
             else if (PingCommandInvokeable.TYPE.Equals(ctx.Type))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 using net.zalvevex.wellania.namedpipe.messaging.message;
+using Range = net.zalvevex.wellania.namedpipe.messaging.message.Range;
 using net.zalvevex.wellania.namedpipe.messaging.message.io;
 
 namespace net.zalvevex.wellania.namedpipe.messaging

@@ -6,6 +6,7 @@ using net.zalvevex.wellania.namedpipe.messaging.connection;
 using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
+using Range = net.zalvevex.wellania.namedpipe.messaging.message.Range;
 using net.zalvevex.wellania.namedpipe.messaging.message.io;
 
 

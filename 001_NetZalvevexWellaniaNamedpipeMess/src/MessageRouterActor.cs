@@ -43,9 +43,9 @@ namespace net.zalvevex.wellania.namedpipe.messaging
             else
             {
 
-                if (message.Header.Type == MessageFrameFlag.DATA)
+                if (message.Header.Type == MessageFrameFlag.CONTROL)
                 {
-                    // DATA is acknowledged before it is sequenced, and also passed to the control
+                    // CONTROL is acknowledged before it is sequenced, and also passed to the control
                     // queue.
                     acknowledger.enqueue(message);
                     control.enqueue(message);

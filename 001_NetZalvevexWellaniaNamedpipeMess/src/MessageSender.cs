@@ -8,6 +8,7 @@ using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
+using Range = net.zalvevex.wellania.namedpipe.messaging.message.Range;
 using net.zalvevex.wellania.namedpipe.messaging.message.io;
 using net.zalvevex.wellania.namedpipe.messaging.proxy;
 

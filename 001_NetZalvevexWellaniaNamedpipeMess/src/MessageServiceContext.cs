@@ -1,7 +1,7 @@
 namespace net.zalvevex.wellania.namedpipe.messaging
 {
     using ForgedCommandContext = command.forged.ForgedCommandContext;
-    using CommandInvokersContext = command.CommandInvokersContext;
+    using command;
     using CommandInvoker = proxy.CommandInvoker;
 
     public interface MessageServiceContext

@@ -6,7 +6,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging
     public class ServerMessageServiceContext : AbstractMessageServiceContext
     {
 
-        public CommandInvokersContext<BroadcastCommandInvoker> BroadcastCommandInvokersContext { get; private set; }
+        public CommandInvokersContext<BroadcastCommandInvoker> BroadcastCommandInvokersContext { get; set; }
 
         public ServerMessageServiceContext() {}
     }

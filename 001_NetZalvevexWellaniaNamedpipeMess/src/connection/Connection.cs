@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
 using net.zalvevex.wellania.namedpipe.messaging.message.io;
-using net.zalvevex.wellania.namedpipe.messaging.message.io.reader;
-using net.zalvevex.wellania.namedpipe.messaging.message.io.writer;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.connection

@@ -3,7 +3,6 @@ using System.Text;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
-using net.zalvevex.wellania.namedpipe.messaging.util;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.proxy
 {

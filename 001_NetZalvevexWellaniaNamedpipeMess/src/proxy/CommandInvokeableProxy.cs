@@ -4,7 +4,6 @@ using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
-using net.zalvevex.wellania.namedpipe.messaging.util;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.proxy
 {
@@ -88,6 +87,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.proxy
             if (task.Metadata.Synchronous)
             {
                 Metadata metadata = this.constructData(commandInvocationIndex);
+                metadata.Exception = task.Exception;
                 try
                 {
                     this.sendMessage(Operation.CMD_RESPONSE, task.Response, metadata);

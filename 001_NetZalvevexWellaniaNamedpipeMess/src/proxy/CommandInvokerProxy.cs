@@ -5,7 +5,6 @@ using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
-using net.zalvevex.wellania.namedpipe.messaging.util;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.proxy
 {

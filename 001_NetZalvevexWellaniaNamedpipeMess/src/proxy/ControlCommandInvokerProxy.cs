@@ -2,7 +2,6 @@ using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
-using net.zalvevex.wellania.namedpipe.messaging.util;
 using NLog;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.proxy

@@ -1,7 +1,6 @@
 using NLog;
 using System.IO;
 using net.zalvevex.wellania.namedpipe.messaging.message.io;
-using net.zalvevex.wellania.namedpipe.messaging.message.io.exceptions;
 using net.zalvevex.wellania.namedpipe.messaging.message.protobuf.io;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.message.protobuf {

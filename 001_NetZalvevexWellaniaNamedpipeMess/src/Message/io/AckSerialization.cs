@@ -1,4 +1,3 @@
-using net.zalvevex.wellania.namedpipe.messaging.util;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using net.zalvevex.wellania.namedpipe.messaging.proxy;
 using System.Collections.Generic;
 using System.Threading;
 using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
-using net.zalvevex.wellania.namedpipe.messaging.util;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.command.broadcast
 {

@@ -1,7 +1,6 @@
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 using net.zalvevex.wellania.namedpipe.messaging.message;
 using net.zalvevex.wellania.namedpipe.messaging.proxy;
-using net.zalvevex.wellania.namedpipe.messaging.util;
 using System;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.command.broadcast

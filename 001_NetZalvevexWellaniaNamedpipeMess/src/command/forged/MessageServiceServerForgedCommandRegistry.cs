@@ -1,5 +1,4 @@
 using net.zalvevex.wellania.namedpipe.messaging.command.forged.broadcast;
-using net.zalvevex.wellania.namedpipe.messaging.server;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.command.forged
 {

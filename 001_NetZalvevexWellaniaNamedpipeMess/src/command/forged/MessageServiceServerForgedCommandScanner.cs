@@ -1,7 +1,6 @@
 using net.zalvevex.wellania.namedpipe.messaging.command.forged;
 using net.zalvevex.wellania.namedpipe.messaging.command.forged.broadcast;
 using net.zalvevex.wellania.namedpipe.messaging.logging;
-using net.zalvevex.wellania.namedpipe.messaging.server;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.command.forged
 {

@@ -2,7 +2,6 @@ using net.zalvevex.wellania.namedpipe.messaging.logging;
 using System.IO;
 using net.zalvevex.wellania.namedpipe.messaging.message;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
-using net.zalvevex.wellania.namedpipe.messaging.message.io.reader;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
 {
