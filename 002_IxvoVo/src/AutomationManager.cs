@@ -246,7 +246,7 @@ public class AutomationManager : MonoBehaviour
                 disconnectTime = Time.time + Random.Range(Settings.MinConnectionTime, Settings.MaxConnectionTime);
                 break;
 
-            case ConnectionState.DISCOVERY:
+            case ConnectionState.DISCONNECTED:
                 doSomethingTime = 0;
                 reconnectTime = Time.time + 2.0f;
                 break;

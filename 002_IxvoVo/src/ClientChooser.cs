@@ -1,12 +1,11 @@
 using UnityEngine;
 using VRStandardAssets.Utils;
 using IxvoVo;
+using Multiplayer = IxvoVo.Multiplayer;
 using ZENBEVIO.UI;
-using UnigineApp.Messaging.Discovery.Broker;
 
 using System.Collections;
 using System.Collections.Generic;
-using mattatz.Triangulation2DSystem;
 
 public class ClientChooser : MonoBehaviour {
 	private bool showWindow = true;
@@ -546,7 +545,7 @@ public class ClientChooser : MonoBehaviour {
 				}
 				else
 				{
-					uiCanvas.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+					uiCanvas.GetComponent<Canvas>().renderMode = UnityEngine.RenderMode.ScreenSpaceOverlay;
 					uiCanvas.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution *= 0.6f;
 				}
 			}
@@ -1144,6 +1143,19 @@ public class ClientChooser : MonoBehaviour {
 	internal static bool isMobileHMD()
 	{
 		return (GetClientType() == ClientType.ANDROID_VR);
+	}
+
+	/// <summary>
+	/// No ClientType is a CAVE or a universal (cluster) client, so both are always false.
+	/// </summary>
+	internal static bool isCAVE()
+	{
+		return false;
+	}
+
+	internal static bool isUniversalClient()
+	{
+		return false;
 	}
 
 	/// <summary>

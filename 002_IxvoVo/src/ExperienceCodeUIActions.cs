@@ -92,7 +92,7 @@ public class ExperienceCodeUIActions : MonoBehaviour, IxvoVoHubCaller
 				|| (lastFrameText.Length == 6 && experienceCodeBox.text.Length == 7)){
 				experienceCodeBox.text = experienceCodeBox.text + "-";
                 //we only want to do this when on desktop
-                if (ClientChooser.GetClientType() == ClientType.WINDOWED_DESKTOP)
+                if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
                 {
                     experienceCodeBox.caretPosition = experienceCodeBox.text.Length; // force display of the character
                 }
@@ -104,7 +104,7 @@ public class ExperienceCodeUIActions : MonoBehaviour, IxvoVoHubCaller
 			{
 				experienceCodeBox.text = experienceCodeBox.text.Substring(0, 3) + "-" +
 										 experienceCodeBox.text.Substring(3);
-                if (ClientChooser.GetClientType() == ClientType.WINDOWED_DESKTOP)
+                if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
                 {
                     experienceCodeBox.caretPosition = experienceCodeBox.text.Length; // force display of the character
                 }
@@ -115,7 +115,7 @@ public class ExperienceCodeUIActions : MonoBehaviour, IxvoVoHubCaller
 			{
 				experienceCodeBox.text = experienceCodeBox.text.Substring(0, 7) + "-" +
 										 experienceCodeBox.text.Substring(7);
-                if (ClientChooser.GetClientType() == ClientType.WINDOWED_DESKTOP)
+                if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
                 {
                     experienceCodeBox.caretPosition = experienceCodeBox.text.Length; // force display of the character
                 }
@@ -199,7 +199,7 @@ public class ExperienceCodeUIActions : MonoBehaviour, IxvoVoHubCaller
 
         if (Settings.connectDirectlyToICE == false)
         {
-            if (ClientChooser.GetClientType() == ClientType.WINDOWED_DESKTOP)
+            if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
             {
                 foreach (var image in DesktopBackgrounds)
                 {
@@ -227,7 +227,7 @@ public class ExperienceCodeUIActions : MonoBehaviour, IxvoVoHubCaller
                     PublicExperienceObjects[i].SetActive(true);
                 }
 
-                PublicExpText.text = publicExpName.ConvertFilenameToTitle();
+                PublicExpText.text = ConversionUtilities.ConvertFilenameToTitle(publicExpName);
             }
         }
 

@@ -32,7 +32,7 @@ public class Grid : MonoBehaviour {
         GL.Color(Color.white);
 
         // Converts the inch spacing to the metre units used by the vertices.
-        float trueSpacing = spacingInInches * MagicCamCalibrator.INCHES_TO_METERS;
+        float trueSpacing = spacingInInches * MagicCamTriangulationCalibrator.INCHES_TO_METERS;
 
         // For infinite grids, round the camera position onto the trueSpacing
         float xRound = 0.0f;

@@ -10,7 +10,7 @@ public class InfiniteGrid : MonoBehaviour
         {
             // Visible only when requested, when connected directly to ICE on a PCX client, and
             // when no scape is loaded or the loaded one is named "Empty".
-            return _isVisible && IxvoVo.Settings.connectDirectlyToICE && (ClientChooser.GetClientType() == ClientChooser.ClientType.PCX) && (!IxvoVo.EntityManager.Instance.iceScapesEnabled || IxvoVo.ICEscapesManager.Instance.currentIceScape == null || IxvoVo.ICEscapesManager.Instance.currentIceScape.name.Equals("Empty"));
+            return _isVisible && IxvoVo.Settings.connectDirectlyToICE && (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D) && (!IxvoVo.EntityManager.Instance.iceScapesEnabled || IxvoVo.ICEscapesManager.Instance.currentIceScape == null || IxvoVo.ICEscapesManager.Instance.currentIceScape.name.Equals("Empty"));
         }
         set
         {

@@ -162,7 +162,7 @@ public class MobileUIRootActions : MonoBehaviour
                     ApplicationUIState.setTitleBarText(Settings.IceFileName);
                 }
                 Calibration.Instance.planePrefab.SetActive(true);
-                Boolean calibMethod = Calibration.Instance.calibrationMethod;
+                Calibration.CalibrationMethod calibMethod = Calibration.Instance.calibrationMethod;
                 Calibration.Instance.setCalibrationState(Calibration.CalibrationState.ScanningEnvironment);
                 StatusBarUI.Show(state);
                 setBackgroundAlpha(0.0f);
@@ -172,7 +172,7 @@ public class MobileUIRootActions : MonoBehaviour
             case UIState.InitializeCameras:
                 LayoutUIForState(UIState.Blank);
                 TitleBarUI.Show(state);
-                Boolean calibMethod2 = Calibration.Instance.calibrationMethod;
+                Calibration.CalibrationMethod calibMethod2 = Calibration.Instance.calibrationMethod;
                 Calibration.Instance.setCalibratingStageDelayTime();
                 Calibration.Instance.setCalibrationState(Calibration.CalibrationState.CalibratingStagePose);
                 StatusBarUI.Show(state);

@@ -1,15 +1,13 @@
 using IxvoVo;
 using AldeVan;
-using AldeVan.Animation;
+using static AldeVan.Animation;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Unigine;
 using UnigineApp.Messaging.Command.Invoker;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Assets.IxvoVo.Scripts.Utilities;
-using UnigineVector3 = UnigineApp.Messaging.Protocol.Vector3;
 using Assets.IxvoVo.Scripts.Messaging.Command.Invokeable;
 
 /**
@@ -743,7 +741,7 @@ public class MoveCamera : MonoBehaviour
         float curfov = CameraControl.getHorizontalFieldOfView(this.gameObject);
         CameraControl.Instance.goTo(0.5f, new BookmarkScene("__to_levelview", c, newLook, Vector3.up, curfov), false, false, true, PathType.LINEAR_PLUS, PlayOptions.DEFAULT);
         //Note: since the animation needs to be synchronized, this will set the ideal camera 
-        if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientType.LOCAL_PLUS_CLUSTER)
+        if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
         {
             FloatingHUDUIActions.Instance.SetIdealCamera(c, newLook);
         }

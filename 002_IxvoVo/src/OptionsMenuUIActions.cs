@@ -1,8 +1,6 @@
 using System;
 using IxvoVo;
 using IxvoVo.Multiplayer;
-using IxvoVo.UDPAging;
-using IxvoVo.VideoPortal;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,6 +1,5 @@
 using IxvoVo;
 using IxvoVo.Multiplayer;
-using IxvoVo.TDxInputExtensions;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;

@@ -56,7 +56,7 @@ public class ParticipantsUIActions : MonoBehaviour {
     public void Show()
     {
         // For some reason this needs to be called FIRST. But ONLY for desktop. Otherwise it breaks VIDEO PORTAL.
-        if(DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.DESKTOP)
+        if(DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
         {
             // Must run before the panel becomes active on desktop clients; other orders break the
             // video portal.
@@ -73,7 +73,7 @@ public class ParticipantsUIActions : MonoBehaviour {
 
     public void Hide()
     {
-        if (DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.DESKTOP)
+        if (DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
         {
             DesktopUI.Instance.SideBarUI.CloseContainerPanel(true, this.gameObject);
         }

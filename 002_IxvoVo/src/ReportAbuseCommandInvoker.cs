@@ -2,7 +2,6 @@ using net.zalvevex.wellania.namedpipe.messaging.message;
 using net.zalvevex.wellania.namedpipe.messaging.proxy;
 using UnityEngine;
 
-using com.zalvevex.messaging.model;
 using net.zalvevex.wellania.namedpipe.messaging;
 using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 

@@ -502,7 +502,7 @@ public class SceneAnalyzer : MonoBehaviour
                         UnigineApp.Messaging.Command.Invoker.GenericCommandInvoker genericCommandInvoker = (UnigineApp.Messaging.Command.Invoker.GenericCommandInvoker)ConnectionManager.Instance.getCommand(typeof(UnigineApp.Messaging.Command.Invoker.GenericCommandInvoker));
                         if (genericCommandInvoker != null)
                         {
-                            string cmdType = (ClientChooser.GetClientType() == ClientType.Desktop3D) ? "3d_fps" : "hmd_fps";
+                            string cmdType = (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D) ? "3d_fps" : "hmd_fps";
                             string cmdMessage = cmdType + "=" + time + "," + avgFPS + "," + cumulativeAvgFPS + "," + RenderingManager.Instance.performanceMode + "," +
                                 RenderingManager.Instance.current3dStyle + "," + (ICEscapesManager.Instance.currentIceScape != null ? ICEscapesManager.Instance.currentIceScape.name : "Empty") + "," +
                                 siteLocation;
@@ -515,7 +515,7 @@ public class SceneAnalyzer : MonoBehaviour
                                 ",Shadows " + EntityManager.Instance.LightsWithShadows.Count + ",Textures " + EntityManager.Instance.Textures.Count + ",Materials " + EntityManager.Instance.Materials.Count +
                                 ",Reflection Probes " + EntityManager.Instance.reflectionProbes.Count;
 
-                            cmdType = (ClientChooser.GetClientType() == ClientType.Desktop3D) ? "3d_scene_stats" : "hmd_scene_stats";
+                            cmdType = (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D) ? "3d_scene_stats" : "hmd_scene_stats";
 
                             cmdMessage = cmdMessage + ";" + cmdType + "=" + sceneStats;
                             genericCommandInvoker.sendCommand(-1, "REPORT", cmdMessage);

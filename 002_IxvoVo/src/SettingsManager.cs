@@ -379,26 +379,26 @@ public class SettingsManager : MonoBehaviour
 
         // The saved default hub is consulted only when HubUrl is neither PROD nor BETA. An
         // unrecognised saved value leaves it unchanged.
-        if (!Settings.HubUrl.Equals(Settings.HUB_URL_PROD) && !Settings.HubUrl.Equals(Settings.HUB_URL_BETA))
+        if (!Settings.HubUrl.Equals(Settings.PROD_HUB_URL) && !Settings.HubUrl.Equals(Settings.BETA_HUB_URL))
         {
             if (PlayerPrefs.HasKey(DEFAULT_HUB_URL))
             {
                 String savedDefaultHUB = PlayerPrefs.GetString(DEFAULT_HUB_URL, "PROD");
                 if (savedDefaultHUB.Equals("PROD"))
                 {
-                    Settings.HubUrl = Settings.HUB_URL_PROD;
+                    Settings.HubUrl = Settings.PROD_HUB_URL;
                 }
                 else if (savedDefaultHUB.Equals("DEV"))
                 {
-                    Settings.HubUrl = Settings.HUB_URL_DEV;
+                    Settings.HubUrl = Settings.DEV_HUB_URL;
                 }
                 else if (savedDefaultHUB.Equals("LAB"))
                 {
-                    Settings.HubUrl = Settings.HUB_URL_LAB;
+                    Settings.HubUrl = Settings.LAB_HUB_URL;
                 }
                 else if (savedDefaultHUB.Equals("BETA"))
                 {
-                    Settings.HubUrl = Settings.HUB_URL_BETA;
+                    Settings.HubUrl = Settings.BETA_HUB_URL;
                 }
             }
         }

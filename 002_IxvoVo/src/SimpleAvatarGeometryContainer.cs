@@ -1,5 +1,5 @@
 using UnityEngine;
-using IxvoVo.EntityManager;
+using static IxvoVo.EntityManager;
 
 /// <summary>
 /// The script that lets other scripts (like the PlayerGeometryManager) grab a copy of the simple avatar parts.

@@ -34,7 +34,7 @@ public class StagesUIActions : MonoBehaviour {
 	{
         // Desktop clients route through the desktop side bar before activation; headset clients
         // open their own container panel.
-        if (DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.DESKTOP)
+        if (DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
         {
             DesktopUI.Instance.SideBarUI.OpenContainerPanel();
         }
@@ -52,7 +52,7 @@ public class StagesUIActions : MonoBehaviour {
 	/// </summary>
 	public void Hide()
 	{
-       if (DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.DESKTOP)
+       if (DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
         {
             DesktopUI.Instance.SideBarUI.CloseContainerPanel(true, this.gameObject);
         }

@@ -20,6 +20,13 @@ public class StatusBarUIActions : MonoBehaviour
     float backgroundMaxAlpha;
     Image barBackgroundImage;
 
+    public static StatusBarUIActions Instance;
+
+    void Awake()
+    {
+        Instance = this;
+    }
+
     // Start is called before the first frame update
     public void Start()
     {

@@ -35,7 +35,7 @@ public class TitleBarUIActions : MonoBehaviour
         CloseOptionsMenu();
 
         // Hide the options menu if we are on the oculus because its useless and causes issues if the menu button is hidden.
-        if (ClientChooser.GetClientType() == ClientChooser.ClientType.OCULUS)
+        if (ClientChooser.GetClientType() == ClientChooser.ClientType.OCULUS_RIFT)
         {
             // The menu button stays hidden on Oculus clients for the whole session; Show never
             // turns it on again.

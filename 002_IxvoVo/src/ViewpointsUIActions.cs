@@ -1,5 +1,4 @@
 using IxvoVo;
-using IxvoVo.SampleScene;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

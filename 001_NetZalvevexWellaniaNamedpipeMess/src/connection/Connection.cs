@@ -129,6 +129,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection
                 try
                 {
                     message = messageReader.read();
+                    if (message == null) throw new EndOfStreamException();
                 }
                 catch (Exception e)
                 {

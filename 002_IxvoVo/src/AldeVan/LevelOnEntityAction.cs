@@ -27,7 +27,7 @@ namespace AldeVan
                 // The last bookmark is the pose the flight finishes at, which is what the UI gets
                 // as the ideal camera.
                 BookmarkScene ideal = bookmarks[bookmarks.Count - 1];
-                if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.Unity)
+                if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
                 {
                     FloatingHUDUIActions.Instance.SetIdealCamera(ideal.getOrigin(), ideal.getTarget());
                 }

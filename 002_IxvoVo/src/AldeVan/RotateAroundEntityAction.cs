@@ -36,7 +36,7 @@ namespace AldeVan
                 //update our ideal camera pos for the webui
                 List<BookmarkScene> bookmarks = rotateAnimation.getBookmarks();
                 BookmarkScene ideal = bookmarks[bookmarks.Count - 1];
-                if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.Unity)
+                if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
                 {
                     FloatingHUDUIActions.Instance.SetIdealCamera(ideal.getOrigin(), ideal.getTarget());
                 }

@@ -994,7 +994,7 @@ namespace IxvoVo
         {
             if (DesktopUI.Instance != null)
             {
-                StatusBar.Instance.displayInfo(infoTextString, secs: secs, force: force);
+                StatusBarUIActions.Instance.displayInfo(infoTextString, secs: secs, force: force);
             }
         }
     }

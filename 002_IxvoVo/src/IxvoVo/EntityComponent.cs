@@ -1,7 +1,4 @@
-using IxvoVo.Logging;
 
-using Assets.Scripts;
-    using Assets.ICE.Scripts.Utilities;
 using UnityEngine;
 
 namespace IxvoVo

@@ -69,13 +69,14 @@ namespace IxvoVo
 
         public enum EnvironmentProbeParameters
         {
-            ENV_PROBE_INTENSITY,
-            ENV_PROBE_DYNAMIC,
+            Intensity,
+            RefreshMode,
             ENV_PROBE_RADIUS,
-            ENV_PROBE_RESOLUTION,
-            ENV_PROBE_ZNEAR,
-            ENV_PROBE_ZFAR,
-            ENV_PROBE_VISIBLE_DISTANCE
+            BackgroundQuality,
+            NearClip,
+            FarClip,
+            ENV_PROBE_VISIBLE_DISTANCE,
+            EnableBlending
         }
 
         public enum GridValuesEnum
@@ -123,8 +124,6 @@ namespace IxvoVo
         }
 
         public enum AnimateTransformType { AnimatePosition, AnimateRotationAboutPivot, AnimatePositionAlongPath };
-
-        public delegate void WorldCalibrationMarkerEvent(long id, GameObject marker);
 
         /// <summary>
         /// One queued command for an entity; entityMeshesNotReadyError records that the command hit
@@ -181,35 +180,35 @@ namespace IxvoVo
         /// Order gives each light field its index in the light value list; MAX_VALUES is the count
         /// of fields, so new fields go before it.
         /// </summary>
-        private enum LightValuesEnum
+        private enum LightParameters
         {
             LIGHT_TYPE,
             POS_X,
             POS_Y,
             POS_Z,
-            TARGET_X,
-            TARGET_Y,
-            TARGET_Z,
+            DIRECTION_X,
+            DIRECTION_Y,
+            DIRECTION_Z,
             ENABLED,
-            MULTIPLIER,
-            ATTENUATION,
-            COLOR_R,
-            COLOR_G,
-            COLOR_B,
+            INTENSITY,
+            ATTENUATION_RANGE,
+            RED,
+            GREEN,
+            BLUE,
             RADIUS,
-            SHADOWS_ENABLED,
+            CAST_SHADOWS,
             SHADOW_SIZE,
             SHADOW_SOFTNESS,
             SHADOW_BIAS,
             SHADOW_DISTANCE,
-            SPOT_ANGLE_FOV,
+            SPOT_CUTOFF_ANGLE,
             HAS_EMISSIVE_MATERIAL,
             AREA_TYPE,
             AREA_DIM1,
             AREA_DIM2,
-            UNIFORM_LIGHTING,
-            PULSATING_PERIOD,
-            GRID_LIGHT,
+            UNIFORM,
+            PULSING_PERIOD,
+            GRID,
             MAX_VALUES
         }
 
@@ -217,12 +216,12 @@ namespace IxvoVo
         /// Values are fixed so a light type number received from the server maps to the same
         /// member; existing numbers must not change.
         /// </summary>
-        private enum UnigineLightType
+        private enum LightMask
         {
-            LIGHT_TYPE_POINT = 0,
-            LIGHT_TYPE_SPOT = 1,
-            LIGHT_TYPE_WORLD = 2,
-            LIGHT_TYPE_AREA = 3,
+            LIGHT_POINT = 0,
+            LIGHT_SPOT = 1,
+            LIGHT_AMBIENT = 2,
+            LIGHT_AREA_DISC = 3,
             LIGHT_TYPE_ENV_PROBE = 4,
         }
     }

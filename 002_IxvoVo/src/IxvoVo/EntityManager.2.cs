@@ -1,23 +1,15 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Special.POV;
 using Assets.IxvoVo.Scripts.Camera;
-using Important;
-using ICECamera;
 using ZENBEVIO.UI;
-using UnigineApp.Generated;
 using UnigineApp.Messaging.Command.Invoker;
-using UnigineApp.Messaging.Command.Sender;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using UnityEngine.Video;
-#if !(NO_GOOGLEVR)
-using Google.XR.Cardboard;
-#endif
 
 namespace IxvoVo {
     public partial class EntityManager : MonoBehaviour, CameraCallbackObject {
@@ -407,7 +399,7 @@ namespace IxvoVo {
                     }
                 } else if(key.Equals(USER_CONFIG_REFLECTIONS_VS_AA)) {
 #if !(NO_GOOGLEVR) && !(GEISHA)
-                    if(Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.Maltese) {
+                    if(Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D) {
                         if(value.Equals("Better Reflections")) {
                             favorReflections = true;
                             ClientChooser.getMainCamera().GetComponent<Camera>().renderingPath = RenderingPath.DeferredShading;
@@ -531,14 +523,14 @@ namespace IxvoVo {
                 RenderingManager.Instance.backgroundChoice = backgroundChoice;
             }
             switch(backgroundChoice) {
-                case BackgroundPaintType.SOLID:
+                case BackgroundPaintType.SOLID_COLOR:
                 case BackgroundPaintType.GRADIENT:
                 case BackgroundPaintType.IMAGE:
                     if(EnviroSkyMgr.instance != null) {
                         EnviroSkyMgr.instance.DeactivateHDInstance();
                     }
 
-                    if(ClientChooser.GetClientType() == ClientChooser.ClientType.Maltese) {
+                    if(ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D) {
                         PostProcessLayer postProcessingLayer = ClientChooser.getMainCamera().GetComponent<PostProcessLayer>();
                         applyAAMethod(postProcessingLayer);
 
@@ -548,7 +540,7 @@ namespace IxvoVo {
 
                     RenderSettings.fog = false;
 
-                    if(backgroundChoice == BackgroundPaintType.SOLID) {
+                    if(backgroundChoice == BackgroundPaintType.SOLID_COLOR) {
                         foreach(Camera c in cameras) {
                             c.clearFlags = CameraClearFlags.SolidColor;
                             c.backgroundColor = solidColor;
@@ -611,7 +603,7 @@ namespace IxvoVo {
 
         internal void updateSunVisibility() {
 #if !(GEISHA)
-            Instance.updateNodeParameter(0, NodeParamType.PARAM_ENABLED, sunVisible ? 1 : 0, null);
+            Instance.updateNodeParameter((int)NodeType.Sun, (int)LightParameters.ENABLED, sunVisible ? 1 : 0, null, null);
 #endif
         }
 

@@ -1,5 +1,4 @@
 using Assets.IxvoVo.Scripts.Camera;
-using Assets.IxvoVo.Scripts.UI;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,8 +6,7 @@ using Unity.SharpZipLib.Zip;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
-using Valve.VR.InteractionSystem;
-using static CameraCallback;
+using static Assets.IxvoVo.Scripts.Camera.CameraCallbackObject;
 using AmbientOcclusion = UnityEngine.Rendering.PostProcessing.AmbientOcclusion;
 
 namespace IxvoVo

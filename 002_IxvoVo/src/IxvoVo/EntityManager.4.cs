@@ -549,7 +549,7 @@ namespace IxvoVo
 
                             aTh.animatePositionAlongPath = true;
                         }
-                        if (animateType == AnimateTransformType.AnimateTransformPosition) {
+                        if (animateType == AnimateTransformType.AnimatePosition) {
                             aTh.endPosition = aTh.startPosition + posVec;
 
                             aTh.animatePosition = true;

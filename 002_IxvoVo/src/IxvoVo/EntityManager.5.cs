@@ -1,51 +1,19 @@
 using System;
 using System.Collections.Generic;
-using UnigineApp.Multiplayer;
-using UnigineApp.Websockets.Messages;
-using UnigineApp.Websockets.Messages.Assets.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.Rendering;
 using System.Linq;
-using UnigineApp.Multiplayer.Flurry;
-using UnigineApp.Websockets.Messages.Data;
-using Elnemex.RenderEngine.Geometry;
-using Elnemex.RenderEngine.Geometry.Data;
-using Elnemex.RenderEngine.Common;
-using Elnemex.RenderEngine.Material.Data;
-using UnigineApp.Scripts.Entity;
 using IxvoVo.Multiplayer;
-using UnigineApp.Scripts.Lights;
-using UnigineApp.Scripts.Materials;
-using UnigineApp.Scripts.Models;
-using UnigineApp.Scripts.Rendering;
 using UnityEngine.UI;
 using System.Diagnostics;
-using UnigineApp.Scripts.View.Main;
-using Assets.IxvoVo.Scripts.Entity;
-using UnigineApp.Scripts.Environment;
 using Assets.IxvoVo.Scripts.Camera;
-using UnigineApp.Scripts.Utils;
-using UnigineApp.Messaging.Queue;
 using VRTK;
 using IxvoVo;
-using Assets.IxvoVo.Scripts.VR;
-using UnigineApp.Multiplayer.Flurry.Data;
-using UnigineApp.Messaging.Avro;
-using UnigineApp.Scripts.Physics;
 using Assets.IxvoVo.Scripts.Messaging.Command.Invoker;
-using Assets.IxvoVo.Scripts.Utils;
 using UnityEngine.Video;
-using Elnemex.RenderEngine.Material;
-using TextureWrapMode = Elnemex.RenderEngine.Material.Data.TextureWrapMode;
 using Assets.IxvoVo.Scripts.Multiplayer;
 using Assets.IxvoVo.Scripts.Messaging.Command;
 using UnigineApp.Messaging.Command.Invoker;
-using Assets.IxvoVo.Scripts.Interaction;
-using Assets.IxvoVo.Scripts.Interaction.Data;
-using Assets.IxvoVo.Scripts.Posters;
-using Avro.Specific;
-using IxvoVo.Procedural;
-using Assets.IxvoVo.Scripts.Virtual_Datacenter;
 using System.Globalization;
 
 namespace IxvoVo
@@ -747,7 +715,7 @@ namespace IxvoVo
             }
             Instance.startTransitionTo(destStage.uid, destStage.destinationType, destStage.eye.x, destStage.eye.y, destStage.eye.z,
                 destStage.dir.x, destStage.dir.y, destStage.dir.z,
-                destStage.floorHeight);
+                destStage.floorHeight, null);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using ICEvaudio;
 using System.Collections;
 using Material = UnityEngine.Material;
 using UnityEngine.Rendering;
@@ -147,7 +146,7 @@ namespace IxvoVo
                 }
 
                 // uniformLights is only maintained for the WMR client, so other clients skip it.
-                if (IxvoVo.ClientChooser.GetClientType() == global::IxvoVo.ClientChooser.ClientType.WMR
+                if (ClientChooser.GetClientType() == ClientChooser.ClientType.WMR
                     && uniformLights.ContainsKey(id))
                 {
                     uniformLights.Remove(id);
@@ -561,7 +560,7 @@ namespace IxvoVo
             // Slot 0 is the main eye and slot 1 is the right eye. On non-Oculus clients slot 1
             // stays null and is skipped.
             var camerasToFade = new GameObject[2];
-            if (IxvoVo.ClientChooser.isOculusClient(showDialogIfWaveSDKMissing: false))
+            if (ClientChooser.isOculusClient())
             {
                 var cams = ClientChooser.getMainCameras();
                 foreach (var cam in cams)
@@ -686,7 +685,7 @@ namespace IxvoVo
         public void notifyFadedOut(bool isMain)
         {
             var camerasToFade = new GameObject[2];
-            if (IxvoVo.ClientChooser.isOculusClient(showDialogIfWaveSDKMissing: false))
+            if (ClientChooser.isOculusClient())
             {
                 var cams = ClientChooser.getMainCamera().transform.parent.GetComponentsInChildren<Camera>();
                 foreach (var cam in cams)

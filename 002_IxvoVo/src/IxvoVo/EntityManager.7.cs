@@ -9,6 +9,7 @@ using System.Linq;
 using UnityEngine;
 using Assets.IxvoVo.Scripts.Camera;
 using Assets.IxvoVo.Scripts.Utilities;
+using Debug = UnityEngine.Debug;
 
 namespace IxvoVo
 {

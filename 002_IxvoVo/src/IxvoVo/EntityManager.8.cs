@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Assets.IxvoVo.Scripts.Controller;
 using Assets.IxvoVo.Scripts.Messaging.Command.Invokeable;
 using Assets.IxvoVo.Scripts.Utilities;
-using SharpFileSystem;
 using IxvoVo;
 using UnityEngine.Networking;
 using Assets.IxvoVo.Scripts.Camera;
 using UnityEngine.PostProcessing;
 using NAudio.Utils;
-using Assets.IxvoVo.Scripts.Utils;
 
 namespace IxvoVo
 {
@@ -274,12 +271,12 @@ namespace IxvoVo
 
             // Vertices and normals go through the same negateVectors call, so they stay consistent
             // with each other for the destination sign and scale.
-            mesh.vertices = verticiesSrc.negateVectors(sourceMesh.negative, sourceMesh.negativeScale, destNegative, destNegativeScale);
+            mesh.vertices = ConversionUtilities.negateVectors(verticiesSrc, sourceMesh.negative, sourceMesh.negativeScale, destNegative, destNegativeScale);
             // Mirroring geometry flips triangle winding, so the index order is changed too.
             // Without this the faces would be culled from the wrong side.
-            mesh.triangles = trianglesSrc.negateIndices();
+            mesh.triangles = ConversionUtilities.negateIndices(trianglesSrc);
             mesh.uv = sourceMesh.mesh.uv;
-            mesh.normals = normalsSrc.negateVectors(sourceMesh.negative, sourceMesh.negativeScale, destNegative, destNegativeScale);
+            mesh.normals = ConversionUtilities.negateVectors(normalsSrc, sourceMesh.negative, sourceMesh.negativeScale, destNegative, destNegativeScale);
 
             MeshesCache.Add(meshId, new MeshAndScale(mesh, destNegativeScale, destNegative));
             // The vertex count goes into the second addVertices argument, while
@@ -751,7 +748,7 @@ namespace IxvoVo
                 if (parameters[0] == (double)LightMask.LIGHT_AREA_DISC)
                 {
                     bool convert = false;
-                    if (parameters[(int)LightParameters.IS_GRID_LIGHT] != 0)
+                    if (parameters[(int)LightParameters.GRID] != 0)
                     {
                         if (!Settings.captureInGameMode)
                         {
@@ -943,9 +940,9 @@ namespace IxvoVo
                     light.type = LightType.Area;
                 }
 
-                // With style ALL only uniform lights stay on, and with REVEAL only non-uniform
+                // With style CLASSIC only uniform lights stay on, and with REVEAL only non-uniform
                 // ones. The light is disabled but stays registered.
-                if(RenderingManager.Instance.current3dStyle == RenderingManager.Styles3DEnum.ALL && !iceLight.isUniform)
+                if(RenderingManager.Instance.current3dStyle == RenderingManager.Styles3DEnum.CLASSIC && !iceLight.isUniform)
                 {
                     convertedToDirectional = true;
                 }

@@ -12,12 +12,9 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;
 using IxvoVo;
 using IxvoVo.Multiplayer;
-using IxvoVo.Network;
 using Assets.IxvoVo.Scripts.Utilities;
 using Assets.IxvoVo.Scripts.Camera;
-using Mogul;
 using Assets;
-using IxvoVo.Entity;
 using UnityEngine.ProBuilder;
 using UnityEngine.Profiling;
 
@@ -738,10 +735,10 @@ namespace IxvoVo
                     {
                         sun = GameObject.Find("Directional Light");
                     }
-                    LightValuesEnum lve = (LightValuesEnum)paramIndex;
+                    LightParameters lve = (LightParameters)paramIndex;
                     switch (lve)
                     {
-                        case LightValuesEnum.ENABLED:
+                        case LightParameters.ENABLED:
                             if (sun != null)
                             {
                                 // The light is on only when the client enables the sun and
@@ -754,7 +751,7 @@ namespace IxvoVo
                                 sun.GetComponent<Light>().enabled = haveSunVisible;
                             }
                             break;
-                        case LightValuesEnum.MULTIPLIER:
+                        case LightParameters.INTENSITY:
                             if (sun != null)
                             {
                                 sun.GetComponent<Light>().intensity = (float)value;
@@ -833,7 +830,7 @@ namespace IxvoVo
 
             if (weatherList != null)
             {
-                if (ClientChooser.GetClientType() == ClientChooser.ClientType.NONVR)
+                if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
                 {
                     PostProcessLayer ppl = ClientChooser.getMainCamera().GetComponent<PostProcessLayer>();
                     applyAAMethod(ppl);

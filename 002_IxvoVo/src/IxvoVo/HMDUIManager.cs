@@ -532,7 +532,7 @@ namespace IxvoVo
                     || uiState==UIState.OverviewMap
                     || uiState==UIState.StagesAndViewpoints
                     || uiState==UIState.CalibratingWithTutorial
-                    || uiState==UIState.HelpVideoPlayback
+                    || uiState==UIState.PlayVideo
                     || uiState==UIState.PostInit
                      )
                 {

@@ -56,7 +56,7 @@ namespace IxvoVo{
 		public void Show(){
 			// The desktop sidebar is only used on the desktop client. The HMD sidebar opens
 			// whenever its manager exists.
-			if (ZENBEVIO.UI.DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.DESKTOP){
+			if (ZENBEVIO.UI.DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D){
                 ZENBEVIO.UI.DesktopUI.Instance.SideBarUI.OpenContainerPanel();
             }
 
@@ -71,7 +71,7 @@ namespace IxvoVo{
 		public void Hide(){
 			// Closing goes through the sidebar, which is handed this panel. Only when no sidebar
 			// applies is the panel deactivated here.
-			if (ZENBEVIO.UI.DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.DESKTOP){
+			if (ZENBEVIO.UI.DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D){
                 ZENBEVIO.UI.DesktopUI.Instance.SideBarUI.CloseContainerPanel(true, gameObject);
                 return;
             }

@@ -409,7 +409,7 @@ namespace IxvoVo
         Application.backgroundLoadingPriority = UnityEngine.ThreadPriority.High;
         // The scene is loaded additively so the running scene stays; its "ICEscapeRoot" is moved
         // under the scape object before the scene is unloaded.
-        AsyncOperation async = SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
+        AsyncOperation async = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
         while (async != null && !async.isDone)
         {
           yield return new WaitForSeconds(0.2f);
@@ -431,7 +431,7 @@ namespace IxvoVo
         }
         // Unloading after reparenting leaves the root alive because it now belongs to the main
         // scene.
-        SceneManager.UnloadSceneAsync(scene);
+        UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(scene);
 
         finishLoadAndSetIceScapesSite();
       }

@@ -227,7 +227,7 @@ namespace IxvoVo
                 this.addInteractionTriggerType(InteractiveTriggerTypeEnum.HandTouchesColliderPlusActionToExecute, statesMask);
                 // On WindowsHMD or mobile AR, ray execution is allowed too, always with the
                 // all-states mask rather than statesMask.
-                if (ClientChooser.GetClientType () == ClientType.WindowsHMD || ClientChooser.isWindowedARClient()) {
+                if (ClientChooser.GetClientType () == ClientChooser.ClientType.WMR || ClientChooser.isWindowedARClient()) {
                     this.addInteractionTriggerType (InteractiveTriggerTypeEnum.RayIntersectPlusActionToExecute); // Allow for ray touch too.
                 }
                 added = true;
@@ -235,7 +235,7 @@ namespace IxvoVo
             else if (typeString.Equals("touchPickup"))
             {
                 this.addInteractionTriggerType(InteractiveTriggerTypeEnum.HandTouchesColliderToPickup, statesMask);
-                if (ClientChooser.GetClientType() == ClientType.WindowsHMD || ClientChooser.isWindowedARClient())
+                if (ClientChooser.GetClientType() == ClientChooser.ClientType.WMR || ClientChooser.isWindowedARClient())
                 {
                     // As with touchAndAction, the added ray pickup ignores statesMask.
                     this.addInteractionTriggerType(InteractiveTriggerTypeEnum.RayIntersectPlusActionToPickup); // Allow for ray touch too on mobile AR.

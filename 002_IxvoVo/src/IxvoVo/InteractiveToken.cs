@@ -249,7 +249,7 @@ namespace IxvoVo {
 		}
 
 		void Update () {
-			if(IxvoVo.Multiplayer.Settings.AllowInteractivity) {
+			if(IxvoVo.Settings.AllowInteractivity) {
 				if(iob == null)
 				{
 					// The token lives under a parent container, which is destroyed together with
@@ -278,7 +278,7 @@ namespace IxvoVo {
 			// The ignoreStateChangeUntil ensures that a token cannot transition states until 
 			// a certain amount of time has passed.  This helps to ensure that a user can click 
 			// the interactive object if a token is floating in front of it.
-			if (Time.time > ignoreStateChangeUntil && IxvoVo.Multiplayer.Settings.AllowInteractivity) // don't do any state changes if interactivity is off
+			if (Time.time > ignoreStateChangeUntil && IxvoVo.Settings.AllowInteractivity) // don't do any state changes if interactivity is off
 				switchStateBasedOnProximityConditions();
 		}
 
@@ -330,7 +330,7 @@ namespace IxvoVo {
 
         void animateCurrentAnimation(){
 			// With interactivity off, only a running fade-out continues. Other animations freeze.
-			if (!IxvoVo.Multiplayer.Settings.AllowInteractivity && currentAnim != AnimatingType.Disappearing)
+			if (!IxvoVo.Settings.AllowInteractivity && currentAnim != AnimatingType.Disappearing)
 				return;
             switch (currentAnim)
             {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using IxvoVo.Logging;
-using Assets.ICE.Scripts.Utilities;
 
 namespace IxvoVo
 {

@@ -1,5 +1,3 @@
-using IxvoVo.Logging;
-using Assets.ICE.Scripts.Utilities;
 using UnityEngine;
 
 namespace IxvoVo

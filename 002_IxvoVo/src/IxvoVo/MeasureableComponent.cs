@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Diagnostics;
-    using Assets.ICE.Scripts.Utilities;
 using UnityEngine;
 
 namespace IxvoVo

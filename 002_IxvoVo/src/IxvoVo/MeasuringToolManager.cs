@@ -57,7 +57,7 @@ namespace IxvoVo
                 }
                 // The desktop tools menu is retracted only for headset clients not connected
                 // directly.
-                if (Settings.connectDirectlyToICE == false && ZENBEVIO.UI.DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientConfiguration.ClientType.three_d_headset)
+                if (Settings.connectDirectlyToICE == false && ZENBEVIO.UI.DesktopUI.Instance != null && ClientChooser.GetClientType() == ClientChooser.ClientType.STEAMVR)
                 {
                     ZENBEVIO.UI.DesktopUI.Instance.ToolsMenuUI.retractMenuAfterToolUse();
                 }

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using IxvoVo.Logging;
-using Assets.Scripts;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Assets.ICE.Scripts.Utilities;
 
 namespace IxvoVo
 {

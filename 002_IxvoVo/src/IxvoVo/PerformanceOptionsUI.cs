@@ -2,13 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using IxvoVo;
-using UnigineApp.Service.JSONSerializer.Objects;
-using UnigineApp.Messaging.Events;
-using UnigineApp.Messaging.Responder;
 using UnigineApp.Messaging.Command.Invoker;
 using ZENBEVIO;
 using ZENBEVIO.UI;
-using UnigineVR;
 
 namespace IxvoVo
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnigineApp.Messaging.Command.Invoker;
 using IxvoVo;
-using GlobalHelpers;
 using UnityEngine.Video;
 using TMPro;
 

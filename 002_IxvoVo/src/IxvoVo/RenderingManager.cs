@@ -1,12 +1,9 @@
 using UnityEngine;
 using BeautifyEffect;
 using UnityEngine.Rendering.PostProcessing;
-using BrightnessManagerNS;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Oculus.Platform;
-using DitzelGames.FastIK;
 using UnityEngine.PostProcessing;
 
 
@@ -197,7 +194,7 @@ namespace IxvoVo
 					EntityManager.Instance.updateAllFloorMaterialsForRevealStatus();
 				}
 
-				if (ClientChooser.GetClientType() == ClientChooser.ClientType.WINDOWED)
+				if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
 				{
 					
 					var vignettePostProcess = ClientChooser.PPVolumeChooser.currentVolume.profile.GetSetting<Vignette>();
@@ -322,7 +319,7 @@ namespace IxvoVo
 			// Stores the caller's name after capping, not the platform level name, because
 			// updateShadows and setReflectionsEnabled compare against "Low".
 			currentQualityLevel = value;
-			if (ClientChooser.GetClientType() == ClientChooser.ClientType.WINDOWED)
+			if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
 			{
 				int currentLevel = QualitySettings.GetQualityLevel();
 				string newLevelString = "";
@@ -574,7 +571,7 @@ namespace IxvoVo
 				return;
 			}
 
-			if (ClientChooser.GetClientType() != ClientChooser.ClientType.WINDOWED)
+			if (ClientChooser.GetClientType() != ClientChooser.ClientType.NORMAL_3D)
 			{	// only the windowed client uses second materials, for example ice_frosted_glass
 				// Throws KeyNotFoundException if the key, possibly empty, is missing from
 				// Materials.
@@ -700,7 +697,7 @@ namespace IxvoVo
 			}
 
 			// non-Beautify effects
-			if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.WINDOWED)
+			if (Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
 			{
 				bool tvVision = value.Equals("Old TV");
 				bool pixelate = value.Equals("Mosaic");

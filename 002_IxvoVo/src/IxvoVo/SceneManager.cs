@@ -1,5 +1,3 @@
-using Assets.IxvoVo.Scripts.EntityAddons;
-using Assets.IxvoVo.Scripts.SceneData;
 using Assets.IxvoVo.Scripts.Utilities;
 using Assets.IxvoVo.Scripts.Messaging.Command.Invoker;
 using IxvoVo;
@@ -12,7 +10,6 @@ using System.Threading;
 using UnigineApp;
 using UnityEngine;
 using static IxvoVo.ScreenshotManager;
-using static AldeVan.ExpertControl;
 using Debug = UnityEngine.Debug;
 
 namespace IxvoVo

@@ -2,6 +2,7 @@ using AldeVan;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 namespace IxvoVo
 {

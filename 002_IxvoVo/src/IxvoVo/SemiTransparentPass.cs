@@ -1,5 +1,3 @@
-using IxvoVo.Logging;
-using Assets.Scripts;
 using UnityEngine;
 
 namespace IxvoVo

@@ -379,7 +379,7 @@ namespace IxvoVo
                 ApplicationUIState.setUIState(UIState.StagesAndViewpoints);
                 focusButton(StagesAndViewpointsButton);
                 // The viewpoint list is refilled each time the panel opens.
-                Calibration.Instance.fillVRDestinationsList();
+                Calibration.Instance.fillVRDestinationsList(0);
             }
             else
             {

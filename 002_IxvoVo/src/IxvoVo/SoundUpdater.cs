@@ -1,6 +1,6 @@
 using UnityEngine;
 using IxvoVo.Multiplayer;
-using static SlideOpen;
+using static IxvoVo.SlideOpen;
 
 namespace IxvoVo
 {
@@ -95,7 +95,7 @@ namespace IxvoVo
 
                 // Once inside and the door is idle, the volume stays fixed until the door moves
                 // again, so it tracks the door only while it slides.
-                if ((isInside == -1 || isInside == 0 || slideOpen.animating != STATE.IDLE))
+                if ((isInside == -1 || isInside == 0 || slideOpen.animating != AnimatingType.NotAnimating))
                 {
                     isInside = 1;
                     // Scaled by how open the door is: for example half open gives 0.2 × 0.5 = 0.1,

@@ -359,7 +359,7 @@ namespace IxvoVo
             // MSAA is 8 samples with a bound multisampled target only for the Oculus client, and 1
             // sample for every other client. The antiAliasing set below must stay in step with
             // this.
-            if (ClientChooser.GetClientType() == ClientChooser.ClientType.Oculus)
+            if (ClientChooser.GetClientType() == ClientChooser.ClientType.OCULUS_RIFT)
                 rtDesc.msaaSamples = 8;
             else
                 rtDesc.msaaSamples = 1;
@@ -370,13 +370,13 @@ namespace IxvoVo
             rtDesc.colorFormat = RenderTextureFormat.ARGB32;
             rtDesc.sRGB = true;
             rtDesc.volumeDepth = 1;
-            if (ClientChooser.GetClientType() == ClientChooser.ClientType.Oculus)
+            if (ClientChooser.GetClientType() == ClientChooser.ClientType.OCULUS_RIFT)
                 rtDesc.bindMS = true;
             rtDesc.dimension = UnityEngine.Rendering.TextureDimension.Tex2D;
 
             RenderTexture renderTex = new RenderTexture(rtDesc);
 
-            if (ClientChooser.GetClientType() == ClientChooser.ClientType.Oculus)
+            if (ClientChooser.GetClientType() == ClientChooser.ClientType.OCULUS_RIFT)
                 renderTex.antiAliasing = 8;
             else
                 renderTex.antiAliasing = 1;

@@ -1,4 +1,3 @@
-using IxvoVo.Logging;
 using UnityEngine;
 
 namespace IxvoVo

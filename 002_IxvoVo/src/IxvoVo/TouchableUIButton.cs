@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Valve.VR;
 using IxvoVo;
-using Valve.VR.InteractionSystem;
 using UnityEngine.Playables;
 
 namespace IxvoVo {

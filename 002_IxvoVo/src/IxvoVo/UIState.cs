@@ -29,6 +29,8 @@ namespace IxvoVo
         ChoosingFile,
         RunningBeforeCalibrating,
         HelpVideoChoices,
-        PlayVideo
+        PlayVideo,
+        OverviewMap,
+        PostInit
     }
 }

@@ -217,7 +217,7 @@ namespace IxvoVo
 		void Start()
 		{
 			// The grid stays enabled only when connected directly as COMPOSITE_SOFTWARE.
-			if (!Settings.connectDirectlyToICE || ClientChooser.GetClientType() != ClientChooser.ClientType.COMPOSITE_SOFTWARE)
+			if (!Settings.connectDirectlyToICE || ClientChooser.GetClientType() != ClientChooser.ClientType.NORMAL_3D)
 			{
 				if (infiniteGrid != null)
 				{
@@ -226,7 +226,7 @@ namespace IxvoVo
 				}
 			}
 
-			if (ClientChooser.GetClientType() == ClientChooser.ClientType.COMPOSITE_SOFTWARE)
+			if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
 			{
 				interactivityManager = new HandControllerInput.InteractivityManager(this);
 				interactivityManager.allowIntersectIOB = false;
@@ -379,7 +379,7 @@ namespace IxvoVo
             bool canStartMovement = true;
 			bool allowFloatingMenu = true;
 
-            if ( ClientChooser.GetClientType() == ClientChooser.ClientType.COMPOSITE_SOFTWARE && Settings.connectDirectlyToICE)
+            if ( ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D && Settings.connectDirectlyToICE)
 			{
                 allowFloatingMenu = ZENBEVIO.UI.DesktopUI.Instance.IsInputProcessingAllowed();
 
@@ -412,7 +412,7 @@ namespace IxvoVo
 
 			ClientChooser.ClientType clientType = ClientChooser.GetClientType();
 
-			if (clientType == ClientChooser.ClientType.COMPOSITE_MACHINE || clientType == ClientChooser.ClientType.COMPOSITE_SOFTWARE)
+			if (clientType == ClientChooser.ClientType.COMPOSITE_MACHINE || clientType == ClientChooser.ClientType.NORMAL_3D)
 			{
 				#region Video Capture Mode
 				if (SettingsManager.Instance.VideoRecorderModeActive)
@@ -465,7 +465,7 @@ namespace IxvoVo
 
 			}
 
-			if (clientType == ClientChooser.ClientType.COMPOSITE_SOFTWARE && Settings.connectDirectlyToICE)
+			if (clientType == ClientChooser.ClientType.NORMAL_3D && Settings.connectDirectlyToICE)
 			{
                 HandleZENBEVIOInput(canStartMovement, !allowRetroReflectiveManipulation);
             }
@@ -1488,7 +1488,7 @@ namespace IxvoVo
 				if (fingerLifted)
 					return 1;
 			}
-			else if (ClientChooser.GetClientType() == ClientChooser.ClientType.COMPOSITE_SOFTWARE && Input.GetMouseButtonUp((int)MouseButton.Left))
+			else if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D && Input.GetMouseButtonUp((int)MouseButton.Left))
 			{
 				return 1;
 			}
@@ -1508,7 +1508,7 @@ namespace IxvoVo
 					fingerLifted = (Input.touches[0].phase == TouchPhase.Canceled);
 				return fingerLifted;
 			}
-			else if (ClientChooser.GetClientType() == ClientChooser.ClientType.COMPOSITE_SOFTWARE && Input.GetMouseButtonUp((int)MouseButton.Right))
+			else if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D && Input.GetMouseButtonUp((int)MouseButton.Right))
 			{
 				return true;
 			}
@@ -1534,7 +1534,7 @@ namespace IxvoVo
 				if (fingerDown )
 					return 1;
 			}
-            else if (ClientChooser.GetClientType() == ClientChooser.ClientType.COMPOSITE_SOFTWARE && Input.GetMouseButton((int)MouseButton.Middle))
+            else if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D && Input.GetMouseButton((int)MouseButton.Middle))
             {
                 return 1;
             }

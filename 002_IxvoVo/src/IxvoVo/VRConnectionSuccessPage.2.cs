@@ -21,14 +21,14 @@ public class VRConnectionSuccessPage : ClientChooserPage {
          // this is for DeviceType in ClientState, so we can detect the device type over there
 
          // this sets the ClientState Device type:
-         IxvoVo.Multiplayer.Settings.deviceType = IxvoVo.Multiplayer.DeviceType.VR;
+         IxvoVo.Settings.deviceType = IxvoVo.Multiplayer.DeviceType.VR;
 
          // not sure if SteamVR will be the "model" for Vive or WindowsMR devices...
          if(model.Contains("windows") && model.Contains("mixed") && model.Contains("reality")){
-            IxvoVo.Multiplayer.Settings.deviceType = IxvoVo.Multiplayer.DeviceType.WindowsMixedReality;
+            IxvoVo.Settings.deviceType = IxvoVo.Multiplayer.DeviceType.WindowsMixedReality;
          }
          else if(model.Contains("vive")){
-            IxvoVo.Multiplayer.Settings.deviceType = IxvoVo.Multiplayer.DeviceType.Vive;
+            IxvoVo.Settings.deviceType = IxvoVo.Multiplayer.DeviceType.Vive;
          }
          ClientChooser.setupClient(ClientChooser.ClientType.STEAMVR);
       }

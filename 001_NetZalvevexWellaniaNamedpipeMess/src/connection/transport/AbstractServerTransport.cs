@@ -25,6 +25,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
         protected bool Open { get; private set; }
         private bool initialized;
         private bool running;
+        private Thread thread;
         private static readonly RandomNumberGenerator connectionIdGenerator = new RNGCryptoServiceProvider();
 
         public AbstractServerTransport(MessageServiceServer messageServiceServer, MessageProtocolContext protocolContext, ServerMessageServiceContext ctx)
@@ -43,7 +44,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
                     log.Info("Scheduling server transport start");
                     this.Open = true;
                     running = true;
-                    Thread thread = new Thread(this.run);
+                    thread = new Thread(this.run);
                     thread.Name = "ICEmessaging Server Start";
                     thread.Start();
                 }
@@ -62,7 +63,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
                 {
                     this.Open = false;
                     cleanupResources();
-                    if (running)
+                    if (running && Thread.CurrentThread != thread)
                     {
                         System.Threading.Monitor.Wait(internalLock);
                     }

@@ -90,7 +90,7 @@ namespace DigitalRuby.FastLineRenderer
         /// <summary>
         /// Color
         /// </summary>
-        public Color32 Color = Color.white;
+        public Color32 Color = UnityEngine.Color.white;
 
         /// <summary>
         /// Width of glow around line

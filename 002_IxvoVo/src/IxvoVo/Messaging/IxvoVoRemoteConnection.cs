@@ -116,7 +116,7 @@ namespace IxvoVo.Messaging
                 return command;
             }
 
-            return new DummyCommandInvokeable(commandType: type);
+            return new DummyCommandInvokeable(type: type);
         }
 
         /// <summary>
@@ -210,10 +210,10 @@ namespace IxvoVo.Messaging
 
             incomingMessageListener = new IxvoVoCreateListener();
 
-            // Trace logging is left off while info, debug and warning are on.
-            messageService = new ClientMessageService(listener: new IxvoVoMessageServiceListener(),
-                context: context, creator: incomingMessageListener,
-                new UnityDebugLoggerFactory(logInfo: true, logDebug: true, logWarning: true, logTrace: false));
+            // Info, debug, warning and error logging are all on.
+            messageService = new ClientMessageService(messageServiceEventListener: new IxvoVoMessageServiceListener(),
+                context: context, factory: incomingMessageListener,
+                new UnityDebugLoggerFactory(infoEnabled: true, debugEnabled: true, warnEnabled: true, errorEnabled: true));
         }
 
         /// <summary>

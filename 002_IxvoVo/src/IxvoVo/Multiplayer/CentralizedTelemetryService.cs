@@ -9,7 +9,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using Assets.IxvoVo.Scripts.Multiplayer.Transport;
 using IxvoVo.Multiplayer;
-using IxvoVo.Multiplayer.ConnectionTransition;
 using OVR;
 using UnityEngine;
 using UnityEngine.Assertions;

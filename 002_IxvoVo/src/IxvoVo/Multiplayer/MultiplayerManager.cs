@@ -11,7 +11,6 @@ using System.Net;
 using System.Linq;
 using System.Net.Sockets;
 using Assets.IxvoVo.Scripts.Multiplayer;
-using MultiplayerUserProfile;
 using UnigineApp.Messaging.Command.Invoker;
 
 namespace IxvoVo.Multiplayer
@@ -406,7 +405,7 @@ namespace IxvoVo.Multiplayer
 
             // create either a UDP or Web socket transport
             Assets.IxvoVo.Scripts.Multiplayer.Transport.Transport transport = null;
-            if (ConnectionManager.Instance.transportType == TransportType.NET_SOCKET)
+            if (ConnectionManager.Instance.transportType == TransportType.SOCKET)
             {
                 Debug.Log("Creating socket transport over port " + ConnectionManager.IceFlurryPort);
                 //subclass using UDP socket
@@ -1140,7 +1139,7 @@ namespace IxvoVo.Multiplayer
                     } 
                     else if (ClientChooser.GetClientType() != ClientChooser.ClientType.WMR && 
                             ClientChooser.GetClientType() != ClientChooser.ClientType.HOLOLENS && 
-						   ClientChooser.GetClientType() == ClientChooser.ClientType.PICO)
+						   ClientChooser.GetClientType() == ClientChooser.ClientType.ANDROID_VR)
                     {
                         // UI Window on Desktop for Demo
                         ZENBEVIO.UI.DesktopUI.Instance.ProfileUI.Show();

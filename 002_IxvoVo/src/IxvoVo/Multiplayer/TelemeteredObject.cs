@@ -25,7 +25,6 @@ namespace IxvoVo.Multiplayer
         /// </summary>
         private const float HISTORY_INTERVAL_MILLISECONDS = 500;
 
-        public delegate void TelemetryUpdatedEventHandler(TelemetryDatum datum, bool originalContent);
         public event TelemetryUpdatedEventHandler TelemetryUpdated;
 
         private Vector3 mostRecentPosition;

@@ -19,7 +19,7 @@ namespace UnigineApp.Messaging.Command.Invokeable {
         public override void Execute() {
             // The window moves only when connected directly to ICE and the client type is UNITY.
             // Otherwise the task does nothing.
-            if(Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientType.UNITY)
+            if(Settings.connectDirectlyToICE && ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
             {
                 ApplicationStateManager.Instance.SetWindowPosition(x, y, width, height);
             }

@@ -1,8 +1,6 @@
 using UT = UnityEngine.Assertions.Assert;
 using UnityEngine;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
-using UnigineApp.Messaging.Sessions;
 using IxvoVo;
 
 namespace UnigineApp.Messaging.Command.Invokeable

@@ -3,7 +3,6 @@ using System;
 using NPMessageData = net.zalvevex.wellania.namedpipe.messaging.message.MessageData;
 using NPMessageDataBuilder = net.zalvevex.wellania.namedpipe.messaging.message.MessageDataBuilder;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
 using IxvoVo;
 
 namespace UnigineApp.Messaging.Command.Invokeable

@@ -1,7 +1,6 @@
 using UT = UnityEngine.Assertions.Assert;
 using UnityEngine;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
 using IxvoVo;
 
 namespace UnigineApp.Messaging.Command.Invokeable

@@ -2,8 +2,6 @@ using UT = UnityEngine.Assertions.Assert;
 using NP = net.zalvevex.wellania.namedpipe;
 using UnityEngine;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
-using UnigineApp.Messaging.Sessions;
 using IxvoVo;
 namespace UnigineApp.Messaging.Command.Invokeable
 {

@@ -2,8 +2,6 @@ using UT = UnityEngine.Assertions.Assert;
 using System;
 using UnityEngine;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
-using UnigineApp.Messaging.Sessions;
 using IxvoVo;
 using static IxvoVo.EntityManager;
 

@@ -3,8 +3,6 @@ using NPMessageData = net.zalvevex.wellania.namedpipe.messaging.message.MessageD
 using NPMessageDataBuilder = net.zalvevex.wellania.namedpipe.messaging.message.MessageDataBuilder;
 using UnityEngine;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
-using UnigineApp.Messaging.Sessions;
 using IxvoVo;
 
 namespace UnigineApp.Messaging.Command.Invokeable

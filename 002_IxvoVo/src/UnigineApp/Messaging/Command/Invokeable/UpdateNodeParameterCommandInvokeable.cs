@@ -2,7 +2,6 @@ using UT = UnityEngine.Assertions.Assert;
 using NPMessageData = net.zalvevex.wellania.namedpipe.messaging.message.MessageData;
 using NPMessageDataBuilder = net.zalvevex.wellania.namedpipe.messaging.message.MessageDataBuilder;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
 using IxvoVo;
 
 namespace UnigineApp.Messaging.Command.Invokeable

@@ -1,7 +1,6 @@
 using UT = UnityEngine.Assertions.Assert;
 using NP = net.zalvevex.wellania.namedpipe;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Objects.Factory;
 using IxvoVo;
 
 namespace UnigineApp.Messaging.Command.Invokeable

@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using net.zalvevex.wellania.namedpipe.messaging.command.transport;
 using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 
 namespace Assets.IxvoVo.Scripts.Multiplayer.Transport {

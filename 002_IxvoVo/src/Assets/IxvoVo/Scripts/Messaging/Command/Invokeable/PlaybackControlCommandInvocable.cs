@@ -67,7 +67,7 @@ namespace Assets.IxvoVo.Scripts.Messaging.Command.Invokeable
 
             // Commands are ignored unless the viewer connects directly and runs as the non-VR
             // client.
-            if (!Settings.connectDirectlyToICE || ClientChooser.GetClientType() != ClientType.NON_VR)
+            if (!Settings.connectDirectlyToICE || ClientChooser.GetClientType() != ClientChooser.ClientType.NORMAL_3D)
             {
                 return;
             }

@@ -37,7 +37,7 @@ namespace Assets.IxvoVo.Scripts.Messaging.Command.Invokeable
 
             // Like playback control, this is only handled for a direct connection on the non-VR
             // client.
-            if (!Settings.connectDirectlyToICE || ClientChooser.GetClientType() != ClientType.NON_VR)
+            if (!Settings.connectDirectlyToICE || ClientChooser.GetClientType() != ClientChooser.ClientType.NORMAL_3D)
             {
                 return;
             }

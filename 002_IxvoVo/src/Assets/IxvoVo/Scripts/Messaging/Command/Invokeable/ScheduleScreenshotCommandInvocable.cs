@@ -69,7 +69,7 @@ namespace Assets.IxvoVo.Scripts.Messaging.Command.Invokeable
         {
             // The client type is checked only when the task runs, so on a VR client the request is
             // queued but discarded.
-            if (ClientChooser.GetClientType() == ClientType.NON_VR)
+            if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
             {
                 ScreenshotManager.Instance.scheduleScreenshot(id, location, fov, dim, opts);
             }

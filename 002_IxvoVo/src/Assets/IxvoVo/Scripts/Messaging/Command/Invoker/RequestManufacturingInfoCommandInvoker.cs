@@ -4,7 +4,6 @@ using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
 using net.zalvevex.wellania.namedpipe.messaging.message;
 using net.zalvevex.wellania.namedpipe.messaging.proxy;
 using UnigineApp;
-using UnigineApp.Manufacturing;
 using UnityEngine;
 
 namespace Assets.IxvoVo.Scripts.Messaging.Command.Invoker {

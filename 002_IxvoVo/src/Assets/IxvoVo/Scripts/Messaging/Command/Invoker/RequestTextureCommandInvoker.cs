@@ -6,7 +6,6 @@ using net.zalvevex.wellania.namedpipe.messaging.message;
 using net.zalvevex.wellania.namedpipe.messaging.proxy;
 using UnigineApp;
 using UnigineApp.Messaging.Command.Invokeable;
-using UnigineApp.Messaging.Proxy;
 using UnityEngine;
 
 namespace Assets.IxvoVo.Scripts.Messaging.Command.Invoker {

@@ -21,7 +21,7 @@ namespace Assets.IxvoVo.Scripts.Messaging.ForgedCommand.Invokeable {
                 return;
             }
 
-            if(ClientChooser.GetClientType() != ClientType.Vive) {
+            if(ClientChooser.GetClientType() != ClientChooser.ClientType.STEAMVR) {
                 return;
             }
 
@@ -42,7 +42,7 @@ namespace Assets.IxvoVo.Scripts.Messaging.ForgedCommand.Invokeable {
                 return;
             }
 
-            if(ClientChooser.GetClientType() != ClientType.Vive) {
+            if(ClientChooser.GetClientType() != ClientChooser.ClientType.STEAMVR) {
                 return;
             }
 

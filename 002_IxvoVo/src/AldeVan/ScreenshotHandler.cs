@@ -1,0 +1,6 @@
+namespace AldeVan
+{
+    public interface ScreenshotHandler
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Remote_Property_Editor
+{
+    public interface DataModelListener
+    {
+        void dataModelChanged();
+    }
+}

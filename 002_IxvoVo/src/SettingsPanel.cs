@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SettingsPanel : MonoBehaviour
+{
+    public void Close()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,123 @@
+// Stand-in for the engine's device access: no input device (nothing pressed, pointer at zero, no touches),
+// a fixed-size screen that SetResolution changes, and the host machine's name.
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None, Backspace, Tab, Return, Escape, Space, Plus, Minus, Semicolon, Underscore, Delete,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, KeypadMinus, KeypadPlus,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift, LeftShift, RightControl, LeftControl,
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public struct AccelerationEvent
+    {
+        public Vector3 acceleration { get; set; }
+    }
+
+    public class Compass
+    {
+        public bool enabled { get; set; }
+        public float magneticHeading => 0f;
+    }
+
+    public class Gyroscope
+    {
+        public bool enabled { get; set; }
+    }
+
+    public static class Input
+    {
+        public static Vector3 mousePosition => Vector3.zero;
+        public static int touchCount => 0;
+        public static Touch[] touches => new Touch[0];
+        public static Touch GetTouch(int index) => touches[index];
+        public static Compass compass { get; } = new Compass();
+        public static Gyroscope gyro { get; } = new Gyroscope();
+        public static AccelerationEvent[] accelerationEvents => new AccelerationEvent[0];
+        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKey(string name) => false;
+        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
+        public static float GetAxis(string axisName) => 0f;
+        public static string[] GetJoystickNames() => new string[0];
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+    }
+
+    public enum ScreenOrientation { Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static bool fullScreen { get; set; }
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
+        public static bool autorotateToLandscapeLeft { get; set; }
+        public static bool autorotateToLandscapeRight { get; set; }
+        public static bool autorotateToPortrait { get; set; }
+        public static bool autorotateToPortraitUpsideDown { get; set; }
+        public static ScreenOrientation orientation { get; set; }
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+    }
+
+    public enum CursorMode { Auto, ForceSoftware }
+
+    public static class Cursor
+    {
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceName => Environment.MachineName;
+        public static string deviceUniqueIdentifier =>
+            Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant();
+        public static string graphicsDeviceVendor => "";
+    }
+
+    public enum TouchScreenKeyboardType { Default, NumbersAndPunctuation }
+
+    // No on-screen keyboard: an opened one keeps the text it was given.
+    public class TouchScreenKeyboard
+    {
+        public static bool hideInput { get; set; }
+        public bool active { get; set; }
+        public string text { get; set; }
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder) =>
+            new TouchScreenKeyboard { text = text, active = true };
+    }
+
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+    public enum ThreadPriority { Low, BelowNormal, Normal, High }
+}
