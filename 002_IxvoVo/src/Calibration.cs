@@ -1199,7 +1199,7 @@ public class Calibration : MonoBehaviour {
             // requested. An offline file uses floor only. Reconnecting skips the method choice and
             // just shows the scene.
             if (calibrationPhase == CalibrationEngagementPhase.EngageCalibrationFromComputerMonitor) {
-                if (Settings.FFA_Mode == IxvoVo.Settings.FFA_Mode_Type.None) {
+                if (Settings.FFA_Mode == IxvoVo.Settings.FFA_Mode_Type.Target) {
                     Calibration.Instance.calibrationMethod = CalibrationMethod.OnePlaceCrosshairs;
                 } else if (IxvoVo.Settings.FFA_Mode == IxvoVo.Settings.FFA_Mode_Type.TwoPoint) {
                     Calibration.Instance.calibrationMethod = CalibrationMethod.FloorOnly;

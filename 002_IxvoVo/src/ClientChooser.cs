@@ -1023,7 +1023,7 @@ public class ClientChooser : MonoBehaviour {
 
 		if (Settings.connectDirectlyToICE && GetClientType() == ClientType.NORMAL_3D)
 		{
-			RenderingManager.Instance.set3dStyleInternal(RenderingManager.Styles3DEnum.CLASSIC, calledFromClientChooser: true, changeUI: false, networkNotification: false);
+			RenderingManager.Instance.set3dStyleInternal(RenderingManager.Styles3DEnum.CLASSIC, true, false, false);
 
 			EntityManager.Instance.updateBackgroundChoice(EntityManager.BackgroundPaintType.SOLID_COLOR, new Color(0.2f, 0.2f, 0.2f));
 			RenderingManager.Instance.turnOffAmbientLighting();

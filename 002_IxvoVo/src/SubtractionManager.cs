@@ -392,7 +392,7 @@ public class SubtractionManager : MonoBehaviour {
                 Player player = getTrackedPlayer();
                 Vector3 headPos = Vector3.zero;
                 bool useSkeletonHeadRotation = false;
-                if (player != null && player.playerDescription.avatarChoice != AvatarChoice.NONE)
+                if (player != null && player.playerDescription.avatarChoice != AvatarChoice.None)
                 {
                     if (player.playerDescription.avatarChoice == AvatarChoice.Simple)
                     {

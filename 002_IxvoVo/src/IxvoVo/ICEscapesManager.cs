@@ -348,7 +348,7 @@ namespace IxvoVo
         abl = currentIceScape.GetComponentInChildren<AssetBundleLoader>();
         // Refuses to swap while the current scape's bundle is in an intermediate download state;
         // isLoading is reset so later calls are not locked out.
-        if (abl.downloaded != AssetBundleLoader.DownloadState.NotDownloaded && abl.downloaded != AssetBundleLoader.DownloadState.DownloadedAndLoaded)
+        if (abl.downloaded != AssetBundleLoader.DownloadState.Unknown && abl.downloaded != AssetBundleLoader.DownloadState.DownloadedAndLoaded)
         {
           isLoading = false;
           return false;

@@ -26,6 +26,7 @@ namespace UnityEngine.SceneManagement
             Loaded(new Scene { buildIndex = -1, name = sceneName }, mode);
             return new AsyncOperation { isDone = true };
         }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => new AsyncOperation { isDone = true };
         static void Loaded(Scene s, LoadSceneMode mode) => sceneLoaded?.Invoke(s, mode);
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Plus, Minus, Semicolon, Underscore, Delete,
+        None, Backspace, Tab, Return, Escape, Space, Plus, Minus, Equals, Semicolon, Underscore, Delete,
         Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, KeypadMinus, KeypadPlus,
         UpArrow, DownArrow, RightArrow, LeftArrow,

@@ -7,6 +7,8 @@ namespace IxvoVo.Multiplayer
     {
         NORMAL,
         MUTED,
-        VOICEOFGOD
+        VOICEOFGOD,
+        PULLFOCUS,
+        PULLCARE
     }
 }
