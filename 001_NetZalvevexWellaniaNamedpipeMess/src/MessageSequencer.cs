@@ -56,6 +56,8 @@ namespace net.zalvevex.wellania.namedpipe.messaging
 
         private bool waitingForMissing;
 
+        private long informedUpTo;
+
         private MessageService<MessageServiceTransport> messageService;
 
         private MessageActorRef<Message> consumer;
@@ -95,9 +97,10 @@ namespace net.zalvevex.wellania.namedpipe.messaging
 
                 this.buffer.Enqueue(message, message.Header.SequenceNumber);
 
-                if (!stillWaiting)
+                HashSet<long> missing = stillWaiting ? null : this.missing(message);
+                if (missing != null && missing.Count > 0)
                 {
-                    this.informOfGap(this.missing(message));
+                    this.informOfGap(missing);
                 }
 
                 return true;
@@ -118,10 +121,11 @@ namespace net.zalvevex.wellania.namedpipe.messaging
 
             HashSet<long> m = new HashSet<long>();
 
-            for (long i = this.sequenceNumber; i < nextSeq; ++i)
+            for (long i = Math.Max(this.sequenceNumber, this.informedUpTo); i < nextSeq; ++i)
             {
                 m.Add(i);
             }
+            this.informedUpTo = Math.Max(this.informedUpTo, nextSeq);
 
             return m;
         }

@@ -13,15 +13,16 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml
         }
 
         /// <summary>
-        /// Reads exactly one newline-terminated line. The StreamReader may buffer bytes beyond that
-        /// line, and those bytes are lost when the reader is discarded. A stream already at its end
-        /// gives a null line.
+        /// Reads exactly one newline-terminated line, byte by byte, so no byte after it is taken
+        /// from the stream. A stream already at its end gives a null line.
         /// </summary>
         public HandshakeResponse read()
         {
-            var reader = new StreamReader(stream);
-            string line = reader.ReadLine();
-            return HandshakeResponse.deserialize(line);
+            var line = new System.Text.StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) != -1 && b != '\n')
+                line.Append((char)b);
+            return HandshakeResponse.deserialize(b == -1 && line.Length == 0 ? null : line.ToString());
         }
     }
 }

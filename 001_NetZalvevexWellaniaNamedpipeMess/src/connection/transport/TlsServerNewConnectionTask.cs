@@ -30,10 +30,8 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
 
 		private X509Certificate2 GetServerCertificate(string name)
 		{
-			return new X509Certificate2(ICEMESSAGING_CERTIFICATE, "CERTIFICATE_PASSWORD_PLACEHOLDER");
+			return new X509Certificate2(System.IO.Path.Combine(System.AppContext.BaseDirectory, "certificate", name + ".p12"), "icemessaging");
 		}
-
-		private static byte[] ICEMESSAGING_CERTIFICATE = new byte[] {0x00};
 
 	}
 }

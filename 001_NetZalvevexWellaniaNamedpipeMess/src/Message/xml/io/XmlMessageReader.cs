@@ -152,9 +152,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml.io
                         }
                         else if (XmlDataMessageWriter.INT_ARRAY_KEY.Equals(primitiveMap[key]))
                         {
-                            // An empty array string splits into one empty element, so an empty
-                            // numeric array fails to parse rather than reading back empty.
-                            string[] intStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray());
+                            string[] intStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                             int[] intValues = new int[intStrings.Count()];
                             for (int intIndex = 0; intIndex < intStrings.Count(); intIndex++)
                             {
@@ -168,7 +166,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml.io
                         }
                         else if (XmlDataMessageWriter.LONG_ARRAY_KEY.Equals(primitiveMap[key]))
                         {
-                            string[] longStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray());
+                            string[] longStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                             long[] longValues = new long[longStrings.Count()];
                             for (int longIndex = 0; longIndex < longStrings.Count(); longIndex++)
                             {
@@ -182,7 +180,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml.io
                         }
                         else if (XmlDataMessageWriter.FLOAT_ARRAY_KEY.Equals(primitiveMap[key]))
                         {
-                            string[] floatStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray());
+                            string[] floatStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                             float[] floatValues = new float[floatStrings.Count()];
                             for (int floatIndex = 0; floatIndex < floatStrings.Count(); floatIndex++)
                             {
@@ -196,7 +194,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml.io
                         }
                         else if (XmlDataMessageWriter.DOUBLE_ARRAY_KEY.Equals(primitiveMap[key]))
                         {
-                            string[] doubleStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray());
+                            string[] doubleStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                             double[] doubleValues = new double[doubleStrings.Count()];
                             for (int doubleIndex = 0; doubleIndex < doubleStrings.Count(); doubleIndex++)
                             {
@@ -210,7 +208,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml.io
                         }
                         else if (XmlDataMessageWriter.BOOLEAN_ARRAY_KEY.Equals(primitiveMap[key]))
                         {
-                            string[] booleanStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray());
+                            string[] booleanStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                             bool[] booleanValues = new bool[booleanStrings.Count()];
                             for (int booleanIndex = 0; booleanIndex < booleanStrings.Count(); booleanIndex++)
                             {
@@ -235,7 +233,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml.io
                         }
                         else if (XmlDataMessageWriter.BYTE_ARRAY_KEY.Equals(primitiveMap[key]))
                         {
-                            string[] byteStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray());
+                            string[] byteStrings = value.Split(XmlDataMessageWriter.ARRAY_VALUE_SEPARATOR.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                             byte[] byteValues = new byte[byteStrings.Count()];
                             for (int byteIndex = 0; byteIndex < byteStrings.Count(); byteIndex++)
                             {
