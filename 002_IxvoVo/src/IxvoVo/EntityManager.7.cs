@@ -129,8 +129,7 @@ namespace IxvoVo
             {
                 messageTimingStatistics.Add("initializeEntity: " + entity.Id + "\t" + entity.Class + "\t" + DateTime.Now.ToString("HH:mm:ss.fff"));
             }
-            // The key is checked as a long but read as an int.
-            if (messageData.containsLong("LM")) entity.LightMask = messageData.getInt("LM");
+            if (messageData.containsInt("LM")) entity.LightMask = messageData.getInt("LM");
 
             if (Settings.isARPlayer)
             {
