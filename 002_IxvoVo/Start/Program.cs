@@ -1,0 +1,173 @@
+// The viewer's start: the engine's part of launching the viewer and no more. It builds the root objects that the
+// viewer's scene holds (the managers with their Instance, the main camera, the event system, the desktop UI's
+// frame), wakes them as a scene load would, and runs the engine stand-in's frame loop until Application.Quit.
+// The command line reaches SettingsManager through Environment.GetCommandLineArgs():
+//   -direct true -ip 127.0.0.1 -port <port>   connects straight to the design application.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using IxvoVo;
+using IxvoVo.Multiplayer;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
+using ZENBEVIO.UI;
+
+public static class Program
+{
+    static readonly List<GameObject> scene = new List<GameObject>();
+
+    static GameObject Root(string name, params Type[] components)
+    {
+        GameObject go = Child(null, name, components);
+        scene.Add(go);
+        return go;
+    }
+
+    // Created inactive so that Awake runs once the scene's references are set, as when a scene loads.
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null)
+        {
+            go.transform.SetParent(parent.transform, false);
+            go.SetActive(true);
+        }
+        foreach (Type type in components)
+        {
+            Serialized(go.AddComponent(type));
+        }
+        return go;
+    }
+
+    // A scene load leaves no serialized array, list or string null: an empty one stands where the scene holds none.
+    static void Serialized(Component component)
+    {
+        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            if (field.GetValue(component) != null || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
+            {
+                continue;
+            }
+            Type type = field.FieldType;
+            if (type.IsArray)
+            {
+                field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
+            }
+            else if (type == typeof(string) || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+            {
+                field.SetValue(component, type == typeof(string) ? "" : Activator.CreateInstance(type));
+            }
+        }
+    }
+
+    static GameObject Panel(GameObject parent, string name)
+    {
+        return Child(parent, name, typeof(RectTransform));
+    }
+
+    // A UI prefab with every reference set: a labelled image for each GameObject or RectTransform, a child holding
+    // the component for each other component, the viewer's own panels wired in turn.
+    static T Wired<T>(GameObject parent, string name) where T : Component
+    {
+        return (T)Wired(parent, name, typeof(T));
+    }
+
+    static Component Wired(GameObject parent, string name, Type type)
+    {
+        Component ui = Child(parent, name, typeof(RectTransform), type).GetComponent(type);
+        foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            Type fieldType = field.FieldType;
+            if (field.GetValue(ui) != null || !(fieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(fieldType)))
+            {
+                continue;
+            }
+            if (fieldType == typeof(GameObject) || fieldType == typeof(RectTransform))
+            {
+                GameObject go = Child(ui.gameObject, field.Name, typeof(RectTransform), typeof(Image));
+                Child(go, "Label", typeof(RectTransform), typeof(Text));
+                field.SetValue(ui, fieldType == typeof(GameObject) ? go : (object)go.transform);
+            }
+            else
+            {
+                field.SetValue(ui, fieldType.Assembly == type.Assembly ? Wired(ui.gameObject, field.Name, fieldType)
+                    : Child(ui.gameObject, field.Name, typeof(RectTransform), fieldType).GetComponent(fieldType));
+            }
+        }
+        return ui;
+    }
+
+    public static List<GameObject> LoadScene()
+    {
+        GameObject camera = Root("Camera", typeof(Camera), typeof(MoveCamera), typeof(PostProcessLayer), typeof(CTAA_PC));
+        camera.tag = "MainCamera";
+        GameObject eventSystem = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule), typeof(CurvedUIInputModule));
+
+        Root("SettingsManager", typeof(SettingsManager));
+        Root("AssetBundleLoaderManager", typeof(AssetBundleLoaderManager));
+        Root("SceneManager", typeof(IxvoVo.SceneManager));
+        Root("EntityManager", typeof(EntityManager));
+        Root("ConnectionManager", typeof(ConnectionManager));
+        Root("ApplicationStateManager", typeof(ApplicationStateManager));
+        Root("MultiplayerManager", typeof(MultiplayerManager));
+        UserInteractionManager interaction = Root("UserInteractionManager", typeof(UserInteractionManager)).GetComponent<UserInteractionManager>();
+        interaction.videoCapturingPanel = Panel(null, "VideoCapturingPanel");
+        interaction.ClickToInteractUIPrefab = Panel(null, "ClickToInteractUI");
+        Panel(interaction.ClickToInteractUIPrefab, "Label").AddComponent<Text>();
+        Root("SunPosition", typeof(SunPosition));
+        PPVolumeChooser volumes = Root("PPVolume", typeof(PPVolumeChooser)).GetComponent<PPVolumeChooser>();
+        volumes.normalVolume = Child(volumes.gameObject, "NormalVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
+        volumes.vrVolume = Child(volumes.gameObject, "VRVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
+        Root("RenderingManager", typeof(RenderingManager));
+        Root("ICEscapesManager", typeof(ICEscapesManager));
+        Root("Calibration", typeof(Calibration));
+        Root("SoundManager", typeof(SoundManager));
+        Root("EnviroSkyMgr", typeof(EnviroSkyMgr));
+        // The sky prefab that the desktop client instantiates under EnviroSkyMgr.
+        GameObject enviroStandard = Child(null, "EnviroSky Standard", typeof(EnviroSky));
+        GameObject enviroStandardVR = Child(null, "EnviroSky Standard VR", typeof(EnviroSky));
+        EnvironmentManager environment = Root("EnvironmentManager", typeof(EnvironmentManager)).GetComponent<EnvironmentManager>();
+        environment.EnviroStandard = enviroStandard;
+        environment.EnviroStandardVR = enviroStandardVR;
+
+        // The desktop UI's frame: the title text and the menu bars whose heights make room for the 3D view.
+        GameObject canvas = Root("DesktopUI", typeof(RectTransform), typeof(Canvas), typeof(DesktopUI));
+        DesktopUI desktopUI = canvas.GetComponent<DesktopUI>();
+        Menu menu = Panel(canvas, "Menus").AddComponent<Menu>();
+        menu.MenuPanel = Panel(menu.gameObject, "MenuPanel");
+        menu.MenuBarLargePanel = Panel(menu.gameObject, "MenuBarLargePanel");
+        menu.MenuBarSmallPanel = Panel(menu.gameObject, "MenuBarSmallPanel");
+        menu.PopupMenuParent = Panel(canvas, "PopupMenuParent");
+        desktopUI.MenusUI = menu;
+        desktopUI.WindowTitle = Panel(canvas, "WindowTitle").AddComponent<Text>();
+        desktopUI.FrameTitleBar = Panel(canvas, "FrameTitleBar");
+        desktopUI.SystemTitleBar = Panel(canvas, "SystemTitleBar");
+        desktopUI.FrameBorders = Panel(canvas, "FrameBorders");
+        desktopUI.TopBarClickerPanel = Panel(canvas, "TopBarClickerPanel");
+        desktopUI.PlaybackControlsUI = Wired<PlaybackControlUIActions>(canvas, "PlaybackControls");
+        desktopUI.PerformanceOptionsUI = Wired<PerformanceOptionsUI>(canvas, "PerformanceOptions");
+        desktopUI.PerformanceOptionsUI.gameObject.SetActive(false);
+        desktopUI.ICE3DOKDialog = Wired<OKDialog>(canvas, "ICE3DOKDialog");
+        desktopUI.ICE3DOKDialog.gameObject.SetActive(false);
+        desktopUI.ModalPanel = Panel(canvas, "ModalPanel");
+
+        // Last, so that its Awake finds the camera, the settings manager and the post-processing volumes.
+        Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>().EventSystem = eventSystem;
+
+        foreach (GameObject go in scene)
+        {
+            go.SetActive(true);
+        }
+        return scene;
+    }
+
+    public static int Main()
+    {
+        LoadScene();
+        FrameLoop.Run(60);
+        return 0;
+    }
+}

@@ -1,0 +1,152 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using IxvoVo;
+using net.zalvevex.wellania.namedpipe.messaging;
+using net.zalvevex.wellania.namedpipe.messaging.connection.transport;
+using net.zalvevex.wellania.namedpipe.messaging.message;
+using net.zalvevex.wellania.namedpipe.messaging.proxy;
+using UnigineApp.Messaging.Command.Invoker;
+using UnityEngine;
+using Xunit;
+
+namespace IxvoVo.Tests;
+
+// The viewer's start (its scene and frame loop, stepped here) joined to a library server under the design
+// application's service name, as `-direct true -ip 127.0.0.1 -port N` joins them.
+[Collection("viewer statics")]
+public class StartTests : IDisposable
+{
+    const string PROPERTIES = "properties.txt";
+    readonly Host host = new Host();
+    readonly BasicMessageServiceServer server;
+    readonly List<GameObject> scene;
+
+    class Host : MessageServiceServerEventListener, MessageServiceEventListener
+    {
+        public volatile MessageService<MessageServiceTransport> viewer;
+        public readonly ManualResetEventSlim ready = new ManualResetEventSlim();
+        public readonly BlockingCollection<(string code, MessageData data)> received = new BlockingCollection<(string, MessageData)>();
+        public MessageServiceEventListener getEventListenerForNewConnection() => this;
+        public void serverReadyForConnections() => ready.Set();
+        public void serverConnectionFailed(Exception e) { }
+        public void newClientConnectionFailed(Exception e) { }
+        public void serverClosed() { }
+        public void setMessageService(MessageService<MessageServiceTransport> messageService) => viewer = messageService;
+        public void messageServiceStarting() { }
+        public void messageServiceStarted() { }
+        public void messageServiceWillClose() { }
+        public void messageServiceClosed() { }
+        public void messageServiceCrashed() { }
+    }
+
+    class Factory : MessageCreatableFactory
+    {
+        readonly Host host;
+        public Factory(Host host) { this.host = host; }
+        public MessageCreateable create(MessageableCreationContext ctx) => new Received(host, ctx.Type);
+    }
+
+    class Received : AbstractCommandInvokeable
+    {
+        readonly Host host;
+        readonly string code;
+        public Received(Host host, string code) { this.host = host; this.code = code; }
+        public override string getType() => code;
+        public override void invoke(MessageData args, out MessageData result) { host.received.Add((code, args)); result = new MessageDataBuilder().build(); }
+    }
+
+    class Sent : AbstractCommandInvoker
+    {
+        readonly string code;
+        public Sent(string code) { this.code = code; }
+        public override string getType() => code;
+    }
+
+    public StartTests()
+    {
+        int port = FreePort();
+        var context = new ServerMessageServiceContext { TransportUri = "socket:127.0.0.1:" + port, MessageServiceName = "ZENBEVIO_WINDOW" };
+        server = new BasicMessageServiceServer(host, context, new Factory(host));
+        server.start();
+        Assert.True(host.ready.Wait(5000), "server ready");
+        // What the launch line gives SettingsManager.Start: a direct connection under the design application's name, to this port.
+        File.WriteAllLines(PROPERTIES, new[] { "connectDirectlyToICE=true", "serviceName=ZENBEVIO_WINDOW" });
+        ConnectionManager.IceIPAddress = "127.0.0.1";
+        ConnectionManager.IcePort = port;
+        scene = Program.LoadScene();
+        Assert.True(Frames(() => ConnectionManager.Instance.State == ConnectionState.CONNECTED && host.viewer != null), "viewer connected");
+    }
+
+    static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    static bool Frames(Func<bool> until, int ms = 10000)
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.ElapsedMilliseconds < ms)
+        {
+            FrameLoop.Step();
+            if (until()) return true;
+            Thread.Sleep(5);
+        }
+        return false;
+    }
+
+    // Sends on another thread while the frames run, since a reply may wait for the main thread.
+    MessageData Send(string code, MessageData data)
+    {
+        var sent = new Sent(code);
+        var call = Task.Run(() => { sent.createCommand(host.viewer); return sent.Proxy.Invoke(data); });
+        Assert.True(Frames(() => call.IsCompleted), code + " answered");
+        return call.Result;
+    }
+
+    [Fact]
+    public void FileNameFromTheDesignApplicationRunsOnTheFrameLoop()
+    {
+        Send("FILE_NAME", new MessageDataBuilder().putString("F_NAME", "Lobby.ice").build());
+        Assert.True(Frames(() => Settings.IceFileName == "Lobby.ice"), "task ran");
+    }
+
+    [Fact]
+    public void GenericCommandFromTheViewerReachesTheDesignApplicationWithItsData()
+    {
+        AbstractCommandInvoker invoker = ConnectionManager.Instance.getCommand(typeof(VerifyPINCommandInvoker).Assembly.GetType("UnigineApp.Messaging.Command.Invoker.GenericCommandInvoker"));
+        var call = Task.Run(() => invoker.GetType().GetMethod("sendCommand").Invoke(invoker, new object[] { 42L, "DESELECT ALL", "ctrl" }));
+        Assert.True(host.received.TryTake(out var got, 5000), "GEN_CMD arrived");
+        Assert.True(call.Wait(5000));
+        Assert.Equal("GEN_CMD", got.code);
+        Assert.Equal(42L, got.data.getLong("ID"));
+        Assert.Equal("DESELECT ALL", got.data.getString("C"));
+        Assert.Equal("ctrl", got.data.getString("A"));
+    }
+
+    [Fact]
+    public void ConnectionIsLostWhenTheDesignApplicationCloses()
+    {
+        var states = new List<ConnectionState>();
+        ConnectionManager.Instance.ConnectionStateChanged += (from, to, source) => states.Add(to);
+        Task.Run(server.close).Wait(5000);
+        Assert.True(Frames(() => ConnectionManager.Instance.State == ConnectionState.DISCONNECTED), "state moved to lost");
+        Assert.Null(ConnectionManager.Instance.connection);
+        Assert.Equal(new[] { ConnectionState.DISCONNECTED }, states);
+    }
+
+    public void Dispose()
+    {
+        ConnectionManager.Instance.connectionClose(ConnectionStateChangeSource.USER);
+        foreach (GameObject go in scene) UnityEngine.Object.Destroy(go);
+        FrameLoop.Step();
+        Task.Run(server.close).Wait(5000);
+        File.Delete(PROPERTIES);
+        Settings.connectDirectlyToICE = false;
+    }
+}
