@@ -22,13 +22,4 @@ namespace SpaceNavigatorDriver
         public static SpaceNavigatorWindows SubInstance { get; } = new SpaceNavigatorWindows();
         public static bool isConnected() { return false; }
     }
-
-    public static class QuaternionExtensions
-    {
-        /// <summary>Rotation about the up axis, in radians.</summary>
-        public static float Yaw(this Quaternion q) { return Mathf.Atan2(2f * (q.w * q.y + q.x * q.z), 1f - 2f * (q.x * q.x + q.y * q.y)); }
-
-        /// <summary>Rotation about the right axis, in radians.</summary>
-        public static float Pitch(this Quaternion q) { return Mathf.Asin(Mathf.Clamp(2f * (q.w * q.x - q.y * q.z), -1f, 1f)); }
-    }
 }
