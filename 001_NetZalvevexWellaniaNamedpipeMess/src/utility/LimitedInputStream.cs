@@ -7,7 +7,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.utility
     /// Reads at most the number of bytes set by SetLimit, then reports the end of the stream, so a
     /// reader stops at the end of the current frame.
     /// </summary>
-    public class LimitedInputStream : Stream
+    public class LimitedInputStream : InputStream
     {
         private Stream stream;
         private int limit;
@@ -32,15 +32,5 @@ namespace net.zalvevex.wellania.namedpipe.messaging.utility
             limit -= read;
             return read;
         }
-
-        public override bool CanRead { get { return true; } }
-        public override bool CanSeek { get { return false; } }
-        public override bool CanWrite { get { return false; } }
-        public override long Length { get { throw new NotSupportedException(); } }
-        public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
-        public override void Flush() { }
-        public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
-        public override void SetLength(long value) { throw new NotSupportedException(); }
-        public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
     }
 }

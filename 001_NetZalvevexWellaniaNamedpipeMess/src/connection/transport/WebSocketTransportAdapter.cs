@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using WebSocketSharp;
+using net.zalvevex.wellania.namedpipe.messaging.utility;
 
 namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
 {
@@ -91,7 +92,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
 		/// <summary>
 		/// Blocks until a frame arrives; gives the end of the stream once the socket has closed.
 		/// </summary>
-		private class FrameInputStream : Stream
+		private class FrameInputStream : InputStream
 		{
 			private BlockingCollection<byte[]> frames;
 			private byte[] current = new byte[0];
@@ -118,16 +119,6 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
 				position += read;
 				return read;
 			}
-
-			public override bool CanRead { get { return true; } }
-			public override bool CanSeek { get { return false; } }
-			public override bool CanWrite { get { return false; } }
-			public override long Length { get { throw new NotSupportedException(); } }
-			public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
-			public override void Flush() { }
-			public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
-			public override void SetLength(long value) { throw new NotSupportedException(); }
-			public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
 		}
 
 		/// <summary>
