@@ -41,7 +41,7 @@ public class YesNoDialog : MonoBehaviour
         // because the titles and body may be too long, we'll temporarily alter the text alignment so they appear in one line initially, then set the text when we can use one line.
         TitleText.text = "";
         BodyText.text = "";
-        if (ClientChooser.GetClientType() == ClientChooser.ClientType.ANDROID)
+        if (ClientChooser.isWindowedARClient())
         {
             BodyText.alignment = TextAnchor.MiddleLeft;
         }

@@ -129,6 +129,22 @@ public class StartTests : IDisposable
         Assert.Equal("ctrl", got.data.getString("A"));
     }
 
+    // Any host but a -direct design application first checks the experience code, then grants the player lock.
+    [Fact]
+    public void HostNotStartedDirectIsAskedForThePinAndOnceVerifiedForThePlayerLock()
+    {
+        Settings.connectDirectlyToICE = false;
+        ConnectionManager.Instance.ConnectToIce("127.0.0.1");
+        (string code, MessageData data) got = default;
+        Assert.True(Frames(() => host.received.TryTake(out got) && got.code == "VER_PIN"), "VER_PIN arrived");
+        Assert.Equal(Settings.ExperienceCode, got.data.getInt("EXP"));
+        Assert.DoesNotContain(host.received.ToArray(), c => c.code == "ACQ_PLYR_LK");
+
+        Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").build());
+
+        Assert.True(Frames(() => host.received.TryTake(out got) && got.code == "ACQ_PLYR_LK"), "ACQ_PLYR_LK arrived");
+    }
+
     [Fact]
     public void ConnectionIsLostWhenTheDesignApplicationCloses()
     {

@@ -40,7 +40,7 @@ namespace IxvoVo
         public event ConnectionStateChange ConnectionStateChanged;
         public ConnectionState State { get; private set; }
         public IxvoVoRemoteConnection connection { get; private set; }
-        public TransportType transportType;
+        public TransportType transportType { get { return successfulConnectionDetail != null && "web_socket".Equals(successfulConnectionDetail.transportType) ? TransportType.WEB_SOCKET : TransportType.SOCKET; } }
         public ConnectionDetail successfulConnectionDetail;
         public List<ExperienceWrapper> experienceConnections = new List<ExperienceWrapper>();
         public bool experienceButtonClicked = false;
@@ -64,7 +64,7 @@ namespace IxvoVo
             if (doConnect)
             {
                 doConnect = false;
-                ConnectToIce(IceIPAddress);
+                connectWithHost();
             }
 
             List<Action> actions;
@@ -147,15 +147,20 @@ namespace IxvoVo
         public void ConnectToIce(string ipAddress)
         {
             IceIPAddress = ipAddress;
+            currentExperience = null;
+            connectTo(new List<ConnectionDetail> { socketDetail(ipAddress) });
+        }
+
+        private static ConnectionDetail socketDetail(string address)
+        {
             ConnectionDetail detail = new ConnectionDetail();
             detail.transportType = "socket";
-            detail.clientHost = ipAddress;
+            detail.clientHost = address;
             detail.clientPort = IcePort;
             detail.clientServiceName = serviceName;
-            detail.iceFlurryHost = ipAddress;
+            detail.iceFlurryHost = address;
             detail.iceFlurryPort = IceFlurryPort;
-            currentExperience = null;
-            connectTo(new List<ConnectionDetail> { detail });
+            return detail;
         }
 
         public void ConnectToRelayServer(string ipAddress)
@@ -260,7 +265,6 @@ namespace IxvoVo
             }
             connection = newConnection;
             successfulConnectionDetail = detail;
-            transportType = "web_socket".Equals(detail.transportType) ? TransportType.WEB_SOCKET : TransportType.SOCKET;
             IceFlurryIPAddress = detail.iceFlurryHost != null ? detail.iceFlurryHost : detail.clientHost;
             if (detail.iceFlurryPort != 0)
             {
@@ -489,14 +493,7 @@ namespace IxvoVo
             {
                 foreach (string address in description.Addresses)
                 {
-                    ConnectionDetail detail = new ConnectionDetail();
-                    detail.transportType = "socket";
-                    detail.clientHost = address;
-                    detail.clientPort = IcePort;
-                    detail.clientServiceName = serviceName;
-                    detail.iceFlurryHost = address;
-                    detail.iceFlurryPort = IceFlurryPort;
-                    experience.connectionDetails.Add(detail);
+                    experience.connectionDetails.Add(socketDetail(address));
                 }
             }
             if (description.isImmediateRequest)

@@ -13,21 +13,17 @@ namespace IxvoVo
         private const int MAX_LIGHTS_PER_CELL = 8;
         private const int MAX_DEPTH = 8;
 
-        private QuadTreeCell parent;
         private Vector2 min;
         private Vector2 size;
         private int depth;
-        private int index;
         private QuadTreeCell[] children;
         private List<EntityManager.IceLight> lights = new List<EntityManager.IceLight>();
 
         public QuadTreeCell(QuadTreeCell parent, Vector2 min, Vector2 size, int depth, int index)
         {
-            this.parent = parent;
             this.min = min;
             this.size = size;
             this.depth = depth;
-            this.index = index;
         }
 
         private static Vector3 positionOf(EntityManager.IceLight iceLight)

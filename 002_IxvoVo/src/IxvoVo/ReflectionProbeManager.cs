@@ -3,9 +3,9 @@ namespace IxvoVo
     public static class ReflectionProbeManager
     {
         /// <summary>
-        /// Most environment probes built at once; requests over it wait in
-        /// EntityManager.lastReflectionProbesRequested.
+        /// Probes are built one at a time (one slot, as in EntityManager.renderReflectionProbe and
+        /// updateReflectionProbe); requests over it wait in EntityManager.lastReflectionProbesRequested.
         /// </summary>
-        public const int MAX_NUM_ENVIRONMENT_PROBES = 4;
+        public const int MAX_NUM_ENVIRONMENT_PROBES = 1;
     }
 }

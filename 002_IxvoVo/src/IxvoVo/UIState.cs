@@ -1,7 +1,7 @@
 namespace IxvoVo
 {
     /// <summary>
-    /// Implicit ordinals run from Initial = 0 to PlayVideo = 23, and inserting a state in the
+    /// Implicit ordinals run from Initial = 0 to PostInit = 25, and inserting a state in the
     /// middle renumbers every later one.
     /// </summary>
     public enum UIState

@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => new Scene { name = "", buildIndex = 0 };
         public static void LoadScene(int sceneBuildIndex) => Loaded(new Scene { buildIndex = sceneBuildIndex, name = "" }, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName) => Loaded(new Scene { buildIndex = -1, name = sceneName }, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { LoadScene(sceneBuildIndex); return new AsyncOperation { isDone = true }; }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+    public enum AvatarIKGoal { LeftFoot, LeftHand, RightHand }
 
     public struct AnimatorStateInfo
     {
@@ -35,7 +35,7 @@ namespace UnityEngine
         public void PlayInFixedTime(int stateNameHash, int layer, float fixedTime) { }
     }
 
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic, Linear }
 
     public class AudioClip : Object
     {
@@ -112,8 +112,8 @@ namespace UnityEngine
         }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter, LowerCenter }
+    public enum FontStyle { Normal, Bold }
 
     public class TextMesh : Component
     {

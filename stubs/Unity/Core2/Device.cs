@@ -8,12 +8,12 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Plus, Minus, Equals, Semicolon, Underscore, Delete,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        None, Escape, Space, Plus, Minus, Equals, Semicolon, Underscore, Delete,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8,
         Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, KeypadMinus, KeypadPlus,
         UpArrow, DownArrow, RightArrow, LeftArrow,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        B, C, F, G, L, P, R, V, Y, Z,
+        F1, F5, F11, F12,
         RightShift, LeftShift, RightControl, LeftControl,
     }
 
@@ -67,7 +67,7 @@ namespace UnityEngine
         public int height { get; set; }
     }
 
-    public enum ScreenOrientation { Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+    public enum ScreenOrientation { Portrait, AutoRotation }
 
     public static class SleepTimeout
     {
@@ -90,7 +90,7 @@ namespace UnityEngine
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
 
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     public static class Cursor
     {
@@ -117,7 +117,7 @@ namespace UnityEngine
             new TouchScreenKeyboard { text = text, active = true };
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
-    public enum ThreadPriority { Low, BelowNormal, Normal, High }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+    public enum UserAuthorization { WebCam = 1 }
+    public enum ThreadPriority { Low, BelowNormal, High }
 }

@@ -25,17 +25,6 @@ namespace UnityEngine
         internal Vector3[] RawVertices => _vertices;
         internal int[] RawTriangles => _triangles;
 
-        // A closed box of the given size around the origin (eight corners, twelve triangles), for primitives.
-        internal static Mesh Box(string name, Vector3 size)
-        {
-            Vector3 e = size * 0.5f;
-            Vector3[] v = new Vector3[8];
-            for (int i = 0; i < 8; i++) v[i] = new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
-            Mesh m = new Mesh { name = name, vertices = v, triangles = new[] { 0, 2, 3, 0, 3, 1, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4, 2, 6, 7, 2, 7, 3, 0, 4, 6, 0, 6, 2, 1, 3, 7, 1, 7, 5 } };
-            m.RecalculateNormals();
-            return m;
-        }
-
         internal Mesh CloneMesh()
         {
             Mesh m = (Mesh)MemberwiseClone();
@@ -101,27 +90,15 @@ namespace UnityEngine
             return new Bounds((min + max) * 0.5f, max - min);
         }
 
-        // Slab test of a ray against a box; gives the entry distance and the face normal.
+        // A ray's entry into a box (Bounds.IntersectRay) and the face normal there.
         internal static bool RayBox(Ray ray, Bounds b, out float dist, out Vector3 normal)
         {
-            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            int axis = 0; float sign = 0;
-            Vector3 c = b.center, e = b.extents;
-            dist = 0; normal = Vector3.zero;
-            for (int i = 0; i < 3; i++)
-            {
-                float o = ray.origin[i], d = ray.direction[i], lo = c[i] - e[i], hi = c[i] + e[i];
-                if (Math.Abs(d) < 1e-12f) { if (o < lo || o > hi) return false; continue; }
-                float t1 = (lo - o) / d, t2 = (hi - o) / d;
-                float s = -1;
-                if (t1 > t2) { float tt = t1; t1 = t2; t2 = tt; s = 1; }
-                if (t1 > tmin) { tmin = t1; axis = i; sign = s; }
-                if (t2 < tmax) tmax = t2;
-                if (tmin > tmax) return false;
-            }
-            if (tmin < 0) return false; // the engine reports no hit on a collider the ray starts inside
-            dist = tmin;
-            Vector3 n = Vector3.zero; n[axis] = sign; normal = n;
+            normal = Vector3.zero;
+            // the engine reports no hit on a collider the ray starts inside
+            if (!b.IntersectRay(ray, out dist) || dist == 0 && b.Contains(ray.origin)) return false;
+            Vector3 k = ray.GetPoint(dist) - b.center; int axis = 0; float best = -1;
+            for (int i = 0; i < 3; i++) { float r = b.extents[i] == 0 ? float.PositiveInfinity : Math.Abs(k[i]) / b.extents[i]; if (r > best) { best = r; axis = i; } }
+            normal[axis] = Math.Sign(k[axis]);
             return true;
         }
     }

@@ -91,10 +91,10 @@ namespace UnityEngine
     }
 
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum RenderingPath { UsePlayerSettings = -1, VertexLit, Forward, DeferredLighting, DeferredShading }
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
+    public enum RenderingPath { UsePlayerSettings = -1, Forward, DeferredShading }
+    public enum FogMode { Linear = 1 }
     public enum LightType { Spot, Directional, Point, Area }
     public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightShadows { None, Soft }
     public enum ShadowQuality { Disable, HardOnly, All }
 }

@@ -110,7 +110,6 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
             return r;
         }
-        public Color[] GetPixels() => GetPixels(0, 0, width, height);
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {

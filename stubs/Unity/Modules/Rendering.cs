@@ -6,8 +6,8 @@ namespace UnityEngine.Rendering
     public enum IndexFormat { UInt16, UInt32 }
     public enum ReflectionProbeClearFlags { Skybox = 1, SolidColor = 2 }
     public enum ReflectionProbeMode { Baked, Realtime }
-    public enum ReflectionProbeRefreshMode { OnAwake, EveryFrame, ViaScripting }
-    public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce, IndividualFaces, NoTimeSlicing }
-    public enum ShadowCastingMode { Off, On }
+    public enum ReflectionProbeRefreshMode { OnAwake, ViaScripting }
+    public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce, IndividualFaces }
+    public enum ShadowCastingMode { Off }
     public enum TextureDimension { Tex2D = 2 }
 }

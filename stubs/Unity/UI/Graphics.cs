@@ -17,8 +17,8 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Type { Simple, Filled }
+        public enum FillMethod { Horizontal, Vertical }
         public enum OriginVertical { Bottom, Top }
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get => _override ?? sprite; set => _override = value; }

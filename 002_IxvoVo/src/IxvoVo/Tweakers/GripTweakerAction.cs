@@ -7,7 +7,7 @@ namespace net.zalvevex.icecad.tweaker
     /// tool set was created, a grip was dragged by a distance, a grip was moved to a point
     /// (inches, Z up).
     /// </summary>
-    [ForgedCommandInvoker("GripTweakerAction", false)]
+    [ForgedCommandInvoker("GRP_TWK", false)]
     public interface GripTweakerAction
     {
         void created(long receiverId, long toolSetId);
