@@ -76,7 +76,14 @@ namespace net.zalvevex.wellania.namedpipe.messaging
                 log.Error(ThreadName + " thread exited abnormally", e);
                 // Any abnormal exit, including an unexpected interrupt rethrown by a subclass,
                 // turns into crash handling for the whole service.
-                MessageService.transportBroken();
+                try
+                {
+                    MessageService.transportBroken();
+                }
+                catch (ThreadInterruptedException)
+                {
+                    // close() interrupted this thread during the crash handling: the service is closing already.
+                }
             }
         }
 

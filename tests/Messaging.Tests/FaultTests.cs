@@ -71,4 +71,15 @@ public class FaultTests
         Assert.False(rig.Events.Services[0].Crashed.Wait(500), "server side crashed");
         Assert.Equal("y", echo.call(Rig.Str("y")).getString("v"));
     }
+
+    [Fact]
+    public void ForgedSignaturesGroupComplexTypesAndRejectUnknownTypes()
+    {
+        using var rig = new Rig();
+        var c = rig.Client();
+        var joined = c.getForgedCommand<IShapes>().join(new List<Point> { new(1, "a", new List<double> { 2 }) }, new[] { new Point(3, "b", new List<double> { 4 }) });
+        Assert.Equal(new[] { "3,b,[4]", "1,a,[2]" }, joined.Select(p => p.ToString()));
+        var e = Assert.ThrowsAny<Exception>(() => c.getForgedCommand<IUnforgeable>());
+        Assert.Contains("Unknown forged type System.Uri", e.ToString());
+    }
 }

@@ -30,6 +30,18 @@ public class Calc
     public Point add(Point p, List<int> xs, int[] arr) => new(p.X + xs.Sum() + arr.Sum(), "sum", new List<double> { 1.5, 2.5 });
 }
 
+[ForgedCommandInvoker("SHAPES", true)]
+public interface IShapes { Point[] join(List<Point> ps, Point[] more); }
+
+[ForgedCommandInvokeable("SHAPES")]
+public class Shapes
+{
+    [ForgedCommandMethod] public Point[] join(List<Point> ps, Point[] more) => more.Concat(ps).ToArray();
+}
+
+[ForgedCommandInvoker("UNFORGEABLE", true)]
+public interface IUnforgeable { void take(Uri u); }
+
 [ForgedBroadcastCommandInvoker("BCAST")]
 public interface IBcast { void note(string s, Point p); }
 

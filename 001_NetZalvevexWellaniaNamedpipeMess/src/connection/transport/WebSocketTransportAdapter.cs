@@ -136,21 +136,15 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
 
 			public override void Write(byte[] buffer, int offset, int count)
 			{
-				lock (pending)
-				{
-					pending.Write(buffer, offset, count);
-				}
+				pending.Write(buffer, offset, count);
 			}
 
 			public override void Flush()
 			{
-				lock (pending)
+				if (pending.Length > 0)
 				{
-					if (pending.Length > 0)
-					{
-						webSocket.Send(pending.ToArray());
-						pending.SetLength(0);
-					}
+					webSocket.Send(pending.ToArray());
+					pending.SetLength(0);
 				}
 			}
 
