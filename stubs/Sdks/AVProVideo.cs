@@ -11,8 +11,7 @@ namespace RenderHeads.Media.AVProVideo
     {
         public enum EventType { FirstFrameReady }
 
-        private event Action<MediaPlayer, EventType, ErrorCode> listeners;
-        public void AddListener(Action<MediaPlayer, EventType, ErrorCode> call) { listeners += call; }
+        public void AddListener(Action<MediaPlayer, EventType, ErrorCode> call) { }
     }
 
     public class MediaPlayer : MonoBehaviour

@@ -37,7 +37,7 @@ public class EnviroSkyMgr : MonoBehaviour
     void Awake() { instance = this; }
 
     public void ActivateHDInstance() { if (enviroHDInstance != null) currentEnviroSkyVersion = EnviroSkyVersion.HD; }
-    public void DeactivateHDInstance() { currentEnviroSkyVersion = EnviroSkyVersion.HD; }
+    public void DeactivateHDInstance() { currentEnviroSkyVersion = EnviroSkyVersion.LIGHT; }
     public void SetAutoWeatherUpdates(bool enabled) { }
     public void SetTime(int year, int dayOfYear, int hour, int minute, int second) { }
     public void SetTimeProgress(EnviroTime.TimeProgressMode mode) { }

@@ -49,8 +49,7 @@ public static class SteamVR_Events
 {
     public class Event<T0, T1>
     {
-        private event Action<T0, T1> listeners;
-        public void Listen(Action<T0, T1> action) { listeners += action; }
+        public void Listen(Action<T0, T1> action) { }
     }
 
     public static readonly Event<int, bool> DeviceConnected = new Event<int, bool>();

@@ -67,7 +67,7 @@ namespace UnityEngine
         public static void Save() { lock (typeof(PlayerPrefs)) System.IO.File.WriteAllText(File, JsonSerializer.Serialize(S)); }
     }
 
-    // The public fields (and [SerializeField] ones) of [Serializable] types, as the engine's serializer sees them.
+    // The public fields of [Serializable] types, as the engine's serializer sees them.
     public static class JsonUtility
     {
         static readonly JsonSerializerOptions options = new()
