@@ -113,6 +113,8 @@ public static class Program
         Root("ConnectionManager", typeof(ConnectionManager));
         Root("ApplicationStateManager", typeof(ApplicationStateManager));
         Root("MultiplayerManager", typeof(MultiplayerManager));
+        Root("OptiTrackManager", typeof(OptiTrackManager));
+        Root("EmptyWorld", typeof(EmptyWorld));
         UserInteractionManager interaction = Root("UserInteractionManager", typeof(UserInteractionManager)).GetComponent<UserInteractionManager>();
         interaction.videoCapturingPanel = Panel(null, "VideoCapturingPanel");
         interaction.ClickToInteractUIPrefab = Panel(null, "ClickToInteractUI");

@@ -239,7 +239,8 @@ namespace IxvoVo
         }
 
         /// <summary>
-        /// Puts one mesh of an entity in place: the mesh instance (one child per meshIndex) gets
+        /// Puts one mesh of an entity in place (an entity in no group goes under the entities root):
+        /// the mesh instance (one child per meshIndex) gets
         /// its transform from the 3x4 matrix, its materials through the entity's mesh data
         /// processor, its texture (or a request for it), and its mesh from the cache or from a
         /// request to the host.
@@ -256,6 +257,10 @@ namespace IxvoVo
                     return;
                 }
                 EntityComponent entity = Entities[id];
+                if (entity.transform.parent == null)
+                {
+                    entity.transform.SetParent(getIceEntitiesRootObject().transform, false);
+                }
                 string childName = "Mesh " + meshIndex;
                 Transform existing = entity.transform.Find(childName);
                 GameObject child = existing != null ? existing.gameObject : new GameObject(childName);

@@ -88,11 +88,12 @@ namespace UnityEngine
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
 
-    // Nothing is shipped with the stand-in: every load finds nothing.
+    // Nothing is shipped with the stand-in. The viewer's materials are missing art, so a material load gives a blank
+    // placeholder material; every other load finds nothing.
     public static class Resources
     {
         public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => null;
+        public static Object Load(string path, Type systemTypeInstance) => systemTypeInstance == typeof(Material) ? new Material(Shader.Find("Standard")) { name = path } : null;
         public static T Load<T>(string path) where T : Object => null;
         public static Object[] LoadAll(string path, Type systemTypeInstance) => (Object[])Array.CreateInstance(systemTypeInstance, 0);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
