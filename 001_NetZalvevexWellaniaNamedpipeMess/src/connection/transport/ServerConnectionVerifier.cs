@@ -58,10 +58,10 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
                     sst = this.Transport.getServerStartedTransport(request.Id.Value);
                     if (sst != null)
                     {
-                        // Blocks until the existing transport's doReconnect is waiting, then sends
-                        // the response using the client's own id.
-                        sst.accept(context, true);
+                        // Sends the response using the client's own id before accept wakes the
+                        // waiting doReconnect, whose health ping must not reach the client first.
                         sendResponse(request.Id, properties, outputStream);
+                        sst.accept(context, true);
                     }
                     else
                     {
