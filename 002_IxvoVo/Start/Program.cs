@@ -124,7 +124,10 @@ public static class Program
         volumes.normalVolume = Child(volumes.gameObject, "NormalVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
         volumes.vrVolume = Child(volumes.gameObject, "VRVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
         Root("RenderingManager", typeof(RenderingManager));
-        Root("ICEscapesManager", typeof(ICEscapesManager));
+        // The scape list's bundle waits until ICEscapesManager has read which scapes this platform has.
+        AssetBundleLoader scapes = Root("ICEscapesManager", typeof(ICEscapesManager), typeof(AssetBundleLoader)).GetComponent<AssetBundleLoader>();
+        scapes.AssetBundleName = "available_scapes";
+        scapes.WaitForDepenency = true;
         Root("Calibration", typeof(Calibration));
         Root("SoundManager", typeof(SoundManager));
         Root("EnviroSkyMgr", typeof(EnviroSkyMgr));
@@ -149,6 +152,17 @@ public static class Program
         desktopUI.SystemTitleBar = Panel(canvas, "SystemTitleBar");
         desktopUI.FrameBorders = Panel(canvas, "FrameBorders");
         desktopUI.TopBarClickerPanel = Panel(canvas, "TopBarClickerPanel");
+        SideBarUIActions sideBar = Wired<SideBarUIActions>(canvas, "SideBar");
+        // Its buttons take clicks and light up on hover; the avatar's name is a text.
+        foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
+            sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
+        {
+            button.AddComponent<Button>();
+            button.AddComponent<EventTrigger>();
+        }
+        sideBar.AvatarNameText.AddComponent<Text>();
+        sideBar.gameObject.SetActive(false);
+        desktopUI.SideBarUI = sideBar;
         desktopUI.PlaybackControlsUI = Wired<PlaybackControlUIActions>(canvas, "PlaybackControls");
         desktopUI.PerformanceOptionsUI = Wired<PerformanceOptionsUI>(canvas, "PerformanceOptions");
         desktopUI.PerformanceOptionsUI.gameObject.SetActive(false);

@@ -3,6 +3,7 @@ using System.Reflection;
 using net.zalvevex.wellania.namedpipe.messaging.message;
 using UnigineApp;
 using UnigineApp.Messaging.Command.Invokeable;
+using Assets.IxvoVo.Scripts.Messaging.Command.Invokeable;
 using UnityEngine;
 using Xunit;
 
@@ -111,6 +112,111 @@ public class SceneTests
         Assert.Equal(2f, light.intensity, 4); // a point light's intensity above 1 is halved in its excess
         Assert.Equal(new Color(1f, 0.5f, 0.25f, 1f), light.color);
         Near(new Vector3(4, 6, 5), light.transform.localPosition);
+    }
+
+    [Fact]
+    public void TasksWaitWhileTheQueueIsStoppedAndADisconnectDropsThoseStillQueued()
+    {
+        Scene();
+        ConnectionManager.Instance.MultiplayerConnectionComplete();
+        SceneManager.stopProcessingQueue();
+        var held = new Probe();
+        SceneManager.ScheduleTask(held);
+        FrameLoop.Step();
+        Assert.Equal(-1, held.thread);
+
+        SceneManager.startProcessingQueue();
+        FrameLoop.Step();
+        Assert.NotEqual(-1, held.thread);
+
+        var dropped = new Probe();
+        SceneManager.ScheduleTask(dropped);
+        ConnectionManager.Instance.connectionClose(ConnectionStateChangeSource.USER);
+        SceneManager.startProcessingQueue();
+        FrameLoop.Step();
+        Assert.Equal(-1, dropped.thread);
+    }
+
+    [Fact]
+    public void EntityWithAGroupIdGoesUnderItsGroupMovesOnANewGroupAndDestroyRemovesItWithItsEmptyGroup()
+    {
+        Scene();
+        Run(new InitializeEntityCommandInvokeable(), new MessageDataBuilder().putLong("ID", 4720).putInt("NM", 0).putLong("GID", 90));
+        FrameLoop.Step();
+        GameObject entity = EntityManager.Instance.Entities[4720].gameObject;
+        Transform group90 = entity.transform.parent;
+        Assert.Equal("Group 90", group90.name);
+        Assert.Same(EntityManager.Instance.getIceEntitiesRootObject().transform, group90.parent);
+
+        Run(new InitializeEntityCommandInvokeable(), new MessageDataBuilder().putLong("ID", 4720).putInt("NM", 0).putLong("GID", 91));
+        FrameLoop.Step();
+        Transform group91 = EntityManager.Instance.Entities[4720].transform.parent;
+        Assert.Equal("Group 91", group91.name);
+        Assert.True(group90 == null, "the emptied group is destroyed");
+
+        Run(new DestroyEntityOrLightCommandInvokeable(), new MessageDataBuilder().putLong("ID", 4720));
+        FrameLoop.Step();
+        Assert.False(EntityManager.Instance.Entities.ContainsKey(4720));
+        Assert.True(entity == null && group91 == null, "entity and its group are destroyed");
+    }
+
+    [Fact]
+    public void LayerUpdateHidesOrShowsOnlyTheEntitiesOnThatLayer()
+    {
+        Scene();
+        Run(new InitializeEntityCommandInvokeable(), new MessageDataBuilder().putLong("ID", 4730).putInt("NM", 0).putString("LY", "Walls"));
+        Run(new InitializeEntityCommandInvokeable(), new MessageDataBuilder().putLong("ID", 4731).putInt("NM", 0).putString("LY", "Roof"));
+        FrameLoop.Step();
+        GameObject walls = EntityManager.Instance.Entities[4730].gameObject, roof = EntityManager.Instance.Entities[4731].gameObject;
+
+        Run(new UpdateLayerCommandInvokeable(), new MessageDataBuilder().putString("N", "Walls").putFloat("V", 1f));
+        FrameLoop.Step();
+        Assert.False(walls.activeSelf);
+        Assert.True(roof.activeSelf);
+
+        Run(new UpdateLayerCommandInvokeable(), new MessageDataBuilder().putString("N", "Walls").putFloat("V", 0.5f));
+        FrameLoop.Step();
+        Assert.True(walls.activeSelf);
+        Assert.Equal(0.5f, EntityManager.Instance.Layers["Walls"].Transparency);
+    }
+
+    [Fact]
+    public void GenericDataFromTheDesignApplicationAndFromTheServerLandInTheirOwnMapsAndAResendReplaces()
+    {
+        Scene();
+        Run(new UpdateGenericDataCommandInvokeable(), new MessageDataBuilder().putString("K", "COG").putString("V", "1,2,3"));
+        Run(new UpdateGenericDataCommandInvokeable(), new MessageDataBuilder().putString("K", "COG").putString("V", "4,5,6"));
+        Run(new UpdateGenericServerDataCommandInvokeable(), new MessageDataBuilder().putString("K", "Tour").putString("V", "on"));
+        FrameLoop.Step();
+
+        Near(new Vector3(4, 6, 5), EntityManager.Instance.getCenterOfGeometry()); // z-up, as the entities' matrices
+        Assert.Equal("on", EntityManager.Instance.genericDataFromServer["Tour"]);
+        Assert.False(EntityManager.Instance.genericDataFromICE.ContainsKey("Tour"));
+    }
+
+    [Fact]
+    public void MeshResponseGivesTheMeshToEveryMeshInstanceWaitingForIt()
+    {
+        Scene();
+        var filters = new List<MeshFilter>();
+        foreach (long id in new long[] { 4740, 4741 })
+        {
+            Run(new InitializeEntityCommandInvokeable(), new MessageDataBuilder().putLong("ID", id).putInt("NM", 1));
+            FrameLoop.Step();
+            Run(new UpdateEntityWithMeshCommandInvokeable(), new MessageDataBuilder().putLong("CID", 3).putLong("ID", id).putLong("H", 9001)
+                .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
+                .putString("MAT", "").putLong("T", -1).putString("GC", ""));
+            FrameLoop.Step();
+            filters.Add(EntityManager.Instance.Entities[id].transform.Find("Mesh 0").GetComponent<MeshFilter>());
+        }
+        Assert.All(filters, f => Assert.Null(f.sharedMesh));
+
+        Run(new MeshResponseCommandInvocable(), new MessageDataBuilder().putBoolean("EXISTS", true).putLong("ID", 9001)
+            .putFloatArray("V", new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }).putFloatArray("UV1", new float[] { 0, 0, 1, 0, 0, 1 }).putIntArray("I", new[] { 0, 1, 2 }));
+        FrameLoop.Step();
+        FrameLoop.Step();
+
+        Assert.All(filters, f => Assert.Equal(3, f.sharedMesh.vertexCount));
     }
 
     [Fact]
