@@ -132,9 +132,9 @@ namespace IxvoVo
 				if ((performanceTextType == PerformanceOptimizationsTextType.ShowIncreasePerformance) || (performanceTextType == PerformanceOptimizationsTextType.ShowIncreaseVisuals))
 				{
 					if (performanceTextType == PerformanceOptimizationsTextType.ShowIncreasePerformance)
-						zenbevioPoorPerformanceText.GetComponentInChildren<Text>(true).text = "Your computer is experiencing poor performance.\nTry switching the preset, or customizing the performance settings.";
+						zenbevioPoorPerformanceText.GetComponentInChildren<Text>().text = "Your computer is experiencing poor performance.\nTry switching the preset, or customizing the performance settings.";
 					else if (performanceTextType == PerformanceOptimizationsTextType.ShowIncreaseVisuals)
-						zenbevioPoorPerformanceText.GetComponentInChildren<Text>(true).text = "Your computer is performing well.\nYou could try \"Better Visuals\" to improve the visual quality, or customize the settings.";
+						zenbevioPoorPerformanceText.GetComponentInChildren<Text>().text = "Your computer is performing well.\nYou could try \"Better Visuals\" to improve the visual quality, or customize the settings.";
 					
 					zenbevioPoorPerformanceText.SetActive(true);
 					// Leaves 100 units at the top for the warning text. With no warning the inset

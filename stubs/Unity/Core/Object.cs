@@ -245,9 +245,10 @@ namespace UnityEngine
         public Component GetComponent(Type type) => comps.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public Component GetComponent(string type) => comps.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed);
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        // The object it is called on is searched whatever its own state (the viewer looks up a label right after
+        // switching its object off); below it, switched-off objects are skipped unless includeInactive.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            (includeInactive || activeInHierarchy ? Subtree(includeInactive) : Enumerable.Empty<GameObject>())
-                .SelectMany(g => g.comps.Where(c => !c.destroyed).OfType<T>()).ToArray();
+            Subtree(includeInactive).SelectMany(g => g.comps.Where(c => !c.destroyed).OfType<T>()).ToArray();
         public T GetComponentInParent<T>()
         {
             for (var t = transform; t != null; t = t.parent) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
