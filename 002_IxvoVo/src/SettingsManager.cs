@@ -470,6 +470,7 @@ public class SettingsManager : MonoBehaviour
 
         ConnectionManager.serviceName = GetStringValue(settingsData, "serviceName", ConnectionManager.serviceName);
         Debug.Log("serviceName="+ ConnectionManager.serviceName);
+        Settings.discoveryAddress = GetStringValue(settingsData, "discoveryAddress", Settings.discoveryAddress);
 
         Settings.connectDirectlyToICE = GetBooleanValue(settingsData, "connectDirectlyToICE", false);
         Debug.Log("connectDirectlyToICE=" + Settings.connectDirectlyToICE);

@@ -2,7 +2,8 @@
 // program on the library's own server side. It listens on socket:127.0.0.1:<port> under the viewer's service
 // name, sends each command line it reads (stdin or a script file) to the viewer and prints the result, and
 // prints every command the viewer sends it. It answers nothing by itself. With a ws port it also relays
-// web_socket connections (ws://127.0.0.1:<wsport>/<context>/) to its own socket server.
+// web_socket connections (ws://127.0.0.1:<wsport>/<context>/) to its own socket server. With -discovery it takes
+// the design application's side of the viewer's multicast discovery, on the loopback only (AnswerDiscovery).
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -27,11 +28,11 @@ public static class Program
     {
         if (args.Length < 1 || !int.TryParse(args[0], out int port))
         {
-            Console.Error.WriteLine("usage: DesignApp <port> [<web_socket port>] [<script file>]");
+            Console.Error.WriteLine("usage: DesignApp <port> [<web_socket port>] [-discovery] [<script file>]");
             return 2;
         }
         int wsPort = args.Skip(1).Select(a => int.TryParse(a, out int p) ? p : 0).FirstOrDefault(p => p > 0);
-        string script = args.Skip(1).FirstOrDefault(a => !int.TryParse(a, out _));
+        string script = args.Skip(1).FirstOrDefault(a => !int.TryParse(a, out _) && a != "-discovery");
 
         var ready = new ManualResetEventSlim();
         var context = new ServerMessageServiceContext { TransportUri = "socket:127.0.0.1:" + port, MessageServiceName = SERVICE_NAME };
@@ -40,6 +41,7 @@ public static class Program
         if (!ready.Wait(10000)) { Print("could not listen on 127.0.0.1:" + port); return 1; }
         Print("listening on socket:127.0.0.1:" + port + " as " + SERVICE_NAME);
         HttpListener relay = wsPort > 0 ? StartRelay(wsPort, port) : null;
+        if (args.Contains("-discovery")) AnswerDiscovery(port);
         Console.CancelKeyPress += (_, e) => { e.Cancel = true; viewerLeft.Cancel(); viewerJoined.Set(); };
 
         Print("waiting for the viewer");
@@ -217,6 +219,42 @@ public static class Program
         public void serverConnectionFailed(Exception e) => Print("server failed: " + e.Message);
         public void newClientConnectionFailed(Exception e) => Print("a connection failed: " + e.Message);
         public void serverClosed() { }
+    }
+
+    // The design application's side of the viewer's discovery: it hears the viewer's announcements on the multicast
+    // group (joined on the loopback interface) and answers each announcing viewer once with a connection request to
+    // the viewer's TCP port 31816 at the announcement's source, listing this server's address. Both packets are a
+    // 2-byte magic number, version 1 (4 bytes), the body's length (2 bytes, big-endian), key=value lines, a footer.
+    public static void AnswerDiscovery(int port)
+    {
+        var group = IPAddress.Parse("239.9.4.16");
+        var udp = new UdpClient();
+        udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+        udp.Client.Bind(new IPEndPoint(group, 9416));
+        udp.JoinMulticastGroup(group, IPAddress.Loopback);
+        Print("listening for viewers on " + group + ":9416 (loopback)");
+        var answered = new HashSet<string>();
+        new Thread(() =>
+        {
+            while (true)
+            {
+                IPEndPoint from = null;
+                byte[] packet = udp.Receive(ref from);
+                if (packet.Length < 10 || packet[0] != 0x1C || packet[1] != 0xED || !answered.Add(from.ToString())) continue;
+                string heard = Encoding.ASCII.GetString(packet, 8, Math.Min((packet[6] << 8) | packet[7], packet.Length - 8));
+                Print("viewer announced from " + from + ": " + heard.Trim().Replace('\n', ' '));
+                string body = "identifier=DesignApp-" + port + "\naddress=127.0.0.1\ndescription=Design application on port " + port + "\n";
+                byte[] request = [0x1C, 0xEC, 0, 0, 0, 1, (byte)(body.Length >> 8), (byte)body.Length, .. Encoding.ASCII.GetBytes(body), 0xE3, 0x13];
+                try
+                {
+                    using var tcp = new TcpClient();
+                    tcp.Connect(from.Address, 31816);
+                    tcp.GetStream().Write(request);
+                    Print("sent the connection request to " + from.Address + ":31816");
+                }
+                catch (Exception e) { Print("connection request to " + from.Address + " failed: " + e.Message); }
+            }
+        }) { IsBackground = true }.Start();
     }
 
     // web_socket: each websocket connection gets its own connection to the socket server and the bytes are relayed both ways.

@@ -293,6 +293,11 @@ namespace IxvoVo
         public static bool skipVivox = false;
 
         /// <summary>
+        /// The local address that discovery announces from and takes connection requests on; null for any.
+        /// </summary>
+        public static string discoveryAddress = null;
+
+        /// <summary>
         /// The Hub URL that the ICE client will attempt to connect to.  It is neccessary for remote instances of the client to have a publicly resolvable address.  However, for SAMURAI and local testing, the Hub must resolve to localhost 
         /// </summary>
         public static string HubUrl = PROD_HUB_URL;

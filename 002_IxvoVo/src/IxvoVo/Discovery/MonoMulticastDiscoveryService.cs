@@ -18,8 +18,10 @@ namespace IxvoVo.Discovery {
 
         public MonoMulticastDiscoveryService() {
 			multicastGroupAddress = IPAddress.Parse(MULTICAST_GROUP_ADDRESS_STRING);
+			IPAddress localAddress = Settings.discoveryAddress != null ? IPAddress.Parse(Settings.discoveryAddress) : IPAddress.Any;
 			sendingClient = new UdpClient();
-			sendingClient.JoinMulticastGroup(multicastGroupAddress);
+			sendingClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, localAddress.GetAddressBytes());
+			sendingClient.JoinMulticastGroup(multicastGroupAddress, localAddress);
 			remoteMulticastEndpoint = new IPEndPoint(multicastGroupAddress, MULTICAST_DISCOVERY_PORT);
         }
 

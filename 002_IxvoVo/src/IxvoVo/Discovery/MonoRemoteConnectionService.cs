@@ -16,7 +16,7 @@ namespace IxvoVo.Discovery {
         TcpListener listeningServer;
 
         public MonoRemoteConnectionService() {
-            listeningServer = new TcpListener(IPAddress.Any, CONNECTION_REQUEST_PORT);
+            listeningServer = new TcpListener(Settings.discoveryAddress != null ? IPAddress.Parse(Settings.discoveryAddress) : IPAddress.Any, CONNECTION_REQUEST_PORT);
         }
         
         protected override void StartListening() {
