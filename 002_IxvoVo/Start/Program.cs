@@ -77,7 +77,7 @@ public static class Program
 
     static Component Wired(GameObject parent, string name, Type type)
     {
-        Component ui = Child(parent, name, typeof(RectTransform), type).GetComponent(type);
+        Component ui = (parent == null ? Root(name, typeof(RectTransform), type) : Child(parent, name, typeof(RectTransform), type)).GetComponent(type);
         foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
             Type fieldType = field.FieldType;
@@ -102,23 +102,37 @@ public static class Program
 
     public static List<GameObject> LoadScene()
     {
-        GameObject camera = Root("Camera", typeof(Camera), typeof(MoveCamera), typeof(PostProcessLayer), typeof(CTAA_PC));
+        // What the scene keeps as assets: prefabs that its fields name and those under a Resources folder. The holder is
+        // never active, so a prefab takes no part in the scene until it is instantiated.
+        GameObject prefabs = Child(null, "Prefabs");
+        Resources.assets["FloatingPanelBillboardDimension"] = Child(prefabs, "FloatingPanelBillboardDimension", typeof(RectTransform), typeof(BillboardDimension));
+        Child((GameObject)Resources.assets["FloatingPanelBillboardDimension"], "Label", typeof(RectTransform), typeof(Text));
+        Resources.assets["cone"] = Child(prefabs, "cone", typeof(MeshRenderer));
+
+        GameObject camera = Root("Camera", typeof(Camera), typeof(MoveCamera), typeof(AldeVan.CameraControl), typeof(PostProcessLayer), typeof(CTAA_PC));
         camera.tag = "MainCamera";
         GameObject eventSystem = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule), typeof(CurvedUIInputModule));
 
         Root("SettingsManager", typeof(SettingsManager));
         Root("AssetBundleLoaderManager", typeof(AssetBundleLoaderManager));
         Root("SceneManager", typeof(IxvoVo.SceneManager));
-        Root("EntityManager", typeof(EntityManager));
+        EntityManager entities = Root("EntityManager", typeof(EntityManager)).GetComponent<EntityManager>();
+        entities.FastLineRendererPrefab = Child(prefabs, "FastLineRenderer", typeof(DigitalRuby.FastLineRenderer.FastLineRenderer));
+        entities.FastCircleRendererPrefab = Child(prefabs, "FastCircleRenderer", typeof(DigitalRuby.FastLineRenderer.FastLineRenderer));
+        entities.WorldCalibrationMarkerPrefab = Child(prefabs, "WorldCalibrationMarker");
+        Root("MeasuringToolManager", typeof(MeasuringToolManager));
+        Root("VivoxVoiceManager", typeof(VivoxVoiceManager));
         Root("ConnectionManager", typeof(ConnectionManager));
         Root("ApplicationStateManager", typeof(ApplicationStateManager));
-        Root("MultiplayerManager", typeof(MultiplayerManager));
+        // The participants list finds the multiplayer manager under the scene's Managers object.
+        Root("Managers", typeof(MultiplayerManager));
         Root("OptiTrackManager", typeof(OptiTrackManager));
         Root("EmptyWorld", typeof(EmptyWorld));
         UserInteractionManager interaction = Root("UserInteractionManager", typeof(UserInteractionManager)).GetComponent<UserInteractionManager>();
         interaction.videoCapturingPanel = Panel(null, "VideoCapturingPanel");
         interaction.ClickToInteractUIPrefab = Panel(null, "ClickToInteractUI");
         Panel(interaction.ClickToInteractUIPrefab, "Label").AddComponent<Text>();
+        interaction.ManufacturingLabelPrefab = Wired<ManufacturingLabelUIActions>(prefabs, "ManufacturingLabel").gameObject;
         Root("SunPosition", typeof(SunPosition));
         PPVolumeChooser volumes = Root("PPVolume", typeof(PPVolumeChooser)).GetComponent<PPVolumeChooser>();
         volumes.normalVolume = Child(volumes.gameObject, "NormalVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
@@ -138,37 +152,41 @@ public static class Program
         environment.EnviroStandard = enviroStandard;
         environment.EnviroStandardVR = enviroStandardVR;
 
-        // The desktop UI's frame: the title text and the menu bars whose heights make room for the 3D view.
-        GameObject canvas = Root("DesktopUI", typeof(RectTransform), typeof(Canvas), typeof(DesktopUI));
-        DesktopUI desktopUI = canvas.GetComponent<DesktopUI>();
-        Menu menu = Panel(canvas, "Menus").AddComponent<Menu>();
-        menu.MenuPanel = Panel(menu.gameObject, "MenuPanel");
-        menu.MenuBarLargePanel = Panel(menu.gameObject, "MenuBarLargePanel");
-        menu.MenuBarSmallPanel = Panel(menu.gameObject, "MenuBarSmallPanel");
-        menu.PopupMenuParent = Panel(canvas, "PopupMenuParent");
-        desktopUI.MenusUI = menu;
-        desktopUI.WindowTitle = Panel(canvas, "WindowTitle").AddComponent<Text>();
-        desktopUI.FrameTitleBar = Panel(canvas, "FrameTitleBar");
-        desktopUI.SystemTitleBar = Panel(canvas, "SystemTitleBar");
-        desktopUI.FrameBorders = Panel(canvas, "FrameBorders");
-        desktopUI.TopBarClickerPanel = Panel(canvas, "TopBarClickerPanel");
-        SideBarUIActions sideBar = Wired<SideBarUIActions>(canvas, "SideBar");
-        // Its buttons take clicks and light up on hover; the avatar's name is a text.
+        // The desktop UI with every panel, bar and dialog it holds.
+        DesktopUI desktopUI = Wired<DesktopUI>(null, "DesktopUI");
+        desktopUI.gameObject.AddComponent<Canvas>();
+        // The options menu finds the scrim behind it by name and listens for its clicks.
+        Child(desktopUI.gameObject, "Scrim", typeof(RectTransform), typeof(Image), typeof(EventTrigger));
+        // The prefabs the menu bar is built from, and the bars and panels beside the desktop UI's own.
+        Menu menu = desktopUI.MenusUI;
+        menu.MenuItemButtonPrefab = Wired(prefabs, "MenuItemButton", typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemData")).gameObject;
+        menu.MenuItemTogglePrefab = Wired(prefabs, "MenuItemToggle", typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemToggleData")).gameObject;
+        menu.MenuItemButtonPrefab.AddComponent<Button>();
+        menu.MenuItemTogglePrefab.AddComponent<Button>();
+        menu.MenuPanelPrefab = Panel(prefabs, "MenuPanel");
+        menu.HorizontalSeparatorPrefab = Panel(prefabs, "HorizontalSeparator");
+        menu.VerticalSeparatorPrefab = Panel(prefabs, "VerticalSeparator");
+        menu.TooltipPrefab = Wired<Tooltip>(prefabs, "Tooltip").gameObject;
+        Wired<StatusBarUIActions>(desktopUI.gameObject, "StatusBar");
+        Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
+        Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls");
+        Wired<FloatingHUDUIActions>(desktopUI.gameObject, "FloatingHUD");
+        SideBarUIActions sideBar = desktopUI.SideBarUI;
+        // Its buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
         foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
             sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
         {
             button.AddComponent<Button>();
             button.AddComponent<EventTrigger>();
+            Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
         }
         sideBar.AvatarNameText.AddComponent<Text>();
-        sideBar.gameObject.SetActive(false);
-        desktopUI.SideBarUI = sideBar;
-        desktopUI.PlaybackControlsUI = Wired<PlaybackControlUIActions>(canvas, "PlaybackControls");
-        desktopUI.PerformanceOptionsUI = Wired<PerformanceOptionsUI>(canvas, "PerformanceOptions");
-        desktopUI.PerformanceOptionsUI.gameObject.SetActive(false);
-        desktopUI.ICE3DOKDialog = Wired<OKDialog>(canvas, "ICE3DOKDialog");
-        desktopUI.ICE3DOKDialog.gameObject.SetActive(false);
-        desktopUI.ModalPanel = Panel(canvas, "ModalPanel");
+        foreach (Component dialog in new Component[] { desktopUI.PerformanceOptionsUI, desktopUI.ZENBEVIOYesNoDialog, desktopUI.ICE3DOKDialog, desktopUI.ZENBEVIOTwoButtonDialog,
+            desktopUI.ZENBEVIOThreeButtonDialog, desktopUI.ZENBEVIOSixButtonDialog, desktopUI.IxvoVoYesNoDialog, desktopUI.IxvoVoOKDialog, desktopUI.IxvoVoTwoButtonDialog,
+            desktopUI.IxvoVoThreeButtonDialog, desktopUI.IxvoVoSixButtonDialog })
+        {
+            dialog.gameObject.SetActive(false);
+        }
 
         // Last, so that its Awake finds the camera, the settings manager and the post-processing volumes.
         Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>().EventSystem = eventSystem;

@@ -92,9 +92,12 @@ namespace UnityEngine
     // placeholder material; every other load finds nothing.
     public static class Resources
     {
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => systemTypeInstance == typeof(Material) ? new Material(Shader.Find("Standard")) { name = path } : null;
-        public static T Load<T>(string path) where T : Object => null;
+        // A stand-in member of its own: what the project keeps under its Resources folders, put here by the start.
+        public static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+        public static Object Load(string path) => assets.TryGetValue(path, out Object asset) ? asset : null;
+        public static Object Load(string path, Type systemTypeInstance) => Load(path) is Object asset && systemTypeInstance.IsInstanceOfType(asset) ? asset
+            : systemTypeInstance == typeof(Material) ? new Material(Shader.Find("Standard")) { name = path } : null;
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object[] LoadAll(string path, Type systemTypeInstance) => (Object[])Array.CreateInstance(systemTypeInstance, 0);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
     }
