@@ -109,7 +109,8 @@ public static class Program
         Child((GameObject)Resources.assets["FloatingPanelBillboardDimension"], "Label", typeof(RectTransform), typeof(Text));
         Resources.assets["cone"] = Child(prefabs, "cone", typeof(MeshRenderer));
 
-        GameObject camera = Root("Camera", typeof(Camera), typeof(MoveCamera), typeof(AldeVan.CameraControl), typeof(PostProcessLayer), typeof(CTAA_PC));
+        // The main camera sits in a rig, in whose frame the HUD and the camera's exports read its direction.
+        GameObject camera = Child(Root("CameraParent"), "Camera", typeof(Camera), typeof(MoveCamera), typeof(AldeVan.CameraControl), typeof(PostProcessLayer), typeof(CTAA_PC));
         camera.tag = "MainCamera";
         GameObject eventSystem = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule), typeof(CurvedUIInputModule));
 

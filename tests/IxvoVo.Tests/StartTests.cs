@@ -156,6 +156,61 @@ public class StartTests : IDisposable
         Assert.Equal(new[] { ConnectionState.DISCONNECTED }, states);
     }
 
+    static MessageData GenericData(string key, string value) => new MessageDataBuilder().putString("K", key).putString("V", value).build();
+
+    // Two picks on a face 2 m apart give a dimension labelled in inches and centimetres.
+    [Fact]
+    public void MeasuringToolGivesTheDistanceOfTwoPicks()
+    {
+        Send("UPD_GEN_DAT", GenericData("measureToolState", "true"));
+        Assert.True(Frames(() => MeasuringToolManager.Instance.isEngaged()), "tool engaged");
+        GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        wall.transform.position = new Vector3(0, 0, 5);
+        wall.transform.localScale = new Vector3(10, 10, 0.1f);
+        var pick = typeof(MeasuringToolManager).GetMethod("handleMeasuringTool", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        foreach (float x in new[] { -1f, 1f })
+        {
+            pick.Invoke(MeasuringToolManager.Instance, new object[] { true, new Ray(new Vector3(x, 0, 0), Vector3.forward), true, UserInteractionManager.Instance });
+        }
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<BillboardDimension>(), label => label.GetComponentInChildren<UnityEngine.UI.Text>().text == "78.7\"  |  200.0 cm");
+        UnityEngine.Object.Destroy(wall);
+    }
+
+    // ZOOM_TO flies the main camera to the ending height, the minimum view distance short of the box's centre along the look vector.
+    [Fact]
+    public void ZoomToFliesTheMainCameraToTheBox()
+    {
+        Send("ZOOM_TO", new MessageDataBuilder().putFloatArray("center", new[] { 100f, 50f, 40f }).putFloatArray("size", new[] { 10f, 10f, 10f })
+            .putFloatArray("look", new[] { 1f, 0f, 0f }).putFloat("endHeight", 60).putFloat("midHeight", 120).putFloat("time", 200)
+            .putFloat("bump", 0).putFloat("minDist", 200).putBoolean("rot", true).build());
+        Transform camera = ClientChooser.getMainCamera().transform;
+        var end = new Vector3(-100 * 0.0254f, 60 * 0.0254f, -40 * 0.0254f);
+        Assert.True(Frames(() => (camera.localPosition - end).magnitude < 0.01f), "camera at " + camera.localPosition);
+    }
+
+    [Fact]
+    public void EntityWithLinesGetsALineRenderer()
+    {
+        Send("INIT_ENT", new MessageDataBuilder().putLong("ID", 7).putInt("NM", 0).build());
+        Send("INIT_ENT_LINES", new MessageDataBuilder().putLong("ID", 7).putInt("PRIMCT", 1).putFloatArray("COL0", new[] { 1f, 0f, 0f, 1f }).putFloat("LNW0", 1)
+            .putInt("PRIMTYPE0", 1).putString("LYR0", "0").putInt("LT0", 1).putFloatArray("PS0", new[] { 0f, 0f, 0f, 10f, 0f, 0f }).build());
+        Assert.True(Frames(() => EntityManager.Instance.Entities.ContainsKey(7)
+            && EntityManager.Instance.Entities[7].GetComponentInChildren<DigitalRuby.FastLineRenderer.FastLineRenderer>() != null), "lines drawn");
+    }
+
+    [Fact]
+    public void MenuItemClickSendsExecuteMenu()
+    {
+        Send("UPD_GEN_DAT", GenericData("MENUS", "type=Menu|name=File;<start>;type=Command|name=Open;<end>"));
+        Func<string, UnityEngine.UI.Button> item = name => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == name);
+        Assert.True(Frames(() => item("File") != null), "menu built");
+        item("File").onClick.Invoke();
+        item("Open").onClick.Invoke();
+        (string code, MessageData data) got = default;
+        Assert.True(host.received.TryTake(out got, 5000) && got.code == "EXE_MENU", "EXE_MENU arrived");
+        Assert.StartsWith("Open", got.data.getString("A"));
+    }
+
     public void Dispose()
     {
         ConnectionManager.Instance.connectionClose(ConnectionStateChangeSource.USER);

@@ -432,8 +432,8 @@ namespace IxvoVo
 
         private void showDisconnectedDialog(string title, string message)
         {
-            ApplicationUIState.showOKDialog(title != null ? title : "Disconnected",
-                message != null ? message : "The connection to the host was lost.", () =>
+            ApplicationUIState.showOKDialog(!string.IsNullOrEmpty(title) ? title : "Disconnected",
+                !string.IsNullOrEmpty(message) ? message : "The connection to the host was lost.", () =>
                 {
                     if (!Settings.connectDirectlyToICE)
                     {

@@ -121,24 +121,50 @@ namespace IxvoVo
                 {
                     Vector3 min = floatArrayToVector(floatArrayFromDouble(bbMin));
                     Vector3 max = floatArrayToVector(floatArrayFromDouble(bbMax));
+                    // The box is drawn in the entity's frame, which the world matrix places as UP_ENT_TRANS places the entity.
+                    GameObject frame = new GameObject("Selection " + id);
+                    frame.transform.SetParent(getIceEntitiesRootObject().transform, false);
+                    if (entityWorldMat != null)
+                    {
+                        setTransformFromMatrix(frame.transform, entityWorldMat);
+                    }
                     GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                    box.name = "Selection " + id;
+                    box.name = "Selection box";
                     Collider collider = box.GetComponent<Collider>();
                     if (collider != null)
                     {
                         Destroy(collider);
                     }
-                    box.transform.SetParent(getIceEntitiesRootObject().transform, false);
+                    box.transform.SetParent(frame.transform, false);
                     box.transform.localPosition = (min + max) / 2;
                     box.transform.localScale = max - min;
-                    if (selectedMaterial != null)
+                    if (selectedMaterial == null)
                     {
-                        box.GetComponent<MeshRenderer>().sharedMaterial = selectedMaterial;
+                        selectedMaterial = Resources.Load("Materials/ice_highlight_v2", typeof(Material)) as Material;
                     }
-                    selected.gameObject = box;
+                    box.GetComponent<MeshRenderer>().sharedMaterial = selectedMaterial;
+                    selected.gameObject = frame;
                 }
                 selectedEntityShapes[id] = selected;
             }
+        }
+
+        /// <summary>
+        /// The matrix is read row-major as 12 values (3x4). The bottom row is fixed to 0,0,0,1, so
+        /// any projective part is dropped.
+        /// </summary>
+        private static void setTransformFromMatrix(Transform transform, double[] matrix)
+        {
+            Matrix4x4 m = new Matrix4x4();
+            m.SetRow(0, new Vector4((float)matrix[0], (float)matrix[1], (float)matrix[2], (float)matrix[3]));
+            m.SetRow(1, new Vector4((float)matrix[4], (float)matrix[5], (float)matrix[6], (float)matrix[7]));
+            m.SetRow(2, new Vector4((float)matrix[8], (float)matrix[9], (float)matrix[10], (float)matrix[11]));
+            m.SetRow(3, new Vector4(0, 0, 0, 1));
+            Vector3 position;
+            Vector3 scale;
+            Vector3 rotation;
+            TransformationUtilities.evaluateMatrix(m, out position, out scale, out rotation);
+            TransformationUtilities.setTransformFromVectors(transform, position, scale, rotation);
         }
 
         /// <summary>
