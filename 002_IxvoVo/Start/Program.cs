@@ -3,6 +3,7 @@
 // frame), wakes them as a scene load would, and runs the engine stand-in's frame loop until Application.Quit.
 // The command line reaches SettingsManager through Environment.GetCommandLineArgs():
 //   -direct true -ip 127.0.0.1 -port <port>   connects straight to the design application.
+// Without -direct, properties.txt in the working directory names the client mode and the hub (see README.md).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -188,6 +189,21 @@ public static class Program
         {
             dialog.gameObject.SetActive(false);
         }
+
+        // Started without -direct: the client choice panel with the chooser and its pages, the deep links its desktop
+        // choice asks about, and the row prefab of the discovery list.
+        ClientChooserPanel chooser = Wired<ClientChooserPanel>(desktopUI.gameObject, "ClientChooserPanel");
+        foreach (FieldInfo field in typeof(ClientChooserPanel).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+        {
+            if (field.IsDefined(typeof(SerializeField), true))
+            {
+                field.SetValue(chooser, Wired(chooser.gameObject, field.Name, field.FieldType));
+            }
+        }
+        UnityEngine.Object.Destroy(desktopUI.ClientChoicePanel);
+        desktopUI.ClientChoicePanel = chooser.gameObject;
+        Root("DeepLinkManager", typeof(DeepLinkManager));
+        desktopUI.DiscoveryUI.PublicExperiencePrefab = Wired<PublicExperienceUI>(prefabs, "PublicExperience").gameObject;
 
         // Last, so that its Awake finds the camera, the settings manager and the post-processing volumes.
         Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>().EventSystem = eventSystem;

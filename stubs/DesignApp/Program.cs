@@ -225,7 +225,8 @@ public static class Program
     // group (joined on the loopback interface) and answers each announcing viewer once with a connection request to
     // the viewer's TCP port 31816 at the announcement's source, listing this server's address. Both packets are a
     // 2-byte magic number, version 1 (4 bytes), the body's length (2 bytes, big-endian), key=value lines, a footer.
-    public static void AnswerDiscovery(int port)
+    // Closing the returned client stops it.
+    public static UdpClient AnswerDiscovery(int port)
     {
         var group = IPAddress.Parse("239.9.4.16");
         var udp = new UdpClient();
@@ -239,7 +240,8 @@ public static class Program
             while (true)
             {
                 IPEndPoint from = null;
-                byte[] packet = udp.Receive(ref from);
+                byte[] packet;
+                try { packet = udp.Receive(ref from); } catch (Exception) { return; }
                 if (packet.Length < 10 || packet[0] != 0x1C || packet[1] != 0xED || !answered.Add(from.ToString())) continue;
                 string heard = Encoding.ASCII.GetString(packet, 8, Math.Min((packet[6] << 8) | packet[7], packet.Length - 8));
                 Print("viewer announced from " + from + ": " + heard.Trim().Replace('\n', ' '));
@@ -255,6 +257,7 @@ public static class Program
                 catch (Exception e) { Print("connection request to " + from.Address + " failed: " + e.Message); }
             }
         }) { IsBackground = true }.Start();
+        return udp;
     }
 
     // web_socket: each websocket connection gets its own connection to the socket server and the bytes are relayed both ways.

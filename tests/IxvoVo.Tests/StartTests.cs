@@ -23,7 +23,7 @@ public class StartTests : IDisposable
     readonly BasicMessageServiceServer server;
     readonly List<GameObject> scene;
 
-    class Host : MessageServiceServerEventListener, MessageServiceEventListener
+    internal class Host : MessageServiceServerEventListener, MessageServiceEventListener
     {
         public volatile MessageService<MessageServiceTransport> viewer;
         public readonly ManualResetEventSlim ready = new ManualResetEventSlim();
@@ -41,7 +41,7 @@ public class StartTests : IDisposable
         public void messageServiceCrashed() { }
     }
 
-    class Factory : MessageCreatableFactory
+    internal class Factory : MessageCreatableFactory
     {
         readonly Host host;
         public Factory(Host host) { this.host = host; }
@@ -57,7 +57,7 @@ public class StartTests : IDisposable
         public override void invoke(MessageData args, out MessageData result) { host.received.Add((code, args)); result = new MessageDataBuilder().build(); }
     }
 
-    class Sent : AbstractCommandInvoker
+    internal class Sent : AbstractCommandInvoker
     {
         readonly string code;
         public Sent(string code) { this.code = code; }
@@ -79,7 +79,7 @@ public class StartTests : IDisposable
         Assert.True(Frames(() => ConnectionManager.Instance.State == ConnectionState.CONNECTED && host.viewer != null), "viewer connected");
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -88,7 +88,7 @@ public class StartTests : IDisposable
         return port;
     }
 
-    static bool Frames(Func<bool> until, int ms = 10000)
+    internal static bool Frames(Func<bool> until, int ms = 10000)
     {
         var clock = Stopwatch.StartNew();
         while (clock.ElapsedMilliseconds < ms)

@@ -43,7 +43,12 @@ namespace IxvoVo.Discovery {
 
         void HandleConnection(IAsyncResult handleConnectionResult) {
             TcpListener listener = (TcpListener) handleConnectionResult.AsyncState;
-            TcpClient client = listener.EndAcceptTcpClient(handleConnectionResult);
+            TcpClient client;
+            try {
+                client = listener.EndAcceptTcpClient(handleConnectionResult);
+            } catch (Exception) when (!isListening) {
+                return; // StopListening stopped the listener while it waited.
+            }
 
             if (!isListening) {
                 client.Close();

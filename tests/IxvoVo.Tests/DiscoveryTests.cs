@@ -1,0 +1,110 @@
+using System.Net;
+using IxvoVo;
+using net.zalvevex.wellania.namedpipe.messaging;
+using net.zalvevex.wellania.namedpipe.messaging.message;
+using UnityEngine;
+using Xunit;
+using ZENBEVIO.UI;
+
+namespace IxvoVo.Tests;
+
+// The start without -direct (properties.txt: clientMode=USER_CHOOSES, the hub stand-in's hubUrl, discovery on the
+// loopback): the user picks the desktop client, skips the tutorial and reaches the discovery screen. A library server
+// under the design application's name stands for the host that the hub's experiences and the multicast name.
+[Collection("viewer statics")]
+public class DiscoveryTests : IDisposable
+{
+    readonly StartTests.Host host = new StartTests.Host();
+    readonly BasicMessageServiceServer server;
+    readonly HttpListener hub;
+    readonly List<GameObject> scene;
+    readonly int port = StartTests.FreePort();
+
+    public DiscoveryTests()
+    {
+        var context = new ServerMessageServiceContext { TransportUri = "socket:127.0.0.1:" + port, MessageServiceName = "ZENBEVIO_WINDOW" };
+        server = new BasicMessageServiceServer(host, context, new StartTests.Factory(host));
+        server.start();
+        Assert.True(host.ready.Wait(5000), "server ready");
+        string detail = "[{\"clientServiceName\":\"ZENBEVIO_WINDOW\",\"clientHost\":\"127.0.0.1\",\"clientPort\":" + port + ",\"transportType\":\"socket\"}]";
+        string Experience(string layout, string name, bool isPrivate, int code) =>
+            "{\"layoutId\":\"" + layout + "\",\"description\":\"" + name + "\",\"privateExperience\":" + (isPrivate ? "true" : "false") + ",\"experienceCode\":" + code + ",\"connectionDetails\":" + detail + "}";
+        int hubPort = StartTests.FreePort();
+        hub = Hub.Program.Serve(hubPort, "[" + Experience("lobby", "Lobby", false, 123456789) + "," + Experience("lab", "Lab", false, 234567891) + ","
+            + Experience("board", "Board Room", true, 345678912) + "]");
+        File.WriteAllLines("properties.txt", new[] { "clientMode=USER_CHOOSES", "hubUrl=http://127.0.0.1:" + hubPort, "discoveryAddress=127.0.0.1", "serviceName=ZENBEVIO_WINDOW" });
+        ConnectionManager.IcePort = port;
+        PlayerPrefs.SetString("MarketingVersion", "1.0");
+        scene = Program.LoadScene();
+
+        DesktopUI ui = DesktopUI.Instance;
+        Assert.True(StartTests.Frames(() => ui.ClientChoicePanel.GetComponentInChildren<DeviceSelectionPage>() != null), "client choice shown");
+        ui.ClientChoicePanel.GetComponentInChildren<DeviceSelectionPage>().Normal3DClientModeClicked();
+        Assert.True(ui.MarketingUI.gameObject.activeSelf, "tutorial shown");
+        ui.MarketingUI.SkipButtonClicked();
+        Assert.True(ui.DiscoveryUI.gameObject.activeSelf, "discovery shown");
+    }
+
+    static List<string> Listed() => DesktopUI.Instance.DiscoveryUI.ContentPanel.GetComponentsInChildren<PublicExperienceUI>().Select(e => e.FilenameText.text).ToList();
+
+    (string code, MessageData data) Received(string code)
+    {
+        (string code, MessageData data) got = default;
+        Assert.True(StartTests.Frames(() => host.received.TryTake(out got) && got.code == code), code + " arrived");
+        return got;
+    }
+
+    void Send(string code, MessageData data)
+    {
+        var sent = new StartTests.Sent(code);
+        var call = Task.Run(() => { sent.createCommand(host.viewer); return sent.Proxy.Invoke(data); });
+        Assert.True(StartTests.Frames(() => call.IsCompleted), code + " answered");
+    }
+
+    [Fact]
+    public void HubListsItsPublicExperiencesAndAnExperienceCodeJoinsThroughThePinAndTheLock()
+    {
+        Assert.True(StartTests.Frames(() => Listed().Count == 2), "public experiences listed");
+        Assert.Equal(new[] { "Lobby", "Lab" }, Listed());
+
+        DesktopUI.Instance.DiscoveryUI.SkipDiscoveryButtonClicked();
+        ExperienceCodeUIActions codeUI = DesktopUI.Instance.EnterExperienceCodeUI;
+        Assert.True(codeUI.gameObject.activeSelf, "code screen shown");
+        FrameLoop.Step();
+        codeUI.experienceCodeBox.text = "111222333";
+        Assert.True(StartTests.Frames(() => DesktopUI.Instance.IxvoVoOKDialog.TitleText.text == "Not Found"), "unknown code reported");
+        Assert.Equal("111-222-333", codeUI.experienceCodeBox.text);
+
+        codeUI.ClearTextBox();
+        FrameLoop.Step();
+        codeUI.experienceCodeBox.text = "345678912";
+        Assert.Equal(345678912, Received("VER_PIN").data.getInt("EXP"));
+        Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").build());
+        Received("ACQ_PLYR_LK");
+        Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
+        Assert.Equal("board", Received("REQ_DATA").data.getString("L"));
+    }
+
+    [Fact]
+    public void DesignApplicationFoundByMulticastIsListedAndJoined()
+    {
+        using var designApp = DesignApp.Program.AnswerDiscovery(port);
+        string name = "Design application on port " + port;
+        Assert.True(StartTests.Frames(() => Listed().Contains(name)), "design application listed");
+
+        DesktopUI.Instance.DiscoveryUI.ContentPanel.GetComponentsInChildren<PublicExperienceUI>().First(e => e.FilenameText.text == name).OnClick();
+        Received("VER_PIN");
+        Assert.Equal(ConnectionState.CONNECTING, ConnectionManager.Instance.State);
+    }
+
+    public void Dispose()
+    {
+        ConnectionManager.Instance.stopListeningForMulticast();
+        ConnectionManager.Instance.connectionClose(ConnectionStateChangeSource.USER);
+        foreach (GameObject go in scene) UnityEngine.Object.Destroy(go);
+        FrameLoop.Step();
+        Task.Run(server.close).Wait(5000);
+        hub.Close();
+        File.Delete("properties.txt");
+    }
+}
