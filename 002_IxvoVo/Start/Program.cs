@@ -133,7 +133,10 @@ public static class Program
         interaction.videoCapturingPanel = Panel(null, "VideoCapturingPanel");
         interaction.ClickToInteractUIPrefab = Panel(null, "ClickToInteractUI");
         Panel(interaction.ClickToInteractUIPrefab, "Label").AddComponent<Text>();
-        interaction.ManufacturingLabelPrefab = Wired<ManufacturingLabelUIActions>(prefabs, "ManufacturingLabel").gameObject;
+        ManufacturingLabelUIActions manufacturingLabel = Wired<ManufacturingLabelUIActions>(prefabs, "ManufacturingLabel");
+        // Its barcode art is missing: one blank sprite stands in.
+        manufacturingLabel.BarCodeImages = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) };
+        interaction.ManufacturingLabelPrefab = manufacturingLabel.gameObject;
         Root("SunPosition", typeof(SunPosition));
         PPVolumeChooser volumes = Root("PPVolume", typeof(PPVolumeChooser)).GetComponent<PPVolumeChooser>();
         volumes.normalVolume = Child(volumes.gameObject, "NormalVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
@@ -160,17 +163,18 @@ public static class Program
         Child(desktopUI.gameObject, "Scrim", typeof(RectTransform), typeof(Image), typeof(EventTrigger));
         // The prefabs the menu bar is built from, and the bars and panels beside the desktop UI's own.
         Menu menu = desktopUI.MenusUI;
-        menu.MenuItemButtonPrefab = Wired(prefabs, "MenuItemButton", typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemData")).gameObject;
+        Type menuItem = typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemData");
+        menu.MenuItemButtonPrefab = Wired(prefabs, "MenuItemButton", menuItem).gameObject;
         menu.MenuItemTogglePrefab = Wired(prefabs, "MenuItemToggle", typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemToggleData")).gameObject;
         menu.MenuItemButtonPrefab.AddComponent<Button>();
         menu.MenuItemTogglePrefab.AddComponent<Button>();
         menu.MenuPanelPrefab = Panel(prefabs, "MenuPanel");
-        menu.HorizontalSeparatorPrefab = Panel(prefabs, "HorizontalSeparator");
-        menu.VerticalSeparatorPrefab = Panel(prefabs, "VerticalSeparator");
+        menu.HorizontalSeparatorPrefab = Wired(prefabs, "HorizontalSeparator", menuItem).gameObject;
+        menu.VerticalSeparatorPrefab = Wired(prefabs, "VerticalSeparator", menuItem).gameObject;
         menu.TooltipPrefab = Wired<Tooltip>(prefabs, "Tooltip").gameObject;
         Wired<StatusBarUIActions>(desktopUI.gameObject, "StatusBar");
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
-        Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls");
+        Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls").DOFButtonToggle.gameObject.AddComponent<Image>();
         Wired<FloatingHUDUIActions>(desktopUI.gameObject, "FloatingHUD");
         SideBarUIActions sideBar = desktopUI.SideBarUI;
         // Its buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
