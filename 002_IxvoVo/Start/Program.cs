@@ -104,6 +104,9 @@ public static class Program
     {
         GameObject camera = Root("Camera", typeof(Camera), typeof(MoveCamera), typeof(PostProcessLayer), typeof(CTAA_PC));
         camera.tag = "MainCamera";
+        // Screenshots and thumbnails: their renderer and the thumbnail camera's prefab.
+        Root("ScreenshotManager", typeof(ScreenshotManager));
+        Root("Thumbnails", typeof(Thumbnails)).GetComponent<Thumbnails>().ThumbnailCameraPrefab = Child(null, "ThumbnailCamera", typeof(Camera), typeof(ThumbnailCamera));
         GameObject eventSystem = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule), typeof(CurvedUIInputModule));
 
         Root("SettingsManager", typeof(SettingsManager));

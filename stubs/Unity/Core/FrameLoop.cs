@@ -35,7 +35,8 @@ namespace UnityEngine
         static List<MonoBehaviour> Behaviours() =>
             GameObject.all.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.OfType<MonoBehaviour>()).ToList();
 
-        // One frame: Time update, Start for new components, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys.
+        // One frame: Time update, Start for new components, Update, coroutines, LateUpdate, each enabled camera's render,
+        // end-of-frame coroutines, destroys.
         public static void Step()
         {
             double now = Time.clock.Elapsed.TotalSeconds;
@@ -49,6 +50,7 @@ namespace UnityEngine
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("Update");
             RunCoroutines(false);
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("LateUpdate");
+            foreach (var cam in Camera.allCameras.OrderBy(c => c.depth)) cam.Render();
             RunCoroutines(true);
             List<Object> due;
             lock (doomed) { due = doomed.Where(d => d.at <= Time.time).Select(d => d.obj).ToList(); doomed.RemoveAll(d => d.at <= Time.time); }

@@ -2,6 +2,7 @@
 // field of view and the screen size; lights, probes, render settings and drawing calls keep values or do nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -103,7 +104,13 @@ namespace UnityEngine
             return new Vector3((ndc.x + 1f) * 0.5f, (ndc.y + 1f) * 0.5f, position.z);
         }
 
-        public void Render() { }
+        // Draws nothing: the scripts on the camera get OnPreRender and OnPostRender around the blank render.
+        public void Render()
+        {
+            var scripts = gameObject.comps.OfType<MonoBehaviour>().Where(mb => mb.awoken && !mb.destroyed && mb.isActiveAndEnabled).ToList();
+            foreach (var mb in scripts) mb.Send("OnPreRender");
+            foreach (var mb in scripts) mb.Send("OnPostRender");
+        }
     }
 
     public static class GeometryUtility
