@@ -110,7 +110,7 @@ public class AssetBundleLoader : MonoBehaviour {
         // Prepare the URL for the file.
         string platformDir = getPlatformDirectory();
         string theVersion = "3";
-        string fixedURL = "https://assets.example/" + platformDir + "/Scapes/" + theVersion + "/" + AssetBundleName;
+        string fixedURL = (Settings.AssetsUrl ?? "https://assets.example") + "/" + platformDir + "/Scapes/" + theVersion + "/" + AssetBundleName;
         UnityEngine.Debug.Log("Going to load asset bundle manifest for : " + fixedURL);
 
 

@@ -14,13 +14,13 @@ using UnityEngine.UI;
 public class AssetBundleLoaderManager : MonoBehaviour
 {
     const string CDN_URL = "https://assets.example";
-    const string DIRECT_URL = "https://bundles.example";
+    static string DIRECT_URL => Settings.AssetsUrl ?? "https://bundles.example";
     public const string PROD_ASSETS_URL = "https://assets.example";
     public const string DEV_ASSETS_URL = "https://bundles.example";
     public const string LAB_ASSETS_URL = "https://bundles.example";
     public const string BETA_ASSETS_URL = "https://assets.example";
     public const string LOCAL_ASSETS_URL = "https://bundles.example";
-    public const string BASE_URL = "https://assets.example";
+    public static string BASE_URL => Settings.AssetsUrl ?? "https://assets.example";
     public const string available_avatars_txt_folder = "/ICEavatarsData/";
     public const string available_items_txt_folder = "/ICEitemsData/";
     /// <summary>

@@ -67,7 +67,8 @@ public static class Program
 
     static void Print(string line) { lock (output) Console.WriteLine(line); }
 
-    // CODE name=type:value ... with int, long, float, double, bool, string and their arrays (type[]:a,b,c).
+    // CODE name=type:value ... with int, long, float, double, bool, string and their arrays (type[]:a,b,c), and bytes
+    // read from a file (bytes:@wall.png).
     public static (string code, MessageData data) Parse(string line)
     {
         var words = Split(line, ' ');
@@ -93,6 +94,7 @@ public static class Program
                 case "double[]": b.putDoubleArray(name, items.Select(i => double.Parse(i, c)).ToArray()); break;
                 case "bool[]": b.putBooleanArray(name, items.Select(bool.Parse).ToArray()); break;
                 case "string[]": b.putStringArray(name, items.Select(Unquote).ToArray()); break;
+                case "bytes": b.putBytes(name, File.ReadAllBytes(Unquote(value.TrimStart('@')))); break;
                 default: throw new FormatException("unknown type " + type);
             }
         }

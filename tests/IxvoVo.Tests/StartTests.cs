@@ -16,7 +16,7 @@ namespace IxvoVo.Tests;
 // The viewer's start (its scene and frame loop, stepped here) joined to a library server under the design
 // application's service name, as `-direct true -ip 127.0.0.1 -port N` joins them.
 [Collection("viewer statics")]
-public class StartTests : IDisposable
+public partial class StartTests : IDisposable
 {
     const string PROPERTIES = "properties.txt";
     readonly Host host = new Host();
@@ -71,8 +71,9 @@ public class StartTests : IDisposable
         server = new BasicMessageServiceServer(host, context, new Factory(host));
         server.start();
         Assert.True(host.ready.Wait(5000), "server ready");
-        // What the launch line gives SettingsManager.Start: a direct connection under the design application's name, to this port.
-        File.WriteAllLines(PROPERTIES, new[] { "connectDirectlyToICE=true", "serviceName=ZENBEVIO_WINDOW" });
+        // What the launch line gives SettingsManager.Start: a direct connection under the design application's name, to this port;
+        // and where the asset server's lists are.
+        File.WriteAllLines(PROPERTIES, new[] { "connectDirectlyToICE=true", "serviceName=ZENBEVIO_WINDOW", "assetsUrl=" + AssetsUrl() });
         ConnectionManager.IceIPAddress = "127.0.0.1";
         ConnectionManager.IcePort = port;
         scene = Program.LoadScene();

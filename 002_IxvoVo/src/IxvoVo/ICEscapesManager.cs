@@ -13,7 +13,7 @@ namespace IxvoVo
   public class ICEscapesManager : MonoBehaviour
   {
     public const int ICESCAPES_VERSION = 3;
-    internal string url = "https://assets.scapes.example/ICEscapesData/" + ICESCAPES_VERSION + "/available_scapes.txt";
+    internal string url => (Settings.AssetsUrl ?? "https://assets.scapes.example") + "/ICEscapesData/" + ICESCAPES_VERSION + "/available_scapes.txt";
     public const string available_txt_folder = "/ICEscapesData/";
     public static ICEscapesManager Instance;
 

@@ -301,6 +301,10 @@ namespace IxvoVo
         public const string LAB_HUB_URL = "http://hub-lab.example";
         public const string BETA_HUB_URL = "http://hub-beta.example";
         public const string LOCAL_HUB_URL = "http://localhost:8080/ixvovo-hub-server";
+        /// <summary>
+        /// The server that the asset lists, the scape list and the bundles are fetched from; null keeps the fixed asset URLs.
+        /// </summary>
+        public static string AssetsUrl = null;
 
         public static long FlurryIdentifierOverride { get; internal set; }
 

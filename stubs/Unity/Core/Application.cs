@@ -88,12 +88,13 @@ namespace UnityEngine
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
 
-    // Nothing is shipped with the stand-in. The viewer's materials are missing art, so a material load gives a blank
-    // placeholder material; every other load finds nothing.
+    // Nothing is shipped with the stand-in. The viewer's materials and textures are missing art, so a material or a
+    // texture load gives a blank placeholder; every other load finds nothing.
     public static class Resources
     {
         public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => systemTypeInstance == typeof(Material) ? new Material(Shader.Find("Standard")) { name = path } : null;
+        public static Object Load(string path, Type systemTypeInstance) => systemTypeInstance == typeof(Material) ? new Material(Shader.Find("Standard")) { name = path }
+            : systemTypeInstance == typeof(Texture2D) ? new Texture2D(1, 1) { name = path } : null;
         public static T Load<T>(string path) where T : Object => null;
         public static Object[] LoadAll(string path, Type systemTypeInstance) => (Object[])Array.CreateInstance(systemTypeInstance, 0);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
