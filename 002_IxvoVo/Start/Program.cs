@@ -137,6 +137,8 @@ public static class Program
         interaction.ClickToInteractUIPrefab = Panel(null, "ClickToInteractUI");
         Panel(interaction.ClickToInteractUIPrefab, "Label").AddComponent<Text>();
         interaction.ManufacturingLabelPrefab = Wired<ManufacturingLabelUIActions>(prefabs, "ManufacturingLabel").gameObject;
+        // The label's barcode sprites are missing art: one blank sprite.
+        interaction.ManufacturingLabelPrefab.GetComponent<ManufacturingLabelUIActions>().BarCodeImages = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f)) };
         Root("SunPosition", typeof(SunPosition));
         PPVolumeChooser volumes = Root("PPVolume", typeof(PPVolumeChooser)).GetComponent<PPVolumeChooser>();
         volumes.normalVolume = Child(volumes.gameObject, "NormalVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
