@@ -52,10 +52,12 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine
 {
-    // Starts the download when made; a coroutine may yield it until isDone.
+    // Starts the download when made; a coroutine may yield it until isDone, which, as in the engine, turns true no
+    // sooner than the next frame.
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly Task task;
+        readonly int frame = Time.frameCount;
         volatile bool done;
         long length, got;
         byte[] _bytes;
@@ -84,12 +86,12 @@ namespace UnityEngine
             });
         }
         public string url { get; }
-        public bool isDone => done;
+        public bool isDone => done && Time.frameCount > frame;
         public string error { get; private set; }
         public float progress => done ? 1f : length > 0 ? (float)got / length : 0f;
         public byte[] bytes => done ? _bytes ?? new byte[0] : new byte[0];
         public string text => done && _bytes != null ? System.Text.Encoding.UTF8.GetString(_bytes) : "";
-        public override bool keepWaiting => !done;
+        public override bool keepWaiting => !isDone;
         public void Dispose() { }
     }
 }
