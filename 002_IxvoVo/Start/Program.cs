@@ -173,6 +173,10 @@ public static class Program
         menu.HorizontalSeparatorPrefab = Panel(prefabs, "HorizontalSeparator");
         menu.VerticalSeparatorPrefab = Panel(prefabs, "VerticalSeparator");
         menu.TooltipPrefab = Wired<Tooltip>(prefabs, "Tooltip").gameObject;
+        // The participants list's button, its avatar colour a button.
+        ParticipantButton participant = Wired<ParticipantButton>(prefabs, "ParticipantButton");
+        participant.IceCreamImage.gameObject.AddComponent<Button>();
+        desktopUI.ParticipantsUI.ButtonPrefab = participant.gameObject;
         Wired<StatusBarUIActions>(desktopUI.gameObject, "StatusBar");
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
         Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls");
