@@ -112,6 +112,9 @@ public static class Program
         // The main camera sits in a rig, in whose frame the HUD and the camera's exports read its direction.
         GameObject camera = Child(Root("CameraParent"), "Camera", typeof(Camera), typeof(MoveCamera), typeof(AldeVan.CameraControl), typeof(PostProcessLayer), typeof(CTAA_PC));
         camera.tag = "MainCamera";
+        // Screenshots and thumbnails: their renderer and the thumbnail camera's prefab.
+        Root("ScreenshotManager", typeof(ScreenshotManager));
+        Root("Thumbnails", typeof(Thumbnails)).GetComponent<Thumbnails>().ThumbnailCameraPrefab = Child(null, "ThumbnailCamera", typeof(Camera), typeof(ThumbnailCamera));
         GameObject eventSystem = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule), typeof(CurvedUIInputModule));
 
         Root("SettingsManager", typeof(SettingsManager));
@@ -172,6 +175,10 @@ public static class Program
         menu.HorizontalSeparatorPrefab = Wired(prefabs, "HorizontalSeparator", menuItem).gameObject;
         menu.VerticalSeparatorPrefab = Wired(prefabs, "VerticalSeparator", menuItem).gameObject;
         menu.TooltipPrefab = Wired<Tooltip>(prefabs, "Tooltip").gameObject;
+        // The participants list's button, its avatar colour a button.
+        ParticipantButton participant = Wired<ParticipantButton>(prefabs, "ParticipantButton");
+        participant.IceCreamImage.gameObject.AddComponent<Button>();
+        desktopUI.ParticipantsUI.ButtonPrefab = participant.gameObject;
         Wired<StatusBarUIActions>(desktopUI.gameObject, "StatusBar");
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
         Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls").DOFButtonToggle.gameObject.AddComponent<Image>();
