@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using IxvoVo;
 using IxvoVo.Multiplayer;
+using IxvoVo.Tweakers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
@@ -171,13 +172,50 @@ public static class Program
         desktopUI.ModalPanel = Panel(canvas, "ModalPanel");
 
         // Last, so that its Awake finds the camera, the settings manager and the post-processing volumes.
-        Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>().EventSystem = eventSystem;
+        ClientChooser chooser = Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>();
+        chooser.EventSystem = eventSystem;
+        List<GameObject> rigs = VRRig(chooser, interaction);
 
         foreach (GameObject go in scene)
         {
             go.SetActive(true);
         }
+        scene.AddRange(rigs);
         return scene;
+    }
+
+    // The VR rigs that the scene holds switched off; ClientChooser.setupClient switches on the ones its client type uses.
+    static List<GameObject> VRRig(ClientChooser chooser, UserInteractionManager interaction)
+    {
+        chooser.VRTKScripts = Child(null, "VRTKScripts");
+        chooser.VRTKManager = Child(null, "VRTKManager");
+        chooser.SteamVR = Child(null, "SteamVR");
+        // SteamVR's rig: its play area, the head camera and the two controllers that UserInteractionManager finds by name.
+        chooser.ViveCameraRig = Child(null, "[CameraRig]", typeof(SteamVR_PlayArea));
+        Child(chooser.ViveCameraRig, "Controller (left)");
+        Child(chooser.ViveCameraRig, "Controller (right)");
+        Child(chooser.ViveCameraRig, "Camera (eye)", typeof(Camera)).tag = "MainCamera";
+        // Oculus's rig: OVRManager, and under the tracking space the eye cameras with their anti-aliasing and the hand anchors.
+        chooser.riftCamParent = Child(null, "OVRCameraRig", typeof(OVRManager));
+        GameObject space = Child(chooser.riftCamParent, "TrackingSpace");
+        foreach (string eye in new[] { "LeftEyeAnchor", "RightEyeAnchor", "CenterEyeAnchor" })
+        {
+            chooser.riftEyePositionCam = Child(space, eye, typeof(Camera), typeof(CTAAVR_OCULUS), typeof(CTAAVelocity_Oculus), typeof(CTAAVRJitter_Oculus));
+        }
+        chooser.riftEyePositionCam.tag = "MainCamera";
+        Child(space, "LeftHandAnchor");
+        Child(space, "RightHandAnchor");
+        chooser.HMDUI = Wired<HMDUIManager>(null, "HMDUI").gameObject;
+        // The hands that a controller anchor takes when the viewer is not started -direct.
+        interaction.LeftHandPrefab = Child(null, "LeftHand", typeof(HandControllerInput));
+        interaction.RightHandPrefab = Child(null, "RightHand", typeof(HandControllerInput));
+        // The tweaker manager, under a parent that a direct client moves under the scapes, with the grip tweaker tool set
+        // that it always holds and the materials its grips are drawn in.
+        TweakerManager tweakers = Child(Root("Tweakers"), "TweakerManager", typeof(TweakerManager)).GetComponent<TweakerManager>();
+        tweakers.gripTweakerToolSet = Child(tweakers.gameObject, "GripTweakerToolSet", typeof(GripTweakerToolSet)).GetComponent<GripTweakerToolSet>();
+        tweakers.gripTweakerToolSet.baseMaterials = new[] { new Material(Shader.Find("Standard")) };
+        tweakers.gripTweakerToolSet.textMaterial = new Material(Shader.Find("GUI/Text Shader"));
+        return new List<GameObject> { chooser.VRTKScripts, chooser.VRTKManager, chooser.SteamVR, chooser.ViveCameraRig, chooser.riftCamParent, chooser.HMDUI };
     }
 
     public static int Main()
