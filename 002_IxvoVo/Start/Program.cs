@@ -3,6 +3,7 @@
 // frame), wakes them as a scene load would, and runs the engine stand-in's frame loop until Application.Quit.
 // The command line reaches SettingsManager through Environment.GetCommandLineArgs():
 //   -direct true -ip 127.0.0.1 -port <port>   connects straight to the design application.
+//   -clientMode STEAMVR | OCULUS_RIFT          starts a VR client on the rigs that VRRig builds.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -101,6 +102,19 @@ public static class Program
         return ui;
     }
 
+    // A side bar's buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
+    static void SideBar(SideBarUIActions sideBar)
+    {
+        foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
+            sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
+        {
+            button.AddComponent<Button>();
+            button.AddComponent<EventTrigger>();
+            Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
+        }
+        sideBar.AvatarNameText.AddComponent<Text>();
+    }
+
     public static List<GameObject> LoadScene()
     {
         // What the scene keeps as assets: prefabs that its fields name and those under a Resources folder. The holder is
@@ -172,16 +186,7 @@ public static class Program
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
         Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls");
         Wired<FloatingHUDUIActions>(desktopUI.gameObject, "FloatingHUD");
-        SideBarUIActions sideBar = desktopUI.SideBarUI;
-        // Its buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
-        foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
-            sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
-        {
-            button.AddComponent<Button>();
-            button.AddComponent<EventTrigger>();
-            Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
-        }
-        sideBar.AvatarNameText.AddComponent<Text>();
+        SideBar(desktopUI.SideBarUI);
         foreach (Component dialog in new Component[] { desktopUI.PerformanceOptionsUI, desktopUI.ZENBEVIOYesNoDialog, desktopUI.ICE3DOKDialog, desktopUI.ZENBEVIOTwoButtonDialog,
             desktopUI.ZENBEVIOThreeButtonDialog, desktopUI.ZENBEVIOSixButtonDialog, desktopUI.IxvoVoYesNoDialog, desktopUI.IxvoVoOKDialog, desktopUI.IxvoVoTwoButtonDialog,
             desktopUI.IxvoVoThreeButtonDialog, desktopUI.IxvoVoSixButtonDialog })
@@ -192,7 +197,7 @@ public static class Program
         // Last, so that its Awake finds the camera, the settings manager and the post-processing volumes.
         ClientChooser chooser = Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>();
         chooser.EventSystem = eventSystem;
-        List<GameObject> rigs = VRRig(chooser, interaction);
+        List<GameObject> rigs = VRRig(chooser, interaction, prefabs);
 
         foreach (GameObject go in scene)
         {
@@ -203,7 +208,7 @@ public static class Program
     }
 
     // The VR rigs that the scene holds switched off; ClientChooser.setupClient switches on the ones its client type uses.
-    static List<GameObject> VRRig(ClientChooser chooser, UserInteractionManager interaction)
+    static List<GameObject> VRRig(ClientChooser chooser, UserInteractionManager interaction, GameObject prefabs)
     {
         chooser.VRTKScripts = Child(null, "VRTKScripts");
         chooser.VRTKManager = Child(null, "VRTKManager");
@@ -223,10 +228,19 @@ public static class Program
         chooser.riftEyePositionCam.tag = "MainCamera";
         Child(space, "LeftHandAnchor");
         Child(space, "RightHandAnchor");
-        chooser.HMDUI = Wired<HMDUIManager>(null, "HMDUI").gameObject;
-        // The hands that a controller anchor takes when the viewer is not started -direct.
-        interaction.LeftHandPrefab = Child(null, "LeftHand", typeof(HandControllerInput));
-        interaction.RightHandPrefab = Child(null, "RightHand", typeof(HandControllerInput));
+        HMDUIManager hmdUI = Wired<HMDUIManager>(null, "HMDUI");
+        scene.Remove(chooser.HMDUI = hmdUI.gameObject);
+        SideBar(hmdUI.SideBarUI);
+        hmdUI.EnterCodeUI = Wired<ExperienceCodeUIActions>(hmdUI.gameObject, "ExperienceCode").gameObject;
+        // A button shows through its image, which a fingertip's touch pushes in.
+        foreach (Button button in hmdUI.GetComponentsInChildren<Button>(true))
+        {
+            button.targetGraphic = button.GetComponent<Image>() ?? button.gameObject.AddComponent<Image>();
+        }
+        // The scape shown around the HMD menus, and the hands that a controller anchor takes, when the viewer is not started -direct.
+        chooser.menuScapePrefab = Child(prefabs, "MenuScape");
+        interaction.LeftHandPrefab = Child(prefabs, "LeftHand", typeof(HandControllerInput));
+        interaction.RightHandPrefab = Child(prefabs, "RightHand", typeof(HandControllerInput));
         // The tweaker manager, under a parent that a direct client moves under the scapes, with the grip tweaker tool set
         // that it always holds and the materials its grips are drawn in.
         TweakerManager tweakers = Child(Root("Tweakers"), "TweakerManager", typeof(TweakerManager)).GetComponent<TweakerManager>();

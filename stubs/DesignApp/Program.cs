@@ -65,7 +65,7 @@ public static class Program
         return 0;
     }
 
-    static void Print(string line) { lock (output) Console.WriteLine(line); }
+    internal static void Print(string line) { lock (output) Console.WriteLine(line); }
 
     // CODE name=type:value ... with int, long, float, double, bool, string and their arrays (type[]:a,b,c).
     public static (string code, MessageData data) Parse(string line)
@@ -145,6 +145,7 @@ public static class Program
 
     static void Send(string line)
     {
+        if (line.StartsWith("GRP_TWK ")) { GripTweakers.Send(viewer?.Forged<GripTweakerCommand>() ?? throw new InvalidOperationException("no viewer connected"), line); return; }
         var (code, data) = Parse(line);
         Viewer to = viewer;
         if (to == null) throw new InvalidOperationException("no viewer connected");
@@ -168,6 +169,7 @@ public static class Program
             }
         }
 
+        public T Forged<T>() => service.getForgedCommand<T>();
         public void setMessageService(MessageService<MessageServiceTransport> messageService) => service = messageService;
         public void messageServiceStarting() { }
         public void messageServiceStarted() { viewer = this; Print("viewer connected"); viewerJoined.Set(); }

@@ -88,7 +88,7 @@ public class StartTests : IDisposable
         return port;
     }
 
-    static bool Frames(Func<bool> until, int ms = 10000)
+    internal static bool Frames(Func<bool> until, int ms = 10000)
     {
         var clock = Stopwatch.StartNew();
         while (clock.ElapsedMilliseconds < ms)
@@ -101,7 +101,7 @@ public class StartTests : IDisposable
     }
 
     // Sends on another thread while the frames run, since a reply may wait for the main thread.
-    MessageData Send(string code, MessageData data)
+    internal MessageData Send(string code, MessageData data)
     {
         var sent = new Sent(code);
         var call = Task.Run(() => { sent.createCommand(host.viewer); return sent.Proxy.Invoke(data); });
