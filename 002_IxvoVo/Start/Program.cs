@@ -219,7 +219,8 @@ public static class Program
         Child(chooser.ViveCameraRig, "Controller (left)");
         Child(chooser.ViveCameraRig, "Controller (right)");
         Child(chooser.ViveCameraRig, "Camera (eye)", typeof(Camera)).tag = "MainCamera";
-        // Oculus's rig: OVRManager, and under the tracking space the eye cameras with their anti-aliasing and the hand anchors.
+        // Oculus's rig: OVRManager, and under the tracking space the eye cameras with their anti-aliasing (the centre eye is
+        // the viewer's eye position camera) and the hand anchors.
         chooser.riftCamParent = Child(null, "OVRCameraRig", typeof(OVRManager));
         GameObject space = Child(chooser.riftCamParent, "TrackingSpace");
         foreach (string eye in new[] { "LeftEyeAnchor", "RightEyeAnchor", "CenterEyeAnchor" })
