@@ -3,11 +3,13 @@
 // frame), wakes them as a scene load would, and runs the engine stand-in's frame loop until Application.Quit.
 // The command line reaches SettingsManager through Environment.GetCommandLineArgs():
 //   -direct true -ip 127.0.0.1 -port <port>   connects straight to the design application.
+//   -clientMode STEAMVR | OCULUS_RIFT          starts a VR client on the rigs that VRRig builds.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using IxvoVo;
 using IxvoVo.Multiplayer;
+using IxvoVo.Tweakers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
@@ -100,6 +102,19 @@ public static class Program
         return ui;
     }
 
+    // A side bar's buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
+    static void SideBar(SideBarUIActions sideBar)
+    {
+        foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
+            sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
+        {
+            button.AddComponent<Button>();
+            button.AddComponent<EventTrigger>();
+            Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
+        }
+        sideBar.AvatarNameText.AddComponent<Text>();
+    }
+
     public static List<GameObject> LoadScene()
     {
         // What the scene keeps as assets: prefabs that its fields name and those under a Resources folder. The holder is
@@ -183,16 +198,7 @@ public static class Program
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
         Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls").DOFButtonToggle.gameObject.AddComponent<Image>();
         Wired<FloatingHUDUIActions>(desktopUI.gameObject, "FloatingHUD");
-        SideBarUIActions sideBar = desktopUI.SideBarUI;
-        // Its buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
-        foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
-            sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
-        {
-            button.AddComponent<Button>();
-            button.AddComponent<EventTrigger>();
-            Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
-        }
-        sideBar.AvatarNameText.AddComponent<Text>();
+        SideBar(desktopUI.SideBarUI);
         foreach (Component dialog in new Component[] { desktopUI.PerformanceOptionsUI, desktopUI.ZENBEVIOYesNoDialog, desktopUI.ICE3DOKDialog, desktopUI.ZENBEVIOTwoButtonDialog,
             desktopUI.ZENBEVIOThreeButtonDialog, desktopUI.ZENBEVIOSixButtonDialog, desktopUI.IxvoVoYesNoDialog, desktopUI.IxvoVoOKDialog, desktopUI.IxvoVoTwoButtonDialog,
             desktopUI.IxvoVoThreeButtonDialog, desktopUI.IxvoVoSixButtonDialog })
@@ -201,13 +207,60 @@ public static class Program
         }
 
         // Last, so that its Awake finds the camera, the settings manager and the post-processing volumes.
-        Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>().EventSystem = eventSystem;
+        ClientChooser chooser = Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>();
+        chooser.EventSystem = eventSystem;
+        List<GameObject> rigs = VRRig(chooser, interaction, prefabs);
 
         foreach (GameObject go in scene)
         {
             go.SetActive(true);
         }
+        scene.AddRange(rigs);
         return scene;
+    }
+
+    // The VR rigs that the scene holds switched off; ClientChooser.setupClient switches on the ones its client type uses.
+    static List<GameObject> VRRig(ClientChooser chooser, UserInteractionManager interaction, GameObject prefabs)
+    {
+        chooser.VRTKScripts = Child(null, "VRTKScripts");
+        chooser.VRTKManager = Child(null, "VRTKManager");
+        chooser.SteamVR = Child(null, "SteamVR");
+        // SteamVR's rig: its play area, the head camera and the two controllers that UserInteractionManager finds by name.
+        chooser.ViveCameraRig = Child(null, "[CameraRig]", typeof(SteamVR_PlayArea));
+        Child(chooser.ViveCameraRig, "Controller (left)");
+        Child(chooser.ViveCameraRig, "Controller (right)");
+        Child(chooser.ViveCameraRig, "Camera (eye)", typeof(Camera)).tag = "MainCamera";
+        // Oculus's rig: OVRManager, and under the tracking space the eye cameras with their anti-aliasing (the centre eye is
+        // the viewer's eye position camera) and the hand anchors.
+        chooser.riftCamParent = Child(null, "OVRCameraRig", typeof(OVRManager));
+        GameObject space = Child(chooser.riftCamParent, "TrackingSpace");
+        foreach (string eye in new[] { "LeftEyeAnchor", "RightEyeAnchor", "CenterEyeAnchor" })
+        {
+            chooser.riftEyePositionCam = Child(space, eye, typeof(Camera), typeof(CTAAVR_OCULUS), typeof(CTAAVelocity_Oculus), typeof(CTAAVRJitter_Oculus));
+        }
+        chooser.riftEyePositionCam.tag = "MainCamera";
+        Child(space, "LeftHandAnchor");
+        Child(space, "RightHandAnchor");
+        HMDUIManager hmdUI = Wired<HMDUIManager>(null, "HMDUI");
+        scene.Remove(chooser.HMDUI = hmdUI.gameObject);
+        SideBar(hmdUI.SideBarUI);
+        hmdUI.EnterCodeUI = Wired<ExperienceCodeUIActions>(hmdUI.gameObject, "ExperienceCode").gameObject;
+        // A button shows through its image, which a fingertip's touch pushes in.
+        foreach (Button button in hmdUI.GetComponentsInChildren<Button>(true))
+        {
+            button.targetGraphic = button.GetComponent<Image>() ?? button.gameObject.AddComponent<Image>();
+        }
+        // The scape shown around the HMD menus, and the hands that a controller anchor takes, when the viewer is not started -direct.
+        chooser.menuScapePrefab = Child(prefabs, "MenuScape");
+        interaction.LeftHandPrefab = Child(prefabs, "LeftHand", typeof(HandControllerInput));
+        interaction.RightHandPrefab = Child(prefabs, "RightHand", typeof(HandControllerInput));
+        // The tweaker manager, under a parent that a direct client moves under the scapes, with the grip tweaker tool set
+        // that it always holds and the materials its grips are drawn in.
+        TweakerManager tweakers = Child(Root("Tweakers"), "TweakerManager", typeof(TweakerManager)).GetComponent<TweakerManager>();
+        tweakers.gripTweakerToolSet = Child(tweakers.gameObject, "GripTweakerToolSet", typeof(GripTweakerToolSet)).GetComponent<GripTweakerToolSet>();
+        tweakers.gripTweakerToolSet.baseMaterials = new[] { new Material(Shader.Find("Standard")) };
+        tweakers.gripTweakerToolSet.textMaterial = new Material(Shader.Find("GUI/Text Shader"));
+        return new List<GameObject> { chooser.VRTKScripts, chooser.VRTKManager, chooser.SteamVR, chooser.ViveCameraRig, chooser.riftCamParent, chooser.HMDUI };
     }
 
     public static int Main()
