@@ -3,12 +3,14 @@
 // frame), wakes them as a scene load would, and runs the engine stand-in's frame loop until Application.Quit.
 // The command line reaches SettingsManager through Environment.GetCommandLineArgs():
 //   -direct true -ip 127.0.0.1 -port <port>   connects straight to the design application.
+//   -clientMode STEAMVR | OCULUS_RIFT          starts a VR client on the rigs that VRRig builds.
 // Without -direct, properties.txt in the working directory names the client mode and the hub (see README.md).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using IxvoVo;
 using IxvoVo.Multiplayer;
+using IxvoVo.Tweakers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
@@ -101,6 +103,19 @@ public static class Program
         return ui;
     }
 
+    // A side bar's buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
+    static void SideBar(SideBarUIActions sideBar)
+    {
+        foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
+            sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
+        {
+            button.AddComponent<Button>();
+            button.AddComponent<EventTrigger>();
+            Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
+        }
+        sideBar.AvatarNameText.AddComponent<Text>();
+    }
+
     public static List<GameObject> LoadScene()
     {
         // What the scene keeps as assets: prefabs that its fields name and those under a Resources folder. The holder is
@@ -113,6 +128,9 @@ public static class Program
         // The main camera sits in a rig, in whose frame the HUD and the camera's exports read its direction.
         GameObject camera = Child(Root("CameraParent"), "Camera", typeof(Camera), typeof(MoveCamera), typeof(AldeVan.CameraControl), typeof(PostProcessLayer), typeof(CTAA_PC));
         camera.tag = "MainCamera";
+        // Screenshots and thumbnails: their renderer and the thumbnail camera's prefab.
+        Root("ScreenshotManager", typeof(ScreenshotManager));
+        Root("Thumbnails", typeof(Thumbnails)).GetComponent<Thumbnails>().ThumbnailCameraPrefab = Child(null, "ThumbnailCamera", typeof(Camera), typeof(ThumbnailCamera));
         GameObject eventSystem = Root("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule), typeof(CurvedUIInputModule));
 
         Root("SettingsManager", typeof(SettingsManager));
@@ -134,7 +152,10 @@ public static class Program
         interaction.videoCapturingPanel = Panel(null, "VideoCapturingPanel");
         interaction.ClickToInteractUIPrefab = Panel(null, "ClickToInteractUI");
         Panel(interaction.ClickToInteractUIPrefab, "Label").AddComponent<Text>();
-        interaction.ManufacturingLabelPrefab = Wired<ManufacturingLabelUIActions>(prefabs, "ManufacturingLabel").gameObject;
+        ManufacturingLabelUIActions manufacturingLabel = Wired<ManufacturingLabelUIActions>(prefabs, "ManufacturingLabel");
+        // Its barcode art is missing: one blank sprite stands in.
+        manufacturingLabel.BarCodeImages = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) };
+        interaction.ManufacturingLabelPrefab = manufacturingLabel.gameObject;
         Root("SunPosition", typeof(SunPosition));
         PPVolumeChooser volumes = Root("PPVolume", typeof(PPVolumeChooser)).GetComponent<PPVolumeChooser>();
         volumes.normalVolume = Child(volumes.gameObject, "NormalVolume", typeof(PostProcessVolume)).GetComponent<PostProcessVolume>();
@@ -161,28 +182,24 @@ public static class Program
         Child(desktopUI.gameObject, "Scrim", typeof(RectTransform), typeof(Image), typeof(EventTrigger));
         // The prefabs the menu bar is built from, and the bars and panels beside the desktop UI's own.
         Menu menu = desktopUI.MenusUI;
-        menu.MenuItemButtonPrefab = Wired(prefabs, "MenuItemButton", typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemData")).gameObject;
+        Type menuItem = typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemData");
+        menu.MenuItemButtonPrefab = Wired(prefabs, "MenuItemButton", menuItem).gameObject;
         menu.MenuItemTogglePrefab = Wired(prefabs, "MenuItemToggle", typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemToggleData")).gameObject;
         menu.MenuItemButtonPrefab.AddComponent<Button>();
         menu.MenuItemTogglePrefab.AddComponent<Button>();
         menu.MenuPanelPrefab = Panel(prefabs, "MenuPanel");
-        menu.HorizontalSeparatorPrefab = Panel(prefabs, "HorizontalSeparator");
-        menu.VerticalSeparatorPrefab = Panel(prefabs, "VerticalSeparator");
+        menu.HorizontalSeparatorPrefab = Wired(prefabs, "HorizontalSeparator", menuItem).gameObject;
+        menu.VerticalSeparatorPrefab = Wired(prefabs, "VerticalSeparator", menuItem).gameObject;
         menu.TooltipPrefab = Wired<Tooltip>(prefabs, "Tooltip").gameObject;
+        // The participants list's button, its avatar colour a button.
+        ParticipantButton participant = Wired<ParticipantButton>(prefabs, "ParticipantButton");
+        participant.IceCreamImage.gameObject.AddComponent<Button>();
+        desktopUI.ParticipantsUI.ButtonPrefab = participant.gameObject;
         Wired<StatusBarUIActions>(desktopUI.gameObject, "StatusBar");
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
-        Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls");
+        Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls").DOFButtonToggle.gameObject.AddComponent<Image>();
         Wired<FloatingHUDUIActions>(desktopUI.gameObject, "FloatingHUD");
-        SideBarUIActions sideBar = desktopUI.SideBarUI;
-        // Its buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
-        foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
-            sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
-        {
-            button.AddComponent<Button>();
-            button.AddComponent<EventTrigger>();
-            Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
-        }
-        sideBar.AvatarNameText.AddComponent<Text>();
+        SideBar(desktopUI.SideBarUI);
         foreach (Component dialog in new Component[] { desktopUI.PerformanceOptionsUI, desktopUI.ZENBEVIOYesNoDialog, desktopUI.ICE3DOKDialog, desktopUI.ZENBEVIOTwoButtonDialog,
             desktopUI.ZENBEVIOThreeButtonDialog, desktopUI.ZENBEVIOSixButtonDialog, desktopUI.IxvoVoYesNoDialog, desktopUI.IxvoVoOKDialog, desktopUI.IxvoVoTwoButtonDialog,
             desktopUI.IxvoVoThreeButtonDialog, desktopUI.IxvoVoSixButtonDialog })
@@ -192,27 +209,74 @@ public static class Program
 
         // Started without -direct: the client choice panel with the chooser and its pages, the deep links its desktop
         // choice asks about, and the row prefab of the discovery list.
-        ClientChooserPanel chooser = Wired<ClientChooserPanel>(desktopUI.gameObject, "ClientChooserPanel");
+        ClientChooserPanel choicePanel = Wired<ClientChooserPanel>(desktopUI.gameObject, "ClientChooserPanel");
         foreach (FieldInfo field in typeof(ClientChooserPanel).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
         {
             if (field.IsDefined(typeof(SerializeField), true))
             {
-                field.SetValue(chooser, Wired(chooser.gameObject, field.Name, field.FieldType));
+                field.SetValue(choicePanel, Wired(choicePanel.gameObject, field.Name, field.FieldType));
             }
         }
         UnityEngine.Object.Destroy(desktopUI.ClientChoicePanel);
-        desktopUI.ClientChoicePanel = chooser.gameObject;
+        desktopUI.ClientChoicePanel = choicePanel.gameObject;
         Root("DeepLinkManager", typeof(DeepLinkManager));
         desktopUI.DiscoveryUI.PublicExperiencePrefab = Wired<PublicExperienceUI>(prefabs, "PublicExperience").gameObject;
 
         // Last, so that its Awake finds the camera, the settings manager and the post-processing volumes.
-        Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>().EventSystem = eventSystem;
+        ClientChooser chooser = Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>();
+        chooser.EventSystem = eventSystem;
+        List<GameObject> rigs = VRRig(chooser, interaction, prefabs);
 
         foreach (GameObject go in scene)
         {
             go.SetActive(true);
         }
+        scene.AddRange(rigs);
         return scene;
+    }
+
+    // The VR rigs that the scene holds switched off; ClientChooser.setupClient switches on the ones its client type uses.
+    static List<GameObject> VRRig(ClientChooser chooser, UserInteractionManager interaction, GameObject prefabs)
+    {
+        chooser.VRTKScripts = Child(null, "VRTKScripts");
+        chooser.VRTKManager = Child(null, "VRTKManager");
+        chooser.SteamVR = Child(null, "SteamVR");
+        // SteamVR's rig: its play area, the head camera and the two controllers that UserInteractionManager finds by name.
+        chooser.ViveCameraRig = Child(null, "[CameraRig]", typeof(SteamVR_PlayArea));
+        Child(chooser.ViveCameraRig, "Controller (left)");
+        Child(chooser.ViveCameraRig, "Controller (right)");
+        Child(chooser.ViveCameraRig, "Camera (eye)", typeof(Camera)).tag = "MainCamera";
+        // Oculus's rig: OVRManager, and under the tracking space the eye cameras with their anti-aliasing (the centre eye is
+        // the viewer's eye position camera) and the hand anchors.
+        chooser.riftCamParent = Child(null, "OVRCameraRig", typeof(OVRManager));
+        GameObject space = Child(chooser.riftCamParent, "TrackingSpace");
+        foreach (string eye in new[] { "LeftEyeAnchor", "RightEyeAnchor", "CenterEyeAnchor" })
+        {
+            chooser.riftEyePositionCam = Child(space, eye, typeof(Camera), typeof(CTAAVR_OCULUS), typeof(CTAAVelocity_Oculus), typeof(CTAAVRJitter_Oculus));
+        }
+        chooser.riftEyePositionCam.tag = "MainCamera";
+        Child(space, "LeftHandAnchor");
+        Child(space, "RightHandAnchor");
+        HMDUIManager hmdUI = Wired<HMDUIManager>(null, "HMDUI");
+        scene.Remove(chooser.HMDUI = hmdUI.gameObject);
+        SideBar(hmdUI.SideBarUI);
+        hmdUI.EnterCodeUI = Wired<ExperienceCodeUIActions>(hmdUI.gameObject, "ExperienceCode").gameObject;
+        // A button shows through its image, which a fingertip's touch pushes in.
+        foreach (Button button in hmdUI.GetComponentsInChildren<Button>(true))
+        {
+            button.targetGraphic = button.GetComponent<Image>() ?? button.gameObject.AddComponent<Image>();
+        }
+        // The scape shown around the HMD menus, and the hands that a controller anchor takes, when the viewer is not started -direct.
+        chooser.menuScapePrefab = Child(prefabs, "MenuScape");
+        interaction.LeftHandPrefab = Child(prefabs, "LeftHand", typeof(HandControllerInput));
+        interaction.RightHandPrefab = Child(prefabs, "RightHand", typeof(HandControllerInput));
+        // The tweaker manager, under a parent that a direct client moves under the scapes, with the grip tweaker tool set
+        // that it always holds and the materials its grips are drawn in.
+        TweakerManager tweakers = Child(Root("Tweakers"), "TweakerManager", typeof(TweakerManager)).GetComponent<TweakerManager>();
+        tweakers.gripTweakerToolSet = Child(tweakers.gameObject, "GripTweakerToolSet", typeof(GripTweakerToolSet)).GetComponent<GripTweakerToolSet>();
+        tweakers.gripTweakerToolSet.baseMaterials = new[] { new Material(Shader.Find("Standard")) };
+        tweakers.gripTweakerToolSet.textMaterial = new Material(Shader.Find("GUI/Text Shader"));
+        return new List<GameObject> { chooser.VRTKScripts, chooser.VRTKManager, chooser.SteamVR, chooser.ViveCameraRig, chooser.riftCamParent, chooser.HMDUI };
     }
 
     public static int Main()

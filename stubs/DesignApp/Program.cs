@@ -3,7 +3,7 @@
 // name, sends each command line it reads (stdin or a script file) to the viewer and prints the result, and
 // prints every command the viewer sends it. It answers nothing by itself. With a ws port it also relays
 // web_socket connections (ws://127.0.0.1:<wsport>/<context>/) to its own socket server. With -discovery it takes
-// the design application's side of the viewer's multicast discovery, on the loopback only (AnswerDiscovery).
+// the design application's side of the viewer's multicast discovery, on the loopback only (Discovery.cs).
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -41,7 +41,7 @@ public static class Program
         if (!ready.Wait(10000)) { Print("could not listen on 127.0.0.1:" + port); return 1; }
         Print("listening on socket:127.0.0.1:" + port + " as " + SERVICE_NAME);
         HttpListener relay = wsPort > 0 ? StartRelay(wsPort, port) : null;
-        if (args.Contains("-discovery")) AnswerDiscovery(port);
+        if (args.Contains("-discovery")) Discovery.Answer(port);
         Console.CancelKeyPress += (_, e) => { e.Cancel = true; viewerLeft.Cancel(); viewerJoined.Set(); };
 
         Print("waiting for the viewer");
@@ -67,9 +67,10 @@ public static class Program
         return 0;
     }
 
-    static void Print(string line) { lock (output) Console.WriteLine(line); }
+    internal static void Print(string line) { lock (output) Console.WriteLine(line); }
 
-    // CODE name=type:value ... with int, long, float, double, bool, string and their arrays (type[]:a,b,c).
+    // CODE name=type:value ... with int, long, float, double, bool, string and their arrays (type[]:a,b,c), and bytes
+    // read from a file (bytes:@wall.png).
     public static (string code, MessageData data) Parse(string line)
     {
         var words = Split(line, ' ');
@@ -95,6 +96,7 @@ public static class Program
                 case "double[]": b.putDoubleArray(name, items.Select(i => double.Parse(i, c)).ToArray()); break;
                 case "bool[]": b.putBooleanArray(name, items.Select(bool.Parse).ToArray()); break;
                 case "string[]": b.putStringArray(name, items.Select(Unquote).ToArray()); break;
+                case "bytes": b.putBytes(name, File.ReadAllBytes(Unquote(value.TrimStart('@')))); break;
                 default: throw new FormatException("unknown type " + type);
             }
         }
@@ -147,6 +149,7 @@ public static class Program
 
     static void Send(string line)
     {
+        if (line.StartsWith("GRP_TWK ")) { GripTweakers.Send(viewer?.Forged<GripTweakerCommand>() ?? throw new InvalidOperationException("no viewer connected"), line); return; }
         var (code, data) = Parse(line);
         Viewer to = viewer;
         if (to == null) throw new InvalidOperationException("no viewer connected");
@@ -170,6 +173,7 @@ public static class Program
             }
         }
 
+        public T Forged<T>() => service.getForgedCommand<T>();
         public void setMessageService(MessageService<MessageServiceTransport> messageService) => service = messageService;
         public void messageServiceStarting() { }
         public void messageServiceStarted() { viewer = this; Print("viewer connected"); viewerJoined.Set(); }
@@ -219,45 +223,6 @@ public static class Program
         public void serverConnectionFailed(Exception e) => Print("server failed: " + e.Message);
         public void newClientConnectionFailed(Exception e) => Print("a connection failed: " + e.Message);
         public void serverClosed() { }
-    }
-
-    // The design application's side of the viewer's discovery: it hears the viewer's announcements on the multicast
-    // group (joined on the loopback interface) and answers each announcing viewer once with a connection request to
-    // the viewer's TCP port 31816 at the announcement's source, listing this server's address. Both packets are a
-    // 2-byte magic number, version 1 (4 bytes), the body's length (2 bytes, big-endian), key=value lines, a footer.
-    // Closing the returned client stops it.
-    public static UdpClient AnswerDiscovery(int port)
-    {
-        var group = IPAddress.Parse("239.9.4.16");
-        var udp = new UdpClient();
-        udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-        udp.Client.Bind(new IPEndPoint(group, 9416));
-        udp.JoinMulticastGroup(group, IPAddress.Loopback);
-        Print("listening for viewers on " + group + ":9416 (loopback)");
-        var answered = new HashSet<string>();
-        new Thread(() =>
-        {
-            while (true)
-            {
-                IPEndPoint from = null;
-                byte[] packet;
-                try { packet = udp.Receive(ref from); } catch (Exception) { return; }
-                if (packet.Length < 10 || packet[0] != 0x1C || packet[1] != 0xED || !answered.Add(from.ToString())) continue;
-                string heard = Encoding.ASCII.GetString(packet, 8, Math.Min((packet[6] << 8) | packet[7], packet.Length - 8));
-                Print("viewer announced from " + from + ": " + heard.Trim().Replace('\n', ' '));
-                string body = "identifier=DesignApp-" + port + "\naddress=127.0.0.1\ndescription=Design application on port " + port + "\n";
-                byte[] request = [0x1C, 0xEC, 0, 0, 0, 1, (byte)(body.Length >> 8), (byte)body.Length, .. Encoding.ASCII.GetBytes(body), 0xE3, 0x13];
-                try
-                {
-                    using var tcp = new TcpClient();
-                    tcp.Connect(from.Address, 31816);
-                    tcp.GetStream().Write(request);
-                    Print("sent the connection request to " + from.Address + ":31816");
-                }
-                catch (Exception e) { Print("connection request to " + from.Address + " failed: " + e.Message); }
-            }
-        }) { IsBackground = true }.Start();
-        return udp;
     }
 
     // web_socket: each websocket connection gets its own connection to the socket server and the bytes are relayed both ways.

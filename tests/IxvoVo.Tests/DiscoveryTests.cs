@@ -88,7 +88,7 @@ public class DiscoveryTests : IDisposable
     [Fact]
     public void DesignApplicationFoundByMulticastIsListedAndJoined()
     {
-        using var designApp = DesignApp.Program.AnswerDiscovery(port);
+        using var designApp = DesignApp.Discovery.Answer(port);
         string name = "Design application on port " + port;
         Assert.True(StartTests.Frames(() => Listed().Contains(name)), "design application listed");
 

@@ -88,15 +88,16 @@ namespace UnityEngine
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
 
-    // Nothing is shipped with the stand-in. The viewer's materials are missing art, so a material load gives a blank
-    // placeholder material; every other load finds nothing.
+    // Nothing is shipped with the stand-in. The viewer's materials and textures are missing art, so a material or a
+    // texture load that the start has not put in gives a blank placeholder; every other load finds nothing.
     public static class Resources
     {
         // A stand-in member of its own: what the project keeps under its Resources folders, put here by the start.
         public static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         public static Object Load(string path) => assets.TryGetValue(path, out Object asset) ? asset : null;
         public static Object Load(string path, Type systemTypeInstance) => Load(path) is Object asset && systemTypeInstance.IsInstanceOfType(asset) ? asset
-            : systemTypeInstance == typeof(Material) ? new Material(Shader.Find("Standard")) { name = path } : null;
+            : systemTypeInstance == typeof(Material) ? new Material(Shader.Find("Standard")) { name = path }
+            : systemTypeInstance == typeof(Texture2D) ? new Texture2D(1, 1) { name = path } : null;
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object[] LoadAll(string path, Type systemTypeInstance) => (Object[])Array.CreateInstance(systemTypeInstance, 0);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
