@@ -177,16 +177,22 @@ public partial class StartTests : IDisposable
         UnityEngine.Object.Destroy(wall);
     }
 
-    // ZOOM_TO flies the main camera to the ending height, the minimum view distance short of the box's centre along the look vector.
+    // ZOOM_TO flies the main camera to the ending height, the minimum view distance short of the box's centre along the
+    // look vector, and it stays there (once the first quiet second after the scene's first commands has reset the view).
     [Fact]
     public void ZoomToFliesTheMainCameraToTheBox()
     {
+        Send("FILE_NAME", new MessageDataBuilder().putString("F_NAME", "Lobby.ice").build());
+        var freshStart = typeof(IxvoVo.SceneManager).GetField("freshStart", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Assert.True(Frames(() => !(bool)freshStart.GetValue(IxvoVo.SceneManager.Instance)), "view reset");
         Send("ZOOM_TO", new MessageDataBuilder().putFloatArray("center", new[] { 100f, 50f, 40f }).putFloatArray("size", new[] { 10f, 10f, 10f })
             .putFloatArray("look", new[] { 1f, 0f, 0f }).putFloat("endHeight", 60).putFloat("midHeight", 120).putFloat("time", 200)
             .putFloat("bump", 0).putFloat("minDist", 200).putBoolean("rot", true).build());
         Transform camera = ClientChooser.getMainCamera().transform;
         var end = new Vector3(-100 * 0.0254f, 60 * 0.0254f, -40 * 0.0254f);
         Assert.True(Frames(() => (camera.localPosition - end).magnitude < 0.01f), "camera at " + camera.localPosition);
+        Frames(() => false, 1500);
+        Assert.True((camera.localPosition - end).magnitude < 0.01f, "camera at " + camera.localPosition);
     }
 
     [Fact]
