@@ -35,6 +35,17 @@ public class FaultTests
         Assert.Throws<CommandInvokeException>(() => c.getCommand<Echo>().call(MessageData.Empty));
     }
 
+    // The server closes while a client's service on it is still starting: that service closes too, and the client hears it.
+    [Fact]
+    public void AClientJoiningWhileTheServerClosesIsClosedWithIt()
+    {
+        using var rig = new Rig();
+        rig.Events.ServiceStarting = () => Task.Run(rig.Server.close).Wait(5000);
+        var events = new SvcEvents();
+        rig.Client(events);
+        Assert.True(events.Closed.Wait(5000), "client closed by the server's shutdown");
+    }
+
     [Fact]
     public void ConnectFailuresAreReportedAfterBoundedRetries()
     {

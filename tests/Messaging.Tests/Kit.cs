@@ -33,8 +33,9 @@ class CaptureLog : ILoggerFactory, ILogger
 class SvcEvents : MessageServiceEventListener
 {
     public readonly ManualResetEventSlim Closed = new(), Crashed = new();
+    public Action Starting;
     public void setMessageService(MessageService<MessageServiceTransport> s) { }
-    public void messageServiceStarting() { }
+    public void messageServiceStarting() => Starting?.Invoke();
     public void messageServiceStarted() { }
     public void messageServiceWillClose() { }
     public void messageServiceClosed() => Closed.Set();
@@ -46,7 +47,8 @@ class ServerEvents : MessageServiceServerEventListener
     public readonly List<SvcEvents> Services = new();
     public readonly ManualResetEventSlim Ready = new(), Closed = new();
     public Exception Failed;
-    public MessageServiceEventListener getEventListenerForNewConnection() { var l = new SvcEvents(); lock (Services) Services.Add(l); return l; }
+    public Action ServiceStarting;
+    public MessageServiceEventListener getEventListenerForNewConnection() { var l = new SvcEvents { Starting = ServiceStarting }; lock (Services) Services.Add(l); return l; }
     public void serverReadyForConnections() => Ready.Set();
     public void serverConnectionFailed(Exception e) => Failed = e;
     public void newClientConnectionFailed(Exception e) => Failed = e;

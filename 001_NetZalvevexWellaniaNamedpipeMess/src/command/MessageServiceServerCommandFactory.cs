@@ -21,6 +21,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command
         private LegacyBroadcastCommandFactory legacyBroadcastCommandFactory;
         private ForgedBroadcastCommandFactory forgedBroadcastCommandFactory;
         private List<ServerStartedMessageService> messageServices = new List<ServerStartedMessageService>();
+        private bool closed;
 
         public MessageServiceServerCommandFactory(MessageServiceServer messageServiceServer, ServerMessageServiceContext context)
         {
@@ -45,13 +46,18 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command
                 messageServiceServer, context, factory, protocolContext,
                 forgedCommandRegistry.ForgedCommandInvokerRegistry, properties);
             messageService.start();
+            bool serverClosed;
             lock (messageServices)
             {
+                serverClosed = closed;
                 messageServices.Add(messageService);
                 foreach (BroadcastCommandInvoker invoker in legacyBroadcastCommandFactory.getCommandInvokers())
                     invoker.createCommand(messageService);
                 forgedBroadcastCommandFactory.registerNewConnectedMessageService(messageService);
             }
+            // The server closed while this service was starting, so close() did not see it.
+            if (serverClosed)
+                messageService.close();
             return messageService;
         }
 
@@ -66,13 +72,16 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command
         }
 
         /// <summary>
-        /// Closes every connected service; each one then reports itself closed.
+        /// Closes every connected service (one still starting closes once started); each one then reports itself closed.
         /// </summary>
         public void close()
         {
             List<ServerStartedMessageService> toClose;
             lock (messageServices)
+            {
+                closed = true;
                 toClose = new List<ServerStartedMessageService>(messageServices);
+            }
             foreach (ServerStartedMessageService messageService in toClose)
                 messageService.close();
         }
