@@ -17,7 +17,7 @@ using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using ZENBEVIO.UI;
 
-public static class Program
+public static partial class Program
 {
     static readonly List<GameObject> scene = new List<GameObject>();
 

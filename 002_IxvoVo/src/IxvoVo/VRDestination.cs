@@ -6,7 +6,7 @@ namespace IxvoVo
     /// A place the viewer can be sent to. eye and dir are kept as sent (Z up); getUnityEye and
     /// getUnityDirection swap Y and Z for Unity's Y-up space.
     /// </summary>
-    public class VRDestination
+    public class VRDestination : System.IComparable<VRDestination>
     {
         public static class DestinationType
         {
@@ -47,6 +47,12 @@ namespace IxvoVo
         public Vector3 getUnityDirection()
         {
             return new Vector3(dir.x, dir.z, dir.y);
+        }
+
+        // Stages are listed in the order the stage UI numbers them.
+        public int CompareTo(VRDestination other)
+        {
+            return uiIndex.CompareTo(other.uiIndex);
         }
     }
 }
