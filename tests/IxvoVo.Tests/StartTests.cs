@@ -19,7 +19,7 @@ namespace IxvoVo.Tests;
 public partial class StartTests : IDisposable
 {
     const string PROPERTIES = "properties.txt";
-    readonly Host host = new Host();
+    internal readonly Host host = new Host();
     readonly BasicMessageServiceServer server;
     readonly List<GameObject> scene;
 

@@ -36,7 +36,7 @@ namespace UnityEngine
             GameObject.all.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.OfType<MonoBehaviour>()).ToList();
 
         // One frame: Time update, Start for new components, Update, coroutines, LateUpdate, each enabled camera's render,
-        // end-of-frame coroutines, destroys.
+        // OnGUI, end-of-frame coroutines, destroys.
         public static void Step()
         {
             double now = Time.clock.Elapsed.TotalSeconds;
@@ -51,6 +51,7 @@ namespace UnityEngine
             RunCoroutines(false);
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("LateUpdate");
             foreach (var cam in Camera.allCameras.OrderBy(c => c.depth)) cam.Render();
+            foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("OnGUI");
             RunCoroutines(true);
             List<Object> due;
             lock (doomed) { due = doomed.Where(d => d.at <= Time.time).Select(d => d.obj).ToList(); doomed.RemoveAll(d => d.at <= Time.time); }

@@ -115,22 +115,22 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => FrameLoop.StopCoroutines(c => c.owner == this && c.root == routine);
 
         static readonly Dictionary<(Type, string), MethodInfo> methods = new();
-        internal static MethodInfo FindMethod(Type t, string name)
+        internal static MethodInfo FindMethod(Type t, string name, params Type[] parameters)
         {
             lock (methods)
             {
                 if (methods.TryGetValue((t, name), out var m)) return m;
                 for (var k = t; k != null && k != typeof(MonoBehaviour) && m == null; k = k.BaseType)
-                    m = k.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    m = k.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                 return methods[(t, name)] = m;
             }
         }
-        // Calls an engine message by name if the script declares it; an exception is logged as the engine does.
-        internal object Send(string message)
+        // Calls an engine message by name if the script declares it (with the arguments' types); an exception is logged as the engine does.
+        internal object Send(string message, params object[] args)
         {
-            var m = FindMethod(GetType(), message);
+            var m = FindMethod(GetType(), message, Array.ConvertAll(args, a => a.GetType()));
             if (m == null) return null;
-            try { return m.Invoke(this, null); }
+            try { return m.Invoke(this, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             return null;
         }

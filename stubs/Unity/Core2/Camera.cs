@@ -104,12 +104,15 @@ namespace UnityEngine
             return new Vector3((ndc.x + 1f) * 0.5f, (ndc.y + 1f) * 0.5f, position.z);
         }
 
-        // Draws nothing: the scripts on the camera get OnPreRender and OnPostRender around the blank render.
+        // Draws nothing: the scripts on the camera get OnPreRender and OnPostRender around the blank render, then
+        // OnRenderImage with the blank image and the target it is copied to.
         public void Render()
         {
             var scripts = gameObject.comps.OfType<MonoBehaviour>().Where(mb => mb.awoken && !mb.destroyed && mb.isActiveAndEnabled).ToList();
             foreach (var mb in scripts) mb.Send("OnPreRender");
             foreach (var mb in scripts) mb.Send("OnPostRender");
+            var image = new RenderTexture(pixelWidth, pixelHeight, 24, RenderTextureFormat.ARGB32);
+            foreach (var mb in scripts) mb.Send("OnRenderImage", image, targetTexture ?? image);
         }
     }
 

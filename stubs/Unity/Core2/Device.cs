@@ -1,6 +1,7 @@
-// Stand-in for the engine's device access: no input device (nothing pressed, pointer at zero, no touches),
-// a fixed-size screen that SetResolution changes, and the host machine's name.
+// Stand-in for the engine's device access: input keeps the state that a caller sets (nothing is pressed, the pointer
+// at zero, no touches until then), a fixed-size screen that SetResolution changes, and the host machine's name.
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -41,24 +42,66 @@ namespace UnityEngine
         public bool enabled { get; set; }
     }
 
+    // A stand-in member of its own (the engine has no such type): buttons held as a caller sets them, with the engine's
+    // frame rule. A change made between frames shows in the next frame: Get is true while held, GetDown (GetUp) only in
+    // the one frame after a press (release).
+    public sealed class ButtonStates<T>
+    {
+        class State { public bool now, before; public int frame; }
+        readonly Dictionary<T, State> states = new Dictionary<T, State>();
+
+        public void Set(T button, bool down)
+        {
+            if (!states.TryGetValue(button, out State s)) states[button] = s = new State();
+            if (s.frame <= Time.frameCount) s.before = s.now;
+            s.now = down;
+            s.frame = Time.frameCount + 1;
+        }
+
+        public bool Get(T button) => states.TryGetValue(button, out State s) && (s.frame <= Time.frameCount ? s.now : s.before);
+        public bool GetDown(T button) => states.TryGetValue(button, out State s) && s.frame == Time.frameCount && s.now && !s.before;
+        public bool GetUp(T button) => states.TryGetValue(button, out State s) && s.frame == Time.frameCount && !s.now && s.before;
+        public void Clear() => states.Clear();
+    }
+
+    // No input device of its own: nothing is pressed, moved or touched unless a caller (a test) sets it through the
+    // stand-in's setters (SetKey, SetMouseButton, mousePosition, SetAxis, touches, SetJoystickNames); Reset clears it all.
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
-        public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
+        static readonly ButtonStates<KeyCode> keys = new ButtonStates<KeyCode>();
+        static readonly ButtonStates<int> mouseButtons = new ButtonStates<int>();
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        static string[] joystickNames = new string[0];
+        public static Vector3 mousePosition { get; set; }
+        public static Touch[] touches { get; set; } = new Touch[0];
+        public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
         public static Compass compass { get; } = new Compass();
         public static Gyroscope gyro { get; } = new Gyroscope();
         public static AccelerationEvent[] accelerationEvents => new AccelerationEvent[0];
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKey(string name) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
-        public static float GetAxis(string axisName) => 0f;
-        public static string[] GetJoystickNames() => new string[0];
+        public static void SetKey(KeyCode key, bool down) => keys.Set(key, down);
+        public static void SetMouseButton(int button, bool down) => mouseButtons.Set(button, down);
+        public static void SetAxis(string axisName, float value) => axes[axisName] = value;
+        public static void SetJoystickNames(params string[] names) => joystickNames = names;
+        public static bool GetKey(KeyCode key) => keys.Get(key);
+        public static bool GetKey(string name) => Enum.TryParse(name, true, out KeyCode key) && keys.Get(key);
+        public static bool GetKeyDown(KeyCode key) => keys.GetDown(key);
+        public static bool GetKeyUp(KeyCode key) => keys.GetUp(key);
+        public static bool GetMouseButton(int button) => mouseButtons.Get(button);
+        public static bool GetMouseButtonDown(int button) => mouseButtons.GetDown(button);
+        public static bool GetMouseButtonUp(int button) => mouseButtons.GetUp(button);
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float value) ? value : 0f;
+        public static string[] GetJoystickNames() => joystickNames;
+
+        public static void Reset()
+        {
+            keys.Clear();
+            mouseButtons.Clear();
+            axes.Clear();
+            joystickNames = new string[0];
+            mousePosition = Vector3.zero;
+            touches = new Touch[0];
+        }
     }
 
     public struct Resolution

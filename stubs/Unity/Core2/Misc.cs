@@ -1,24 +1,43 @@
 // Stand-in for the engine's immediate-mode GUI, text measuring, asset bundles and bundle cache, and the small
-// enums of the core module. The GUI draws nothing and hands back the values it is given.
+// enums of the core module. The GUI draws nothing and hands back the values it is given, but for the clicks
+// that the input a caller sets makes on its buttons and toggles.
 using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
+    // Draws nothing. A window's function runs in its rectangle, a group's content in its own; a button is clicked, and a
+    // toggle flips, when a left-button release of the frame falls inside its rectangle (y running down from the screen's top).
     public static class GUI
     {
+        static Vector2 origin;
+        static readonly Stack<Vector2> origins = new Stack<Vector2>();
         public delegate void WindowFunction(int id);
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
+
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
+        {
+            BeginGroup(clientRect);
+            try { func(id); }
+            finally { EndGroup(); }
+            return clientRect;
+        }
+
         public static void DragWindow(Rect position) { }
-        public static void BeginGroup(Rect position) { }
-        public static void EndGroup() { }
+        public static void BeginGroup(Rect position) { origins.Push(origin); origin += new Vector2(position.x, position.y); }
+        public static void EndGroup() => origin = origins.Pop();
         public static void Box(Rect position, string text) { }
         public static void Label(Rect position, string text) { }
-        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text) => Clicked(position);
         public static string TextField(Rect position, string text) => text;
-        public static bool Toggle(Rect position, bool value, string text) => value;
+        public static bool Toggle(Rect position, bool value, string text) => Clicked(position) ? !value : value;
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
+
+        static bool Clicked(Rect position)
+        {
+            Vector3 mouse = Input.mousePosition;
+            return Input.GetMouseButtonUp(0) && new Rect(position.x + origin.x, position.y + origin.y, position.width, position.height).Contains(new Vector2(mouse.x, Screen.height - mouse.y));
+        }
     }
 
     public static class GUILayout
