@@ -55,11 +55,83 @@ public class InputTests : IDisposable
         Assert.Equal(7L, pick.data.getLong("ID"));
     }
 
+    // Held right, the mouse dragged right and up beyond the still zone pans the camera along its flattened right and world up.
+    [Fact]
+    public void RightButtonDragPansTheDesktopCamera()
+    {
+        Start();
+        Transform camera = ClientChooser.getMainCamera().transform;
+        Input.mousePosition = new Vector3(960, 540, 0);
+        Mouse(1, true);
+        Vector3 before = camera.position, right = new Vector3(camera.right.x, 0, camera.right.z).normalized;
+        Input.mousePosition = new Vector3(1160, 740, 0);
+        StartTests.Frames(() => false, 300);
+        Mouse(1, false);
+
+        Vector3 moved = camera.position - before;
+        Assert.True(Vector3.Dot(moved, right) > 0.1f && moved.y > 0.1f, "camera moved by " + moved);
+    }
+
+    [Fact]
+    public void HotKeySendsItsExecuteMenu()
+    {
+        Start();
+        Key(KeyCode.B, true);
+        Key(KeyCode.B, false);
+
+        Assert.Equal("Scenes...", Received("EXE_MENU").data.getString("A"));
+    }
+
+    // Two stages from the design application, numbered 0 and 1 in its stage list (eye and floor in its z-up frame).
+    void TwoStages()
+    {
+        foreach (var (id, name, ui) in new[] { (101L, "Lobby", 0), (102L, "Lab", 1) })
+        {
+            start.Send("UPD_VR_DEST", new MessageDataBuilder().putString("N", name).putLong("ID", id).putFloatArray("EYE", new float[] { 2 * ui + 1, 3, 1.6f })
+                .putFloatArray("DIR", new float[] { 0, 1, 0 }).putFloat("FH", 0).putInt("T", 0).putInt("UI", ui).build());
+        }
+        Assert.True(StartTests.Frames(() => Calibration.getSortedVRDestinationList().Count == 2), "stages added");
+    }
+
+    static void DpadRight() { OVRInput.Set(OVRInput.Button.DpadRight, true); FrameLoop.Step(); OVRInput.Set(OVRInput.Button.DpadRight, false); FrameLoop.Step(); }
+
+    // The host, on the first stage, steps to the next: it asks the design application to move everyone there.
+    [Fact]
+    public void HostsDpadStepRequestsTheTransitionToTheNextStage()
+    {
+        Start(ClientChooser.ClientType.OCULUS_RIFT);
+        Settings.isHost = true;
+        TwoStages();
+        start.Send("START_TRANSITION_TO", new MessageDataBuilder().putLong("EID", 101).putInt("T", 0).putDoubleArray("P", new double[] { 1, 3, 1.6 })
+            .putDoubleArray("D", new double[] { 0, 1, 0 }).putDouble("FL", 0).build());
+        Assert.True(StartTests.Frames(() => EntityManager.Instance.CurrentVRDestId == 101), "on the first stage");
+
+        DpadRight();
+
+        Assert.Equal(102L, Received("REQ_TRN_TO").data.getLong("ID"));
+    }
+
+    // A non-host steps by itself: the eyes fade out, the stage moves under the camera to the destination, and they fade in.
+    [Fact]
+    public void NonHostsTransitionLeavesTheCameraAtTheStage()
+    {
+        Start(ClientChooser.ClientType.OCULUS_RIFT);
+        TwoStages();
+
+        DpadRight();
+
+        FadeCamera eye = ClientChooser.getMainCameras()[0].GetComponent<FadeCamera>();
+        Assert.True(StartTests.Frames(() => EntityManager.Instance.CurrentVRDestId == 101 && eye.opacity == 0), "on the first stage, faded in");
+        Vector3 camera = ClientChooser.getMainCamera().transform.position;
+        Assert.True(Mathf.Abs(camera.x - 1) < 1e-3f && Mathf.Abs(camera.z - 3) < 1e-3f, "camera at " + camera);
+    }
+
     public void Dispose()
     {
         start?.Dispose();
         Input.Reset();
         OVRInput.Reset();
+        Settings.isHost = false;
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
     }
