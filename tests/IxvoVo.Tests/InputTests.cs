@@ -6,11 +6,19 @@ using Xunit;
 namespace IxvoVo.Tests;
 
 // Input given as a user gives it (mouse, keys, the chooser window, a headset's controllers) to the start's scene,
-// joined to the design application's server as in StartTests.
+// joined to the design application's server as in StartTests (but for the chooser, which comes before any connection).
 [Collection("viewer statics")]
 public class InputTests : IDisposable
 {
     StartTests start;
+    List<GameObject> scene;
+
+    // As a scene load does, the scene starts without what earlier tests left running (SceneTests keeps its roots).
+    public InputTests()
+    {
+        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>()) if (go.transform.parent == null) UnityEngine.Object.Destroy(go);
+        FrameLoop.Step();
+    }
 
     void Start(ClientChooser.ClientType clientMode = ClientChooser.ClientType.NORMAL_3D)
     {
@@ -82,6 +90,23 @@ public class InputTests : IDisposable
         Assert.Equal("Scenes...", Received("EXE_MENU").data.getString("A"));
     }
 
+    // properties.txt's useGuiToSelectMode=true and no -clientMode: the chooser window (400 x 450, centred) is up, its
+    // "Mix Cam (Composite)" button 300 x 20 at (10, 190) in it, GUI's y running down from the top of the screen.
+    [Fact]
+    public void ClickOnTheChoosersMixCamSetsUpTheCompositingClient()
+    {
+        File.WriteAllLines("properties.txt", new[] { "useGuiToSelectMode=true" });
+        scene = Program.LoadScene();
+        FrameLoop.Step();
+        Input.mousePosition = new Vector3((Screen.width - 400) / 2 + 160, Screen.height - ((Screen.height - 450) / 2 + 200), 0);
+        Mouse(0, true);
+        Mouse(0, false);
+
+        Assert.Equal(ClientChooser.ClientType.COMPOSITE_MACHINE, ClientChooser.GetClientType());
+        Assert.True(Settings.doCompositing);
+        Assert.Equal(Multiplayer.PlayerType.COMPOSITE_MACHINE, Settings.playerType);
+    }
+
     // Two stages from the design application, numbered 0 and 1 in its stage list (eye and floor in its z-up frame).
     void TwoStages()
     {
@@ -129,9 +154,17 @@ public class InputTests : IDisposable
     public void Dispose()
     {
         start?.Dispose();
+        if (scene != null)
+        {
+            foreach (GameObject go in scene) UnityEngine.Object.Destroy(go);
+            FrameLoop.Step();
+            File.Delete("properties.txt");
+        }
         Input.Reset();
         OVRInput.Reset();
         Settings.isHost = false;
+        Settings.useGUIToSelectMode = false;
+        Settings.doCompositing = Settings.isARPlayer = false;
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
     }
