@@ -47,19 +47,9 @@ public class DiscoveryTests : IDisposable
 
     static List<string> Listed() => DesktopUI.Instance.DiscoveryUI.ContentPanel.GetComponentsInChildren<PublicExperienceUI>().Select(e => e.FilenameText.text).ToList();
 
-    (string code, MessageData data) Received(string code)
-    {
-        (string code, MessageData data) got = default;
-        Assert.True(StartTests.Frames(() => host.received.TryTake(out got) && got.code == code), code + " arrived");
-        return got;
-    }
+    (string code, MessageData data) Received(string code) => host.Received(code);
 
-    void Send(string code, MessageData data)
-    {
-        var sent = new StartTests.Sent(code);
-        var call = Task.Run(() => { sent.createCommand(host.viewer); return sent.Proxy.Invoke(data); });
-        Assert.True(StartTests.Frames(() => call.IsCompleted), code + " answered");
-    }
+    void Send(string code, MessageData data) => host.Send(code, data);
 
     [Fact]
     public void HubListsItsPublicExperiencesAndAnExperienceCodeJoinsThroughThePinAndTheLock()

@@ -9,7 +9,7 @@ namespace IxvoVo.Tests;
 public partial class StartTests
 {
     // The asset server's avatar list, in a folder that properties.txt's assetsUrl names as a file: URL.
-    static string AssetsUrl()
+    internal static string AssetsUrl()
     {
         string lists = Path.Combine(AppContext.BaseDirectory, "assets", "ICEavatarsData", "3");
         Directory.CreateDirectory(lists);
@@ -53,7 +53,7 @@ public partial class StartTests
         Assert.Equal("Robot", players[11].playerDescription.avatarChoiceString);
     }
 
-    static MessageData Players(params long[] ids)
+    internal static MessageData Players(params long[] ids)
     {
         string[] each(string value) => ids.Select(_ => value).ToArray();
         return new MessageDataBuilder().putLongArray("UNIQUE_IDS", ids).putStringArray("IDENTIFIERS", ids.Select(id => "Player " + id).ToArray())

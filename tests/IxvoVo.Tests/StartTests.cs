@@ -39,6 +39,23 @@ public partial class StartTests : IDisposable
         public void messageServiceWillClose() { }
         public void messageServiceClosed() { }
         public void messageServiceCrashed() { }
+
+        // The next command with this code that the viewer sends (any before it are dropped), while the frames run.
+        public (string code, MessageData data) Received(string code)
+        {
+            (string code, MessageData data) got = default;
+            Assert.True(Frames(() => received.TryTake(out got) && got.code == code), code + " arrived");
+            return got;
+        }
+
+        // Sends on another thread while the frames run, since a reply may wait for the main thread.
+        public MessageData Send(string code, MessageData data)
+        {
+            var sent = new Sent(code);
+            var call = Task.Run(() => { sent.createCommand(viewer); return sent.Proxy.Invoke(data); });
+            Assert.True(Frames(() => call.IsCompleted), code + " answered");
+            return call.Result;
+        }
     }
 
     internal class Factory : MessageCreatableFactory
@@ -101,14 +118,7 @@ public partial class StartTests : IDisposable
         return false;
     }
 
-    // Sends on another thread while the frames run, since a reply may wait for the main thread.
-    internal MessageData Send(string code, MessageData data)
-    {
-        var sent = new Sent(code);
-        var call = Task.Run(() => { sent.createCommand(host.viewer); return sent.Proxy.Invoke(data); });
-        Assert.True(Frames(() => call.IsCompleted), code + " answered");
-        return call.Result;
-    }
+    internal MessageData Send(string code, MessageData data) => host.Send(code, data);
 
     [Fact]
     public void FileNameFromTheDesignApplicationRunsOnTheFrameLoop()
