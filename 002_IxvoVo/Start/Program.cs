@@ -227,6 +227,7 @@ public static partial class Program
         chooser.EventSystem = eventSystem;
         List<GameObject> rigs = VRRig(chooser, interaction, prefabs);
         Controllers(chooser, interaction, entities, prefabs);
+        Telemetry(chooser, desktopUI);
 
         foreach (GameObject go in scene)
         {

@@ -30,13 +30,6 @@ public class InputTests : IDisposable
     static void Mouse(int button, bool down) { Input.SetMouseButton(button, down); FrameLoop.Step(); }
     static void Key(KeyCode key, bool down) { Input.SetKey(key, down); FrameLoop.Step(); }
 
-    (string code, MessageData data) Received(string code)
-    {
-        (string code, MessageData data) got = default;
-        Assert.True(StartTests.Frames(() => start.host.received.TryTake(out got) && got.code == code), code + " arrived");
-        return got;
-    }
-
     [Fact]
     public void LeftClickOnAnEntitySendsPickWithItsId()
     {
@@ -58,7 +51,7 @@ public class InputTests : IDisposable
         Mouse(0, true);
         Mouse(0, false);
 
-        var pick = Received("GEN_CMD");
+        var pick = start.host.Received("GEN_CMD");
         Assert.Equal("PICK", pick.data.getString("C"));
         Assert.Equal(7L, pick.data.getLong("ID"));
     }
@@ -87,7 +80,7 @@ public class InputTests : IDisposable
         Key(KeyCode.B, true);
         Key(KeyCode.B, false);
 
-        Assert.Equal("Scenes...", Received("EXE_MENU").data.getString("A"));
+        Assert.Equal("Scenes...", start.host.Received("EXE_MENU").data.getString("A"));
     }
 
     // properties.txt's useGuiToSelectMode=true and no -clientMode: the chooser window (400 x 450, centred) is up, its
@@ -133,7 +126,7 @@ public class InputTests : IDisposable
 
         DpadRight();
 
-        Assert.Equal(102L, Received("REQ_TRN_TO").data.getLong("ID"));
+        Assert.Equal(102L, start.host.Received("REQ_TRN_TO").data.getLong("ID"));
     }
 
     // A non-host steps by itself: the eyes fade out, the stage moves under the camera to the destination, and they fade in.
