@@ -1,7 +1,7 @@
 // Stand-in for the SteamVR plugin (Valve.VR, SteamVR_* and its Interaction System helpers): a headset with two
 // controllers is connected (devices 1 and 2), at rest. A listener of DeviceConnected hears both connect; each device's
 // buttons, touches and axes keep the state that a caller (a test) sets, with the engine's frame rule; nothing is
-// pressed until then. The headset is not reported present to the start's device check (OpenVR.IsHmdPresent).
+// pressed until then. OpenVR.IsHmdPresent stays false, as the engine's XR stand-in reports no device.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
