@@ -1,0 +1,164 @@
+using System.Reflection;
+using net.zalvevex.wellania.namedpipe.messaging.message;
+using UnityEngine;
+using Xunit;
+
+namespace IxvoVo.Tests;
+
+// Input given as a user gives it (mouse, keys, the chooser window, a headset's controllers) to the start's scene,
+// joined to the design application's server as in StartTests (but for the chooser, which comes before any connection).
+[Collection("viewer statics")]
+public class InputTests : IDisposable
+{
+    StartTests start;
+    List<GameObject> scene;
+
+    // As a scene load does, the scene starts without what earlier tests left running (SceneTests keeps its roots).
+    public InputTests()
+    {
+        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>()) if (go.transform.parent == null) UnityEngine.Object.Destroy(go);
+        FrameLoop.Step();
+    }
+
+    void Start(ClientChooser.ClientType clientMode = ClientChooser.ClientType.NORMAL_3D)
+    {
+        Settings.clientMode = clientMode;
+        start = new StartTests();
+    }
+
+    // Presses (or releases) and lets the frame after it run.
+    static void Mouse(int button, bool down) { Input.SetMouseButton(button, down); FrameLoop.Step(); }
+    static void Key(KeyCode key, bool down) { Input.SetKey(key, down); FrameLoop.Step(); }
+
+    [Fact]
+    public void LeftClickOnAnEntitySendsPickWithItsId()
+    {
+        Start();
+        start.Send("INIT_ENT", new MessageDataBuilder().putLong("ID", 7).putInt("NM", 1).build());
+        start.Send("UP_ENT_MESH", new MessageDataBuilder().putLong("CID", 3).putLong("ID", 7).putLong("H", 9001)
+            .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
+            .putString("MAT", "").putLong("T", -1).putString("GC", "").build());
+        // A box a metre wide.
+        var v = new List<float>();
+        for (int i = 0; i < 8; i++) v.AddRange(new float[] { i & 1, (i >> 1) & 1, (i >> 2) & 1 });
+        start.Send("MESH_RES", new MessageDataBuilder().putBoolean("EXISTS", true).putLong("ID", 9001).putFloatArray("V", v.ToArray())
+            .putFloatArray("UV1", new float[16]).putIntArray("I", new[] { 0, 1, 3, 0, 3, 2, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 3, 7, 1, 7, 5 }).build());
+        MeshCollider box = null;
+        Assert.True(StartTests.Frames(() => (box = EntityManager.Instance.Entities.TryGetValue(7, out var e) ? e.GetComponentInChildren<MeshCollider>() : null) != null), "box built");
+
+        Camera camera = ClientChooser.getMainCamera().GetComponent<Camera>();
+        Input.mousePosition = camera.WorldToScreenPoint(box.GetComponent<MeshRenderer>().bounds.center);
+        Mouse(0, true);
+        Mouse(0, false);
+
+        var pick = start.host.Received("GEN_CMD");
+        Assert.Equal("PICK", pick.data.getString("C"));
+        Assert.Equal(7L, pick.data.getLong("ID"));
+    }
+
+    // Held right, the mouse dragged right and up beyond the still zone pans the camera along its flattened right and world up.
+    [Fact]
+    public void RightButtonDragPansTheDesktopCamera()
+    {
+        Start();
+        Transform camera = ClientChooser.getMainCamera().transform;
+        Input.mousePosition = new Vector3(960, 540, 0);
+        Mouse(1, true);
+        Vector3 before = camera.position, right = new Vector3(camera.right.x, 0, camera.right.z).normalized;
+        Input.mousePosition = new Vector3(1160, 740, 0);
+        StartTests.Frames(() => false, 300);
+        Mouse(1, false);
+
+        Vector3 moved = camera.position - before;
+        Assert.True(Vector3.Dot(moved, right) > 0.1f && moved.y > 0.1f, "camera moved by " + moved);
+    }
+
+    [Fact]
+    public void HotKeySendsItsExecuteMenu()
+    {
+        Start();
+        Key(KeyCode.B, true);
+        Key(KeyCode.B, false);
+
+        Assert.Equal("Scenes...", start.host.Received("EXE_MENU").data.getString("A"));
+    }
+
+    // properties.txt's useGuiToSelectMode=true and no -clientMode: the chooser window (400 x 450, centred) is up, its
+    // "Mix Cam (Composite)" button 300 x 20 at (10, 190) in it, GUI's y running down from the top of the screen.
+    [Fact]
+    public void ClickOnTheChoosersMixCamSetsUpTheCompositingClient()
+    {
+        File.WriteAllLines("properties.txt", new[] { "useGuiToSelectMode=true" });
+        scene = Program.LoadScene();
+        FrameLoop.Step();
+        Input.mousePosition = new Vector3((Screen.width - 400) / 2 + 160, Screen.height - ((Screen.height - 450) / 2 + 200), 0);
+        Mouse(0, true);
+        Mouse(0, false);
+
+        Assert.Equal(ClientChooser.ClientType.COMPOSITE_MACHINE, ClientChooser.GetClientType());
+        Assert.True(Settings.doCompositing);
+        Assert.Equal(Multiplayer.PlayerType.COMPOSITE_MACHINE, Settings.playerType);
+    }
+
+    // Two stages from the design application, numbered 0 and 1 in its stage list (eye and floor in its z-up frame).
+    void TwoStages()
+    {
+        foreach (var (id, name, ui) in new[] { (101L, "Lobby", 0), (102L, "Lab", 1) })
+        {
+            start.Send("UPD_VR_DEST", new MessageDataBuilder().putString("N", name).putLong("ID", id).putFloatArray("EYE", new float[] { 2 * ui + 1, 3, 1.6f })
+                .putFloatArray("DIR", new float[] { 0, 1, 0 }).putFloat("FH", 0).putInt("T", 0).putInt("UI", ui).build());
+        }
+        Assert.True(StartTests.Frames(() => Calibration.getSortedVRDestinationList().Count == 2), "stages added");
+    }
+
+    static void DpadRight() { OVRInput.Set(OVRInput.Button.DpadRight, true); FrameLoop.Step(); OVRInput.Set(OVRInput.Button.DpadRight, false); FrameLoop.Step(); }
+
+    // The host, on the first stage, steps to the next: it asks the design application to move everyone there.
+    [Fact]
+    public void HostsDpadStepRequestsTheTransitionToTheNextStage()
+    {
+        Start(ClientChooser.ClientType.OCULUS_RIFT);
+        Settings.isHost = true;
+        TwoStages();
+        start.Send("START_TRANSITION_TO", new MessageDataBuilder().putLong("EID", 101).putInt("T", 0).putDoubleArray("P", new double[] { 1, 3, 1.6 })
+            .putDoubleArray("D", new double[] { 0, 1, 0 }).putDouble("FL", 0).build());
+        Assert.True(StartTests.Frames(() => EntityManager.Instance.CurrentVRDestId == 101), "on the first stage");
+
+        DpadRight();
+
+        Assert.Equal(102L, start.host.Received("REQ_TRN_TO").data.getLong("ID"));
+    }
+
+    // A non-host steps by itself: the eyes fade out, the stage moves under the camera to the destination, and they fade in.
+    [Fact]
+    public void NonHostsTransitionLeavesTheCameraAtTheStage()
+    {
+        Start(ClientChooser.ClientType.OCULUS_RIFT);
+        TwoStages();
+
+        DpadRight();
+
+        FadeCamera eye = ClientChooser.getMainCameras()[0].GetComponent<FadeCamera>();
+        Assert.True(StartTests.Frames(() => EntityManager.Instance.CurrentVRDestId == 101 && eye.opacity == 0), "on the first stage, faded in");
+        Vector3 camera = ClientChooser.getMainCamera().transform.position;
+        Assert.True(Mathf.Abs(camera.x - 1) < 1e-3f && Mathf.Abs(camera.z - 3) < 1e-3f, "camera at " + camera);
+    }
+
+    public void Dispose()
+    {
+        start?.Dispose();
+        if (scene != null)
+        {
+            foreach (GameObject go in scene) UnityEngine.Object.Destroy(go);
+            FrameLoop.Step();
+            File.Delete("properties.txt");
+        }
+        Input.Reset();
+        OVRInput.Reset();
+        Settings.isHost = false;
+        Settings.useGUIToSelectMode = false;
+        Settings.doCompositing = Settings.isARPlayer = false;
+        Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
+        typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
+    }
+}
