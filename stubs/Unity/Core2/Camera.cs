@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -104,12 +105,20 @@ namespace UnityEngine
             return new Vector3((ndc.x + 1f) * 0.5f, (ndc.y + 1f) * 0.5f, position.z);
         }
 
-        // Draws nothing: the scripts on the camera get OnPreRender and OnPostRender around the blank render.
+        // Draws nothing: the scripts on the camera get OnPreRender and OnPostRender around the blank render, then
+        // OnRenderImage with the blank image as its source and the screen (null) as its destination.
         public void Render()
         {
             var scripts = gameObject.comps.OfType<MonoBehaviour>().Where(mb => mb.awoken && !mb.destroyed && mb.isActiveAndEnabled).ToList();
             foreach (var mb in scripts) mb.Send("OnPreRender");
             foreach (var mb in scripts) mb.Send("OnPostRender");
+            var image = new RenderTexture(pixelWidth, pixelHeight, 24, RenderTextureFormat.ARGB32);
+            foreach (var mb in scripts)
+            {
+                var m = mb.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+                try { m?.Invoke(mb, new object[] { image, null }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
     }
 
