@@ -11,11 +11,12 @@ using ZENBEVIO.UI;
 
 public static partial class Program
 {
+    // The component under this load's roots, the last ones in the scene list.
     static T Found<T>() where T : Component
     {
-        foreach (GameObject go in scene)
+        for (int i = scene.Count - 1; i >= 0; i--)
         {
-            T found = go.GetComponentInChildren<T>(true);
+            T found = scene[i] == null ? null : scene[i].GetComponentInChildren<T>(true);
             if (found != null)
             {
                 return found;
@@ -60,6 +61,11 @@ public static partial class Program
         hmdUI.SimpleCalibrationUI.gameObject.SetActive(false);
         desktopUI.SideBarUI.CalibrateButton.SetActive(false);
         hmdUI.SideBarUI.CalibrateButton.SetActive(false);
+        // A headset's dialog sits in a menu of its own, which the dialog hides and shows with itself.
+        foreach (Component dialog in new Component[] { hmdUI.OKDialog, hmdUI.YesNoDialog, hmdUI.TwoButtonDialog, hmdUI.ThreeButtonDialog, hmdUI.SixButtonDialog })
+        {
+            dialog.transform.SetParent(Panel(hmdUI.gameObject, dialog.name + "Menu").transform, false);
+        }
 
         // The tools menu, hidden until a state shows it; its button shows the ring's state, the measuring tool's icon the tool's.
         ToolsMenuUIActions tools = desktopUI.ToolsMenuUI;
@@ -76,6 +82,7 @@ public static partial class Program
                 ColorButton colorButton = Child(profile.gameObject, "ColorButton", typeof(RectTransform), typeof(Image), typeof(Button), typeof(ColorButton)).GetComponent<ColorButton>();
                 colorButton.parent = profile;
                 colorButton.color = color;
+                colorButton.GetComponent<Button>().targetGraphic = colorButton.GetComponent<Image>();
             }
         }
 

@@ -12,7 +12,7 @@ namespace IxvoVo.Tests;
 // loopback): the user picks the desktop client, skips the tutorial and reaches the discovery screen. A library server
 // under the design application's name stands for the host that the hub's experiences and the multicast name.
 [Collection("viewer statics")]
-public class DiscoveryTests : IDisposable
+public partial class DiscoveryTests : IDisposable
 {
     readonly StartTests.Host host = new StartTests.Host();
     readonly BasicMessageServiceServer server;
