@@ -1,7 +1,9 @@
 // The start's part for the in-session screens and the design application's generic data: the stage and calibration
-// point lists with their button, the calibration screen, the tools menu's button, the profile's colour buttons, the
-// 360 video manager with its trigger, the background image, the speed text, the skyboxes, the wireframe material,
-// the tile shader, the camera filters' volumes, the floor grid and the interactive token. Art is blank.
+// point lists with their button, the calibration screen, a headset dialog's own menu, the tools menu's button, the
+// profile's colour buttons, the 360 video manager with its trigger, the background image, the speed text, the
+// skyboxes, the wireframe material, the tile shader, the camera filters' volumes, the floor grid and the interactive
+// token. Art is blank. What the code shows only in its state (the simple calibration's steps, the desktop Calibrate
+// button, the tools menu, the calibration screen) is built off.
 using IxvoVo;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
