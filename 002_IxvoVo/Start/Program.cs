@@ -228,6 +228,7 @@ public static partial class Program
         List<GameObject> rigs = VRRig(chooser, interaction, prefabs);
         Controllers(chooser, interaction, entities, prefabs);
         Telemetry(chooser, desktopUI);
+        Screens(chooser.HMDUI.GetComponent<HMDUIManager>(), prefabs);
 
         foreach (GameObject go in scene)
         {
