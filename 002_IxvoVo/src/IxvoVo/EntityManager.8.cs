@@ -569,6 +569,10 @@ namespace IxvoVo
             return fastLineRenderer;
         }
 
+        /// <summary>
+        /// The matrix is read row-major as 12 values (3x4). The bottom row is fixed to 0,0,0,1, so
+        /// any projective part is dropped.
+        /// </summary>
         internal void updateEntityTransforms(long id, int index, double[] matrix)
         {
             lock (Entities)
@@ -576,7 +580,16 @@ namespace IxvoVo
                 if (Entities.ContainsKey(id))
                 {
                     EntityComponent tc = Entities[id];
-                    setTransformFromMatrix(tc.gameObject.transform, matrix);
+                    Matrix4x4 m = new Matrix4x4();
+                    m.SetRow(0, new Vector4((float)matrix[0], (float)matrix[1], (float)matrix[2], (float)matrix[3]));
+                    m.SetRow(1, new Vector4((float)matrix[4], (float)matrix[5], (float)matrix[6], (float)matrix[7]));
+                    m.SetRow(2, new Vector4((float)matrix[8], (float)matrix[9], (float)matrix[10], (float)matrix[11]));
+                    m.SetRow(3, new Vector4(0, 0, 0, 1));
+                    Vector3 position;
+                    Vector3 scale;
+                    Vector3 rotation;
+                    TransformationUtilities.evaluateMatrix(m, out position, out scale, out rotation);
+                    TransformationUtilities.setTransformFromVectors(tc.gameObject.transform, position, scale, rotation);
                 }
             }
         }
@@ -800,7 +813,16 @@ namespace IxvoVo
                         iceLight.light.renderMode = LightRenderMode.ForceVertex;
                     }
                 }
-                setTransformFromMatrix(light.gameObject.transform, matrix);
+                Matrix4x4 m = new Matrix4x4();
+                m.SetRow(0, new Vector4((float)matrix[0], (float)matrix[1], (float)matrix[2], (float)matrix[3]));
+                m.SetRow(1, new Vector4((float)matrix[4], (float)matrix[5], (float)matrix[6], (float)matrix[7]));
+                m.SetRow(2, new Vector4((float)matrix[8], (float)matrix[9], (float)matrix[10], (float)matrix[11]));
+                m.SetRow(3, new Vector4(0, 0, 0, 1));
+                Vector3 position;
+                Vector3 scale;
+                Vector3 rotation;
+                TransformationUtilities.evaluateMatrix(m, out position, out scale, out rotation);
+                TransformationUtilities.setTransformFromVectors(light.gameObject.transform, position, scale, rotation);
 
                 // enable lights and shadows
                 bool lightsEnabled = (parameters[(int)LightParameters.ENABLED] == 0) ? false : true;
