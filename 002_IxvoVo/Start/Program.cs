@@ -226,6 +226,7 @@ public static partial class Program
         ClientChooser chooser = Root("ClientChooser", typeof(ClientChooser)).GetComponent<ClientChooser>();
         chooser.EventSystem = eventSystem;
         List<GameObject> rigs = VRRig(chooser, interaction, prefabs);
+        ClientTypes(chooser, interaction, desktopUI, prefabs);
 
         foreach (GameObject go in scene)
         {

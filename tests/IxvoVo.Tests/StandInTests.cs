@@ -13,7 +13,7 @@ public partial class StartTests
     {
         string lists = Path.Combine(AppContext.BaseDirectory, "assets", "ICEavatarsData", "3");
         Directory.CreateDirectory(lists);
-        File.WriteAllText(Path.Combine(lists, "available_avatars.txt"), "Simple:\nRobot;robot_avatar;RobotAvatar\n");
+        File.WriteAllText(Path.Combine(lists, "available_avatars.txt"), "Simple:\nRobot;robot_avatar;RobotAvatar\nSkeleton:\nMannequin;mannequin_avatar;MannequinAvatar\n");
         return new Uri(Path.Combine(AppContext.BaseDirectory, "assets")).AbsoluteUri;
     }
 

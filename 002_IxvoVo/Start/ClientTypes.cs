@@ -1,0 +1,144 @@
+// The start's scene objects of the client types beyond the desktop and the VR rigs (ClientChooser.setupClient switches
+// them): the compositing machine's planes and cameras, the OptiTrack Rift's avatar and streaming clients, the mixed
+// reality camera, the Android canvas and Tango camera, and, for a phone (IOS, ANDROID_AR), its AR camera and mobile UI.
+// What ClientChooser.Awake finds by name is in the scene before it; what setupClient turns on stays off until then.
+using System;
+using System.Linq;
+using System.Reflection;
+using IxvoVo;
+using UnityEngine;
+using UnityEngine.UI;
+using ZENBEVIO.UI;
+
+public static partial class Program
+{
+    static T InScene<T>() where T : Component
+    {
+        return scene.Select(go => go.GetComponentInChildren<T>(true)).First(c => c != null);
+    }
+
+    // A scene component whose object fields the scene fills: a plane (with its renderer) for each GameObject, a camera for
+    // each Camera, under it.
+    static T Fitted<T>(GameObject parent, string name) where T : Component
+    {
+        T component = Child(parent, name, typeof(T)).GetComponent<T>();
+        foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (field.FieldType == typeof(GameObject))
+            {
+                field.SetValue(component, Child(component.gameObject, field.Name, typeof(MeshRenderer)));
+            }
+            else if (field.FieldType == typeof(Camera))
+            {
+                field.SetValue(component, Child(component.gameObject, field.Name, typeof(Camera)).GetComponent<Camera>());
+            }
+        }
+        return component;
+    }
+
+    // A phone's client type (on the command line, else in properties.txt, as SettingsManager reads them) loads the
+    // phone's scene.
+    static bool Phone()
+    {
+        ClientChooser.ClientType mode = SettingsManager.GetEnumValue(SettingsManager.ReadDictionaryFromPropertiesFile("properties.txt"), "clientMode", Settings.clientMode);
+        string[] args = Environment.GetCommandLineArgs();
+        int at = Array.IndexOf(args, "-clientMode");
+        if (at > 0 && at + 1 < args.Length)
+        {
+            mode = (ClientChooser.ClientType)Enum.Parse(typeof(ClientChooser.ClientType), args[at + 1]);
+        }
+        return mode == ClientChooser.ClientType.IOS || mode == ClientChooser.ClientType.ANDROID_AR;
+    }
+
+    static void ClientTypes(ClientChooser chooser, UserInteractionManager interaction, DesktopUI desktopUI, GameObject prefabs)
+    {
+        Camera camera = InScene<MoveCamera>().GetComponent<Camera>();
+        // A manufacturing label stands this far (m) in front of the camera.
+        interaction.ManufacturingLabelDistance = 1.5f;
+
+        // A direct start stays in state Initial: the start-up panels are off until ApplicationUIState shows them.
+        foreach (Component panel in new Component[] { desktopUI.DiscoveryUI, desktopUI.ProfileUI, desktopUI.IxvoVoTitleBar, desktopUI.EnterExperienceCodeUI,
+            desktopUI.SideBarUI, desktopUI.TutorialUI, desktopUI.MarketingUI })
+        {
+            panel.gameObject.SetActive(false);
+        }
+        foreach (GameObject panel in new[] { desktopUI.ClientChoicePanel, desktopUI.CenterPanel, desktopUI.WatermarkPanel, desktopUI.ModalPanel })
+        {
+            panel.SetActive(false);
+        }
+
+        // Compositing: the plane that shows the webcam or backplate, the green screen's subtraction, the camera's
+        // triangulation calibrator, and the 2D visualizer with its camera.
+        SettingsManager settings = InScene<SettingsManager>();
+        settings.compositing = Root("Compositing");
+        SubtractionManager subtraction = Fitted<SubtractionManager>(settings.compositing, "SubtractionManager");
+        subtraction.compositingPlane.AddComponent<CompositingPlane>();
+        subtraction.subtractionForegroundPlane.AddComponent<SubtractionForegroundPlane>();
+        UnityEngine.Object.Destroy(subtraction.mainCamera.gameObject);
+        subtraction.mainCamera = camera;
+        MagicCamTriangulationCalibrator calibrator = Fitted<MagicCamTriangulationCalibrator>(settings.compositing, "MagicCamTriangulationCalibrator");
+        UnityEngine.Object.Destroy(calibrator.compositingPlane);
+        calibrator.compositingPlane = subtraction.compositingPlane;
+        calibrator.helpText.AddComponent<Text>();
+        settings.visualizer = Child(settings.compositing, "Visualizer", typeof(Visualizer));
+        settings.visualizer2DCamera = Child(settings.compositing, "Visualizer2DCamera", typeof(Camera));
+
+        // The OptiTrack Rift: the avatar with its hands under the Oculus rig, the self streaming client, off until the Rift
+        // uses it, and the streaming client prefab that holds each skeleton player's avatar.
+        chooser.riftAvatar = Child(chooser.riftCamParent, "RiftAvatar");
+        Child(chooser.riftAvatar, "hand_left");
+        Child(chooser.riftAvatar, "hand_right");
+        OptiTrackManager optiTrack = InScene<OptiTrackManager>();
+        optiTrack.SelfStreamingClient = Child(optiTrack.gameObject, "SelfStreamingClient", typeof(OptitrackStreamingClient)).GetComponent<OptitrackStreamingClient>();
+        optiTrack.SelfStreamingClient.gameObject.SetActive(false);
+        optiTrack.FlurryClientPrefab = Child(prefabs, "FlurryClient", typeof(OptitrackToFlurryStreamingClient)).GetComponent<OptitrackToFlurryStreamingClient>();
+        optiTrack.FlurryClientPrefab.AvatarAttachPoint = Child(optiTrack.FlurryClientPrefab.gameObject, "AvatarAttachPoint").transform;
+
+        // Windows Mixed Reality's camera in its parent.
+        Child(Root("MixedRealityCameraParent"), "MixedRealityCamera", typeof(Camera)).tag = "MainCamera";
+
+        // Android: the canvas with the address and height fields, and Tango's camera.
+        HandleVRInteraction android = Wired<HandleVRInteraction>(null, "AndroidUICanvas");
+        android.gameObject.AddComponent<Canvas>();
+        android.gameObject.AddComponent<CanvasScaler>();
+        android.IPAddressInputFieldTextItem.gameObject.AddComponent<Text>();
+        android.HeightInputFieldTextItem.gameObject.AddComponent<Text>();
+        Child(Root("Tango Root"), "Tango Camera", typeof(Camera)).tag = "MainCamera";
+
+        if (Phone())
+        {
+            // The AR camera (ANDROID_AR's) and the desktop camera (IOS's) each draw the world see-through on the camera feed.
+            GameObject arCamera = Child(Root("ARCore Device"), "First Person Camera", typeof(Camera));
+            arCamera.tag = "MainCamera";
+            GameObject quad = Child(prefabs, "CompositeQuad", typeof(MeshRenderer));
+            foreach (GameObject phoneCamera in new[] { arCamera, camera.gameObject })
+            {
+                phoneCamera.AddComponent<SemiTransparentPass>().CompositeQuadPrefab = quad;
+            }
+            // The AR view's masks, which the mobile UI finds by name.
+            Root("DepthMaskingPlane");
+            Root("MaskingPointCloud");
+            MobileUIRootActions mobile = Wired<MobileUIRootActions>(null, "MobileUIRoot");
+            mobile.gameObject.AddComponent<Canvas>();
+            mobile.gameObject.AddComponent<CanvasScaler>();
+            // The base bar's two buttons light up through their graphic; the navigation panel holds its two joysticks.
+            foreach (FieldInfo field in typeof(BaseBarUIActions).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.IsDefined(typeof(SerializeField), true)))
+            {
+                Component wired = Wired(mobile.BaseBarUI.gameObject, field.Name, field.FieldType);
+                field.SetValue(mobile.BaseBarUI, wired);
+                if (wired is Button)
+                {
+                    wired.gameObject.AddComponent<Image>();
+                    wired.gameObject.AddComponent<TogglableGraphic>();
+                }
+            }
+            Wired<TranslationJoystick>(mobile.VirtualNavigationUI.gameObject, "TranslationJoystick");
+            Wired<RotationJoystick>(mobile.VirtualNavigationUI.gameObject, "RotationJoystick");
+            InScene<Calibration>().scanEnvPanel = mobile.ScanEnvironmentUI.gameObject;
+        }
+
+        // ClientChooser stays the last to wake, so that it finds what it looks up by name.
+        scene.Remove(chooser.gameObject);
+        scene.Add(chooser.gameObject);
+    }
+}

@@ -1,0 +1,117 @@
+using System.Reflection;
+using IxvoVo.Multiplayer;
+using net.zalvevex.wellania.namedpipe.messaging.message;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace IxvoVo.Tests;
+
+// The start's scene as `-clientMode <type> -direct true -ip 127.0.0.1 -port N` loads it for the client types beyond the
+// desktop and the VR headsets, joined to the design application's server as in StartTests.
+[Collection("viewer statics")]
+public class ClientTypeTests : IDisposable
+{
+    StartTests start;
+
+    void Start(ClientChooser.ClientType type)
+    {
+        // A camera left by another test's scene would stand before the one that this client type turns on.
+        foreach (Camera left in UnityEngine.Object.FindObjectsOfType<Camera>())
+        {
+            UnityEngine.Object.Destroy(left.gameObject);
+        }
+        FrameLoop.Step();
+        Settings.clientMode = type;
+        start = new StartTests();
+    }
+
+    static GameObject Found(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(go => go.name == name);
+
+    // The composite machine fits the compositing plane to the screen and feeds it the camera each frame, places its camera
+    // from the camera settings, and its subtraction reaches viewing with the foreground plane fed the camera too.
+    [Fact]
+    public void CompositeMachineCompositesTheCameraFeed()
+    {
+        Settings.calibratedCamPos = new Vector3(1, 2, 3);
+        Start(ClientChooser.ClientType.COMPOSITE_MACHINE);
+        CompositingPlane plane = UnityEngine.Object.FindObjectOfType<CompositingPlane>();
+        Assert.True(StartTests.Frames(() => Found("subtractionForegroundPlane")?.GetComponent<Renderer>().material.mainTexture is WebCamTexture), "foreground fed");
+        Assert.Same(CompositingPlane.GetCameraTexture(), plane.GetComponent<Renderer>().material.mainTexture);
+        Assert.Equal((float)Screen.width / Screen.height, plane.transform.localScale.x);
+        Assert.True((Camera.main.transform.position - new Vector3(1, 2, 3)).magnitude < 1e-4f, "camera at " + Camera.main.transform.position);
+    }
+
+    // The OptiTrack Rift wears its avatar and takes its head from the self streaming client.
+    [Fact]
+    public void RiftOptiTrackConnectsWithItsAvatarAndHeadTracking()
+    {
+        Start(ClientChooser.ClientType.RIFT_OPTITRACK);
+        OptitrackHmd hmd = ClientChooser.instance.riftCamParent.GetComponent<OptitrackHmd>();
+        Assert.True(ClientChooser.instance.riftAvatar.activeInHierarchy);
+        Assert.Same(OptiTrackManager.Instance.SelfStreamingClient, hmd.StreamingClient);
+        Assert.True(hmd.StreamingClient.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void MixedRealityConnectsThroughItsCamera()
+    {
+        Start(ClientChooser.ClientType.WMR);
+        Assert.Equal("MixedRealityCamera", ClientChooser.getMainCamera().name);
+        Assert.Same(Found("MixedRealityCameraParent"), ClientChooser.getCameraParentObjectForCalibration());
+    }
+
+    // Tango looks through its own camera and shows the Android canvas, rescaled for a screen without a headset.
+    [Fact]
+    public void TangoConnectsThroughItsCameraWithTheAndroidCanvas()
+    {
+        Start(ClientChooser.ClientType.ANDROID_TANGO);
+        Assert.Equal("Tango Camera", ClientChooser.getMainCamera().name);
+        GameObject canvas = HandleVRInteraction.Instance.gameObject;
+        Assert.True(canvas.activeInHierarchy);
+        Assert.True((canvas.GetComponent<CanvasScaler>().referenceResolution - new Vector2(480, 360)).magnitude < 1e-3f);
+    }
+
+    // The AR phone looks through its AR camera, so the entity manager starts and a shadowed light from the design
+    // application is set up whole; its own UI shows.
+    [Fact]
+    public void AndroidARPlacesALightAndShowsTheMobileUI()
+    {
+        Start(ClientChooser.ClientType.ANDROID_AR);
+        Assert.Equal("First Person Camera", ClientChooser.getMainCamera().name);
+        var parameters = new double[28];
+        parameters[7] = parameters[8] = parameters[10] = parameters[11] = parameters[12] = parameters[14] = 1;
+        parameters[9] = 10;
+        start.Send("UP_LGT", new MessageDataBuilder().putLong("CID", 1).putLong("ID", 8).putInt("LM", 1)
+            .putDoubleArray("M", new double[] { 1, 0, 0, 1, 0, 1, 0, 2, 0, 0, 1, 3 }).putDoubleArray("P", parameters).build());
+        Assert.True(StartTests.Frames(() => Found("Light 8")?.GetComponent<Light>().range == 10), "light set up");
+        Assert.True(MobileUIRootActions.Instance.isActiveAndEnabled);
+        Assert.False(Calibration.Instance.scanEnvPanel.activeSelf);
+    }
+
+    // A player whose avatar is the skeleton Mannequin gets a streaming client to hold it, filed under its stage.
+    [Fact]
+    public void MannequinPlayersAvatarIsBuilt()
+    {
+        Start(ClientChooser.ClientType.NORMAL_3D);
+        Assert.True(StartTests.Frames(() => AssetBundleLoaderManager.Instance.AvatarExists("Mannequin")), "avatar list read");
+        start.Send("UPDATE_LIST_OF_PLAYERS", new MessageDataBuilder().putLongArray("UNIQUE_IDS", new[] { 21L }).putStringArray("IDENTIFIERS", new[] { "Player 21" })
+            .putStringArray("PLAYER_TYPES", new[] { "USER_ACTOR" }).putFloatArray("AC", new float[3]).putLongArray("FIDS", new[] { 21L })
+            .putStringArray("DTS", new[] { "PC" }).putStringArray("TANS", new[] { "Lab" }).putStringArray("SKNS", new[] { "" }).putStringArray("ACS", new[] { "Mannequin" })
+            .putStringArray("VOICE_NAMES", new[] { "" }).build());
+        OptitrackToFlurryStreamingClient client = null;
+        Assert.True(StartTests.Frames(() => MultiplayerManager.Instance.GetPlayersSnapshot().TryGetValue(21, out Player player)
+            && (client = OptiTrackManager.Instance.getFlurryClientForPlayer(player)) != null && client.transform.parent != null), "avatar built");
+        Assert.StartsWith("Stage ", client.transform.parent.name);
+        Assert.NotNull(client.AvatarAttachPoint);
+    }
+
+    public void Dispose()
+    {
+        start?.Dispose();
+        Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
+        typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
+        UnityEngine.XR.XRSettings.enabled = false;
+        Settings.calibratedCamPos = new Vector3(float.NaN, float.NaN, float.NaN);
+    }
+}
