@@ -229,6 +229,7 @@ public static partial class Program
         Controllers(chooser, interaction, entities, prefabs);
         Telemetry(chooser, desktopUI);
         Screens(chooser.HMDUI.GetComponent<HMDUIManager>(), prefabs);
+        ClientTypes(chooser, interaction, desktopUI, prefabs);
 
         foreach (GameObject go in scene)
         {
