@@ -12,11 +12,6 @@ using ZENBEVIO.UI;
 
 public static partial class Program
 {
-    static T InScene<T>() where T : Component
-    {
-        return scene.Select(go => go.GetComponentInChildren<T>(true)).First(c => c != null);
-    }
-
     // A scene component whose object fields the scene fills: a plane (with its renderer) for each GameObject, a camera for
     // each Camera, under it.
     static T Fitted<T>(GameObject parent, string name) where T : Component
@@ -52,7 +47,7 @@ public static partial class Program
 
     static void ClientTypes(ClientChooser chooser, UserInteractionManager interaction, DesktopUI desktopUI, GameObject prefabs)
     {
-        Camera camera = InScene<MoveCamera>().GetComponent<Camera>();
+        Camera camera = Found<MoveCamera>().GetComponent<Camera>();
         // A manufacturing label stands this far (m) in front of the camera.
         interaction.ManufacturingLabelDistance = 1.5f;
 
@@ -66,10 +61,22 @@ public static partial class Program
         {
             panel.SetActive(false);
         }
+        // So too the headset's panels and dialogs (each dialog in its menu).
+        HMDUIManager hmdUI = chooser.HMDUI.GetComponent<HMDUIManager>();
+        foreach (Component panel in new Component[] { hmdUI.SideBarUI, hmdUI.StagesUIRoot, hmdUI.TutorialImage, hmdUI.DiscoveryUI, hmdUI.TitleBar, hmdUI.TitleBarMenuButton,
+            hmdUI.PlayVideoCanvasUI, hmdUI.HelpVideosUI, hmdUI.ProfileUI, hmdUI.MarketingUI, hmdUI.OKDialog.transform.parent, hmdUI.YesNoDialog.transform.parent,
+            hmdUI.TwoButtonDialog.transform.parent, hmdUI.ThreeButtonDialog.transform.parent, hmdUI.SixButtonDialog.transform.parent })
+        {
+            panel.gameObject.SetActive(false);
+        }
+        foreach (GameObject panel in new[] { hmdUI.CenterPanel, hmdUI.BackgroundRoot, hmdUI.MenuRoot, hmdUI.CalibrationRoot, hmdUI.FilesUIRoot, hmdUI.ButtonGrid, hmdUI.EnterCodeUI })
+        {
+            panel.SetActive(false);
+        }
 
         // Compositing: the plane that shows the webcam or backplate, the green screen's subtraction, the camera's
         // triangulation calibrator, and the 2D visualizer with its camera.
-        SettingsManager settings = InScene<SettingsManager>();
+        SettingsManager settings = Found<SettingsManager>();
         settings.compositing = Root("Compositing");
         SubtractionManager subtraction = Fitted<SubtractionManager>(settings.compositing, "SubtractionManager");
         subtraction.compositingPlane.AddComponent<CompositingPlane>();
@@ -88,7 +95,7 @@ public static partial class Program
         chooser.riftAvatar = Child(chooser.riftCamParent, "RiftAvatar");
         Child(chooser.riftAvatar, "hand_left");
         Child(chooser.riftAvatar, "hand_right");
-        OptiTrackManager optiTrack = InScene<OptiTrackManager>();
+        OptiTrackManager optiTrack = Found<OptiTrackManager>();
         optiTrack.SelfStreamingClient = Child(optiTrack.gameObject, "SelfStreamingClient", typeof(OptitrackStreamingClient)).GetComponent<OptitrackStreamingClient>();
         optiTrack.SelfStreamingClient.gameObject.SetActive(false);
         optiTrack.FlurryClientPrefab = Child(prefabs, "FlurryClient", typeof(OptitrackToFlurryStreamingClient)).GetComponent<OptitrackToFlurryStreamingClient>();
@@ -134,7 +141,7 @@ public static partial class Program
             }
             Wired<TranslationJoystick>(mobile.VirtualNavigationUI.gameObject, "TranslationJoystick");
             Wired<RotationJoystick>(mobile.VirtualNavigationUI.gameObject, "RotationJoystick");
-            InScene<Calibration>().scanEnvPanel = mobile.ScanEnvironmentUI.gameObject;
+            Found<Calibration>().scanEnvPanel = mobile.ScanEnvironmentUI.gameObject;
         }
 
         // ClientChooser stays the last to wake, so that it finds what it looks up by name.

@@ -14,7 +14,7 @@ public static partial class Program
         interaction.TeleportFXPrefab = Child(prefabs, "TeleportFX");
         interaction.FloatingPanelCanvasPrefab = Child(prefabs, "FloatingPanelCanvas", typeof(RectTransform), typeof(Canvas));
         Child(interaction.FloatingPanelCanvasPrefab, "Text", typeof(RectTransform), typeof(Text));
-        Calibration calibration = scene.FindLast(go => go.name == "Calibration").GetComponent<Calibration>();
+        Calibration calibration = Found<Calibration>();
         calibration.PointerStickPrefab = Child(prefabs, "PointerStick", typeof(MeshRenderer));
         calibration.clickArrowMarkerPrefab = Child(prefabs, "ClickArrowMarker", typeof(MeshRenderer));
         Root("CalibrationManager", typeof(CalibrationManager));

@@ -19,7 +19,7 @@ using ZENBEVIO.UI;
 
 public static partial class Program
 {
-    static readonly List<GameObject> scene = new List<GameObject>();
+    static List<GameObject> scene;
 
     static GameObject Root(string name, params Type[] components)
     {
@@ -118,6 +118,7 @@ public static partial class Program
 
     public static List<GameObject> LoadScene()
     {
+        scene = new List<GameObject>();
         // What the scene keeps as assets: prefabs that its fields name and those under a Resources folder. The holder is
         // never active, so a prefab takes no part in the scene until it is instantiated.
         GameObject prefabs = Child(null, "Prefabs");

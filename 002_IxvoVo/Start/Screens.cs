@@ -4,6 +4,7 @@
 // skyboxes, the wireframe material, the tile shader, the camera filters' volumes, the floor grid and the interactive
 // token. Art is blank. What the code shows only in its state (the simple calibration's steps, the desktop Calibrate
 // button, the tools menu, the calibration screen) is built off.
+using System.Linq;
 using IxvoVo;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
@@ -13,18 +14,10 @@ using ZENBEVIO.UI;
 
 public static partial class Program
 {
-    // The component under this load's roots, the last ones in the scene list.
+    // The component under the scene's roots.
     static T Found<T>() where T : Component
     {
-        for (int i = scene.Count - 1; i >= 0; i--)
-        {
-            T found = scene[i] == null ? null : scene[i].GetComponentInChildren<T>(true);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
+        return scene.Select(go => go.GetComponentInChildren<T>(true)).FirstOrDefault(c => c != null);
     }
 
     static Material BlankMaterial()

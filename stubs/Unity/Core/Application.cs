@@ -57,7 +57,8 @@ namespace UnityEngine
             }
         }
         static void Forget(string key) { S.i.Remove(key); S.f.Remove(key); S.s.Remove(key); }
-        public static void SetString(string key, string value) { lock (typeof(PlayerPrefs)) { Forget(key); S.s[key] = value; } }
+        // The engine's store holds no null string: a null is kept as an empty one.
+        public static void SetString(string key, string value) { lock (typeof(PlayerPrefs)) { Forget(key); S.s[key] = value ?? ""; } }
         public static void SetFloat(string key, float value) { lock (typeof(PlayerPrefs)) { Forget(key); S.f[key] = value; } }
         public static void SetInt(string key, int value) { lock (typeof(PlayerPrefs)) { Forget(key); S.i[key] = value; } }
         public static string GetString(string key, string defaultValue = "") { lock (typeof(PlayerPrefs)) return S.s.TryGetValue(key, out var v) ? v : defaultValue; }
