@@ -1,6 +1,7 @@
 // The start's scene objects of the client types beyond the desktop and the VR rigs (ClientChooser.setupClient switches
 // them): the compositing machine's planes and cameras, the OptiTrack Rift's avatar and streaming clients, the mixed
-// reality camera, the Android canvas and Tango camera, and, for a phone (IOS, ANDROID_AR), its AR camera and mobile UI.
+// reality camera, the Android canvas and Tango camera, and, for a phone (IOS, ANDROID_AR), the mobile UI and
+// ANDROID_AR's AR camera.
 // What ClientChooser.Awake finds by name is in the scene before it; what setupClient turns on stays off until then.
 using System;
 using System.Linq;
@@ -13,12 +14,15 @@ using ZENBEVIO.UI;
 public static partial class Program
 {
     // A scene component whose object fields the scene fills: a plane (with its renderer) for each GameObject, a camera for
-    // each Camera, under it.
-    static T Fitted<T>(GameObject parent, string name) where T : Component
+    // each Camera, under it, where the caller has not set one.
+    static T Fitted<T>(T component) where T : Component
     {
-        T component = Child(parent, name, typeof(T)).GetComponent<T>();
         foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
+            if (field.GetValue(component) != null)
+            {
+                continue;
+            }
             if (field.FieldType == typeof(GameObject))
             {
                 field.SetValue(component, Child(component.gameObject, field.Name, typeof(MeshRenderer)));
@@ -31,18 +35,18 @@ public static partial class Program
         return component;
     }
 
-    // A phone's client type (on the command line, else in properties.txt, as SettingsManager reads them) loads the
-    // phone's scene.
-    static bool Phone()
+    // The client type on the command line, else in properties.txt, as SettingsManager reads them; a value that is no client
+    // type leaves it to SettingsManager.
+    static ClientChooser.ClientType ClientMode()
     {
         ClientChooser.ClientType mode = SettingsManager.GetEnumValue(SettingsManager.ReadDictionaryFromPropertiesFile("properties.txt"), "clientMode", Settings.clientMode);
         string[] args = Environment.GetCommandLineArgs();
         int at = Array.IndexOf(args, "-clientMode");
-        if (at > 0 && at + 1 < args.Length)
+        if (at > 0 && at + 1 < args.Length && Enum.TryParse(args[at + 1], out ClientChooser.ClientType named))
         {
-            mode = (ClientChooser.ClientType)Enum.Parse(typeof(ClientChooser.ClientType), args[at + 1]);
+            mode = named;
         }
-        return mode == ClientChooser.ClientType.IOS || mode == ClientChooser.ClientType.ANDROID_AR;
+        return mode;
     }
 
     static void ClientTypes(ClientChooser chooser, UserInteractionManager interaction, DesktopUI desktopUI, GameObject prefabs)
@@ -53,7 +57,7 @@ public static partial class Program
 
         // A direct start stays in state Initial: the start-up panels are off until ApplicationUIState shows them.
         foreach (Component panel in new Component[] { desktopUI.DiscoveryUI, desktopUI.ProfileUI, desktopUI.IxvoVoTitleBar, desktopUI.EnterExperienceCodeUI,
-            desktopUI.SideBarUI, desktopUI.TutorialUI, desktopUI.MarketingUI })
+            desktopUI.SideBarUI, desktopUI.TutorialUI, desktopUI.MarketingUI, desktopUI.StagesAndViewpointsUI, desktopUI.ParticipantsUI })
         {
             panel.gameObject.SetActive(false);
         }
@@ -78,14 +82,14 @@ public static partial class Program
         // triangulation calibrator, and the 2D visualizer with its camera.
         SettingsManager settings = Found<SettingsManager>();
         settings.compositing = Root("Compositing");
-        SubtractionManager subtraction = Fitted<SubtractionManager>(settings.compositing, "SubtractionManager");
+        SubtractionManager subtraction = Child(settings.compositing, "SubtractionManager", typeof(SubtractionManager)).GetComponent<SubtractionManager>();
+        subtraction.mainCamera = camera;
+        Fitted(subtraction);
         subtraction.compositingPlane.AddComponent<CompositingPlane>();
         subtraction.subtractionForegroundPlane.AddComponent<SubtractionForegroundPlane>();
-        UnityEngine.Object.Destroy(subtraction.mainCamera.gameObject);
-        subtraction.mainCamera = camera;
-        MagicCamTriangulationCalibrator calibrator = Fitted<MagicCamTriangulationCalibrator>(settings.compositing, "MagicCamTriangulationCalibrator");
-        UnityEngine.Object.Destroy(calibrator.compositingPlane);
+        MagicCamTriangulationCalibrator calibrator = Child(settings.compositing, "MagicCamTriangulationCalibrator", typeof(MagicCamTriangulationCalibrator)).GetComponent<MagicCamTriangulationCalibrator>();
         calibrator.compositingPlane = subtraction.compositingPlane;
+        Fitted(calibrator);
         calibrator.helpText.AddComponent<Text>();
         settings.visualizer = Child(settings.compositing, "Visualizer", typeof(Visualizer));
         settings.visualizer2DCamera = Child(settings.compositing, "Visualizer2DCamera", typeof(Camera));
@@ -112,23 +116,25 @@ public static partial class Program
         android.HeightInputFieldTextItem.gameObject.AddComponent<Text>();
         Child(Root("Tango Root"), "Tango Camera", typeof(Camera)).tag = "MainCamera";
 
-        if (Phone())
+        ClientChooser.ClientType mode = ClientMode();
+        if (mode == ClientChooser.ClientType.IOS || mode == ClientChooser.ClientType.ANDROID_AR)
         {
-            // The AR camera (ANDROID_AR's) and the desktop camera (IOS's) each draw the world see-through on the camera feed.
-            GameObject arCamera = Child(Root("ARCore Device"), "First Person Camera", typeof(Camera));
-            arCamera.tag = "MainCamera";
-            GameObject quad = Child(prefabs, "CompositeQuad", typeof(MeshRenderer));
-            foreach (GameObject phoneCamera in new[] { arCamera, camera.gameObject })
+            // The AR camera (ANDROID_AR's) or the desktop camera (IOS's) draws the world see-through on the camera feed.
+            GameObject phoneCamera = camera.gameObject;
+            if (mode == ClientChooser.ClientType.ANDROID_AR)
             {
-                phoneCamera.AddComponent<SemiTransparentPass>().CompositeQuadPrefab = quad;
+                phoneCamera = Child(Root("ARCore Device"), "First Person Camera", typeof(Camera));
+                phoneCamera.tag = "MainCamera";
             }
+            phoneCamera.AddComponent<SemiTransparentPass>().CompositeQuadPrefab = Child(prefabs, "CompositeQuad", typeof(MeshRenderer));
             // The AR view's masks, which the mobile UI finds by name.
             Root("DepthMaskingPlane");
             Root("MaskingPointCloud");
             MobileUIRootActions mobile = Wired<MobileUIRootActions>(null, "MobileUIRoot");
             mobile.gameObject.AddComponent<Canvas>();
             mobile.gameObject.AddComponent<CanvasScaler>();
-            // The base bar's two buttons light up through their graphic; the navigation panel holds its two joysticks.
+            // The base bar's two buttons light up through their graphic; the stages list has its scroll, the navigation panel
+            // its two joysticks.
             foreach (FieldInfo field in typeof(BaseBarUIActions).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.IsDefined(typeof(SerializeField), true)))
             {
                 Component wired = Wired(mobile.BaseBarUI.gameObject, field.Name, field.FieldType);
@@ -139,9 +145,16 @@ public static partial class Program
                     wired.gameObject.AddComponent<TogglableGraphic>();
                 }
             }
+            Panel(Panel(mobile.StagesUI.gameObject, "Stages Scroll"), "Stages Scroll Content");
             Wired<TranslationJoystick>(mobile.VirtualNavigationUI.gameObject, "TranslationJoystick");
             Wired<RotationJoystick>(mobile.VirtualNavigationUI.gameObject, "RotationJoystick");
             Found<Calibration>().scanEnvPanel = mobile.ScanEnvironmentUI.gameObject;
+            // Its dialogs and panels are off until MobileUIRootActions' state code shows them.
+            foreach (Component panel in new Component[] { mobile.YesNoDialog, mobile.ThreeButtonDialog, mobile.SixButtonDialog, mobile.ToolsMenuUI,
+                mobile.VirtualNavigationUI, mobile.PerformanceOptionsUI, mobile.SwitchViewsDialog.transform })
+            {
+                panel.gameObject.SetActive(false);
+            }
         }
 
         // ClientChooser stays the last to wake, so that it finds what it looks up by name.

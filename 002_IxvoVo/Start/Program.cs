@@ -3,10 +3,12 @@
 // frame), wakes them as a scene load would, and runs the engine stand-in's frame loop until Application.Quit.
 // The command line reaches SettingsManager through Environment.GetCommandLineArgs():
 //   -direct true -ip 127.0.0.1 -port <port>   connects straight to the design application.
-//   -clientMode STEAMVR | OCULUS_RIFT          starts a VR client on the rigs that VRRig builds.
+//   -clientMode <ClientChooser.ClientType>     starts that client type (STEAMVR, OCULUS_RIFT: on the rigs that VRRig
+//                                              builds; the others on what ClientTypes.cs builds).
 // Without -direct, properties.txt in the working directory names the client mode and the hub (see README.md).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using IxvoVo;
 using IxvoVo.Multiplayer;
@@ -236,7 +238,9 @@ public static partial class Program
         {
             go.SetActive(true);
         }
-        scene.AddRange(rigs);
+        // ClientChooser has found the compositing objects by name; they stay off until SetupCompositing turns them on.
+        Found<SettingsManager>().compositing.SetActive(false);
+        scene.AddRange(rigs.Except(scene));
         return scene;
     }
 
@@ -262,8 +266,14 @@ public static partial class Program
         chooser.riftEyePositionCam.tag = "MainCamera";
         Child(space, "LeftHandAnchor");
         Child(space, "RightHandAnchor");
+        // The HMD UI, which setupClient switches on for a headset, wakes with a HOLOLENS scene (whose calibration writes its
+        // steps through HMDUIManager.Instance) until setupClient switches it off.
         HMDUIManager hmdUI = Wired<HMDUIManager>(null, "HMDUI");
-        scene.Remove(chooser.HMDUI = hmdUI.gameObject);
+        chooser.HMDUI = hmdUI.gameObject;
+        if (ClientMode() != ClientChooser.ClientType.HOLOLENS)
+        {
+            scene.Remove(chooser.HMDUI);
+        }
         SideBar(hmdUI.SideBarUI);
         hmdUI.EnterCodeUI = Wired<ExperienceCodeUIActions>(hmdUI.gameObject, "ExperienceCode").gameObject;
         // A button shows through its image, which a fingertip's touch pushes in.

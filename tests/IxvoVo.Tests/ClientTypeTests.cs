@@ -73,9 +73,11 @@ public class ClientTypeTests : IDisposable
     }
 
     // The AR phone looks through its AR camera, so the entity manager starts and a shadowed light from the design
-    // application is set up whole; its own UI shows.
+    // application is set up whole; its own UI shows. In state AR (the base bar's Stages button clicked twice), a tap away
+    // from the screen's edges shows the view full screen, a second tap the bars again, hidden once more after three
+    // seconds without a touch.
     [Fact]
-    public void AndroidARPlacesALightAndShowsTheMobileUI()
+    public void AndroidARPlacesALightAndShowsTheMobileUIWhichATapTakesFullScreen()
     {
         Start(ClientChooser.ClientType.ANDROID_AR);
         Assert.Equal("First Person Camera", ClientChooser.getMainCamera().name);
@@ -87,6 +89,18 @@ public class ClientTypeTests : IDisposable
         Assert.True(StartTests.Frames(() => Found("Light 8")?.GetComponent<Light>().range == 10), "light set up");
         Assert.True(MobileUIRootActions.Instance.isActiveAndEnabled);
         Assert.False(Calibration.Instance.scanEnvPanel.activeSelf);
+
+        MobileUIRootActions mobile = MobileUIRootActions.Instance;
+        BaseBarUIActions.Instance.StagesButtonClicked();
+        BaseBarUIActions.Instance.StagesButtonClicked();
+        foreach (MobileUIRootActions.UIState state in new[] { MobileUIRootActions.UIState.ARFullscreen, MobileUIRootActions.UIState.AR })
+        {
+            Input.touches = new[] { new Touch { position = new Vector2(100, 300), phase = TouchPhase.Ended } };
+            FrameLoop.Step();
+            Input.touches = new Touch[0];
+            Assert.Equal(state, mobile.CurrentState);
+        }
+        Assert.True(StartTests.Frames(() => mobile.CurrentState == MobileUIRootActions.UIState.ARFullscreen), "bars hidden");
     }
 
     // A player whose avatar is the skeleton Mannequin gets a streaming client to hold it, filed under its stage.

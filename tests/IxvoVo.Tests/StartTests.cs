@@ -236,5 +236,8 @@ public partial class StartTests : IDisposable
         Task.Run(server.close).Wait(5000);
         File.Delete(PROPERTIES);
         Settings.connectDirectlyToICE = false;
+        // A tool's interaction mode (the measuring tool's, say) is the hands' static state: the next scene starts in the normal one.
+        typeof(HandControllerInput).GetField("interactionMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .SetValue(null, HandControllerInput.InteractionMode.NormalMode);
     }
 }
