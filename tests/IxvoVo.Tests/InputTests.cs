@@ -34,15 +34,7 @@ public class InputTests : IDisposable
     public void LeftClickOnAnEntitySendsPickWithItsId()
     {
         Start();
-        start.Send("INIT_ENT", new MessageDataBuilder().putLong("ID", 7).putInt("NM", 1).build());
-        start.Send("UP_ENT_MESH", new MessageDataBuilder().putLong("CID", 3).putLong("ID", 7).putLong("H", 9001)
-            .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
-            .putString("MAT", "").putLong("T", -1).putString("GC", "").build());
-        // A box a metre wide.
-        var v = new List<float>();
-        for (int i = 0; i < 8; i++) v.AddRange(new float[] { i & 1, (i >> 1) & 1, (i >> 2) & 1 });
-        start.Send("MESH_RES", new MessageDataBuilder().putBoolean("EXISTS", true).putLong("ID", 9001).putFloatArray("V", v.ToArray())
-            .putFloatArray("UV1", new float[16]).putIntArray("I", new[] { 0, 1, 3, 0, 3, 2, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 3, 7, 1, 7, 5 }).build());
+        StartTests.Box(start.host, 7, 0);
         MeshCollider box = null;
         Assert.True(StartTests.Frames(() => (box = EntityManager.Instance.Entities.TryGetValue(7, out var e) ? e.GetComponentInChildren<MeshCollider>() : null) != null), "box built");
 

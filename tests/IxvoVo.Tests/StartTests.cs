@@ -120,6 +120,19 @@ public partial class StartTests : IDisposable
 
     internal MessageData Send(string code, MessageData data) => host.Send(code, data);
 
+    // Entity id from the design application: one mesh, a box a metre wide from (x, 0, 0).
+    internal static void Box(Host host, long id, float x)
+    {
+        host.Send("INIT_ENT", new MessageDataBuilder().putLong("ID", id).putInt("NM", 1).build());
+        host.Send("UP_ENT_MESH", new MessageDataBuilder().putLong("CID", 3).putLong("ID", id).putLong("H", 9000 + id)
+            .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
+            .putString("MAT", "").putLong("T", -1).putString("GC", "").build());
+        var v = new List<float>();
+        for (int i = 0; i < 8; i++) v.AddRange(new float[] { x + (i & 1), (i >> 1) & 1, (i >> 2) & 1 });
+        host.Send("MESH_RES", new MessageDataBuilder().putBoolean("EXISTS", true).putLong("ID", 9000 + id).putFloatArray("V", v.ToArray())
+            .putFloatArray("UV1", new float[16]).putIntArray("I", new[] { 0, 1, 3, 0, 3, 2, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 3, 7, 1, 7, 5 }).build());
+    }
+
     [Fact]
     public void FileNameFromTheDesignApplicationRunsOnTheFrameLoop()
     {

@@ -13,7 +13,7 @@ namespace IxvoVo.Tests;
 [Collection("viewer statics")]
 public class TelemetryTests : IDisposable
 {
-    readonly StartTests.Host host = new StartTests.Host();
+    internal readonly StartTests.Host host = new StartTests.Host();
     readonly BasicMessageServiceServer server;
     readonly UdpClient telemetry = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
     readonly List<GameObject> scene;
@@ -51,8 +51,8 @@ public class TelemetryTests : IDisposable
         return bytes;
     }
 
-    [Fact]
-    public void AnotherPlayersHeadSampleFromTheTelemetryServerPlacesTheirHead()
+    // Joins the host (the pin, the telemetry port, the player lock) until the viewer's initialization packet arrives; gives its sender.
+    internal IPEndPoint Join()
     {
         Assert.True(StartTests.Frames(() => AssetBundleLoaderManager.Instance.AvatarExists("Robot")), "avatar list read");
         ConnectionManager.Instance.ConnectToIce("127.0.0.1");
@@ -64,6 +64,13 @@ public class TelemetryTests : IDisposable
         var viewer = new IPEndPoint(IPAddress.Any, 0);
         var init = Task.Run(() => telemetry.Receive(ref viewer));
         Assert.True(StartTests.Frames(() => init.IsCompleted), "initialization packet");
+        return viewer;
+    }
+
+    [Fact]
+    public void AnotherPlayersHeadSampleFromTheTelemetryServerPlacesTheirHead()
+    {
+        IPEndPoint viewer = Join();
         host.Send("UPDATE_LIST_OF_PLAYERS", StartTests.Players(11, 12));
 
         telemetry.Send(HeadPacket(12, new Vector3(1, 2, 3), Quaternion.identity), viewer);

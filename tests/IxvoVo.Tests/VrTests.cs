@@ -6,17 +6,17 @@ using Xunit;
 
 namespace IxvoVo.Tests;
 
-// The start's scene as `-clientMode STEAMVR -direct true -ip 127.0.0.1 -port N` loads it, joined to the design
-// application's server as in StartTests.
+// The start's scene as `-clientMode STEAMVR` loads it, joined to the design application's server: with
+// `-direct true -ip 127.0.0.1 -port N` as in StartTests, or without -direct as in TelemetryTests.
 [Collection("viewer statics")]
 public class VrTests : IDisposable
 {
-    readonly StartTests start;
+    StartTests start;
+    TelemetryTests joined;
 
     public VrTests()
     {
         Settings.clientMode = ClientChooser.ClientType.STEAMVR;
-        start = new StartTests();
     }
 
     // GRP_TWK as the design application's forged invoker lays it out: the method, each argument under its position,
@@ -53,6 +53,7 @@ public class VrTests : IDisposable
     [Fact]
     public void GripTweakerFromTheDesignApplicationIsCreatedThenMoved()
     {
+        start = new StartTests();
         start.Send("GRP_TWK", Grips("create", 7, new[] { (42L, "W", new float[] { 48, 12, 15 }) }, new[] { (43L, "H", new float[] { 24, 12, 30 }) }));
         Assert.True(StartTests.Frames(() => At("W", 48, 15, 12) && At("H", 24, 30, 12)), "grips created");
 
@@ -61,9 +62,39 @@ public class VrTests : IDisposable
         Assert.True(StartTests.Frames(() => At("W", 60, 18, 12) && At("H", 30, 36, 12)), "grips moved");
     }
 
+    // A metre box from the design application, draggable along its x: the right controller (SteamVR's device 2) reaches
+    // into it, holds the trigger, moves 0.3 m along x and 0.2 m up, and lets go.
+    [Fact]
+    public void DraggableEntityTouchedAndMovedWithTheTriggerSendsMoveEntity()
+    {
+        joined = new TelemetryTests();
+        joined.Join();
+        StartTests.Host host = joined.host;
+        StartTests.Box(host, 7, 2);
+        host.Send("INIT_ENT_DRAG", new MessageDataBuilder().putLong("ID", 7).putFloatArray("DRAG_X", new float[] { 1, 0, 0 }).build());
+        MeshCollider box = null;
+        Assert.True(StartTests.Frames(() => (box = EntityManager.Instance.Entities.TryGetValue(7, out var e) && e.GetComponent<DraggableComponent>() != null
+            ? e.GetComponentInChildren<MeshCollider>() : null) != null && UserInteractionManager.Instance.HasControllers()), "draggable box built, hands set up");
+
+        Transform controller = GameObject.Find("Controller (right)").transform;
+        controller.position = box.bounds.center;
+        Assert.True(StartTests.Frames(() => UserInteractionManager.Instance.RightTouchedObject == box.transform.parent.gameObject), "box touched");
+        SteamVR_Controller.Input(2).SetPress(SteamVR_Controller.ButtonMask.Trigger, true);
+        FrameLoop.Step();
+        controller.position += new Vector3(0.3f, 0.2f, 0);
+        FrameLoop.Step();
+        SteamVR_Controller.Input(2).SetPress(SteamVR_Controller.ButtonMask.Trigger, false);
+
+        MessageData move = host.Received("MOVE_ENTITY").data;
+        Assert.Equal(7L, move.getLong("ID"));
+        Assert.Equal(new[] { 0.3f, 0, 0 }, move.getFloatArray("V").Select(f => MathF.Round(f, 3)));
+    }
+
     public void Dispose()
     {
-        start.Dispose();
+        start?.Dispose();
+        joined?.Dispose();
+        SteamVR_Controller.Reset();
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
         UnityEngine.XR.XRSettings.enabled = false;

@@ -35,8 +35,8 @@ namespace UnityEngine
         static List<MonoBehaviour> Behaviours() =>
             GameObject.all.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.OfType<MonoBehaviour>()).ToList();
 
-        // One frame: Time update, Start for new components, Update, coroutines, LateUpdate, each enabled camera's render,
-        // OnGUI, end-of-frame coroutines, destroys.
+        // One frame: Time update, Start for new components, FixedUpdate and the physics step's trigger messages, Update,
+        // coroutines, LateUpdate, each enabled camera's render, OnGUI, end-of-frame coroutines, destroys.
         public static void Step()
         {
             double now = Time.clock.Elapsed.TotalSeconds;
@@ -47,6 +47,7 @@ namespace UnityEngine
             var mbs = Behaviours();
             foreach (var mb in mbs) if (!mb.started && mb.awoken && !mb.destroyed && mb.isActiveAndEnabled) mb.CallStart();
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("FixedUpdate");
+            Physics.SendTriggers();
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("Update");
             RunCoroutines(false);
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("LateUpdate");

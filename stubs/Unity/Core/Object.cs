@@ -114,15 +114,16 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => FrameLoop.StartCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => FrameLoop.StopCoroutines(c => c.owner == this && c.root == routine);
 
-        static readonly Dictionary<(Type, string), MethodInfo> methods = new();
+        static readonly Dictionary<(Type, string, string), MethodInfo> methods = new();
         internal static MethodInfo FindMethod(Type t, string name, params Type[] parameters)
         {
+            var key = (t, name, string.Join(",", (IEnumerable<Type>)parameters));
             lock (methods)
             {
-                if (methods.TryGetValue((t, name), out var m)) return m;
+                if (methods.TryGetValue(key, out var m)) return m;
                 for (var k = t; k != null && k != typeof(MonoBehaviour) && m == null; k = k.BaseType)
                     m = k.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
-                return methods[(t, name)] = m;
+                return methods[key] = m;
             }
         }
         // Calls an engine message by name if the script declares it (with the arguments' types); an exception is logged as the engine does.

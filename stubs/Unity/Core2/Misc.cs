@@ -8,7 +8,8 @@ using System.IO;
 namespace UnityEngine
 {
     // Draws nothing. A window's function runs in its rectangle, a group's content in its own; a button is clicked, and a
-    // toggle flips, when a left-button release of the frame falls inside its rectangle (y running down from the screen's top).
+    // toggle flips, when a left-button release of the frame falls inside its rectangle (y running down from the screen's top)
+    // and so did the press before it.
     public static class GUI
     {
         static Vector2 origin;
@@ -33,10 +34,15 @@ namespace UnityEngine
         public static bool Toggle(Rect position, bool value, string text) => Clicked(position) ? !value : value;
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
 
+        static Vector2 pressedAt;
+
         static bool Clicked(Rect position)
         {
             Vector3 mouse = Input.mousePosition;
-            return Input.GetMouseButtonUp(0) && new Rect(position.x + origin.x, position.y + origin.y, position.width, position.height).Contains(new Vector2(mouse.x, Screen.height - mouse.y));
+            var at = new Vector2(mouse.x, Screen.height - mouse.y);
+            if (Input.GetMouseButtonDown(0)) pressedAt = at;
+            var rect = new Rect(position.x + origin.x, position.y + origin.y, position.width, position.height);
+            return Input.GetMouseButtonUp(0) && rect.Contains(at) && rect.Contains(pressedAt);
         }
     }
 

@@ -1,6 +1,8 @@
-// Stand-in for the engine's physics: colliders with world bounds, and ray casts against those bounds (against
-// the triangles for a mesh collider). No simulation runs.
+// Stand-in for the engine's physics: colliders with world bounds, ray casts against those bounds (against
+// the triangles for a mesh collider), and trigger contacts between those bounds. No simulation runs.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -116,6 +118,42 @@ namespace UnityEngine
                 if (c.Cast(ray, any ? hitInfo.distance : maxDistance, out RaycastHit h)) { hitInfo = h; any = true; }
             }
             return any;
+        }
+
+        static readonly List<(Collider a, Collider b)> touching = new();
+
+        // The physics step's trigger messages: a pair of active colliders, one a trigger and one of the two with a
+        // Rigidbody (on its object or above), gets OnTriggerEnter on both objects' scripts when their world bounds begin
+        // to overlap, OnTriggerStay while they do, and OnTriggerExit when they stop or one is switched off or destroyed.
+        internal static void SendTriggers()
+        {
+            var live = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => (c, body: c.GetComponentInParent<Rigidbody>())).ToList();
+            var now = new List<(Collider a, Collider b)>();
+            for (int i = 0; i < live.Count; i++)
+            {
+                if (live[i].body == null) continue;
+                for (int j = 0; j < live.Count; j++)
+                    if (j != i && !(live[j].body != null && j < i) && !ReferenceEquals(live[i].body, live[j].body) && (live[i].c.isTrigger || live[j].c.isTrigger)
+                        && Overlap(live[i].c.bounds, live[j].c.bounds))
+                        now.Add((live[i].c, live[j].c));
+            }
+            foreach (var p in touching.Where(p => !now.Any(n => Same(n, p))).ToList()) Send("OnTriggerExit", p);
+            foreach (var p in now) Send(touching.Any(t => Same(t, p)) ? "OnTriggerStay" : "OnTriggerEnter", p);
+            touching.Clear();
+            touching.AddRange(now);
+        }
+
+        static bool Same((Collider a, Collider b) p, (Collider a, Collider b) q) =>
+            ReferenceEquals(p.a, q.a) && ReferenceEquals(p.b, q.b) || ReferenceEquals(p.a, q.b) && ReferenceEquals(p.b, q.a);
+        static bool Overlap(Bounds p, Bounds q) =>
+            p.min.x <= q.max.x && q.min.x <= p.max.x && p.min.y <= q.max.y && q.min.y <= p.max.y && p.min.z <= q.max.z && q.min.z <= p.max.z;
+
+        // To the scripts of each of the two objects still active, with the other collider.
+        static void Send(string message, (Collider a, Collider b) p)
+        {
+            foreach (var (self, other) in new[] { (p.a, p.b), (p.b, p.a) })
+                if (self && self.gameObject.activeInHierarchy)
+                    foreach (var mb in self.gameObject.comps.OfType<MonoBehaviour>().ToList()) if (!mb.destroyed) mb.Send(message, other);
         }
     }
 }
