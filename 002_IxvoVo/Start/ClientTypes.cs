@@ -65,7 +65,7 @@ public static partial class Program
         HMDUIManager hmdUI = chooser.HMDUI.GetComponent<HMDUIManager>();
         foreach (Component panel in new Component[] { hmdUI.SideBarUI, hmdUI.StagesUIRoot, hmdUI.TutorialImage, hmdUI.DiscoveryUI, hmdUI.TitleBar, hmdUI.TitleBarMenuButton,
             hmdUI.PlayVideoCanvasUI, hmdUI.HelpVideosUI, hmdUI.ProfileUI, hmdUI.MarketingUI, hmdUI.OKDialog.transform.parent, hmdUI.YesNoDialog.transform.parent,
-            hmdUI.TwoButtonDialog.transform.parent, hmdUI.ThreeButtonDialog.transform.parent, hmdUI.SixButtonDialog.transform.parent })
+            hmdUI.TwoButtonDialog.transform.parent, hmdUI.ThreeButtonDialog.transform.parent, hmdUI.SixButtonDialog.transform.parent, hmdUI.PerformanceOptionsUI })
         {
             panel.gameObject.SetActive(false);
         }

@@ -151,7 +151,7 @@ public static partial class Program
         Root("EmptyWorld", typeof(EmptyWorld));
         UserInteractionManager interaction = Root("UserInteractionManager", typeof(UserInteractionManager)).GetComponent<UserInteractionManager>();
         interaction.videoCapturingPanel = Panel(null, "VideoCapturingPanel");
-        interaction.ClickToInteractUIPrefab = Panel(null, "ClickToInteractUI");
+        interaction.ClickToInteractUIPrefab = Child(null, "ClickToInteractUI", typeof(RectTransform), typeof(Canvas));
         Panel(interaction.ClickToInteractUIPrefab, "Label").AddComponent<Text>();
         ManufacturingLabelUIActions manufacturingLabel = Wired<ManufacturingLabelUIActions>(prefabs, "ManufacturingLabel");
         // Its barcode art is missing: one blank sprite stands in.
@@ -230,6 +230,7 @@ public static partial class Program
         Controllers(chooser, interaction, entities, prefabs);
         Telemetry(chooser, desktopUI);
         Screens(chooser.HMDUI.GetComponent<HMDUIManager>(), prefabs);
+        Headset(chooser, interaction, prefabs);
         ClientTypes(chooser, interaction, desktopUI, prefabs);
 
         foreach (GameObject go in scene)

@@ -116,7 +116,8 @@ public static partial class Program
         UserInteractionManager interaction = Found<UserInteractionManager>();
         interaction.infiniteGrid = Root("InfiniteGrid", typeof(MeshRenderer), typeof(InfiniteGrid)).GetComponent<InfiniteGrid>();
         InteractiveToken token = Child(Child(prefabs, "InteractiveButton"), "Token", typeof(InteractiveToken)).GetComponent<InteractiveToken>();
-        token.Material = Child(token.gameObject, "Material", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        // A pointer's ray meets its face.
+        token.Material = Child(token.gameObject, "Material", typeof(MeshRenderer), typeof(BoxCollider)).GetComponent<MeshRenderer>();
         token.Material2 = Child(token.gameObject, "Material2", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         interaction.InteractiveButtonObjectPrefab = token.transform.parent.gameObject;
     }
