@@ -87,7 +87,10 @@ public partial class DiscoveryTests : IDisposable
         Assert.Equal(ConnectionState.CONNECTING, ConnectionManager.Instance.State);
     }
 
-    public void Dispose()
+    public void Dispose() => Leave(server, hub, scene);
+
+    // The viewer leaves the host and stops listening for design applications; the host, the hub and the scene close.
+    internal static void Leave(BasicMessageServiceServer server, HttpListener hub, List<GameObject> scene)
     {
         ConnectionManager.Instance.stopListeningForMulticast();
         ConnectionManager.Instance.connectionClose(ConnectionStateChangeSource.USER);

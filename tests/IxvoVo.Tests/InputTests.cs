@@ -30,21 +30,27 @@ public class InputTests : IDisposable
     static void Mouse(int button, bool down) { Input.SetMouseButton(button, down); FrameLoop.Step(); }
     static void Key(KeyCode key, bool down) { Input.SetKey(key, down); FrameLoop.Step(); }
 
+    // Entity <id> from the design application: one mesh, a box a metre wide; its collider once built.
+    internal static MeshCollider Box(StartTests.Host host, long id)
+    {
+        host.Send("INIT_ENT", new MessageDataBuilder().putLong("ID", id).putInt("NM", 1).build());
+        host.Send("UP_ENT_MESH", new MessageDataBuilder().putLong("CID", 3).putLong("ID", id).putLong("H", 9001)
+            .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
+            .putString("MAT", "").putLong("T", -1).putString("GC", "").build());
+        var v = new List<float>();
+        for (int i = 0; i < 8; i++) v.AddRange(new float[] { i & 1, (i >> 1) & 1, (i >> 2) & 1 });
+        host.Send("MESH_RES", new MessageDataBuilder().putBoolean("EXISTS", true).putLong("ID", 9001).putFloatArray("V", v.ToArray())
+            .putFloatArray("UV1", new float[16]).putIntArray("I", new[] { 0, 1, 3, 0, 3, 2, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 3, 7, 1, 7, 5 }).build());
+        MeshCollider box = null;
+        Assert.True(StartTests.Frames(() => (box = EntityManager.Instance.Entities.TryGetValue(id, out var e) ? e.GetComponentInChildren<MeshCollider>() : null) != null), "box built");
+        return box;
+    }
+
     [Fact]
     public void LeftClickOnAnEntitySendsPickWithItsId()
     {
         Start();
-        start.Send("INIT_ENT", new MessageDataBuilder().putLong("ID", 7).putInt("NM", 1).build());
-        start.Send("UP_ENT_MESH", new MessageDataBuilder().putLong("CID", 3).putLong("ID", 7).putLong("H", 9001)
-            .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
-            .putString("MAT", "").putLong("T", -1).putString("GC", "").build());
-        // A box a metre wide.
-        var v = new List<float>();
-        for (int i = 0; i < 8; i++) v.AddRange(new float[] { i & 1, (i >> 1) & 1, (i >> 2) & 1 });
-        start.Send("MESH_RES", new MessageDataBuilder().putBoolean("EXISTS", true).putLong("ID", 9001).putFloatArray("V", v.ToArray())
-            .putFloatArray("UV1", new float[16]).putIntArray("I", new[] { 0, 1, 3, 0, 3, 2, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 3, 7, 1, 7, 5 }).build());
-        MeshCollider box = null;
-        Assert.True(StartTests.Frames(() => (box = EntityManager.Instance.Entities.TryGetValue(7, out var e) ? e.GetComponentInChildren<MeshCollider>() : null) != null), "box built");
+        MeshCollider box = Box(start.host, 7);
 
         Camera camera = ClientChooser.getMainCamera().GetComponent<Camera>();
         Input.mousePosition = camera.WorldToScreenPoint(box.GetComponent<MeshRenderer>().bounds.center);
