@@ -34,9 +34,7 @@ public class InputTests : IDisposable
     public void LeftClickOnAnEntitySendsPickWithItsId()
     {
         Start();
-        StartTests.Box(start.host, 7, 0);
-        MeshCollider box = null;
-        Assert.True(StartTests.Frames(() => (box = EntityManager.Instance.Entities.TryGetValue(7, out var e) ? e.GetComponentInChildren<MeshCollider>() : null) != null), "box built");
+        MeshCollider box = StartTests.Box(start.host, 7, 0);
 
         Camera camera = ClientChooser.getMainCamera().GetComponent<Camera>();
         Input.mousePosition = camera.WorldToScreenPoint(box.GetComponent<MeshRenderer>().bounds.center);
