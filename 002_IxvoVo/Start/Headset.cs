@@ -1,6 +1,7 @@
 // The start's part for a headset's own menus: the HMD UI's billboard menu and the scrim that its title bar's options
 // menu (off until the title bar opens it) listens on, the wrist menu that the non-dominant hand makes from its hand
-// prefab, the hands' menu anchor and fingertip, and the simple calibration's floor marker. Art is blank.
+// prefab with the Finishes mode's palette (off until the mode shows it), the hands' menu anchor and fingertip, and the
+// simple calibration's floor marker. Art is blank.
 using IxvoVo;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -15,18 +16,34 @@ public static partial class Program
         hmdUI.TitleBar.OptionsMenuUI.gameObject.SetActive(false);
         Child(chooser.HMDUI, "Scrim", typeof(RectTransform), typeof(Image), typeof(EventTrigger));
 
-        // The wrist menu: buttons for its menu, manufacturing info, measuring and exit modes, side by side, each a disc facing
-        // the user (its press axis along the menu's forward, which faces the camera).
+        // The wrist menu: buttons for its menu, finishes, manufacturing info, measuring and exit modes, side by side, each a
+        // disc facing the user (its press axis along the menu's forward, which faces the camera).
         TouchableMenu wristMenu = Child(prefabs, "TouchableMenu", typeof(AudioSource), typeof(TouchableMenu)).GetComponent<TouchableMenu>();
-        TouchableMenu.ModeType[] modes = { TouchableMenu.ModeType.Menu, TouchableMenu.ModeType.ManufacturingInfo, TouchableMenu.ModeType.Measuring, TouchableMenu.ModeType.Exit };
+        TouchableMenu.ModeType[] modes = { TouchableMenu.ModeType.Menu, TouchableMenu.ModeType.Finishes, TouchableMenu.ModeType.ManufacturingInfo, TouchableMenu.ModeType.Measuring, TouchableMenu.ModeType.Exit };
         wristMenu.m_Buttons = new VirtualButton[modes.Length];
         for (int i = 0; i < modes.Length; i++)
         {
             wristMenu.m_Buttons[i] = Child(wristMenu.gameObject, modes[i] + "Button", typeof(VirtualButton)).GetComponent<VirtualButton>();
             wristMenu.m_Buttons[i].Mode = modes[i];
-            wristMenu.m_Buttons[i].transform.localPosition = new Vector3(0.04f * i - 0.06f, 0, 0);
+            wristMenu.m_Buttons[i].transform.localPosition = new Vector3(0.04f * i - 0.08f, 0, 0);
             wristMenu.m_Buttons[i].transform.localRotation = Quaternion.Euler(90, 0, 0);
         }
+        // The Finishes mode's palette above the buttons, facing the user like them, its plane in canvas units of a
+        // millimetre (as its scrolling reads it) and its depth in metres (as its 5 mm press reads it): its background, the
+        // container of its category rows, and the row prefab (a title and a holder of the swatch prefab's copies: a
+        // highlight, the finish's image and its name).
+        FinishCategoryUI category = Child(prefabs, "FinishCategory", typeof(RectTransform), typeof(FinishCategoryUI)).GetComponent<FinishCategoryUI>();
+        category.TitleText = Child(category.gameObject, "TitleText", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        category.SwatchHolder = Panel(category.gameObject, "SwatchHolder");
+        category.SwatchPrefab = Wired<FinishSwatchUI>(prefabs, "FinishSwatch").gameObject;
+        FinishesPaletteUI palette = Child(wristMenu.gameObject, "FinishesMenuRoot", typeof(RectTransform), typeof(FinishesPaletteUI)).GetComponent<FinishesPaletteUI>();
+        palette.Background = Child(palette.gameObject, "Background", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        palette.SwatchesContainer = Panel(palette.gameObject, "SwatchesContainer");
+        palette.SwatchCategoryPrefab = category.gameObject;
+        palette.transform.localPosition = new Vector3(0, 0.08f, 0);
+        palette.transform.localScale = new Vector3(0.001f, 0.001f, 1);
+        palette.gameObject.SetActive(false);
+        wristMenu.FinishesMenuRoot = palette;
         // Each hand: the wrist menu's anchor above its back, and the index fingertip ahead of it.
         foreach (GameObject hand in new[] { interaction.LeftHandPrefab, interaction.RightHandPrefab })
         {

@@ -230,7 +230,7 @@ namespace IxvoVo
         /// Makes an object interactive for an action sent by the host. Using it sends the command
         /// and action back to the host (pass-through; children of an articulated object add their
         /// turn). It is registered as "tokens[1]:index:entityId", the key the host's ANIMATE
-        /// messages look up.
+        /// messages look up; a finish's object (CHANGE FINISH) also goes into the finish palette's list.
         /// </summary>
         private AttachActionResult AddInteractiveBehavior(long entityId, string command, string action, string[] tokens, GameObject interactive, GameObject applyTo, Collider collider, int index, bool passThrough, float rotation)
         {
@@ -261,6 +261,10 @@ namespace IxvoVo
                 }
             }
             InteractiveObjectRegistry.registerInteractiveObject(interactiveObject.key, interactiveObject);
+            if (tokens[0].Equals(CHANGE_FINISH))
+            {
+                UserInteractionManager.Instance.addToFinishMenu(interactiveObject);
+            }
             return AttachActionResult.Succes;
         }
 
