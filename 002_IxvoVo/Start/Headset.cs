@@ -1,7 +1,9 @@
 // The start's part for a headset's own menus: the HMD UI's billboard menu and the scrim that its title bar's options
 // menu (off until the title bar opens it) listens on, the wrist menu that the non-dominant hand makes from its hand
-// prefab with the Finishes mode's palette (off until the mode shows it), the hands' menu anchor and fingertip, and the
-// simple calibration's floor marker. Art is blank.
+// prefab with the Finishes mode's palette (off until the mode shows it), the hands' menu anchor and fingertip, the HMD UI's
+// layout and its code screen's keypad, and the simple calibration's floor marker. Art is blank.
+using System.Collections.Generic;
+using System.Linq;
 using IxvoVo;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -40,7 +42,13 @@ public static partial class Program
         palette.Background = Child(palette.gameObject, "Background", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
         palette.SwatchesContainer = Panel(palette.gameObject, "SwatchesContainer");
         palette.SwatchCategoryPrefab = category.gameObject;
-        palette.transform.localPosition = new Vector3(0, 0.08f, 0);
+        // Its rows, each a title over its swatches side by side, fill the container one under another from the background's
+        // upper-left corner.
+        palette.SwatchesContainer.AddComponent<VerticalLayoutGroup>();
+        category.gameObject.AddComponent<VerticalLayoutGroup>();
+        category.SwatchHolder.AddComponent<HorizontalLayoutGroup>();
+        palette.Background.rectTransform.sizeDelta = palette.SwatchesContainer.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 400);
+        palette.transform.localPosition = new Vector3(0, 0.26f, 0);
         palette.transform.localScale = new Vector3(0.001f, 0.001f, 1);
         palette.gameObject.SetActive(false);
         wristMenu.FinishesMenuRoot = palette;
@@ -55,7 +63,62 @@ public static partial class Program
             input.PointerPosition.localPosition = new Vector3(0, 0, 0.1f);
         }
 
+        // The HMD UI is a world-space canvas in millimetres (a touchable button rests 40 units, 4 cm, out of its panel and
+        // takes a fingertip as near from 250). The lists that the code fills on it place their rows one under another.
+        chooser.HMDUI.transform.localScale = Vector3.one * 0.001f;
+        foreach (Transform list in HeadsetLists(hmdUI))
+        {
+            list.gameObject.AddComponent<VerticalLayoutGroup>();
+        }
+        // The code screen's keypad, under the root of its pushable buttons that the screen shows on a headset: keys 1-9, Clear,
+        // 0 and <, each a button whose click hands its label to the keypad.
+        NumericKeyboard keypad = Child(hmdUI.EnterCodeUI.GetComponent<ExperienceCodeUIActions>().PushableButtonRoot, "NumericKeyboard", typeof(RectTransform),
+            typeof(NumericKeyboard)).GetComponent<NumericKeyboard>();
+        foreach (string key in new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "Clear", "0", "<" })
+        {
+            Button button = Child(keypad.gameObject, key, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+            button.targetGraphic = button.GetComponent<Image>();
+            Text label = Child(button.gameObject, "Text", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+            label.text = key;
+            button.onClick.AddListener(() => keypad.keyboardButtonClicked(label));
+        }
+
         // The floor marker that the simple calibration's first point leaves (its colour fades, its sound plays).
         Found<Calibration>().clickCircleMarkerPrefab = Child(prefabs, "ClickCircleMarker", typeof(MeshRenderer), typeof(AudioSource));
+    }
+
+    static Transform[] HeadsetLists(HMDUIManager hmdUI)
+    {
+        return new[] { hmdUI.DiscoveryUI.ContentPanel, hmdUI.ParticipantsUI.ContentPanel.transform, hmdUI.StagesUIRoot.transform.Find("Stages Scroll/Stages Scroll Content") };
+    }
+
+    // Where a fingertip pushes the HMD UI's controls, once the scene holds them all, in its millimetres: the buttons of each
+    // panel (and the HMD UI's own) side by side, the keypad's three a row, each panel's row under the one before, centred
+    // on the HMD UI; right of them its lists side by side, their rows going down from the top row.
+    static void HeadsetControls(HMDUIManager hmdUI)
+    {
+        var rows = new List<(List<Button> buttons, int columns)>();
+        foreach (Transform panel in hmdUI.GetComponentsInChildren<Transform>(true))
+        {
+            List<Button> buttons = panel.Cast<Transform>().Select(child => child.GetComponent<Button>()).Where(button => button != null).ToList();
+            if (buttons.Count > 0)
+            {
+                rows.Add((buttons, panel.GetComponent<NumericKeyboard>() != null ? 3 : buttons.Count));
+            }
+        }
+        float top = 50f * rows.Sum(row => (row.buttons.Count + row.columns - 1) / row.columns), y = top, right = 50f * rows.Max(row => row.columns);
+        foreach ((List<Button> buttons, int columns) in rows)
+        {
+            for (int i = 0; i < buttons.Count; i++)
+            {
+                buttons[i].transform.position = hmdUI.transform.TransformPoint(new Vector3(100 * (i % columns) - 50 * (columns - 1), y - 50 - 100 * (i / columns), 0));
+            }
+            y -= 100 * ((buttons.Count + columns - 1) / columns);
+        }
+        Transform[] lists = HeadsetLists(hmdUI);
+        for (int i = 0; i < lists.Length; i++)
+        {
+            lists[i].position = hmdUI.transform.TransformPoint(new Vector3(right + 50 + 100 * i, top - 50, 0));
+        }
     }
 }

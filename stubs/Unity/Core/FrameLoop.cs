@@ -36,7 +36,7 @@ namespace UnityEngine
             GameObject.all.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.OfType<MonoBehaviour>()).ToList();
 
         // One frame: Time update, Start for new components, FixedUpdate and the physics step's trigger messages, Update,
-        // coroutines, LateUpdate, each enabled camera's render, OnGUI, end-of-frame coroutines, destroys.
+        // coroutines, LateUpdate, the UI's layout, each enabled camera's render, OnGUI, end-of-frame coroutines, destroys.
         public static void Step()
         {
             double now = Time.clock.Elapsed.TotalSeconds;
@@ -51,6 +51,7 @@ namespace UnityEngine
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("Update");
             RunCoroutines(false);
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("LateUpdate");
+            UI.LayoutGroup.PlaceAll();
             foreach (var cam in Camera.allCameras.OrderBy(c => c.depth)) cam.Render();
             foreach (var mb in mbs) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) mb.Send("OnGUI");
             RunCoroutines(true);
