@@ -31,22 +31,31 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        public bool isOn { get; set; }
+        public class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged { get; } = new ToggleEvent();
+        bool _isOn;
+        public bool isOn { get => _isOn; set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
     }
 
     public class Slider : Selectable
     {
+        public class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged { get; } = new SliderEvent();
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public float value { get; set; }
+        float _value;
+        public float value { get => _value; set { if (_value == value) return; _value = value; onValueChanged.Invoke(value); } }
     }
 
     public class InputField : Selectable
     {
+        public class SubmitEvent : UnityEvent<string> { }
+        // Raised as the edit ends: the field deactivated.
+        public SubmitEvent onEndEdit { get; } = new SubmitEvent();
         public string text { get; set; } = "";
         public int caretPosition { get; set; }
         public void ActivateInputField() { }
-        public void DeactivateInputField() { }
+        public void DeactivateInputField() => onEndEdit.Invoke(text);
     }
 
     public class Dropdown : Selectable
