@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IxvoVo;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ZENBEVIO.UI;
@@ -46,14 +47,15 @@ public static partial class Program
         return entry;
     }
 
+    // A click calls the handler bound to its object, as the scene binds it: a prefab's copy calls its own copy.
     static void Listen(object control, Delegate handler)
     {
-        Action call = handler as Action;
+        UnityAction call = handler is Action ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), handler.Target, handler.Method) : null;
         Action<BaseEventData> withData = handler as Action<BaseEventData> ?? (data => call());
         switch (control)
         {
-            case GameObject go: Clickable(go).onClick.AddListener(() => call()); break;
-            case Button button: button.onClick.AddListener(() => call()); break;
+            case GameObject go: Clickable(go).onClick.AddListener(call); break;
+            case Button button: button.onClick.AddListener(call); break;
             case Toggle toggle: toggle.onValueChanged.AddListener(on => call()); break;
             case Slider slider: slider.onValueChanged.AddListener(value => call()); break;
             case Dropdown dropdown: dropdown.onValueChanged.AddListener(index => call()); break;
@@ -63,10 +65,10 @@ public static partial class Program
         }
     }
 
-    static void Listeners(ClientChooser chooser)
+    static void Listeners(ClientChooser chooser, GameObject prefabs)
     {
-        // Each T in the scene (the HMD UI's too), with the rows of its controls.
-        GameObject[] roots = scene.Append(chooser.HMDUI).Distinct().ToArray();
+        // Each T in the scene (the HMD UI's too) and its prefabs, with the rows of its controls.
+        GameObject[] roots = scene.Append(chooser.HMDUI).Append(prefabs).Distinct().ToArray();
         IEnumerable<T> All<T>() where T : Component => roots.SelectMany(go => go.GetComponentsInChildren<T>(true));
         IEnumerable<(object, Delegate)> Each<T>(Func<T, (object, Delegate)[]> rows) where T : Component => All<T>().SelectMany(rows);
 
@@ -100,6 +102,9 @@ public static partial class Program
                 (Control(q, "PublicButton"), q.PublicButtonClicked), (Control(q, "EmailButton"), q.EmailButtonClicked) }))
             .Concat(Each<UserProfileUI>(p => new (object, Delegate)[] { (p.NameField, p.handleNameChanged), (p.PhysicalLocationDropdown, p.handlePhysicalLocationDropdownChange),
                 (Control(p, "ConfirmButton"), p.confirmButtonClicked) }))
+            .Concat(Each<PublicExperienceUI>(e => new (object, Delegate)[] { (e.gameObject, e.OnClick) }))
+            .Concat(Each<ParticipantButton>(b => new (object, Delegate)[] { (b.IceCreamImage.GetComponent<Button>(), b.DoCallback), (b.MuteButton, b.MuteClicked),
+                (b.ReportImage.gameObject, b.ReportUserClicked) }))
             .Concat(Each<ColorButton>(c => new (object, Delegate)[] { (c.GetComponent<Button>(), c.OnButtonClicked) }))
             .Concat(Each<SideBarUIActions>(s => new (object, Delegate)[] { (s.ProfileButton, s.OpenProfile), (s.StagesAndViewpointsButton, s.OpenStagesAndViewpointsPanel),
                 (s.ParticipantsButton, s.OpenParticipantsPanel), (s.MeasurementToolButton, s.MeasurementToolButtonClicked), (s.TutorialButton, s.ShowTutorialView),

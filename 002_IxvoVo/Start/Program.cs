@@ -234,7 +234,7 @@ public static partial class Program
         Screens(chooser.HMDUI.GetComponent<HMDUIManager>(), prefabs);
         Headset(chooser, interaction, prefabs);
         ClientTypes(chooser, interaction, desktopUI, prefabs);
-        Listeners(chooser);
+        Listeners(chooser, prefabs);
 
         foreach (GameObject go in scene)
         {

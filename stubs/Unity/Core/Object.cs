@@ -346,7 +346,14 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (map.TryGetValue(v, out var m)) return m;
-            if (v is Events.UnityEventBase) return Activator.CreateInstance(v.GetType());
+            if (v is Events.UnityEventBase ev)
+            {
+                // A listener bound to an object of the copied tree (as the scene's listeners are) calls its copy.
+                var n = (Events.UnityEventBase)Activator.CreateInstance(v.GetType());
+                foreach (var d in ev.listeners)
+                    if (d.Target != null && map.TryGetValue(d.Target, out var t)) n.listeners.Add(Delegate.CreateDelegate(d.GetType(), t, d.Method));
+                return n;
+            }
             if (v is Array a && a.Rank == 1)
             {
                 var n = (Array)a.Clone();
