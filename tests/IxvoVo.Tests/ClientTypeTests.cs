@@ -90,9 +90,11 @@ public class ClientTypeTests : IDisposable
         Assert.True(MobileUIRootActions.Instance.isActiveAndEnabled);
         Assert.False(Calibration.Instance.scanEnvPanel.activeSelf);
 
+        // The bar shows only in the AR states, so its button's click goes to its onClick.
         MobileUIRootActions mobile = MobileUIRootActions.Instance;
-        BaseBarUIActions.Instance.StagesButtonClicked();
-        BaseBarUIActions.Instance.StagesButtonClicked();
+        Button stages = mobile.BaseBarUI.transform.Find("StagesButton").GetComponent<Button>();
+        stages.onClick.Invoke();
+        stages.onClick.Invoke();
         foreach (MobileUIRootActions.UIState state in new[] { MobileUIRootActions.UIState.ARFullscreen, MobileUIRootActions.UIState.AR })
         {
             Input.touches = new[] { new Touch { position = new Vector2(100, 300), phase = TouchPhase.Ended } };

@@ -39,9 +39,9 @@ public partial class DiscoveryTests : IDisposable
 
         DesktopUI ui = DesktopUI.Instance;
         Assert.True(StartTests.Frames(() => ui.ClientChoicePanel.GetComponentInChildren<DeviceSelectionPage>() != null), "client choice shown");
-        ui.ClientChoicePanel.GetComponentInChildren<DeviceSelectionPage>().Normal3DClientModeClicked();
+        StartTests.Click(ui.ClientChoicePanel.transform, "Normal3DClientModeButton");
         Assert.True(ui.MarketingUI.gameObject.activeSelf, "tutorial shown");
-        ui.MarketingUI.SkipButtonClicked();
+        StartTests.Click(ui.MarketingUI, "SkipButton");
         Assert.True(ui.DiscoveryUI.gameObject.activeSelf, "discovery shown");
     }
 
@@ -57,7 +57,7 @@ public partial class DiscoveryTests : IDisposable
         Assert.True(StartTests.Frames(() => Listed().Count == 2), "public experiences listed");
         Assert.Equal(new[] { "Lobby", "Lab" }, Listed());
 
-        DesktopUI.Instance.DiscoveryUI.SkipDiscoveryButtonClicked();
+        StartTests.Click(DesktopUI.Instance.DiscoveryUI, "SkipDiscoveryButton");
         ExperienceCodeUIActions codeUI = DesktopUI.Instance.EnterExperienceCodeUI;
         Assert.True(codeUI.gameObject.activeSelf, "code screen shown");
         FrameLoop.Step();
@@ -65,7 +65,7 @@ public partial class DiscoveryTests : IDisposable
         Assert.True(StartTests.Frames(() => DesktopUI.Instance.IxvoVoOKDialog.TitleText.text == "Not Found"), "unknown code reported");
         Assert.Equal("111-222-333", codeUI.experienceCodeBox.text);
 
-        codeUI.ClearTextBox();
+        codeUI.experienceCodeBox.text = "";
         FrameLoop.Step();
         codeUI.experienceCodeBox.text = "345678912";
         Assert.Equal(345678912, Received("VER_PIN").data.getInt("EXP"));
@@ -82,7 +82,7 @@ public partial class DiscoveryTests : IDisposable
         string name = "Design application on port " + port;
         Assert.True(StartTests.Frames(() => Listed().Contains(name)), "design application listed");
 
-        DesktopUI.Instance.DiscoveryUI.ContentPanel.GetComponentsInChildren<PublicExperienceUI>().First(e => e.FilenameText.text == name).OnClick();
+        StartTests.Click(DesktopUI.Instance.DiscoveryUI.ContentPanel.GetComponentsInChildren<PublicExperienceUI>().First(e => e.FilenameText.text == name).GetComponent<UnityEngine.UI.Button>());
         Received("VER_PIN");
         Assert.Equal(ConnectionState.CONNECTING, ConnectionManager.Instance.State);
     }

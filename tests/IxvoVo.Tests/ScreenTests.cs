@@ -17,7 +17,7 @@ public partial class DiscoveryTests
     [Fact]
     public void TwoStagesAreListedAndAClickTakesTheViewerToOne()
     {
-        DesktopUI.Instance.DiscoveryUI.SkipDiscoveryButtonClicked();
+        StartTests.Click(DesktopUI.Instance.DiscoveryUI, "SkipDiscoveryButton");
         FrameLoop.Step();
         DesktopUI.Instance.EnterExperienceCodeUI.experienceCodeBox.text = "345678912";
         Received("VER_PIN");
@@ -28,7 +28,7 @@ public partial class DiscoveryTests
         Send("UPD_VR_DEST", Stage("Gallery", 102, 1));
         Assert.True(StartTests.Frames(() => EntityManager.Instance.getVRDestinationList().Count == 2), "stages received");
 
-        DesktopUI.Instance.SideBarUI.OpenStagesAndViewpointsPanel();
+        StartTests.Click(DesktopUI.Instance.SideBarUI, "StagesAndViewpointsButton");
         Button[] buttons = null;
         Assert.True(StartTests.Frames(() => (buttons = GameObject.Find("Stages Scroll Content").GetComponentsInChildren<Button>()).Length == 2), "two stages listed");
         Assert.Equal(new[] { "Entrance", "Gallery" }, buttons.Select(b => b.GetComponentInChildren<Text>().text));

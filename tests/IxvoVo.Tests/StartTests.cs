@@ -120,6 +120,12 @@ public partial class StartTests : IDisposable
 
     internal MessageData Send(string code, MessageData data) => host.Send(code, data);
 
+    // A click given to a control as the event system gives it to the button under the pointer (the stand-in has no
+    // pointer): to the button, or to the shown button of that name under the panel.
+    internal static void Click(UnityEngine.UI.Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+
+    internal static void Click(Component panel, string name) => Click(panel.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == name));
+
     // Entity id from the design application: one mesh, a box a metre wide from (x, 0, 0); its collider once built.
     internal static MeshCollider Box(Host host, long id, float x)
     {
