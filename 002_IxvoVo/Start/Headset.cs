@@ -92,9 +92,10 @@ public static partial class Program
         return new[] { hmdUI.DiscoveryUI.ContentPanel, hmdUI.ParticipantsUI.ContentPanel.transform, hmdUI.StagesUIRoot.transform.Find("Stages Scroll/Stages Scroll Content") };
     }
 
-    // Where a fingertip pushes the HMD UI's controls, once the scene holds them all, in its millimetres: the buttons of each
-    // panel (and the HMD UI's own) side by side, the keypad's three a row, each panel's row under the one before, centred
-    // on the HMD UI; right of them its lists side by side, their rows going down from the top row.
+    // Where a fingertip pushes the HMD UI's controls, once the scene holds them all, in its millimetres: left of its middle the
+    // buttons of each panel (and the HMD UI's own) side by side, the keypad's three a row, each panel's row under the one
+    // before; right of its middle the side bar's MENU/CLOSE button (where the side bar places it, twice its size) and,
+    // beyond it, the lists side by side, their rows going down from the top row.
     static void HeadsetControls(HMDUIManager hmdUI)
     {
         var rows = new List<(List<Button> buttons, int columns)>();
@@ -106,19 +107,19 @@ public static partial class Program
                 rows.Add((buttons, panel.GetComponent<NumericKeyboard>() != null ? 3 : buttons.Count));
             }
         }
-        float top = 50f * rows.Sum(row => (row.buttons.Count + row.columns - 1) / row.columns), y = top, right = 50f * rows.Max(row => row.columns);
+        float top = 50f * rows.Sum(row => (row.buttons.Count + row.columns - 1) / row.columns), y = top;
         foreach ((List<Button> buttons, int columns) in rows)
         {
             for (int i = 0; i < buttons.Count; i++)
             {
-                buttons[i].transform.position = hmdUI.transform.TransformPoint(new Vector3(100 * (i % columns) - 50 * (columns - 1), y - 50 - 100 * (i / columns), 0));
+                buttons[i].transform.position = hmdUI.transform.TransformPoint(new Vector3(-100 * (columns - i % columns), y - 50 - 100 * (i / columns), 0));
             }
             y -= 100 * ((buttons.Count + columns - 1) / columns);
         }
         Transform[] lists = HeadsetLists(hmdUI);
         for (int i = 0; i < lists.Length; i++)
         {
-            lists[i].position = hmdUI.transform.TransformPoint(new Vector3(right + 50 + 100 * i, top - 50, 0));
+            lists[i].position = hmdUI.transform.TransformPoint(new Vector3(300 + 100 * i, top - 50, 0));
         }
     }
 }

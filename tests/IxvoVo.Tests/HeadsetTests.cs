@@ -36,11 +36,26 @@ public class HeadsetTests : IDisposable
         scene = Program.LoadScene();
 
         Assert.True(StartTests.Frames(() => HMDUIManager.Instance != null && HMDUIManager.Instance.MarketingUI.gameObject.activeSelf), "tutorial shown");
-        HMDUIManager.Instance.MarketingUI.SkipButtonClicked();
-        HMDUIManager.Instance.DiscoveryUI.SkipDiscoveryButtonClicked();
+        Settle();
+        Push(HMDUIManager.Instance.MarketingUI, "SkipButton");
+        Push(HMDUIManager.Instance.DiscoveryUI, "SkipDiscoveryButton");
         FrameLoop.Step();
-        HMDUIManager.Instance.EnterCodeUI.GetComponent<ExperienceCodeUIActions>().experienceCodeBox.text = "345678912";
-        host.Received("VER_PIN");
+    }
+
+    // The HMD UI glides before the camera until it rests; a touchable button takes no push in the clock's first 0.8 s.
+    static void Settle()
+    {
+        Vector3 last = Vector3.zero;
+        Assert.True(StartTests.Frames(() => last == (last = HMDUIManager.Instance.transform.position) && Time.time > 0.8f), "HMD UI at rest");
+    }
+
+    static ExperienceCodeUIActions CodeScreen => HMDUIManager.Instance.EnterCodeUI.GetComponent<ExperienceCodeUIActions>();
+
+    // The code typed, the host verifies it and grants the player lock; the viewer asks for the layout.
+    void Join(string typed)
+    {
+        if (typed != null) CodeScreen.experienceCodeBox.text = typed;
+        Assert.Equal(345678912, host.Received("VER_PIN").data.getInt("EXP"));
         host.Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").build());
         host.Received("ACQ_PLYR_LK");
         host.Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
@@ -57,32 +72,60 @@ public class HeadsetTests : IDisposable
 
     static Transform Hand(string anchor) => GameObject.Find(anchor).transform;
 
-    // The right (dominant) index fingertip comes to the left hand's wrist menu button from in front of it, then pushes in.
+    // The right (dominant) index fingertip brought to a point, for a frame.
+    static void Reach(Vector3 point)
+    {
+        Transform right = Hand("RightHandAnchor");
+        right.position += point - right.GetComponentInChildren<HandControllerInput>().PointerPosition.position;
+        FrameLoop.Step();
+    }
+
+    static TouchableMenu WristMenu => (TouchableMenu)typeof(HandControllerInput).GetField("menuInstance", BindingFlags.Instance | BindingFlags.NonPublic)
+        .GetValue(Hand("LeftHandAnchor").GetComponentInChildren<HandControllerInput>());
+
+    // The fingertip comes to the left hand's wrist menu button from in front of it, then pushes in.
     static void Push(TouchableMenu.ModeType mode)
     {
-        var menu = (TouchableMenu)typeof(HandControllerInput).GetField("menuInstance", BindingFlags.Instance | BindingFlags.NonPublic)
-            .GetValue(Hand("LeftHandAnchor").GetComponentInChildren<HandControllerInput>());
-        Transform button = menu.m_Buttons.First(b => b.Mode == mode).transform, right = Hand("RightHandAnchor");
-        Transform fingertip = right.GetComponentInChildren<HandControllerInput>().PointerPosition;
-        foreach (float depth in new[] { 0.02f, 0f })
+        Transform button = WristMenu.m_Buttons.First(b => b.Mode == mode).transform;
+        foreach (float depth in new[] { 0.02f, 0f }) Reach(button.position + button.up * depth);
+    }
+
+    // The fingertip comes to an HMD UI button from 10 cm before its panel (in the panel's millimetres) past the button's resting
+    // depth and through the panel's face, then draws back, two frames at each (a button reads the fingertip of the frame before).
+    static void Push(UnityEngine.UI.Button button)
+    {
+        foreach (float depth in new[] { -100f, -20f, 5f, -100f })
         {
-            right.position += button.position + button.up * depth - fingertip.position;
-            FrameLoop.Step();
+            Vector3 at = button.transform.localPosition;
+            at.z = depth;
+            Reach(button.transform.parent.TransformPoint(at));
+            Reach(button.transform.parent.TransformPoint(at));
         }
+    }
+
+    static void Push(Component panel, string name) => Push(panel.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == name));
+
+    // The code typed on the code screen's keypad by fingertip: a wrong key, mended by <, before the rest joins the private
+    // experience (the code screen looks a full code up by itself: its Join button is for an address, which has dots).
+    [Fact]
+    public void CodeTypedOnTheKeypadByFingertipJoins()
+    {
+        Component keypad = CodeScreen.GetComponentInChildren<NumericKeyboard>();
+        foreach (string key in new[] { "3", "4", "0" }) Push(keypad, key);
+        Assert.Equal("340-", CodeScreen.experienceCodeBox.text);
+        Push(keypad, "<");
+        Assert.Equal("34", CodeScreen.experienceCodeBox.text);
+        foreach (string key in new[] { "5", "6", "7", "8", "9", "1", "2" }) Push(keypad, key);
+        Assert.Equal("345-678-912", CodeScreen.experienceCodeBox.text);
+        Join(null);
     }
 
     [Fact]
     public void WristMenusManufacturingInfoThenDominantTriggerAtAnEntitySendsReqManuInfoWithItsId()
     {
+        Join("345678912");
         MeshCollider box = StartTests.Box(host, 7, 0);
-        ClientChooser.getMainCamera().transform.localPosition = new Vector3(0, 1.6f, 0);
-        Hand("LeftHandAnchor").localPosition = new Vector3(-0.2f, 1.2f, 0.3f);
-        Hand("RightHandAnchor").localPosition = new Vector3(0.25f, 1.2f, 0.35f);
-        // Joined by code, the headset shows the geometry from its next UI state on: the menu button opens the menu, the side
-        // bar closes it.
-        Click(OVRInput.Button.Start);
-        HMDUIManager.Instance.SideBarUI.MenuAndCloseButtonClicked();
-        FrameLoop.Step();
+        Ready();
 
         Push(TouchableMenu.ModeType.ManufacturingInfo);
         Transform right = Hand("RightHandAnchor");
@@ -90,6 +133,49 @@ public class HeadsetTests : IDisposable
         Click(OVRInput.Button.SecondaryIndexTrigger);
 
         Assert.Equal(7L, host.Received("REQ_MANU_INFO").data.getLong("ID"));
+    }
+
+    // With two finishes sent (two entities made interactive with CHANGE FINISH, two categories), the Finishes mode shows a
+    // swatch a row; the first swatch pushed by fingertip, then the dominant trigger at an entity of the finish's tile type
+    // sends that finish.
+    [Fact]
+    public void FirstOfTwoSwatchesPushedThenTriggerAtAMatchingEntitySendsItsChangeFinish()
+    {
+        Join("345678912");
+        MeshCollider box = StartTests.Box(host, 7, 0, 0);
+        string[] finishes = { "CHANGE FINISH;category=Walls;subcategory=Paint;name=White;finish=PNT_FM_WHITE", "CHANGE FINISH;category=Floors;subcategory=Tile;name=Slate;finish=TL_FM_SLATE" };
+        for (int i = 0; i < finishes.Length; i++)
+        {
+            host.Send("INIT_ENT", new MessageDataBuilder().putLong("ID", 11 + i).putInt("NM", 0).build());
+            host.Send("UPD_GEN_DAT", new MessageDataBuilder().putString("K", "GenericCommand:" + (11 + i)).putString("V", finishes[i]).build());
+        }
+        Assert.True(StartTests.Frames(() => UserInteractionManager.Instance.IceFinishMaterials.Count == 2), "finishes listed");
+        Ready();
+        Push(TouchableMenu.ModeType.Finishes);
+        FrameLoop.Step();
+
+        Transform swatch = WristMenu.FinishesMenuRoot.GetComponentsInChildren<FinishSwatchUI>().First(s => s.FinishName.text == "White").transform;
+        foreach (float depth in new[] { -0.02f, 0f }) Reach(swatch.position + swatch.forward * depth);
+        Transform right = Hand("RightHandAnchor");
+        right.localPosition = new Vector3(0.6f, 1.2f, 0.35f);
+        right.rotation = Quaternion.LookRotation(box.bounds.center - right.position);
+        FrameLoop.Step();
+        Click(OVRInput.Button.SecondaryIndexTrigger);
+
+        Assert.Equal(finishes[0], host.Received("GEN_CMD").data.getString("A"));
+    }
+
+    // The head and hands where tracking puts them; joined by code, the headset shows the geometry from its next UI state on:
+    // the menu button opens the menu, the side bar's MENU/CLOSE closes it.
+    void Ready()
+    {
+        ClientChooser.getMainCamera().transform.localPosition = new Vector3(0, 1.6f, 0);
+        Hand("LeftHandAnchor").localPosition = new Vector3(-0.2f, 1.2f, 0.3f);
+        Hand("RightHandAnchor").localPosition = new Vector3(0.25f, 1.2f, 0.35f);
+        Click(OVRInput.Button.Start);
+        Settle();
+        Push(HMDUIManager.Instance.SideBarUI.MenuAndCloseButton.GetComponent<UnityEngine.UI.Button>());
+        FrameLoop.Step();
     }
 
     public void Dispose()
@@ -100,5 +186,7 @@ public class HeadsetTests : IDisposable
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
         UnityEngine.XR.XRSettings.enabled = false;
+        // A fresh start's UI state, from which a headset goes through the tutorial.
+        typeof(ApplicationUIState).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, UIState.Initial);
     }
 }

@@ -126,13 +126,15 @@ public partial class StartTests : IDisposable
 
     internal static void Click(Component panel, string name) => Click(panel.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == name));
 
-    // Entity id from the design application: one mesh, a box a metre wide from (x, 0, 0); its collider once built.
-    internal static MeshCollider Box(Host host, long id, float x)
+    // Entity id from the design application: one mesh, a box a metre wide from (x, 0, 0), of a finish's tile type if given; its
+    // collider once built.
+    internal static MeshCollider Box(Host host, long id, float x, int tileType = -1)
     {
         host.Send("INIT_ENT", new MessageDataBuilder().putLong("ID", id).putInt("NM", 1).build());
-        host.Send("UP_ENT_MESH", new MessageDataBuilder().putLong("CID", 3).putLong("ID", id).putLong("H", 9000 + id)
+        MessageDataBuilder mesh = new MessageDataBuilder().putLong("CID", 3).putLong("ID", id).putLong("H", 9000 + id)
             .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
-            .putString("MAT", "").putLong("T", -1).putString("GC", "").build());
+            .putString("MAT", "").putLong("T", -1).putString("GC", "");
+        host.Send("UP_ENT_MESH", (tileType < 0 ? mesh : mesh.putInt("MP_FNTLTYP", tileType)).build());
         var v = new List<float>();
         for (int i = 0; i < 8; i++) v.AddRange(new float[] { x + (i & 1), (i >> 1) & 1, (i >> 2) & 1 });
         host.Send("MESH_RES", new MessageDataBuilder().putBoolean("EXISTS", true).putLong("ID", 9000 + id).putFloatArray("V", v.ToArray())
