@@ -87,6 +87,7 @@ public static partial class Program
         Found<Calibration>().clickCircleMarkerPrefab = Child(prefabs, "ClickCircleMarker", typeof(MeshRenderer), typeof(AudioSource));
     }
 
+    // The HMD UI's lists that the code fills: the experiences found, the participants and the stages.
     static Transform[] HeadsetLists(HMDUIManager hmdUI)
     {
         return new[] { hmdUI.DiscoveryUI.ContentPanel, hmdUI.ParticipantsUI.ContentPanel.transform, hmdUI.StagesUIRoot.transform.Find("Stages Scroll/Stages Scroll Content") };

@@ -13,6 +13,7 @@ namespace UnityEngine.UI
         // Where each child goes (its inset from the left and from the top) and its size; returns the size of them all.
         internal abstract Vector2 Arrange(List<Vector2> sizes, List<Vector2> insets);
 
+        // Run by the frame loop: every group in the scene and its prefabs, a group before those under it.
         internal static void PlaceAll()
         {
             foreach (GameObject go in GameObject.all.ToList())
