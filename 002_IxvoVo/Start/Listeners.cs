@@ -115,13 +115,16 @@ public static partial class Program
                 (t.MenuButton, t.ToggleOptionsMenu), (Control(t, "ConnectionIconButton"), t.ConnectionIconClicked) }))
             .Concat(Each<OptionsMenuUIActions>(o => new (object, Delegate)[] { (o.AvatarColorButton, o.OpenProfile), (Control(o, "IncreaseHeightButton"), o.IncreaseHeight),
                 (Control(o, "DecreaseHeightButton"), o.DecreaseHeight), (o.ReCalibrationButton, o.ChangeCalibrationMethodClicked), (o.TutorialButton, o.ShowTutorialView),
-                (o.HelpAndSupportButton, o.OpenSupportPage), (Control(o, "SendLogButton"), o.SendLog), (Control(o, "AvatarNameButton"), o.AvatarNameButtonClicked),
+                (o.HelpAndSupportButton, o.OpenSupportPage), (Control(o, "AvatarNameButton"), o.AvatarNameButtonClicked),
                 (o.AvatarNameInputField, o.AvatarNameInputFieldChanged), (o.SettingsMenuItem, o.SettingsButtonClicked), (o.TransparentWorldToggle, o.TransparentWorldToggleClicked),
                 (o.WorldTransparencySlider, o.TransparentWorldSliderChanged), (ToggleUnder(o, "BubbleMaskToggle"), o.BubbleMaskToggleClicked),
                 (ToggleUnder(o.MemoryUsagePanel.transform, "MemoryUsageToggle"), o.MemoryUsageToggleClicked), (o.DragWorldButton, o.DragWorldButtonClicked),
                 (o.RedoFloorButton, o.RedoFloorButtonClicked), (o.OverrideFloorButton, o.OverrideFloorButtonClicked), (o.OverrideHeightToggleButton, o.OverrideHeightToggleClicked),
                 (o.OverrideHeightInputField, o.OverrideHeightInputFieldChanged), (o.QualityDropdown, o.QualityDropdownChanged),
-                (Control(o, "MeasuringToolButton"), o.MeasuringToolButtonClicked), (o.PerformanceOptionsButton, o.PerformanceOptionsButtonClicked) }))
+                (o.PerformanceOptionsButton, o.PerformanceOptionsButtonClicked) }))
+            // The phone's options menu has the measuring tool, which closes that menu.
+            .Concat(Each<MobileUIRootActions>(m => new (object, Delegate)[] { (Control(m.TitleBarUI.OptionsMenuUI, "MeasuringToolButton"),
+                m.TitleBarUI.OptionsMenuUI.MeasuringToolButtonClicked) }))
             .Concat(Each<PerformanceOptionsUI>(p => new (object, Delegate)[] { (p.SuggestionsButton, p.TogglePerformanceOptionsClicked), (p.zenbevioCloseButton, p.DismissPerformanceOptions),
                 (p.zenbevioEditSettingsButton, p.EditSettingsClicked), (Control(p, "ClearDismissalButton"), p.ClearDismissalOfPerformanceOptions),
                 (Control(p, "Resolution1080pButton"), p.Resolution1080pClicked), (Control(p, "Resolution720pButton"), p.Resolution720pClicked),

@@ -202,6 +202,8 @@ public static partial class Program
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");
         Wired<CameraControlUIActions>(desktopUI.gameObject, "CameraControls").DOFButtonToggle.gameObject.AddComponent<Image>();
         Wired<FloatingHUDUIActions>(desktopUI.gameObject, "FloatingHUD");
+        // The playback controls' audio button shows through its graphic whether the music plays.
+        desktopUI.PlaybackControlsUI.AudioButton.AddComponent<TogglableGraphic>();
         SideBar(desktopUI.SideBarUI);
         foreach (Component dialog in new Component[] { desktopUI.PerformanceOptionsUI, desktopUI.ZENBEVIOYesNoDialog, desktopUI.ICE3DOKDialog, desktopUI.ZENBEVIOTwoButtonDialog,
             desktopUI.ZENBEVIOThreeButtonDialog, desktopUI.ZENBEVIOSixButtonDialog, desktopUI.IxvoVoYesNoDialog, desktopUI.IxvoVoOKDialog, desktopUI.IxvoVoTwoButtonDialog,
