@@ -1,8 +1,9 @@
 // The start's part for the screens' listeners, as the scene holds them: one table of each control with the handler
 // that its click, its change (a toggle's, slider's or dropdown's value, an input field's end of edit) or its event
-// trigger's entry calls. A control that a field of the UI class holds is wired; where none does, the control is a
-// button that the start builds under the handler's panel, named after the handler. The tutorial slides' two pages,
-// which Next and Previous step through, are built first (art blank).
+// trigger's entry calls, for the scene's screens and its prefabs' (whose copies keep them). A control that a field of
+// the UI class holds is wired; where none does, the control is a button that the start builds under the handler's
+// panel, named after the handler. The tutorial slides' two pages, which Next and Previous step through, are built
+// first (art blank).
 using System;
 using System.Collections.Generic;
 using System.Linq;
