@@ -1,8 +1,9 @@
 // The start's part for the screens' listeners, as the scene holds them: one table of each control with the handler
 // that its click, its change (a toggle's, slider's or dropdown's value, an input field's end of edit) or its event
-// trigger's entry calls. A control that a field of the UI class holds is wired; where none does, the control is a
-// button that the start builds under the handler's panel, named after the handler. The tutorial slides' two pages,
-// which Next and Previous step through, are built first (art blank).
+// trigger's entry calls, for the scene's screens and its prefabs' (whose copies keep them). A control that a field of
+// the UI class holds is wired; where none does, the control is a button that the start builds under the handler's
+// panel, named after the handler. The tutorial slides' two pages, which Next and Previous step through, are built
+// first (art blank).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,13 +116,16 @@ public static partial class Program
                 (t.MenuButton, t.ToggleOptionsMenu), (Control(t, "ConnectionIconButton"), t.ConnectionIconClicked) }))
             .Concat(Each<OptionsMenuUIActions>(o => new (object, Delegate)[] { (o.AvatarColorButton, o.OpenProfile), (Control(o, "IncreaseHeightButton"), o.IncreaseHeight),
                 (Control(o, "DecreaseHeightButton"), o.DecreaseHeight), (o.ReCalibrationButton, o.ChangeCalibrationMethodClicked), (o.TutorialButton, o.ShowTutorialView),
-                (o.HelpAndSupportButton, o.OpenSupportPage), (Control(o, "SendLogButton"), o.SendLog), (Control(o, "AvatarNameButton"), o.AvatarNameButtonClicked),
+                (o.HelpAndSupportButton, o.OpenSupportPage), (Control(o, "AvatarNameButton"), o.AvatarNameButtonClicked),
                 (o.AvatarNameInputField, o.AvatarNameInputFieldChanged), (o.SettingsMenuItem, o.SettingsButtonClicked), (o.TransparentWorldToggle, o.TransparentWorldToggleClicked),
                 (o.WorldTransparencySlider, o.TransparentWorldSliderChanged), (ToggleUnder(o, "BubbleMaskToggle"), o.BubbleMaskToggleClicked),
                 (ToggleUnder(o.MemoryUsagePanel.transform, "MemoryUsageToggle"), o.MemoryUsageToggleClicked), (o.DragWorldButton, o.DragWorldButtonClicked),
                 (o.RedoFloorButton, o.RedoFloorButtonClicked), (o.OverrideFloorButton, o.OverrideFloorButtonClicked), (o.OverrideHeightToggleButton, o.OverrideHeightToggleClicked),
                 (o.OverrideHeightInputField, o.OverrideHeightInputFieldChanged), (o.QualityDropdown, o.QualityDropdownChanged),
-                (Control(o, "MeasuringToolButton"), o.MeasuringToolButtonClicked), (o.PerformanceOptionsButton, o.PerformanceOptionsButtonClicked) }))
+                (o.PerformanceOptionsButton, o.PerformanceOptionsButtonClicked) }))
+            // The phone's options menu has the measuring tool, which closes that menu.
+            .Concat(Each<MobileUIRootActions>(m => new (object, Delegate)[] { (Control(m.TitleBarUI.OptionsMenuUI, "MeasuringToolButton"),
+                m.TitleBarUI.OptionsMenuUI.MeasuringToolButtonClicked) }))
             .Concat(Each<PerformanceOptionsUI>(p => new (object, Delegate)[] { (p.SuggestionsButton, p.TogglePerformanceOptionsClicked), (p.zenbevioCloseButton, p.DismissPerformanceOptions),
                 (p.zenbevioEditSettingsButton, p.EditSettingsClicked), (Control(p, "ClearDismissalButton"), p.ClearDismissalOfPerformanceOptions),
                 (Control(p, "Resolution1080pButton"), p.Resolution1080pClicked), (Control(p, "Resolution720pButton"), p.Resolution720pClicked),
