@@ -39,12 +39,16 @@ public static partial class Program
     // type leaves it to SettingsManager.
     static ClientChooser.ClientType ClientMode()
     {
-        ClientChooser.ClientType mode = SettingsManager.GetEnumValue(SettingsManager.ReadDictionaryFromPropertiesFile("properties.txt"), "clientMode", Settings.clientMode);
+        ClientChooser.ClientType mode = Settings.clientMode;
+        SettingsManager.ReadDictionaryFromPropertiesFile("properties.txt").TryGetValue("clientMode", out string written);
         string[] args = Environment.GetCommandLineArgs();
         int at = Array.IndexOf(args, "-clientMode");
-        if (at > 0 && at + 1 < args.Length && Enum.TryParse(args[at + 1], out ClientChooser.ClientType named))
+        foreach (string value in new[] { written, at > 0 && at + 1 < args.Length ? args[at + 1] : null })
         {
-            mode = named;
+            if (Enum.TryParse(value, out ClientChooser.ClientType named))
+            {
+                mode = named;
+            }
         }
         return mode;
     }
@@ -68,7 +72,7 @@ public static partial class Program
         // So too the headset's panels and dialogs (each dialog in its menu).
         HMDUIManager hmdUI = chooser.HMDUI.GetComponent<HMDUIManager>();
         foreach (Component panel in new Component[] { hmdUI.SideBarUI, hmdUI.StagesUIRoot, hmdUI.TutorialImage, hmdUI.DiscoveryUI, hmdUI.TitleBar, hmdUI.TitleBarMenuButton,
-            hmdUI.PlayVideoCanvasUI, hmdUI.HelpVideosUI, hmdUI.ProfileUI, hmdUI.MarketingUI, hmdUI.OKDialog.transform.parent, hmdUI.YesNoDialog.transform.parent,
+            hmdUI.PlayVideoCanvasUI, hmdUI.HelpVideosUI, hmdUI.ProfileUI, hmdUI.ParticipantsUI, hmdUI.MarketingUI, hmdUI.OKDialog.transform.parent, hmdUI.YesNoDialog.transform.parent,
             hmdUI.TwoButtonDialog.transform.parent, hmdUI.ThreeButtonDialog.transform.parent, hmdUI.SixButtonDialog.transform.parent, hmdUI.PerformanceOptionsUI })
         {
             panel.gameObject.SetActive(false);

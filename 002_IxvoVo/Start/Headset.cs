@@ -1,11 +1,12 @@
 // The start's part for a headset's own menus: the HMD UI's billboard menu and the scrim that its title bar's options
 // menu (off until the title bar opens it) listens on, the wrist menu that the non-dominant hand makes from its hand
 // prefab with the Finishes mode's palette (off until the mode shows it), the hands' menu anchor and fingertip, and the
-// simple calibration's floor marker. Art is blank.
+// simple calibration's floor marker; the tutorial in the centre panel and the discovery list's rows. Art is blank.
 using IxvoVo;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using ZENBEVIO.UI;
 
 public static partial class Program
 {
@@ -15,6 +16,9 @@ public static partial class Program
         chooser.HMDUI.AddComponent<BillboardMenu>();
         hmdUI.TitleBar.OptionsMenuUI.gameObject.SetActive(false);
         Child(chooser.HMDUI, "Scrim", typeof(RectTransform), typeof(Image), typeof(EventTrigger));
+        // The tutorial shows in the centre panel; the discovery list's rows are the desktop's.
+        hmdUI.MarketingUI.transform.SetParent(hmdUI.CenterPanel.transform, false);
+        hmdUI.DiscoveryUI.PublicExperiencePrefab = Found<DesktopUI>().DiscoveryUI.PublicExperiencePrefab;
 
         // The wrist menu: buttons for its menu, finishes, manufacturing info, measuring and exit modes, side by side, each a
         // disc facing the user (its press axis along the menu's forward, which faces the camera).

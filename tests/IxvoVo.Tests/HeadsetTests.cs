@@ -78,10 +78,8 @@ public class HeadsetTests : IDisposable
         ClientChooser.getMainCamera().transform.localPosition = new Vector3(0, 1.6f, 0);
         Hand("LeftHandAnchor").localPosition = new Vector3(-0.2f, 1.2f, 0.3f);
         Hand("RightHandAnchor").localPosition = new Vector3(0.25f, 1.2f, 0.35f);
-        // Joined by code, the headset shows the geometry from its next UI state on: the menu button opens the menu, the side
-        // bar closes it.
-        Click(OVRInput.Button.Start);
-        HMDUIManager.Instance.SideBarUI.MenuAndCloseButtonClicked();
+        // Joined by code, the headset shows the model once the connection completes.
+        Assert.True(EntityManager.Instance.getIceEntitiesRootObject().activeInHierarchy, "the model shown");
         FrameLoop.Step();
 
         Push(TouchableMenu.ModeType.ManufacturingInfo);

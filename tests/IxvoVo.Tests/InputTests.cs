@@ -46,6 +46,30 @@ public class InputTests : IDisposable
         Assert.Equal(7L, pick.data.getLong("ID"));
     }
 
+    // An entity's generic command shows its token once the camera comes near; a click on the token (a second after the
+    // start, as the viewer takes one action a second) sends the command.
+    [Fact]
+    public void LeftClickOnAnEntitysTokenSendsItsGenericCommand()
+    {
+        Start();
+        StartTests.Box(start.host, 7, 0);
+        start.host.Send("UPD_GEN_DAT", new MessageDataBuilder().putString("K", "GenericCommand:7").putString("V", "LOAD FILE;file=Lab.ice").build());
+        Camera camera = ClientChooser.getMainCamera().GetComponent<Camera>();
+        camera.transform.position = new Vector3(0.5f, 0.5f, -3);
+        // The transfer's end (a generic command a second after its last command) comes first.
+        start.host.Received("GEN_CMD");
+        InteractiveToken token = null;
+        Assert.True(StartTests.Frames(() => (token = UnityEngine.Object.FindObjectOfType<InteractiveToken>()) != null && token.nearCamera && Time.time > 1.5f), "token shown");
+
+        Input.mousePosition = camera.WorldToScreenPoint(token.GetComponentInChildren<BoxCollider>().bounds.center);
+        Mouse(0, true);
+        Mouse(0, false);
+
+        var command = start.host.Received("GEN_CMD");
+        Assert.Equal(7L, command.data.getLong("ID"));
+        Assert.Equal("LOAD FILE;file=Lab.ice", command.data.getString("A"));
+    }
+
     // Held right, the mouse dragged right and up beyond the still zone pans the camera along its flattened right and world up.
     [Fact]
     public void RightButtonDragPansTheDesktopCamera()

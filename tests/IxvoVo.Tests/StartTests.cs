@@ -255,8 +255,13 @@ public partial class StartTests : IDisposable
         NormalMode();
     }
 
-    // The hands' interaction mode (the measuring tool's, say) is shared by both hands and kept across scene loads: the next
-    // scene starts in the normal one.
-    internal static void NormalMode() => typeof(HandControllerInput).GetField("interactionMode", System.Reflection.BindingFlags.NonPublic
-        | System.Reflection.BindingFlags.Static).SetValue(null, HandControllerInput.InteractionMode.NormalMode);
+    // The hands' interaction mode (the measuring tool's, say) and the UI state are kept across scene loads: the next scene
+    // starts in the normal mode and the initial state, as the program does.
+    internal static void NormalMode()
+    {
+        typeof(HandControllerInput).GetField("interactionMode", System.Reflection.BindingFlags.NonPublic
+            | System.Reflection.BindingFlags.Static).SetValue(null, HandControllerInput.InteractionMode.NormalMode);
+        typeof(ApplicationUIState).GetField("currentState", System.Reflection.BindingFlags.NonPublic
+            | System.Reflection.BindingFlags.Static).SetValue(null, UIState.Initial);
+    }
 }

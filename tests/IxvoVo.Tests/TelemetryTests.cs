@@ -55,7 +55,9 @@ public class TelemetryTests : IDisposable
     internal IPEndPoint Join()
     {
         Assert.True(StartTests.Frames(() => AssetBundleLoaderManager.Instance.AvatarExists("Robot")), "avatar list read");
+        // As the code screen's Join does: connect, and the UI runs.
         ConnectionManager.Instance.ConnectToIce("127.0.0.1");
+        ApplicationUIState.setUIState(UIState.Running);
         host.Received("VER_PIN");
         host.Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 11).putString("VERSION", "2.1.1")
             .putInt("PORT", ((IPEndPoint)telemetry.Client.LocalEndPoint).Port).build());
@@ -88,6 +90,7 @@ public class TelemetryTests : IDisposable
         Task.Run(server.close).Wait(5000);
         telemetry.Close();
         ConnectionManager.IceFlurryPort = 0;
+        StartTests.NormalMode();
         File.Delete("properties.txt");
     }
 }

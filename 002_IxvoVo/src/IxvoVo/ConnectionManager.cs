@@ -345,6 +345,11 @@ namespace IxvoVo
         public void MultiplayerConnectionComplete()
         {
             setState(ConnectionState.CONNECTED, ConnectionStateChangeSource.UNDEFINED);
+            // A headset shows the geometry only while connected: its state may have changed before the connection completed.
+            if (HMDUIManager.Instance != null && !Settings.connectDirectlyToICE)
+            {
+                HMDUIManager.Instance.updateActiveObjectsInView(ApplicationUIState.getState(), ApplicationUIState.getState());
+            }
             if (Calibration.calibrationState != Calibration.CalibrationState.WaitingToConnect)
             {
                 ConnectionHandshakeComplete();

@@ -228,7 +228,7 @@ namespace IxvoVo
 
 			if (ClientChooser.GetClientType() == ClientChooser.ClientType.NORMAL_3D)
 			{
-				interactivityManager = new HandControllerInput.InteractivityManager(this);
+				interactivityManager = new HandControllerInput.InteractivityManager(this, false);
 				interactivityManager.allowIntersectIOB = false;
 				interactivityManager.allowIntersectToken = true;
 			}
