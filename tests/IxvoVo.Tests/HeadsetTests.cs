@@ -126,6 +126,8 @@ public class HeadsetTests : IDisposable
         Join("345678912");
         MeshCollider box = StartTests.Box(host, 7, 0);
         Ready();
+        // Joined by code, the headset shows the model once the connection completes.
+        Assert.True(EntityManager.Instance.getIceEntitiesRootObject().activeInHierarchy, "the model shown");
 
         Push(TouchableMenu.ModeType.ManufacturingInfo);
         Transform right = Hand("RightHandAnchor");
@@ -165,16 +167,12 @@ public class HeadsetTests : IDisposable
         Assert.Equal(finishes[0], host.Received("GEN_CMD").data.getString("A"));
     }
 
-    // The head and hands where tracking puts them; joined by code, the headset shows the geometry from its next UI state on:
-    // the menu button opens the menu, the side bar's MENU/CLOSE closes it.
-    void Ready()
+    // The head and hands where tracking puts them.
+    static void Ready()
     {
         ClientChooser.getMainCamera().transform.localPosition = new Vector3(0, 1.6f, 0);
         Hand("LeftHandAnchor").localPosition = new Vector3(-0.2f, 1.2f, 0.3f);
         Hand("RightHandAnchor").localPosition = new Vector3(0.25f, 1.2f, 0.35f);
-        Click(OVRInput.Button.Start);
-        Settle();
-        Push(HMDUIManager.Instance.SideBarUI.MenuAndCloseButton.GetComponent<UnityEngine.UI.Button>());
         FrameLoop.Step();
     }
 
@@ -186,7 +184,5 @@ public class HeadsetTests : IDisposable
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
         UnityEngine.XR.XRSettings.enabled = false;
-        // A fresh start's UI state, from which a headset goes through the tutorial.
-        typeof(ApplicationUIState).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, UIState.Initial);
     }
 }
