@@ -2,7 +2,7 @@
 // menu (off until the title bar opens it) listens on, the wrist menu that the non-dominant hand makes from its hand
 // prefab with the Finishes mode's palette (off until the mode shows it), the hands' menu anchor and fingertip, the HMD UI's
 // layout and its code screen's keypad, and the simple calibration's floor marker; the tutorial in the centre panel and the
-// discovery list's rows. Art is blank.
+// discovery and participants lists' rows. Art is blank.
 using System.Collections.Generic;
 using System.Linq;
 using IxvoVo;
@@ -19,9 +19,10 @@ public static partial class Program
         chooser.HMDUI.AddComponent<BillboardMenu>();
         hmdUI.TitleBar.OptionsMenuUI.gameObject.SetActive(false);
         Child(chooser.HMDUI, "Scrim", typeof(RectTransform), typeof(Image), typeof(EventTrigger));
-        // The tutorial shows in the centre panel; the discovery list's rows are the desktop's.
+        // The tutorial shows in the centre panel; the discovery list's and the participants list's rows are the desktop's.
         hmdUI.MarketingUI.transform.SetParent(hmdUI.CenterPanel.transform, false);
         hmdUI.DiscoveryUI.PublicExperiencePrefab = Found<DesktopUI>().DiscoveryUI.PublicExperiencePrefab;
+        hmdUI.ParticipantsUI.ButtonPrefab = Found<DesktopUI>().ParticipantsUI.ButtonPrefab;
 
         // The wrist menu: buttons for its menu, finishes, manufacturing info, measuring and exit modes, side by side, each a
         // disc facing the user (its press axis along the menu's forward, which faces the camera).
