@@ -82,9 +82,8 @@ public static partial class Program
             typeof(NumericKeyboard)).GetComponent<NumericKeyboard>();
         foreach (string key in new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "Clear", "0", "<" })
         {
-            Button button = Child(keypad.gameObject, key, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
-            button.targetGraphic = button.GetComponent<Image>();
-            Text label = Child(button.gameObject, "Text", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+            Button button = Control(keypad, key);
+            Text label = button.GetComponentInChildren<Text>();
             label.text = key;
             button.onClick.AddListener(() => keypad.keyboardButtonClicked(label));
         }

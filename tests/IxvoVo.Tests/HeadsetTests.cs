@@ -103,7 +103,7 @@ public class HeadsetTests : IDisposable
         }
     }
 
-    static void Push(Component panel, string name) => Push(panel.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == name));
+    static void Push(Component panel, string name) => Push(StartTests.Button(panel, name));
 
     // The code typed on the code screen's keypad by fingertip: a wrong key, mended by <, before the rest joins the private
     // experience (the code screen looks a full code up by itself: its Join button is for an address, which has dots).

@@ -124,7 +124,9 @@ public partial class StartTests : IDisposable
     // pointer): to the button, or to the shown button of that name under the panel.
     internal static void Click(UnityEngine.UI.Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
 
-    internal static void Click(Component panel, string name) => Click(panel.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == name));
+    internal static void Click(Component panel, string name) => Click(Button(panel, name));
+
+    internal static UnityEngine.UI.Button Button(Component panel, string name) => panel.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == name);
 
     // Entity id from the design application: one mesh, a box a metre wide from (x, 0, 0), of a finish's tile type if given; its
     // collider once built.
