@@ -122,7 +122,7 @@ public static partial class Program
                 (ToggleUnder(o.MemoryUsagePanel.transform, "MemoryUsageToggle"), o.MemoryUsageToggleClicked), (o.DragWorldButton, o.DragWorldButtonClicked),
                 (o.RedoFloorButton, o.RedoFloorButtonClicked), (o.OverrideFloorButton, o.OverrideFloorButtonClicked), (o.OverrideHeightToggleButton, o.OverrideHeightToggleClicked),
                 (o.OverrideHeightInputField, o.OverrideHeightInputFieldChanged), (o.QualityDropdown, o.QualityDropdownChanged),
-                (o.PerformanceOptionsButton, o.PerformanceOptionsButtonClicked) }))
+                (o.PerformanceOptionsButton, o.PerformanceOptionsButtonClicked), (Control(o, "SendLogButton"), o.SendLog) }))
             // The phone's options menu has the measuring tool, which closes that menu.
             .Concat(Each<MobileUIRootActions>(m => new (object, Delegate)[] { (Control(m.TitleBarUI.OptionsMenuUI, "MeasuringToolButton"),
                 m.TitleBarUI.OptionsMenuUI.MeasuringToolButtonClicked) }))

@@ -406,6 +406,7 @@ public class SettingsManager : MonoBehaviour
         // A "hubUrl" entry in the file overrides whatever was chosen from preferences.
         Settings.HubUrl = GetStringValue(settingsData, "hubUrl", Settings.HubUrl);
         Settings.AssetsUrl = GetStringValue(settingsData, "assetsUrl", Settings.AssetsUrl);
+        Settings.LogsUrl = GetStringValue(settingsData, "logsUrl", Settings.LogsUrl);
         Debug.Log("experienceCode=" + Settings.ExperienceCode);
 
         Settings.AutomaticPublicExperience = GetBooleanValue(settingsData, "automaticallyUsePublic", Settings.AutomaticPublicExperience);

@@ -18,7 +18,7 @@ public partial class DiscoveryTests : IDisposable
     readonly BasicMessageServiceServer server;
     readonly HttpListener hub;
     readonly List<GameObject> scene;
-    readonly int port = StartTests.FreePort();
+    readonly int port = StartTests.FreePort(), logsPort = StartTests.FreePort();
 
     public DiscoveryTests()
     {
@@ -32,7 +32,8 @@ public partial class DiscoveryTests : IDisposable
         int hubPort = StartTests.FreePort();
         hub = Hub.Program.Serve(hubPort, "[" + Experience("lobby", "Lobby", false, 123456789) + "," + Experience("lab", "Lab", false, 234567891) + ","
             + Experience("board", "Board Room", true, 345678912) + "]");
-        File.WriteAllLines("properties.txt", new[] { "clientMode=USER_CHOOSES", "hubUrl=http://127.0.0.1:" + hubPort, "discoveryAddress=127.0.0.1", "serviceName=ZENBEVIO_WINDOW" });
+        File.WriteAllLines("properties.txt", new[] { "clientMode=USER_CHOOSES", "hubUrl=http://127.0.0.1:" + hubPort, "discoveryAddress=127.0.0.1", "serviceName=ZENBEVIO_WINDOW",
+            "logsUrl=http://127.0.0.1:" + logsPort });
         ConnectionManager.IcePort = port;
         PlayerPrefs.SetString("MarketingVersion", "1.0");
         scene = Program.LoadScene();

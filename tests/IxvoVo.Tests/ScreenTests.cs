@@ -1,3 +1,4 @@
+using System.Net;
 using IxvoVo;
 using net.zalvevex.wellania.namedpipe.messaging.message;
 using UnityEngine;
@@ -35,6 +36,27 @@ public partial class DiscoveryTests
         buttons[1].onClick.Invoke();
 
         Assert.True(StartTests.Frames(() => EntityManager.Instance.CurrentVRDestId == 102), "taken to Gallery");
+    }
+
+    // The options menu's Send Log posts the user's error report to the log server that logsUrl names; its answer completes the send.
+    [Fact]
+    public void SendLogPostsTheErrorReportToTheLogServerThatLogsUrlNames()
+    {
+        using var logs = new HttpListener();
+        logs.Prefixes.Add("http://127.0.0.1:" + logsPort + "/");
+        logs.Start();
+        Task<HttpListenerContext> report = logs.GetContextAsync();
+        TitleBarUIActions titleBar = DesktopUI.Instance.IxvoVoTitleBar;
+        StartTests.Click(titleBar.MenuButton);
+        StartTests.Click(titleBar.OptionsMenuUI, "SendLogButton");
+
+        Assert.True(report.Wait(10000), "report posted");
+        Assert.Equal("/recordlog", report.Result.Request.Url.AbsolutePath);
+        string form = new StreamReader(report.Result.Request.InputStream).ReadToEnd();
+        Assert.Contains("name=\"title\";\r\n\r\nIxvoVo_Client_ErrRep\r\n", form);
+        Assert.Contains("name=\"emailBody\";\r\n\r\nUser submitted\r\n", form);
+        report.Result.Response.Close();
+        Assert.True(StartTests.Frames(() => ApplicationStateManager.sendComplete), "send complete");
     }
 }
 

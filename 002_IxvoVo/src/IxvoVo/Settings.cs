@@ -310,6 +310,10 @@ namespace IxvoVo
         /// The server that the asset lists, the scape list and the bundles are fetched from; null keeps the fixed asset URLs.
         /// </summary>
         public static string AssetsUrl = null;
+        /// <summary>
+        /// The log server that error and crash reports are posted to; null keeps the fixed log URL.
+        /// </summary>
+        public static string LogsUrl = null;
 
         public static long FlurryIdentifierOverride { get; internal set; }
 

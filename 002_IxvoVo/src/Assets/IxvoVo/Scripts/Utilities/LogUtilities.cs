@@ -77,7 +77,7 @@ namespace Assets.IxvoVo.Scripts.Utilities {
                 parameters.Add("logType", logType);
                 // This call only renames the files and queues the request; the upload runs later
                 // on the send thread, so the catch below sees no errors from the upload itself.
-                WebUtilities.SendMultipartRequest("http://logs.example/recordlog", parameters, files);
+                WebUtilities.SendMultipartRequest((global::IxvoVo.Settings.LogsUrl ?? "http://logs.example") + "/recordlog", parameters, files);
             }
             catch (WebException e) {
                 Debug.LogError("WebException: " + e);
