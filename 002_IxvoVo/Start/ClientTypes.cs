@@ -4,6 +4,7 @@
 // ANDROID_AR's AR camera.
 // What ClientChooser.Awake finds by name is in the scene before it; what setupClient turns on stays off until then.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using IxvoVo;
@@ -83,7 +84,8 @@ public static partial class Program
         }
 
         // Compositing: the plane that shows the webcam or backplate, the green screen's subtraction, the camera's
-        // triangulation calibrator, and the 2D visualizer with its camera.
+        // triangulation calibrator with its adjustment canvas (off until its adjusting state; the fields of the amounts to
+        // move and turn by and the unit dropdown, whose buttons Listeners.cs builds), and the 2D visualizer with its camera.
         SettingsManager settings = Found<SettingsManager>();
         settings.compositing = Root("Compositing");
         SubtractionManager subtraction = Child(settings.compositing, "SubtractionManager", typeof(SubtractionManager)).GetComponent<SubtractionManager>();
@@ -93,6 +95,12 @@ public static partial class Program
         subtraction.subtractionForegroundPlane.AddComponent<SubtractionForegroundPlane>();
         MagicCamTriangulationCalibrator calibrator = Child(settings.compositing, "MagicCamTriangulationCalibrator", typeof(MagicCamTriangulationCalibrator)).GetComponent<MagicCamTriangulationCalibrator>();
         calibrator.compositingPlane = subtraction.compositingPlane;
+        calibrator.adjustmentCanvas = Panel(calibrator.gameObject, "adjustmentCanvas");
+        calibrator.moveAmountInputField = Child(calibrator.adjustmentCanvas, "MoveAmountInputField", typeof(RectTransform), typeof(Image), typeof(InputField)).GetComponent<InputField>();
+        calibrator.rotateAmountInputField = Child(calibrator.adjustmentCanvas, "RotateAmountInputField", typeof(RectTransform), typeof(Image), typeof(InputField)).GetComponent<InputField>();
+        calibrator.moveUnitDropDown = Child(calibrator.adjustmentCanvas, "MoveUnitDropDown", typeof(RectTransform), typeof(Image), typeof(Dropdown)).GetComponent<Dropdown>();
+        calibrator.moveUnitDropDown.AddOptions(new List<string> { "Meters", "Inches", "Feet" });
+        calibrator.adjustmentCanvas.SetActive(false);
         Fitted(calibrator);
         calibrator.helpText.AddComponent<Text>();
         settings.visualizer = Child(settings.compositing, "Visualizer", typeof(Visualizer));
@@ -150,6 +158,9 @@ public static partial class Program
                 }
             }
             Panel(Panel(mobile.StagesUI.gameObject, "Stages Scroll"), "Stages Scroll Content");
+            // Its participants list's rows are the desktop's; its tools menu's measuring tool shows its state through its icon.
+            mobile.ParticipantsUI.ButtonPrefab = desktopUI.ParticipantsUI.ButtonPrefab;
+            Child(mobile.ToolsMenuUI.MeasurementToolButton, "Icon", typeof(RectTransform), typeof(Image)).transform.SetAsFirstSibling();
             Wired<TranslationJoystick>(mobile.VirtualNavigationUI.gameObject, "TranslationJoystick");
             Wired<RotationJoystick>(mobile.VirtualNavigationUI.gameObject, "RotationJoystick");
             Found<Calibration>().scanEnvPanel = mobile.ScanEnvironmentUI.gameObject;

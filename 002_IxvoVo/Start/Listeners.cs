@@ -2,8 +2,8 @@
 // that its click, its change (a toggle's, slider's or dropdown's value, an input field's end of edit) or its event
 // trigger's entry calls, for the scene's screens and its prefabs' (whose copies keep them). A control that a field of
 // the UI class holds is wired; where none does, the control is a button that the start builds under the handler's
-// panel, named after the handler. The tutorial slides' two pages, which Next and Previous step through, are built
-// first (art blank).
+// panel, named after the handler (and its argument, which a lambda gives it). The tutorial slides' two pages, which
+// Next and Previous step through, are built first (art blank).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,6 +90,7 @@ public static partial class Program
             .Concat(Each<ClientChooserPanel>(c => new (object, Delegate)[] { (Control(c, "EmailButton"), c.EmailButtonClicked) }))
             .Concat(Each<DeviceSelectionPage>(p => new (object, Delegate)[] { (Control(p, "Normal3DClientModeButton"), p.Normal3DClientModeClicked),
                 (Control(p, "VRClientModeButton"), p.VRClientModeClicked) }))
+            .Concat(Each<VRConnectionSuccessPage>(p => new (object, Delegate)[] { (Control(p, "ContinueButton"), p.ContinueButtonClicked) }))
             .Concat(Each<VRConnectionFailedPage>(p => new (object, Delegate)[] { (Control(p, "CloseButton"), p.CloseButtonClicked) }))
             .Concat(Each<DiscoveryUI>(u => new (object, Delegate)[] { (Control(u.HubChoicesPanel.transform, "ProdServerButton"), u.ProdServerButtonClicked),
                 (Control(u.HubChoicesPanel.transform, "DevServerButton"), u.DevServerButtonClicked), (Control(u.HubChoicesPanel.transform, "LabServerButton"), u.LabServerButtonClicked),
@@ -102,10 +103,11 @@ public static partial class Program
             .Concat(Each<QRCodeUIActions>(q => new (object, Delegate)[] { (Control(q, "ExperienceCodeButton"), q.ExperienceCodeButtonClicked),
                 (Control(q, "PublicButton"), q.PublicButtonClicked), (Control(q, "EmailButton"), q.EmailButtonClicked) }))
             .Concat(Each<UserProfileUI>(p => new (object, Delegate)[] { (p.NameField, p.handleNameChanged), (p.PhysicalLocationDropdown, p.handlePhysicalLocationDropdownChange),
-                (Control(p, "ConfirmButton"), p.confirmButtonClicked) }))
+                (Control(p, "ConfirmButton"), p.confirmButtonClicked), (Control(p, "CancelButton"), p.cancelButtonClicked) }))
             .Concat(Each<PublicExperienceUI>(e => new (object, Delegate)[] { (e.gameObject, e.OnClick) }))
             .Concat(Each<ParticipantButton>(b => new (object, Delegate)[] { (b.IceCreamImage.GetComponent<Button>(), b.DoCallback), (b.MuteButton, b.MuteClicked),
                 (b.ReportImage.gameObject, b.ReportUserClicked) }))
+            .Concat(Each<ParticipantsUIActions>(p => new (object, Delegate)[] { (p.MuteImage.gameObject, p.MuteAllClicked) }))
             .Concat(Each<ColorButton>(c => new (object, Delegate)[] { (c.GetComponent<Button>(), c.OnButtonClicked) }))
             .Concat(Each<SideBarUIActions>(s => new (object, Delegate)[] { (s.ProfileButton, s.OpenProfile), (s.StagesAndViewpointsButton, s.OpenStagesAndViewpointsPanel),
                 (s.ParticipantsButton, s.OpenParticipantsPanel), (s.MeasurementToolButton, s.MeasurementToolButtonClicked), (s.TutorialButton, s.ShowTutorialView),
@@ -152,11 +154,11 @@ public static partial class Program
                     (On(c.FocalPlaneSlider, EventTriggerType.EndDrag), c.OnDragEndFocalPlane), (On(c.ShallowDeepSlider, EventTriggerType.BeginDrag), c.OnDragStartShallowDeep),
                     (On(c.ShallowDeepSlider, EventTriggerType.Drag), c.OnDragShallowDeep), (On(c.ShallowDeepSlider, EventTriggerType.EndDrag), c.OnDragEndShallowDeep) };
             }))
-            .Concat(Each<FloatingHUDUIActions>(f => new (object, Delegate)[] { (Control(f, "RotateButton"), f.RotateButtonClicked),
+            .Concat(Each<FloatingHUDUIActions>(f => new (object, Delegate)[] { (Control(f, "LevelButton"), f.LevelButtonClicked), (Control(f, "RotateButton"), f.RotateButtonClicked),
                 (On(f.gameObject, EventTriggerType.PointerEnter), f.MouseEntered), (On(f.gameObject, EventTriggerType.PointerExit), f.MouseExited) }))
             .Concat(Each<ToolsMenuUIActions>(t => new (object, Delegate)[] { (t.ToolsButton, t.clickToolsButton), (On(t.ToolsButton, EventTriggerType.PointerEnter), t.toolsButtonEntered),
                 (On(t.ToolsButton, EventTriggerType.PointerExit), t.toolsButtonExited), (On(t.MeasurementToolButton, EventTriggerType.PointerEnter), t.measurementToolEntered),
-                (On(t.MeasurementToolButton, EventTriggerType.PointerExit), t.measurementToolExited) }))
+                (On(t.MeasurementToolButton, EventTriggerType.PointerExit), t.measurementToolExited), (t.MeasurementToolButton, t.clickMeasureToolButton) }))
             .Concat(Each<PlaybackControlUIActions>(p => new (object, Delegate)[] { (p.SkipBackButton, p.PreviousButtonClicked), (p.PlayButton, p.PlayButtonClicked),
                 (p.PauseButton, p.PauseButtonClicked), (p.SkipForwardButton, p.NextButtonClicked), (p.StopButton, p.StopButtonClicked), (p.AudioButton, p.AudioButtonClicked) }))
             .Concat(Each<DesktopUI>(d => new (object, Delegate)[] { (Control(d, "CloseButton"), d.OnCloseClicked), (d.MaximizeButton, d.OnMaximizeClicked),
@@ -179,6 +181,22 @@ public static partial class Program
                 (b.transform.Find("UsersButton").gameObject, b.UsersButtonClicked) }))
             .Concat(Each<VirtualNavigationUIActions>(v => new (object, Delegate)[] { (v.onButton, v.ShowJoysticks), (v.offButton, v.HideJoysticks),
                 (v.navigationStyleToggleButton, v.ToggleNavigationStyle) }))
+            .Concat(Each<DragNavigationController>(d => new (object, Delegate)[] { (On(d.gameObject, EventTriggerType.PointerDown), d.OnPointerDown),
+                (On(d.gameObject, EventTriggerType.Drag), d.OnDrag), (On(d.gameObject, EventTriggerType.PointerUp), d.OnPointerUp) }))
+            // The compositing camera's adjustment: a move by the move amount along each of its six directions (the camera's and
+            // the world's), a step by the turn amount up and down of each angle and of the field of view, and Finish.
+            .Concat(Each<MagicCamTriangulationCalibrator>(m =>
+            {
+                Transform canvas = m.adjustmentCanvas.transform;
+                string[] directions = { "Forward", "Back", "Left", "Right", "Up", "Down" };
+                (string name, Action<int> adjust)[] turns = { ("Pitch", m.AdjustCameraPitch), ("Yaw", m.AdjustCameraYaw), ("Roll", m.AdjustCameraRoll), ("Fov", m.AdjustCameraFov) };
+                return Enumerable.Range(0, directions.Length).SelectMany(i => new (object, Delegate)[] {
+                        (Control(canvas, "Move" + directions[i] + "Button"), (Action)(() => m.AdjustCameraMove(i))),
+                        (Control(canvas, "MoveWorld" + directions[i] + "Button"), (Action)(() => m.AdjustCameraMoveWorld(i))) })
+                    .Concat(turns.SelectMany(t => new[] { 1, -1 }.Select(sign =>
+                        ((object)Control(canvas, t.name + (sign > 0 ? "Plus" : "Minus") + "Button"), (Delegate)(Action)(() => t.adjust(sign))))))
+                    .Append((Control(canvas, "FinishButton"), m.FinishCameraAdjustingState)).ToArray();
+            }))
             .Concat(Each<GoToSpaceUIActions>(g => new (object, Delegate)[] { (Control(g, "ReadyButton"), g.ReadyButtonClicked) }))
             .Concat(Each<HandleVRInteraction>(a => new (object, Delegate)[] { (Control(a, "ConnectButton"), a.ConnectButtonClicked) })))
         {

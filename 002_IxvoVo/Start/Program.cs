@@ -212,14 +212,15 @@ public static partial class Program
             dialog.gameObject.SetActive(false);
         }
 
-        // Started without -direct: the client choice panel with the chooser and its pages, the deep links its desktop
-        // choice asks about, and the row prefab of the discovery list.
+        // Started without -direct: the client choice panel with the chooser and its pages (off until the panel shows one),
+        // the deep links its desktop choice asks about, and the row prefab of the discovery list.
         ClientChooserPanel choicePanel = Wired<ClientChooserPanel>(desktopUI.gameObject, "ClientChooserPanel");
         foreach (FieldInfo field in typeof(ClientChooserPanel).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
         {
             if (field.IsDefined(typeof(SerializeField), true))
             {
                 field.SetValue(choicePanel, Wired(choicePanel.gameObject, field.Name, field.FieldType));
+                ((Component)field.GetValue(choicePanel)).gameObject.SetActive(false);
             }
         }
         UnityEngine.Object.Destroy(desktopUI.ClientChoicePanel);

@@ -42,6 +42,42 @@ public class ClientTypeTests : IDisposable
         Assert.True((Camera.main.transform.position - new Vector3(1, 2, 3)).magnitude < 1e-4f, "camera at " + Camera.main.transform.position);
     }
 
+    static void Key7() { Input.SetKey(KeyCode.Alpha7, true); FrameLoop.Step(); Input.SetKey(KeyCode.Alpha7, false); FrameLoop.Step(); }
+
+    // Key 7 opens the composite machine's camera adjustment, which holds the keys: given 10 inches and 15 degrees, Forward
+    // moves the camera 0.254 m along its forward and Yaw + turns it 15 degrees; Finish saves it to CameraSettings.txt and
+    // frees the keys, so that 7 (once the adjustment has closed, a frame later) opens it again.
+    [Fact]
+    public void CompositeMachinesCameraAdjustmentMovesTurnsAndSavesTheCamera()
+    {
+        Start(ClientChooser.ClientType.COMPOSITE_MACHINE);
+        MagicCamTriangulationCalibrator calibrator = UnityEngine.Object.FindObjectOfType<MagicCamTriangulationCalibrator>();
+        Key7();
+        Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown");
+        calibrator.moveAmountInputField.text = "10";
+        calibrator.moveAmountInputField.DeactivateInputField();
+        calibrator.rotateAmountInputField.text = "15";
+        calibrator.rotateAmountInputField.DeactivateInputField();
+        calibrator.moveUnitDropDown.value = 1;
+        Transform camera = Camera.main.transform;
+        Vector3 moved = camera.position + camera.forward * 0.254f;
+        Quaternion turned = Quaternion.Euler(camera.localEulerAngles + new Vector3(0, 15, 0));
+
+        StartTests.Click(calibrator.adjustmentCanvas.transform, "MoveForwardButton");
+        StartTests.Click(calibrator.adjustmentCanvas.transform, "YawPlusButton");
+        Assert.True((camera.position - moved).magnitude < 1e-4f, "camera at " + camera.position);
+        Assert.True(Quaternion.Angle(camera.localRotation, turned) < 0.01f, "camera turned to " + camera.localEulerAngles);
+
+        StartTests.Click(calibrator.adjustmentCanvas.transform, "FinishButton");
+        string saved = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Geisha", "CameraSettings.txt");
+        Assert.True(StartTests.Frames(() => !calibrator.adjustmentCanvas.activeSelf && File.Exists(saved)), "camera saved");
+        Assert.Contains("CamPosX=" + camera.position.x, File.ReadAllLines(saved));
+        File.Delete(saved);
+        FrameLoop.Step();
+        Key7();
+        Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown again");
+    }
+
     // The OptiTrack Rift wears its avatar and takes its head from the self streaming client.
     [Fact]
     public void RiftOptiTrackConnectsWithItsAvatarAndHeadTracking()
@@ -128,6 +164,7 @@ public class ClientTypeTests : IDisposable
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
         UnityEngine.XR.XRSettings.enabled = false;
-        Settings.calibratedCamPos = new Vector3(float.NaN, float.NaN, float.NaN);
+        Settings.calibratedCamPos = Settings.calibratedEulerAngles = new Vector3(float.NaN, float.NaN, float.NaN);
+        Settings.calibratedFov = float.NaN;
     }
 }

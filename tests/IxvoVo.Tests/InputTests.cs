@@ -114,6 +114,26 @@ public class InputTests : IDisposable
         Assert.Equal(Multiplayer.PlayerType.COMPOSITE_MACHINE, Settings.playerType);
     }
 
+    // properties.txt's clientMode=USER_CHOOSES (its hub and discovery on the loopback) with an Oculus headset attached: the
+    // client choice's VR button finds it, and the success page's Continue sets up the Rift client.
+    [Fact]
+    public void ChoosingVRWithAnOculusHeadsetSetsUpTheRiftClient()
+    {
+        File.WriteAllLines("properties.txt", new[] { "clientMode=USER_CHOOSES", "hubUrl=http://127.0.0.1:" + StartTests.FreePort(), "discoveryAddress=127.0.0.1",
+            "assetsUrl=" + StartTests.AssetsUrl() });
+        UnityEngine.XR.XRDevice.model = "Oculus Rift CV1";
+        UnityEngine.XR.XRDevice.isPresent = true;
+        scene = Program.LoadScene();
+        GameObject panel = ZENBEVIO.UI.DesktopUI.Instance.ClientChoicePanel;
+        Assert.True(StartTests.Frames(() => panel.GetComponentInChildren<DeviceSelectionPage>() != null), "client choice shown");
+
+        StartTests.Click(panel.transform, "VRClientModeButton");
+        StartTests.Click(panel.GetComponentInChildren<VRConnectionSuccessPage>(), "ContinueButton");
+
+        Assert.Equal(ClientChooser.ClientType.OCULUS_RIFT, ClientChooser.GetClientType());
+        ConnectionManager.Instance.stopListeningForMulticast();
+    }
+
     // Two stages from the design application, numbered 0 and 1 in its stage list (eye and floor in its z-up frame).
     void TwoStages()
     {
@@ -169,6 +189,8 @@ public class InputTests : IDisposable
         }
         Input.Reset();
         OVRInput.Reset();
+        UnityEngine.XR.XRDevice.model = "";
+        UnityEngine.XR.XRDevice.isPresent = false;
         Settings.isHost = false;
         Settings.useGUIToSelectMode = false;
         Settings.doCompositing = Settings.isARPlayer = false;

@@ -1,4 +1,5 @@
-// Stand-in for the engine's UnityEngine.XR module: no headset is present, so XR stays off and no device is reported.
+// Stand-in for the engine's UnityEngine.XR module: XR stays off, and the XR device keeps the model and presence that a
+// caller (a test) sets; none until then, so no headset is reported.
 namespace UnityEngine.XR
 {
     public static class XRSettings
@@ -9,7 +10,7 @@ namespace UnityEngine.XR
 
     public static class XRDevice
     {
-        public static string model => "";
-        public static bool isPresent => false;
+        public static string model { get; set; } = "";
+        public static bool isPresent { get; set; }
     }
 }
