@@ -153,9 +153,9 @@ public static partial class Program
             Wired<TranslationJoystick>(mobile.VirtualNavigationUI.gameObject, "TranslationJoystick");
             Wired<RotationJoystick>(mobile.VirtualNavigationUI.gameObject, "RotationJoystick");
             Found<Calibration>().scanEnvPanel = mobile.ScanEnvironmentUI.gameObject;
-            // Its dialogs and panels are off until MobileUIRootActions' state code shows them.
+            // Its dialogs and panels are off until MobileUIRootActions' state code shows them, its options menu until the title bar opens it.
             foreach (Component panel in new Component[] { mobile.YesNoDialog, mobile.ThreeButtonDialog, mobile.SixButtonDialog, mobile.ToolsMenuUI,
-                mobile.VirtualNavigationUI, mobile.PerformanceOptionsUI, mobile.SwitchViewsDialog.transform })
+                mobile.VirtualNavigationUI, mobile.PerformanceOptionsUI, mobile.SwitchViewsDialog.transform, mobile.TitleBarUI.OptionsMenuUI })
             {
                 panel.gameObject.SetActive(false);
             }

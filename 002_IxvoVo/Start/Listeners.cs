@@ -3,7 +3,7 @@
 // trigger's entry calls, for the scene's screens and its prefabs' (whose copies keep them). A control that a field of
 // the UI class holds is wired; where none does, the control is a button that the start builds under the handler's
 // panel, named after the handler. The tutorial slides' two pages, which Next and Previous step through, are built
-// first (art blank).
+// first (art blank), and the hub choices, which discovery's settings button shows, are built off.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,6 +77,14 @@ public static partial class Program
         {
             marketing.Pages = new[] { Wired<PageAspectRatio>(marketing.gameObject, "Page1"), Wired<PageAspectRatio>(marketing.gameObject, "Page2") };
         }
+        // The hub choices and their indicators are off until discovery's settings button shows them.
+        foreach (DiscoveryUI discovery in All<DiscoveryUI>())
+        {
+            foreach (GameObject hubChoice in new[] { discovery.HubChoicesPanel, discovery.HubChoiceProdIndicator, discovery.HubChoiceDevIndicator, discovery.HubChoiceLabIndicator })
+            {
+                hubChoice.SetActive(false);
+            }
+        }
         foreach ((object control, Delegate handler) in Each<YesNoDialog>(d => new (object, Delegate)[] { (d.YesButton, d.OnYesButtonClicked), (d.NoButton, d.OnNoButtonClicked) })
             .Concat(Each<OKDialog>(d => new (object, Delegate)[] { (d.OKButton, d.OnOKButtonClicked) }))
             .Concat(Each<TwoButtonDialog>(d => new (object, Delegate)[] { (Control(d, "FirstButton"), d.OnFirstButtonClicked), (d.SecondButton, d.OnSecondButtonClicked) }))
@@ -93,7 +101,8 @@ public static partial class Program
             .Concat(Each<VRConnectionFailedPage>(p => new (object, Delegate)[] { (Control(p, "CloseButton"), p.CloseButtonClicked) }))
             .Concat(Each<DiscoveryUI>(u => new (object, Delegate)[] { (Control(u.HubChoicesPanel.transform, "ProdServerButton"), u.ProdServerButtonClicked),
                 (Control(u.HubChoicesPanel.transform, "DevServerButton"), u.DevServerButtonClicked), (Control(u.HubChoicesPanel.transform, "LabServerButton"), u.LabServerButtonClicked),
-                (Control(u, "SkipDiscoveryButton"), u.SkipDiscoveryButtonClicked), (Control(u, "EmailButton"), u.EmailButtonClicked) }))
+                (Control(u, "SkipDiscoveryButton"), u.SkipDiscoveryButtonClicked), (Control(u, "EmailButton"), u.EmailButtonClicked),
+                (Control(u, "SettingsButton"), u.settingsButtonClicked) }))
             .Concat(Each<ExperienceCodeUIActions>(e => new (object, Delegate)[] { (e.experienceCodeBox, e.ExperienceCodeBoxOnEndEdit),
                 (On(e.experienceCodeBox.gameObject, EventTriggerType.PointerDown), e.OnExperienceCodePointerDown),
                 (On(e.experienceCodeBox.gameObject, EventTriggerType.PointerUp), e.OnExperienceCodePointerUp), (e.PasteButton, e.PasteButtonClicked),
@@ -164,12 +173,13 @@ public static partial class Program
                 (d.MenusUI.SmallPanelMoreButton, d.OnSmallMenuMoreButtonClicked), (Control(d.MenusUI.FilterWarning.transform, "CloseCameraFilterWarningButton"), d.CloseCameraFilterWarning),
                 (Control(d, "OpenMenuButton"), d.OpenMenuButtonClicked), (On(d.MenusUI.MenuPanel, EventTriggerType.BeginDrag), d.OnBeginDrag),
                 (On(d.MenusUI.MenuPanel, EventTriggerType.EndDrag), d.OnEndDrag) }))
-            .Concat(Each<HMDUIManager>(h => new (object, Delegate)[] { (Control(h, "CalibrateToFixedLocationsButton"), h.CalibrateToFixedLocationsButtonClicked),
+            .Concat(Each<HMDUIManager>(h => new (object, Delegate)[] {
+                (Control(h.MenuRoot.transform, "CalibrateToFixedLocationsButton"), h.CalibrateToFixedLocationsButtonClicked),
                 (h.UseAdvancedCalibrationButton, h.UseAdvancedCalibrationButtonClicked), (h.UseExistingSimpleCalibrationButton, h.UseExistingSimpleCalibrationButtonClicked),
                 (h.RedoExistingSimpleCalibrationButton, h.RedoExistingSimpleCalibrationButtonClicked), (h.SimpleCalibrationButton, h.SimpleCalibrationButtonClicked),
-                (Control(h, "SkipCalibrationButton"), h.SkipCalibration), (h.DeleteStageAnchorsButton, h.DeleteStageAnchorsButtonClicked),
+                (Control(h.MenuRoot.transform, "SkipCalibrationButton"), h.SkipCalibration), (h.DeleteStageAnchorsButton, h.DeleteStageAnchorsButtonClicked),
                 (h.DeleteFixedAnchorsButton, h.DeleteFixedAnchorsButtonClicked), (h.DeleteAllAnchorsButton, h.DeleteAllButtonClicked), (h.StagesAndViewpointsButton, h.StagesButtonClicked),
-                (h.ReconnectButton, h.ReconnectButtonClicked), (Control(h, "MeasuringToolButton"), h.MeasuringToolButtonClicked), (h.LoadFileButton, h.LoadFileButtonClicked),
+                (h.ReconnectButton, h.ReconnectButtonClicked), (Control(h.MenuRoot.transform, "MeasuringToolButton"), h.MeasuringToolButtonClicked), (h.LoadFileButton, h.LoadFileButtonClicked),
                 (h.CalibrateMenuButton, h.CalibrateMenuButtonClicked), (h.DiscoveryUI.UseIPButton, h.ConnectWithIPInProperties) }))
             .Concat(Each<PlayVideoCanvasUI>(v => new (object, Delegate)[] { (Control(v, "VideoButton"), v.clickVideo), (Control(v, "BackButton"), v.BackButtonClicked) }))
             .Concat(Each<SimpleCalibrationUI>(s => new (object, Delegate)[] { (Control(s.Step1.transform, "Step1Button"), s.Step1ButtonClicked),

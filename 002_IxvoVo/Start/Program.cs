@@ -105,12 +105,14 @@ public static partial class Program
         return ui;
     }
 
-    // A side bar's buttons take clicks and light up on hover through the graphic before their label; the avatar's name is a text.
+    // A side bar's menu items sit in its menu panel (MENU/CLOSE and Back outside it); they take clicks and light up on hover
+    // through the graphic before their label; the avatar's name is a text.
     static void SideBar(SideBarUIActions sideBar)
     {
         foreach (GameObject button in new[] { sideBar.ProfileButton, sideBar.StagesAndViewpointsButton, sideBar.ParticipantsButton, sideBar.MeasurementToolButton,
             sideBar.TutorialButton, sideBar.HelpButton, sideBar.CalibrateButton, sideBar.PerformanceSettingsButton })
         {
+            button.transform.SetParent(sideBar.MenuPanel.transform, false);
             button.AddComponent<Button>();
             button.AddComponent<EventTrigger>();
             Child(button, "Graphic", typeof(RectTransform), typeof(Image), typeof(TogglableGraphic)).transform.SetAsFirstSibling();
@@ -181,8 +183,9 @@ public static partial class Program
         // The desktop UI with every panel, bar and dialog it holds.
         DesktopUI desktopUI = Wired<DesktopUI>(null, "DesktopUI");
         desktopUI.gameObject.AddComponent<Canvas>();
-        // The options menu finds the scrim behind it by name and listens for its clicks.
+        // The options menu, off until the title bar opens it, finds the scrim behind it by name and listens for its clicks.
         Child(desktopUI.gameObject, "Scrim", typeof(RectTransform), typeof(Image), typeof(EventTrigger));
+        desktopUI.IxvoVoTitleBar.OptionsMenuUI.gameObject.SetActive(false);
         // The prefabs the menu bar is built from, and the bars and panels beside the desktop UI's own.
         Menu menu = desktopUI.MenusUI;
         Type menuItem = typeof(DesktopUI).Assembly.GetType("ZENBEVIO.UI.MenuItemData");
@@ -194,9 +197,11 @@ public static partial class Program
         menu.HorizontalSeparatorPrefab = Wired(prefabs, "HorizontalSeparator", menuItem).gameObject;
         menu.VerticalSeparatorPrefab = Wired(prefabs, "VerticalSeparator", menuItem).gameObject;
         menu.TooltipPrefab = Wired<Tooltip>(prefabs, "Tooltip").gameObject;
-        // The participants list's button, its avatar colour a button.
+        // The participants list's button: its avatar colour a button, with the mute and report buttons beside it.
         ParticipantButton participant = Wired<ParticipantButton>(prefabs, "ParticipantButton");
         participant.IceCreamImage.gameObject.AddComponent<Button>();
+        participant.MuteButton.transform.localPosition = new Vector3(100, 0, 0);
+        participant.ReportImage.transform.localPosition = new Vector3(200, 0, 0);
         desktopUI.ParticipantsUI.ButtonPrefab = participant.gameObject;
         Wired<StatusBarUIActions>(desktopUI.gameObject, "StatusBar");
         Wired<ProgressBar>(desktopUI.gameObject, "ProgressBar");

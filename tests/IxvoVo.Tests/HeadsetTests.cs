@@ -167,6 +167,46 @@ public class HeadsetTests : IDisposable
         Assert.Equal(finishes[0], host.Received("GEN_CMD").data.getString("A"));
     }
 
+    // Joined with another player listed, the wrist menu's Menu opens the side bar and its Participants item the list; gives
+    // the other player's row.
+    ParticipantButton OpenParticipants()
+    {
+        Join("345678912");
+        host.Send("UPDATE_LIST_OF_PLAYERS", StartTests.Players(9, 12));
+        Ready();
+        Push(TouchableMenu.ModeType.Menu);
+        Settle();
+        Push(HMDUIManager.Instance.SideBarUI, "ParticipantsButton");
+        ParticipantButton other = null;
+        Assert.True(StartTests.Frames(() => (other = HMDUIManager.Instance.ParticipantsUI.GetComponentsInChildren<ParticipantButton>().FirstOrDefault(b => b.getPlayerId() == 12)) != null), "other listed");
+        return other;
+    }
+
+    // MENU/CLOSE takes the side bar from the list back to its menu, then closes the menu (each push once the side bar has slid
+    // and the button takes pushes again).
+    [Fact]
+    public void ParticipantsListHidesOnceTheMenuCloses()
+    {
+        OpenParticipants();
+        for (int push = 0; push < 2; push++)
+        {
+            StartTests.Frames(() => false, 1000);
+            Push(HMDUIManager.Instance.SideBarUI, "MenuAndCloseButton");
+        }
+        Assert.False(HMDUIManager.Instance.ParticipantsUI.gameObject.activeInHierarchy, "list hidden");
+    }
+
+    // A push on the other player's avatar opens no report; its Report button beside it does.
+    [Fact]
+    public void PushOnAParticipantsAvatarDoesNotOpenReport()
+    {
+        ParticipantButton other = OpenParticipants();
+        Push(other.IceCreamImage.GetComponent<UnityEngine.UI.Button>());
+        Assert.False(HMDUIManager.Instance.YesNoDialog.gameObject.activeInHierarchy, "no report");
+        Push(StartTests.Button(other, "ReportImage"));
+        Assert.Equal("Report Abuse", HMDUIManager.Instance.YesNoDialog.TitleText.text);
+    }
+
     // The head and hands where tracking puts them.
     static void Ready()
     {

@@ -13,7 +13,7 @@ public partial class DiscoveryTests
     static MessageData Stage(string name, long id, int index) => new MessageDataBuilder().putString("N", name).putLong("ID", id)
         .putFloatArray("EYE", new[] { 100f * index, 0f, 60f }).putFloatArray("DIR", new[] { 1f, 0f, 0f }).putFloat("FH", 0).putInt("T", 0).putInt("UI", index).build();
 
-    // Two stages from the design application get a button each in the stages panel; a click takes the viewer to its stage.
+    // Two stages from the design application get a button each in the stages panel (opened from the menu); a click takes the viewer to its stage.
     [Fact]
     public void TwoStagesAreListedAndAClickTakesTheViewerToOne()
     {
@@ -28,6 +28,7 @@ public partial class DiscoveryTests
         Send("UPD_VR_DEST", Stage("Gallery", 102, 1));
         Assert.True(StartTests.Frames(() => EntityManager.Instance.getVRDestinationList().Count == 2), "stages received");
 
+        StartTests.Click(DesktopUI.Instance.SideBarUI, "MenuAndCloseButton");
         StartTests.Click(DesktopUI.Instance.SideBarUI, "StagesAndViewpointsButton");
         Button[] buttons = null;
         Assert.True(StartTests.Frames(() => (buttons = GameObject.Find("Stages Scroll Content").GetComponentsInChildren<Button>()).Length == 2), "two stages listed");
