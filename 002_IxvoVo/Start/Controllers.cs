@@ -1,7 +1,8 @@
 // The start's part for the VR hand controllers: what the two HandControllerInput reach once
 // UserInteractionManager.SetupControllers has made them (their Start's teleport, arrow, pointer and label prefabs, the
 // calibration manager that leaving calibration resets), what a controller action then reaches (the two-grip group
-// move's controller manager, centre marker and highlight material), and SteamVR's tracked controllers in its rig.
+// move's controller manager, centre marker and highlight material), and SteamVR's tracked controllers in its rig; and
+// the scene's unattended client (AutomationManager), idle unless properties.txt sets it.
 using IxvoVo;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,6 +19,7 @@ public static partial class Program
         calibration.PointerStickPrefab = Child(prefabs, "PointerStick", typeof(MeshRenderer));
         calibration.clickArrowMarkerPrefab = Child(prefabs, "ClickArrowMarker", typeof(MeshRenderer));
         Root("CalibrationManager", typeof(CalibrationManager));
+        Root("AutomationManager", typeof(AutomationManager));
 
         // SteamVR's controllers are tracked objects that the rig's controller manager numbers; both grips pressed move a group.
         GameObject left = chooser.ViveCameraRig.transform.Find("Controller (left)").gameObject;

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using IxvoVo;
 using net.zalvevex.wellania.namedpipe.messaging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
@@ -73,6 +74,13 @@ public partial class DiscoveryTests : IDisposable
         Received("ACQ_PLYR_LK");
         Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
         Assert.Equal("board", Received("REQ_DATA").data.getString("L"));
+
+        // Left (the side bar's Back, then Yes), the discovery screen's Skip opens the code screen, not the experience left.
+        StartTests.Click(DesktopUI.Instance.SideBarUI, "BackButton");
+        StartTests.Click(DesktopUI.Instance.IxvoVoYesNoDialog, "YesButton");
+        Assert.True(StartTests.Frames(() => DesktopUI.Instance.DiscoveryUI.gameObject.activeSelf), "discovery shown again");
+        StartTests.Click(DesktopUI.Instance.DiscoveryUI, "SkipDiscoveryButton");
+        Assert.True(codeUI.gameObject.activeSelf, "code screen shown again");
     }
 
     [Fact]
@@ -87,7 +95,45 @@ public partial class DiscoveryTests : IDisposable
         Assert.Equal(ConnectionState.CONNECTING, ConnectionManager.Instance.State);
     }
 
-    public void Dispose() => Leave(server, hub, scene);
+    // The start afresh with the unattended client's code in properties.txt: it picks the desktop client and joins the code
+    // through the hub; once in, its change of name or colour reaches the design application; it leaves and joins the code
+    // again (its timers made due at once).
+    [Fact]
+    public void UnattendedClientJoinsItsCodeSendsItsNewNameOrColourAndJoinsAgain()
+    {
+        ConnectionManager.Instance.stopListeningForMulticast();
+        foreach (GameObject go in scene) UnityEngine.Object.Destroy(go);
+        FrameLoop.Step();
+        StartTests.NormalMode();
+        File.AppendAllLines("properties.txt", new[] { "automaticExperienceCodes=234567891" });
+        scene.AddRange(Program.LoadScene());
+        var automation = UnityEngine.Object.FindObjectOfType<AutomationManager>();
+        var timers = new List<string> { "startupCheckTime", "doSomethingTime" };
+        (string code, MessageData data) got = default;
+        bool Next(string code)
+        {
+            foreach (FieldInfo timer in timers.Select(n => typeof(AutomationManager).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance)))
+                if ((float)timer.GetValue(automation) > 0) timer.SetValue(automation, 0.001f);
+            return host.received.TryTake(out got) && got.code == code;
+        }
+
+        Assert.True(StartTests.Frames(() => Next("VER_PIN")), "VER_PIN arrived");
+        Assert.Equal(234567891, got.data.getInt("EXP"));
+        Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").build());
+        Received("ACQ_PLYR_LK");
+        Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
+        Assert.True(StartTests.Frames(() => Next("PLAYER_DESC")), "PLAYER_DESC arrived");
+
+        timers.AddRange(new[] { "disconnectTime", "reconnectTime" });
+        Assert.True(StartTests.Frames(() => Next("VER_PIN")), "VER_PIN arrived again");
+        Assert.Equal(234567891, got.data.getInt("EXP"));
+    }
+
+    public void Dispose()
+    {
+        Leave(server, hub, scene);
+        StartTests.NormalMode();
+    }
 
     // The viewer leaves the host and stops listening for design applications; the host, the hub and the scene close.
     internal static void Leave(BasicMessageServiceServer server, HttpListener hub, List<GameObject> scene)

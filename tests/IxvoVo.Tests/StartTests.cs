@@ -265,13 +265,14 @@ public partial class StartTests : IDisposable
         NormalMode();
     }
 
-    // The hands' interaction mode (the measuring tool's, say) and the UI state are kept across scene loads: the next scene
-    // starts in the normal mode and the initial state, as the program does.
+    // The hands' interaction mode (the measuring tool's, say), the UI state and the experience code are kept across scene
+    // loads: the next scene starts in the normal mode, the initial state and with no code, as the program does.
     internal static void NormalMode()
     {
         typeof(HandControllerInput).GetField("interactionMode", System.Reflection.BindingFlags.NonPublic
             | System.Reflection.BindingFlags.Static).SetValue(null, HandControllerInput.InteractionMode.NormalMode);
         typeof(ApplicationUIState).GetField("currentState", System.Reflection.BindingFlags.NonPublic
             | System.Reflection.BindingFlags.Static).SetValue(null, UIState.Initial);
+        typeof(Settings).GetProperty("ExperienceCode").SetValue(null, 0);
     }
 }

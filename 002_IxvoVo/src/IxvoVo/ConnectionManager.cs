@@ -50,6 +50,8 @@ namespace IxvoVo
         private readonly Dictionary<Type, AbstractCommandInvoker> commands = new Dictionary<Type, AbstractCommandInvoker>();
         private readonly Queue<Action> mainThreadActions = new Queue<Action>();
         private Experience currentExperience;
+        // The code of the experience last joined from the list or the code screen: Skip does not join it again.
+        private int joinedCode;
         private bool lockHeld = false;
         private int connectAttempt = 0;
         [ThreadStatic] private static bool closingHere;
@@ -182,7 +184,7 @@ namespace IxvoVo
             }
             experienceButtonClicked = true;
             currentExperience = experience;
-            Settings.ExperienceCode = experience.experienceCode;
+            Settings.ExperienceCode = joinedCode = experience.experienceCode;
             connectTo(experience.connectionDetails);
             ApplicationUIState.setUIState(UIState.Running);
         }
@@ -537,7 +539,7 @@ namespace IxvoVo
         public void SkipDiscoveryState()
         {
             stopListeningForMulticast();
-            if (Settings.ExperienceCode != 0)
+            if (Settings.ExperienceCode != 0 && Settings.ExperienceCode != joinedCode)
             {
                 StartCoroutine(IxvoVoHub.getExperience(Settings.ExperienceCode.ToString(), this));
             }
@@ -598,6 +600,8 @@ namespace IxvoVo
         public void singleResult(Experience experience)
         {
             ExperienceConnectionButtonClicked(experience);
+            // A code looked up here was given (properties.txt, the unattended client, a deep link): Skip joins it again.
+            joinedCode = 0;
         }
     }
 }
