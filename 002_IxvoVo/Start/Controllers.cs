@@ -2,7 +2,8 @@
 // UserInteractionManager.SetupControllers has made them (their Start's teleport, arrow, pointer and label prefabs, the
 // calibration manager that leaving calibration resets), what a controller action then reaches (the two-grip group
 // move's controller manager, centre marker and highlight material), and SteamVR's tracked controllers in its rig; and
-// the scene's unattended client (AutomationManager), idle unless properties.txt sets it.
+// the scene's unattended client (AutomationManager), idle unless properties.txt sets it, with the drag navigation that
+// its layout move takes (the phone's UI holds its own, which wakes later and is the one its Instance names there).
 using IxvoVo;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,6 +21,7 @@ public static partial class Program
         calibration.clickArrowMarkerPrefab = Child(prefabs, "ClickArrowMarker", typeof(MeshRenderer));
         Root("CalibrationManager", typeof(CalibrationManager));
         Root("AutomationManager", typeof(AutomationManager));
+        Root("DragNavigationController", typeof(DragNavigationController));
 
         // SteamVR's controllers are tracked objects that the rig's controller manager numbers; both grips pressed move a group.
         GameObject left = chooser.ViveCameraRig.transform.Find("Controller (left)").gameObject;
