@@ -199,14 +199,22 @@ public static partial class Program
             .Concat(Each<MagicCamTriangulationCalibrator>(m =>
             {
                 Transform canvas = m.adjustmentCanvas.transform;
+                var rows = new List<(object, Delegate)>();
                 string[] directions = { "Forward", "Back", "Left", "Right", "Up", "Down" };
-                (string name, Action<int> adjust)[] turns = { ("Pitch", m.AdjustCameraPitch), ("Yaw", m.AdjustCameraYaw), ("Roll", m.AdjustCameraRoll), ("Fov", m.AdjustCameraFov) };
-                return Enumerable.Range(0, directions.Length).SelectMany(i => new (object, Delegate)[] {
-                        (Control(canvas, "Move" + directions[i] + "Button"), (Action)(() => m.AdjustCameraMove(i))),
-                        (Control(canvas, "MoveWorld" + directions[i] + "Button"), (Action)(() => m.AdjustCameraMoveWorld(i))) })
-                    .Concat(turns.SelectMany(t => new[] { 1, -1 }.Select(sign =>
-                        ((object)Control(canvas, t.name + (sign > 0 ? "Plus" : "Minus") + "Button"), (Delegate)(Action)(() => t.adjust(sign))))))
-                    .Append((Control(canvas, "FinishButton"), m.FinishCameraAdjustingState)).ToArray();
+                for (int i = 0; i < directions.Length; i++)
+                {
+                    int direction = i;
+                    rows.Add((Control(canvas, "Move" + directions[i] + "Button"), (Action)(() => m.AdjustCameraMove(direction))));
+                    rows.Add((Control(canvas, "MoveWorld" + directions[i] + "Button"), (Action)(() => m.AdjustCameraMoveWorld(direction))));
+                }
+                foreach ((string name, Action<int> adjust) in new (string, Action<int>)[] { ("Pitch", m.AdjustCameraPitch), ("Yaw", m.AdjustCameraYaw),
+                    ("Roll", m.AdjustCameraRoll), ("Fov", m.AdjustCameraFov) })
+                {
+                    rows.Add((Control(canvas, name + "PlusButton"), (Action)(() => adjust(1))));
+                    rows.Add((Control(canvas, name + "MinusButton"), (Action)(() => adjust(-1))));
+                }
+                rows.Add((Control(canvas, "FinishButton"), m.FinishCameraAdjustingState));
+                return rows.ToArray();
             }))
             .Concat(Each<GoToSpaceUIActions>(g => new (object, Delegate)[] { (Control(g, "ReadyButton"), g.ReadyButtonClicked) }))
             .Concat(Each<HandleVRInteraction>(a => new (object, Delegate)[] { (Control(a, "ConnectButton"), a.ConnectButtonClicked) })))
