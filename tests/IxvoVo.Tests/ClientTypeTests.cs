@@ -50,32 +50,41 @@ public class ClientTypeTests : IDisposable
     [Fact]
     public void CompositeMachinesCameraAdjustmentMovesTurnsAndSavesTheCamera()
     {
-        Start(ClientChooser.ClientType.COMPOSITE_MACHINE);
-        MagicCamTriangulationCalibrator calibrator = UnityEngine.Object.FindObjectOfType<MagicCamTriangulationCalibrator>();
-        Key7();
-        Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown");
-        calibrator.moveAmountInputField.text = "10";
-        calibrator.moveAmountInputField.DeactivateInputField();
-        calibrator.rotateAmountInputField.text = "15";
-        calibrator.rotateAmountInputField.DeactivateInputField();
-        calibrator.moveUnitDropDown.value = 1;
-        Transform camera = Camera.main.transform;
-        Vector3 moved = camera.position + camera.forward * 0.254f;
-        Quaternion turned = Quaternion.Euler(camera.localEulerAngles + new Vector3(0, 15, 0));
-
-        StartTests.Click(calibrator.adjustmentCanvas.transform, "MoveForwardButton");
-        StartTests.Click(calibrator.adjustmentCanvas.transform, "YawPlusButton");
-        Assert.True((camera.position - moved).magnitude < 1e-4f, "camera at " + camera.position);
-        Assert.True(Quaternion.Angle(camera.localRotation, turned) < 0.01f, "camera turned to " + camera.localEulerAngles);
-
-        StartTests.Click(calibrator.adjustmentCanvas.transform, "FinishButton");
         string saved = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Geisha", "CameraSettings.txt");
-        Assert.True(StartTests.Frames(() => !calibrator.adjustmentCanvas.activeSelf && File.Exists(saved)), "camera saved");
-        Assert.Contains("CamPosX=" + camera.position.x, File.ReadAllLines(saved));
-        File.Delete(saved);
-        FrameLoop.Step();
-        Key7();
-        Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown again");
+        // The user's own saved camera is put back as it was.
+        string had = File.Exists(saved) ? File.ReadAllText(saved) : null;
+        if (had != null) File.Delete(saved);
+        try
+        {
+            Start(ClientChooser.ClientType.COMPOSITE_MACHINE);
+            MagicCamTriangulationCalibrator calibrator = UnityEngine.Object.FindObjectOfType<MagicCamTriangulationCalibrator>();
+            Key7();
+            Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown");
+            calibrator.moveAmountInputField.text = "10";
+            calibrator.moveAmountInputField.DeactivateInputField();
+            calibrator.rotateAmountInputField.text = "15";
+            calibrator.rotateAmountInputField.DeactivateInputField();
+            calibrator.moveUnitDropDown.value = 1;
+            Transform camera = Camera.main.transform;
+            Vector3 moved = camera.position + camera.forward * 0.254f;
+            Quaternion turned = Quaternion.Euler(camera.localEulerAngles + new Vector3(0, 15, 0));
+
+            StartTests.Click(calibrator.adjustmentCanvas.transform, "MoveForwardButton");
+            StartTests.Click(calibrator.adjustmentCanvas.transform, "YawPlusButton");
+            Assert.True((camera.position - moved).magnitude < 1e-4f, "camera at " + camera.position);
+            Assert.True(Quaternion.Angle(camera.localRotation, turned) < 0.01f, "camera turned to " + camera.localEulerAngles);
+
+            StartTests.Click(calibrator.adjustmentCanvas.transform, "FinishButton");
+            Assert.True(StartTests.Frames(() => !calibrator.adjustmentCanvas.activeSelf && File.Exists(saved)), "camera saved");
+            Assert.Contains("CamPosX=" + camera.position.x, File.ReadAllLines(saved));
+            FrameLoop.Step();
+            Key7();
+            Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown again");
+        }
+        finally
+        {
+            if (had != null) File.WriteAllText(saved, had); else if (File.Exists(saved)) File.Delete(saved);
+        }
     }
 
     // The OptiTrack Rift wears its avatar and takes its head from the self streaming client.

@@ -96,27 +96,34 @@ public partial class DiscoveryTests : IDisposable
         Assert.Equal(ConnectionState.CONNECTING, ConnectionManager.Instance.State);
     }
 
-    // The start afresh with the unattended client's code in properties.txt: it picks the desktop client and joins the code
-    // through the hub; once in, its change of name or colour reaches the design application; it leaves and joins the code
-    // again (its timers made due at once).
-    [Fact]
-    public void UnattendedClientJoinsItsCodeSendsItsNewNameOrColourAndJoinsAgain()
+    // The start afresh with the unattended client's settings added to properties.txt; Due makes its timers due at once.
+    AutomationManager Unattended(params string[] settings)
     {
         ConnectionManager.Instance.stopListeningForMulticast();
         foreach (GameObject go in scene) UnityEngine.Object.Destroy(go);
         FrameLoop.Step();
         StartTests.NormalMode();
-        File.AppendAllLines("properties.txt", new[] { "automaticExperienceCodes=234567891" });
+        File.AppendAllLines("properties.txt", settings);
         scene.AddRange(Program.LoadScene());
-        var automation = UnityEngine.Object.FindObjectOfType<AutomationManager>();
+        return UnityEngine.Object.FindObjectOfType<AutomationManager>();
+    }
+
+    static bool Due(AutomationManager automation, IEnumerable<string> timers)
+    {
+        foreach (FieldInfo timer in timers.Select(n => typeof(AutomationManager).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance)))
+            if ((float)timer.GetValue(automation) > 0) timer.SetValue(automation, 0.001f);
+        return true;
+    }
+
+    // The unattended client joins its code through the hub; once in, its change of name or colour reaches the design
+    // application; it leaves and joins the code again.
+    [Fact]
+    public void UnattendedClientJoinsItsCodeSendsItsNewNameOrColourAndJoinsAgain()
+    {
+        var automation = Unattended("automaticExperienceCodes=234567891");
         var timers = new List<string> { "startupCheckTime", "doSomethingTime" };
         (string code, MessageData data) got = default;
-        bool Next(string code)
-        {
-            foreach (FieldInfo timer in timers.Select(n => typeof(AutomationManager).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance)))
-                if ((float)timer.GetValue(automation) > 0) timer.SetValue(automation, 0.001f);
-            return host.received.TryTake(out got) && got.code == code;
-        }
+        bool Next(string code) => Due(automation, timers) && host.received.TryTake(out got) && got.code == code;
 
         Assert.True(StartTests.Frames(() => Next("VER_PIN")), "VER_PIN arrived");
         Assert.Equal(234567891, got.data.getInt("EXP"));
@@ -128,6 +135,21 @@ public partial class DiscoveryTests : IDisposable
         timers.AddRange(new[] { "disconnectTime", "reconnectTime" });
         Assert.True(StartTests.Frames(() => Next("VER_PIN")), "VER_PIN arrived again");
         Assert.Equal(234567891, got.data.getInt("EXP"));
+    }
+
+    // A code the hub doesn't know (the given one, then the deliberate bad ones) is reported and ends as a failed join, so
+    // that the unattended client asks the hub again.
+    [Fact]
+    public void UnattendedClientsUnknownCodeShowsNotFoundAndItAsksTheHubAgain()
+    {
+        var automation = Unattended("automaticExperienceCodes=111222333", "fakeCodeChance=1");
+        var states = new List<ConnectionState>();
+        ConnectionManager.Instance.ConnectionStateChanged += (oldState, newState, source) => states.Add(newState);
+
+        Assert.True(StartTests.Frames(() => Due(automation, new[] { "startupCheckTime", "reconnectTime" }) && states.Count >= 3), "the hub asked again");
+        Assert.Equal(new[] { ConnectionState.CONNECTING, ConnectionState.DISCONNECTED, ConnectionState.CONNECTING }, states.Take(3));
+        Assert.Equal("Not Found", DesktopUI.Instance.IxvoVoOKDialog.TitleText.text);
+        Assert.NotEqual(111222333, Settings.ExperienceCode);
     }
 
     public void Dispose()

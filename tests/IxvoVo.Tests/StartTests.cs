@@ -274,5 +274,6 @@ public partial class StartTests : IDisposable
         typeof(ApplicationUIState).GetField("currentState", System.Reflection.BindingFlags.NonPublic
             | System.Reflection.BindingFlags.Static).SetValue(null, UIState.Initial);
         typeof(Settings).GetProperty("ExperienceCode").SetValue(null, 0);
+        Settings.FakeCodeChance = 0;
     }
 }

@@ -52,6 +52,8 @@ namespace IxvoVo
         private Experience currentExperience;
         // The code of the experience last joined from the list or the code screen: Skip does not join it again.
         private int joinedCode;
+        // A given code is being looked up at the hub (Skip): the hub's error ends it as a failed join.
+        private bool codeLookup;
         private bool lockHeld = false;
         private int connectAttempt = 0;
         [ThreadStatic] private static bool closingHere;
@@ -223,7 +225,11 @@ namespace IxvoVo
         private void connectTo(List<ConnectionDetail> details)
         {
             stopListeningForMulticast();
-            connectionClose(ConnectionStateChangeSource.USER);
+            // A code looked up at the hub is already CONNECTING with nothing open: it goes on without a DISCONNECTED between.
+            if (connection != null || State != ConnectionState.CONNECTING)
+            {
+                connectionClose(ConnectionStateChangeSource.USER);
+            }
             setState(ConnectionState.CONNECTING, ConnectionStateChangeSource.UNDEFINED);
             int attempt = ++connectAttempt;
             Thread thread = new Thread(() =>
@@ -541,6 +547,8 @@ namespace IxvoVo
             stopListeningForMulticast();
             if (Settings.ExperienceCode != 0 && Settings.ExperienceCode != joinedCode)
             {
+                codeLookup = true;
+                setState(ConnectionState.CONNECTING, ConnectionStateChangeSource.UNDEFINED);
                 StartCoroutine(IxvoVoHub.getExperience(Settings.ExperienceCode.ToString(), this));
             }
             else if (MobileUIRootActions.Instance != null)
@@ -586,6 +594,13 @@ namespace IxvoVo
         public void error(string error)
         {
             Debug.Log("IxvoVoHub: " + error);
+            // The public list's error is only logged.
+            if (codeLookup)
+            {
+                codeLookup = false;
+                setState(ConnectionState.DISCONNECTED, ConnectionStateChangeSource.CONNECTION_FAILED);
+                ApplicationUIState.showOKDialog("Not Found", "We couldn't find your experience. Check your code and try again. If you entered the code correctly, it may have expired.", null);
+            }
         }
 
         public void result(List<Experience> experiences)
@@ -599,6 +614,7 @@ namespace IxvoVo
 
         public void singleResult(Experience experience)
         {
+            codeLookup = false;
             ExperienceConnectionButtonClicked(experience);
             // A code looked up here was given (properties.txt, the unattended client, a deep link): Skip joins it again.
             joinedCode = 0;
