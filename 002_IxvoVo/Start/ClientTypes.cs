@@ -70,7 +70,8 @@ public static partial class Program
         {
             panel.SetActive(false);
         }
-        // So too the headset's panels and dialogs (each dialog in its menu).
+        // So too the headset's panels and dialogs (each dialog in its menu); its menu root stays on (a direct headset leaves Initial
+        // through its Skip) until the first state change hides it.
         HMDUIManager hmdUI = chooser.HMDUI.GetComponent<HMDUIManager>();
         foreach (Component panel in new Component[] { hmdUI.SideBarUI, hmdUI.StagesUIRoot, hmdUI.TutorialImage, hmdUI.DiscoveryUI, hmdUI.TitleBar, hmdUI.TitleBarMenuButton,
             hmdUI.PlayVideoCanvasUI, hmdUI.HelpVideosUI, hmdUI.ProfileUI, hmdUI.ParticipantsUI, hmdUI.MarketingUI, hmdUI.OKDialog.transform.parent, hmdUI.YesNoDialog.transform.parent,
@@ -78,7 +79,7 @@ public static partial class Program
         {
             panel.gameObject.SetActive(false);
         }
-        foreach (GameObject panel in new[] { hmdUI.CenterPanel, hmdUI.BackgroundRoot, hmdUI.MenuRoot, hmdUI.CalibrationRoot, hmdUI.FilesUIRoot, hmdUI.ButtonGrid, hmdUI.EnterCodeUI })
+        foreach (GameObject panel in new[] { hmdUI.CenterPanel, hmdUI.BackgroundRoot, hmdUI.CalibrationRoot, hmdUI.FilesUIRoot, hmdUI.ButtonGrid, hmdUI.EnterCodeUI })
         {
             panel.SetActive(false);
         }

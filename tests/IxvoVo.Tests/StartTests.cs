@@ -265,6 +265,10 @@ public partial class StartTests : IDisposable
         NormalMode();
     }
 
+    // The UI state, which the viewer keeps to itself.
+    internal static UIState State() => (UIState)typeof(ApplicationUIState).GetField("currentState", System.Reflection.BindingFlags.NonPublic
+        | System.Reflection.BindingFlags.Static).GetValue(null);
+
     // The hands' interaction mode (the measuring tool's, say), the UI state and the experience code are kept across scene
     // loads: the next scene starts in the normal mode, the initial state and with no code, as the program does.
     internal static void NormalMode()

@@ -90,6 +90,17 @@ public class VrTests : IDisposable
         Assert.Equal(new[] { 0.3f, 0, 0 }, move.getFloatArray("V").Select(f => MathF.Round(f, 3)));
     }
 
+    // A -direct Rift starts in Initial with the HMD menu shown; its Skip, clicked as the laser's event system gives it (a -direct
+    // hand has no fingertip), runs it.
+    [Fact]
+    public void DirectRiftsSkipReachesRunning()
+    {
+        Settings.clientMode = ClientChooser.ClientType.OCULUS_RIFT;
+        start = new StartTests();
+        StartTests.Click(HMDUIManager.Instance.MenuRoot.transform, "SkipCalibrationButton");
+        Assert.Equal(UIState.Running, StartTests.State());
+    }
+
     public void Dispose()
     {
         start?.Dispose();
