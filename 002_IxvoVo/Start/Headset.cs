@@ -2,8 +2,8 @@
 // menu (off until the title bar opens it) listens on, the wrist menu that the non-dominant hand makes from its hand
 // prefab with the Finishes mode's palette (off until the mode shows it), the hands' menu anchor and fingertip, the HMD UI's
 // layout and its code screen's keypad, and the simple calibration's floor marker; the tutorial in the centre panel, the
-// participants list in the side bar's container, the HMD UI's own menu buttons in its menu root, and the discovery and
-// participants lists' rows. Art is blank.
+// participants list in the side bar's container, the HMD UI's own menu buttons in its menu root and its close button on its
+// background, the anchor calibration's text, and the discovery and participants lists' rows. Art is blank.
 using System.Collections.Generic;
 using System.Linq;
 using IxvoVo;
@@ -25,7 +25,8 @@ public static partial class Program
         hmdUI.DiscoveryUI.PublicExperiencePrefab = Found<DesktopUI>().DiscoveryUI.PublicExperiencePrefab;
         hmdUI.ParticipantsUI.ButtonPrefab = Found<DesktopUI>().ParticipantsUI.ButtonPrefab;
         // The participants list slides out in the side bar's container, hiding with the side bar; the HMD UI's own menu buttons
-        // sit in its menu root, which the calibration states show.
+        // sit in its menu root, which the calibration states show, its close button on its background (the code screen's,
+        // calibration's and files' states).
         hmdUI.ParticipantsUI.transform.SetParent(hmdUI.SideBarUI.ContainerPanel.transform, false);
         foreach (Button button in new[] { hmdUI.CalibrateMenuButton, hmdUI.StagesAndViewpointsButton, hmdUI.LoadFileButton, hmdUI.ReconnectButton, hmdUI.UseAdvancedCalibrationButton,
             hmdUI.SimpleCalibrationButton, hmdUI.DeleteAllAnchorsButton, hmdUI.DeleteStageAnchorsButton, hmdUI.DeleteFixedAnchorsButton, hmdUI.RedoExistingSimpleCalibrationButton,
@@ -33,6 +34,9 @@ public static partial class Program
         {
             button.transform.SetParent(hmdUI.MenuRoot.transform, false);
         }
+        hmdUI.CloseButton.transform.SetParent(hmdUI.BackgroundRoot.transform, false);
+        // The anchor calibration's text, which the code finds by name.
+        Child(hmdUI.CalibrationRoot, "VRCalibrationText", typeof(RectTransform), typeof(Text));
 
         // The wrist menu: buttons for its menu, finishes, manufacturing info, measuring and exit modes, side by side, each a
         // disc facing the user (its press axis along the menu's forward, which faces the camera).
