@@ -2,8 +2,8 @@
 // menu (off until the title bar opens it) listens on, the wrist menu that the non-dominant hand makes from its hand
 // prefab with the Finishes mode's palette (off until the mode shows it), the hands' menu anchor and fingertip, the HMD UI's
 // layout and its code screen's keypad, and the simple calibration's floor marker; the tutorial in the centre panel, the
-// participants list in the side bar's container, the HMD UI's own menu buttons in its menu root and its close button on its
-// background, the anchor calibration's text, and the discovery and participants lists' rows. Art is blank.
+// participants list in the side bar's container, the HMD UI's calibration choices in its menu root and its close button on its
+// background, the anchor calibration's text, the file list, and the discovery and participants lists' rows. Art is blank.
 using System.Collections.Generic;
 using System.Linq;
 using IxvoVo;
@@ -24,19 +24,20 @@ public static partial class Program
         hmdUI.MarketingUI.transform.SetParent(hmdUI.CenterPanel.transform, false);
         hmdUI.DiscoveryUI.PublicExperiencePrefab = Found<DesktopUI>().DiscoveryUI.PublicExperiencePrefab;
         hmdUI.ParticipantsUI.ButtonPrefab = Found<DesktopUI>().ParticipantsUI.ButtonPrefab;
-        // The participants list slides out in the side bar's container, hiding with the side bar; the HMD UI's own menu buttons
-        // sit in its menu root, which the calibration states show, its close button on its background (the code screen's,
-        // calibration's and files' states).
+        // The participants list slides out in the side bar's container, hiding with the side bar; the calibration choices sit in
+        // the HMD UI's menu root, which the calibration states show, its close button on its background (the code screen's,
+        // calibration's and files' states); its normal menu (Calibrate Menu, Stages, Reconnect, Load File) stays on it, outside them.
         hmdUI.ParticipantsUI.transform.SetParent(hmdUI.SideBarUI.ContainerPanel.transform, false);
-        foreach (Button button in new[] { hmdUI.CalibrateMenuButton, hmdUI.StagesAndViewpointsButton, hmdUI.LoadFileButton, hmdUI.ReconnectButton, hmdUI.UseAdvancedCalibrationButton,
-            hmdUI.SimpleCalibrationButton, hmdUI.DeleteAllAnchorsButton, hmdUI.DeleteStageAnchorsButton, hmdUI.DeleteFixedAnchorsButton, hmdUI.RedoExistingSimpleCalibrationButton,
-            hmdUI.UseExistingSimpleCalibrationButton })
+        foreach (Button button in new[] { hmdUI.UseAdvancedCalibrationButton, hmdUI.SimpleCalibrationButton, hmdUI.DeleteAllAnchorsButton, hmdUI.DeleteStageAnchorsButton,
+            hmdUI.DeleteFixedAnchorsButton, hmdUI.RedoExistingSimpleCalibrationButton, hmdUI.UseExistingSimpleCalibrationButton })
         {
             button.transform.SetParent(hmdUI.MenuRoot.transform, false);
         }
         hmdUI.CloseButton.transform.SetParent(hmdUI.BackgroundRoot.transform, false);
-        // The anchor calibration's text, which the code finds by name.
+        // The anchor calibration's text, and the file list with the scroll and content that it finds by name.
         Child(hmdUI.CalibrationRoot, "VRCalibrationText", typeof(RectTransform), typeof(Text));
+        hmdUI.FilesUIRoot.AddComponent<FileWithinFileUIActions>();
+        Panel(Panel(hmdUI.FilesUIRoot, "FileWithinFile Scroll"), "FileWithinFile Scroll Content");
 
         // The wrist menu: buttons for its menu, finishes, manufacturing info, measuring and exit modes, side by side, each a
         // disc facing the user (its press axis along the menu's forward, which faces the camera).
@@ -106,10 +107,11 @@ public static partial class Program
         Found<Calibration>().clickCircleMarkerPrefab = Child(prefabs, "ClickCircleMarker", typeof(MeshRenderer), typeof(AudioSource));
     }
 
-    // The HMD UI's lists that the code fills: the experiences found, the participants and the stages.
+    // The HMD UI's lists that the code fills: the experiences found, the participants, the stages and the files.
     static Transform[] HeadsetLists(HMDUIManager hmdUI)
     {
-        return new[] { hmdUI.DiscoveryUI.ContentPanel, hmdUI.ParticipantsUI.ContentPanel.transform, hmdUI.StagesUIRoot.transform.Find("Stages Scroll/Stages Scroll Content") };
+        return new[] { hmdUI.DiscoveryUI.ContentPanel, hmdUI.ParticipantsUI.ContentPanel.transform, hmdUI.StagesUIRoot.transform.Find("Stages Scroll/Stages Scroll Content"),
+            hmdUI.FilesUIRoot.transform.Find("FileWithinFile Scroll/FileWithinFile Scroll Content") };
     }
 
     // Where a fingertip pushes the HMD UI's controls, once the scene holds them all, in its millimetres: left of its middle the

@@ -207,6 +207,31 @@ public class HeadsetTests : IDisposable
         Assert.Equal("Report Abuse", HMDUIManager.Instance.YesNoDialog.TitleText.text);
     }
 
+    // A host (the design application's player list marks it) with two ICE-file transition objects that the design application
+    // hid: Load File lists both by file name, and a push on one sends its action to reverse it and returns to Running.
+    [Fact]
+    public void HostsLoadFileListsTheHiddenFilesAndAPushSendsItsReverse()
+    {
+        Join("345678912");
+        host.Send("UPDATE_LIST_OF_PLAYERS", new MessageDataBuilder(StartTests.Players(9)).putBooleanArray("HF", new[] { true }).build());
+        var boxes = new List<MeshCollider>();
+        foreach ((long id, string file) in new[] { (7L, "Lab.ice"), (8L, "Hall.ice") })
+        {
+            boxes.Add(StartTests.Box(host, id, 2 * id));
+            foreach (string action in new[] { "LOAD FILE;file=" + file, "ANIMATE ICEFILE;file=" + file + ";1", "ANIMATE ICEFILE;file=" + file + ";0" })
+                host.Send("UPD_GEN_DAT", new MessageDataBuilder().putString("K", "GenericCommand:" + id).putString("V", action).build());
+        }
+        Assert.True(StartTests.Frames(() => boxes.All(box => !box.GetComponent<MeshRenderer>().enabled)), "files hidden");
+        Ready();
+        Push(HMDUIManager.Instance.LoadFileButton);
+
+        UnityEngine.UI.Button[] rows = HMDUIManager.Instance.FilesUIRoot.GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.name.StartsWith("GenericCalibrationButton")).ToArray();
+        Assert.Equal(new[] { "Lab.ice", "Hall.ice" }, rows.Select(row => row.GetComponentInChildren<UnityEngine.UI.Text>().text));
+        Push(rows[1]);
+        Assert.True(StartTests.Frames(() => host.received.TryTake(out var sent) && sent.code == "GEN_CMD" && sent.data.getString("A") == "LOAD FILE;file=Hall.ice;reverseAtState=1"), "reverse sent");
+        Assert.Equal(UIState.Running, StartTests.State());
+    }
+
     // The head and hands where tracking puts them.
     static void Ready()
     {
@@ -220,6 +245,7 @@ public class HeadsetTests : IDisposable
     {
         DiscoveryTests.Leave(server, hub, scene);
         OVRInput.Reset();
+        PlayerPrefs.SetInt(IxvoVo.Multiplayer.MultiplayerManager.PLAYER_PREFS_IS_HOST, 0);
         StartTests.NormalMode();
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
