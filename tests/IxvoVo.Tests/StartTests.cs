@@ -266,8 +266,9 @@ public partial class StartTests : IDisposable
     }
 
     // The UI state, which the viewer keeps to itself.
-    internal static UIState State() => (UIState)typeof(ApplicationUIState).GetField("currentState", System.Reflection.BindingFlags.NonPublic
-        | System.Reflection.BindingFlags.Static).GetValue(null);
+    static readonly System.Reflection.FieldInfo currentState = typeof(ApplicationUIState).GetField("currentState", System.Reflection.BindingFlags.NonPublic
+        | System.Reflection.BindingFlags.Static);
+    internal static UIState State() => (UIState)currentState.GetValue(null);
 
     // The hands' interaction mode (the measuring tool's, say), the UI state and the experience code are kept across scene
     // loads: the next scene starts in the normal mode, the initial state and with no code, as the program does.
@@ -275,8 +276,7 @@ public partial class StartTests : IDisposable
     {
         typeof(HandControllerInput).GetField("interactionMode", System.Reflection.BindingFlags.NonPublic
             | System.Reflection.BindingFlags.Static).SetValue(null, HandControllerInput.InteractionMode.NormalMode);
-        typeof(ApplicationUIState).GetField("currentState", System.Reflection.BindingFlags.NonPublic
-            | System.Reflection.BindingFlags.Static).SetValue(null, UIState.Initial);
+        currentState.SetValue(null, UIState.Initial);
         typeof(Settings).GetProperty("ExperienceCode").SetValue(null, 0);
         Settings.FakeCodeChance = 0;
     }
