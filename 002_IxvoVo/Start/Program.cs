@@ -277,11 +277,13 @@ public static partial class Program
         chooser.riftEyePositionCam.tag = "MainCamera";
         Child(space, "LeftHandAnchor");
         Child(space, "RightHandAnchor");
-        // The HMD UI, which setupClient switches on for a headset, wakes with a HOLOLENS scene (whose calibration writes its
-        // steps through HMDUIManager.Instance) until setupClient switches it off.
+        // The HMD UI, which setupClient switches on for a headset, wakes with a HOLOLENS or WMR scene (whose calibration, window
+        // title and performance presets go through HMDUIManager.Instance) until setupClient switches it off. Its raycaster is
+        // switched on when it starts on either.
         HMDUIManager hmdUI = Wired<HMDUIManager>(null, "HMDUI");
+        hmdUI.gameObject.AddComponent<GraphicRaycaster>();
         chooser.HMDUI = hmdUI.gameObject;
-        if (ClientMode() != ClientChooser.ClientType.HOLOLENS)
+        if (ClientMode() != ClientChooser.ClientType.HOLOLENS && ClientMode() != ClientChooser.ClientType.WMR)
         {
             scene.Remove(chooser.HMDUI);
         }

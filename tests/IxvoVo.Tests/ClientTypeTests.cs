@@ -13,9 +13,19 @@ namespace IxvoVo.Tests;
 public class ClientTypeTests : IDisposable
 {
     StartTests start;
+    // The user's own saved camera, which a composite machine's start reads, is set aside and put back as it was.
+    static readonly string SavedCamera = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Geisha", "CameraSettings.txt");
+    string hadCamera;
+    bool cameraSetAside;
 
     void Start(ClientChooser.ClientType type)
     {
+        if (type == ClientChooser.ClientType.COMPOSITE_MACHINE)
+        {
+            hadCamera = File.Exists(SavedCamera) ? File.ReadAllText(SavedCamera) : null;
+            if (hadCamera != null) File.Delete(SavedCamera);
+            cameraSetAside = true;
+        }
         // A camera left by another test's scene would stand before the one that this client type turns on.
         foreach (Camera left in UnityEngine.Object.FindObjectsOfType<Camera>())
         {
@@ -50,41 +60,30 @@ public class ClientTypeTests : IDisposable
     [Fact]
     public void CompositeMachinesCameraAdjustmentMovesTurnsAndSavesTheCamera()
     {
-        string saved = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Geisha", "CameraSettings.txt");
-        // The user's own saved camera is put back as it was.
-        string had = File.Exists(saved) ? File.ReadAllText(saved) : null;
-        if (had != null) File.Delete(saved);
-        try
-        {
-            Start(ClientChooser.ClientType.COMPOSITE_MACHINE);
-            MagicCamTriangulationCalibrator calibrator = UnityEngine.Object.FindObjectOfType<MagicCamTriangulationCalibrator>();
-            Key7();
-            Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown");
-            calibrator.moveAmountInputField.text = "10";
-            calibrator.moveAmountInputField.DeactivateInputField();
-            calibrator.rotateAmountInputField.text = "15";
-            calibrator.rotateAmountInputField.DeactivateInputField();
-            calibrator.moveUnitDropDown.value = 1;
-            Transform camera = Camera.main.transform;
-            Vector3 moved = camera.position + camera.forward * 0.254f;
-            Quaternion turned = Quaternion.Euler(camera.localEulerAngles + new Vector3(0, 15, 0));
+        Start(ClientChooser.ClientType.COMPOSITE_MACHINE);
+        MagicCamTriangulationCalibrator calibrator = UnityEngine.Object.FindObjectOfType<MagicCamTriangulationCalibrator>();
+        Key7();
+        Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown");
+        calibrator.moveAmountInputField.text = "10";
+        calibrator.moveAmountInputField.DeactivateInputField();
+        calibrator.rotateAmountInputField.text = "15";
+        calibrator.rotateAmountInputField.DeactivateInputField();
+        calibrator.moveUnitDropDown.value = 1;
+        Transform camera = Camera.main.transform;
+        Vector3 moved = camera.position + camera.forward * 0.254f;
+        Quaternion turned = Quaternion.Euler(camera.localEulerAngles + new Vector3(0, 15, 0));
 
-            StartTests.Click(calibrator.adjustmentCanvas.transform, "MoveForwardButton");
-            StartTests.Click(calibrator.adjustmentCanvas.transform, "YawPlusButton");
-            Assert.True((camera.position - moved).magnitude < 1e-4f, "camera at " + camera.position);
-            Assert.True(Quaternion.Angle(camera.localRotation, turned) < 0.01f, "camera turned to " + camera.localEulerAngles);
+        StartTests.Click(calibrator.adjustmentCanvas.transform, "MoveForwardButton");
+        StartTests.Click(calibrator.adjustmentCanvas.transform, "YawPlusButton");
+        Assert.True((camera.position - moved).magnitude < 1e-4f, "camera at " + camera.position);
+        Assert.True(Quaternion.Angle(camera.localRotation, turned) < 0.01f, "camera turned to " + camera.localEulerAngles);
 
-            StartTests.Click(calibrator.adjustmentCanvas.transform, "FinishButton");
-            Assert.True(StartTests.Frames(() => !calibrator.adjustmentCanvas.activeSelf && File.Exists(saved)), "camera saved");
-            Assert.Contains("CamPosX=" + camera.position.x, File.ReadAllLines(saved));
-            FrameLoop.Step();
-            Key7();
-            Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown again");
-        }
-        finally
-        {
-            if (had != null) File.WriteAllText(saved, had); else if (File.Exists(saved)) File.Delete(saved);
-        }
+        StartTests.Click(calibrator.adjustmentCanvas.transform, "FinishButton");
+        Assert.True(StartTests.Frames(() => !calibrator.adjustmentCanvas.activeSelf && File.Exists(SavedCamera)), "camera saved");
+        Assert.Contains("CamPosX=" + camera.position.x, File.ReadAllLines(SavedCamera));
+        FrameLoop.Step();
+        Key7();
+        Assert.True(StartTests.Frames(() => calibrator.adjustmentCanvas.activeSelf), "adjustment shown again");
     }
 
     // The OptiTrack Rift wears its avatar and takes its head from the self streaming client.
@@ -104,6 +103,34 @@ public class ClientTypeTests : IDisposable
         Start(ClientChooser.ClientType.WMR);
         Assert.Equal("MixedRealityCamera", ClientChooser.getMainCamera().name);
         Assert.Same(Found("MixedRealityCameraParent"), ClientChooser.getCameraParentObjectForCalibration());
+    }
+
+    // WMR started without -direct (properties.txt's clientMode) keeps its HMD UI, through which its start sets the window
+    // title and the performance preset: nothing throws on the way.
+    [Fact]
+    public void MixedRealityWithoutDirectKeepsItsHMDUI()
+    {
+        StartTests.NormalMode();
+        File.WriteAllLines("properties.txt", new[] { "clientMode=WMR", "assetsUrl=" + StartTests.AssetsUrl() });
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        List<GameObject> scene = new List<GameObject>();
+        try
+        {
+            scene = Program.LoadScene();
+            Assert.True(StartTests.Frames(() => ClientChooser.GetClientType() == ClientChooser.ClientType.WMR), "client set up");
+            StartTests.Frames(() => false, 500);
+            Assert.True(HMDUIManager.Instance != null && scene.Contains(HMDUIManager.Instance.gameObject), "HMD UI kept");
+        }
+        finally
+        {
+            Console.SetOut(console);
+            foreach (GameObject go in scene) UnityEngine.Object.Destroy(go);
+            FrameLoop.Step();
+            File.Delete("properties.txt");
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     // Tango looks through its own camera and shows the Android canvas, rescaled for a screen without a headset.
@@ -170,6 +197,10 @@ public class ClientTypeTests : IDisposable
     public void Dispose()
     {
         start?.Dispose();
+        if (cameraSetAside)
+        {
+            if (hadCamera != null) File.WriteAllText(SavedCamera, hadCamera); else if (File.Exists(SavedCamera)) File.Delete(SavedCamera);
+        }
         Settings.clientMode = ClientChooser.ClientType.NORMAL_3D;
         typeof(ClientChooser).GetField("clientType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientChooser.ClientType.NORMAL_3D);
         UnityEngine.XR.XRSettings.enabled = false;

@@ -96,7 +96,7 @@ public partial class DiscoveryTests : IDisposable
         Assert.Equal(ConnectionState.CONNECTING, ConnectionManager.Instance.State);
     }
 
-    // The start afresh with the unattended client's settings added to properties.txt; Due makes its timers due at once.
+    // The start afresh, with the unattended client's settings (if any) added to properties.txt; Due makes its timers due at once.
     AutomationManager Unattended(params string[] settings)
     {
         ConnectionManager.Instance.stopListeningForMulticast();
@@ -150,6 +150,20 @@ public partial class DiscoveryTests : IDisposable
         Assert.Equal(new[] { ConnectionState.CONNECTING, ConnectionState.DISCONNECTED, ConnectionState.CONNECTING }, states.Take(3));
         Assert.Equal("Not Found", DesktopUI.Instance.IxvoVoOKDialog.TitleText.text);
         Assert.NotEqual(111222333, Settings.ExperienceCode);
+    }
+
+    // A deep link on the command line (queued by DeepLinkManager, taken once the desktop client is chosen) whose code the
+    // hub doesn't know shows "Not Found" and ends as a failed join.
+    [Fact]
+    public void DeepLinksUnknownCodeShowsNotFound()
+    {
+        Unattended();
+        DeepLinkManager.Instance.QueueDeepLinkForLater("ixvovo://127.0.0.1/join/111222333");
+        DesktopUI ui = DesktopUI.Instance;
+        Assert.True(StartTests.Frames(() => ui.ClientChoicePanel.GetComponentInChildren<DeviceSelectionPage>() != null), "client choice shown");
+        StartTests.Click(ui.ClientChoicePanel.transform, "Normal3DClientModeButton");
+        Assert.True(StartTests.Frames(() => ui.IxvoVoOKDialog.TitleText.text == "Not Found"), "Not Found shown");
+        Assert.Equal(ConnectionState.DISCONNECTED, ConnectionManager.Instance.State);
     }
 
     public void Dispose()

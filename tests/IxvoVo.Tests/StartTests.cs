@@ -270,8 +270,9 @@ public partial class StartTests : IDisposable
         | System.Reflection.BindingFlags.Static);
     internal static UIState State() => (UIState)currentState.GetValue(null);
 
-    // The hands' interaction mode (the measuring tool's, say), the UI state and the experience code are kept across scene
-    // loads: the next scene starts in the normal mode, the initial state and with no code, as the program does.
+    // The hands' interaction mode (the measuring tool's, say), the UI state, the experience code and the finishes' maps are
+    // kept across scene loads: the next scene starts in the normal mode, the initial state, with no code and no finishes, as
+    // the program does.
     internal static void NormalMode()
     {
         typeof(HandControllerInput).GetField("interactionMode", System.Reflection.BindingFlags.NonPublic
@@ -279,5 +280,8 @@ public partial class StartTests : IDisposable
         currentState.SetValue(null, UIState.Initial);
         typeof(Settings).GetProperty("ExperienceCode").SetValue(null, 0);
         Settings.FakeCodeChance = 0;
+        // RenderingManager fills its finishes' maps as it wakes, once a program.
+        foreach (string map in new[] { "classicFxFinishes", "requiresSecondMaterial" })
+            ((System.Collections.IDictionary)typeof(RenderingManager).GetField(map, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
     }
 }

@@ -52,8 +52,6 @@ namespace IxvoVo
         private Experience currentExperience;
         // The code of the experience last joined from the list or the code screen: Skip does not join it again.
         private int joinedCode;
-        // A given code is being looked up at the hub (Skip): the hub's error ends it as a failed join.
-        private bool codeLookup;
         private bool lockHeld = false;
         private int connectAttempt = 0;
         [ThreadStatic] private static bool closingHere;
@@ -466,8 +464,8 @@ namespace IxvoVo
         // =========
 
         /// <summary>
-        /// Announces this viewer on the multicast group and listens for the design application's
-        /// connection request, which lists the host's addresses.
+        /// Listens for the design application's connection request, which lists the host's addresses,
+        /// and then announces this viewer on the multicast group.
         /// </summary>
         public void DoServerDiscovery()
         {
@@ -478,6 +476,10 @@ namespace IxvoVo
             }
             try
             {
+                ConnectionRequestService.Instance = new MonoRemoteConnectionService();
+                ConnectionRequestService.Instance.AttemptToStartListening(description =>
+                    onMainThread(() => receivedConnectionRequest(description)));
+
                 MulticastDiscoveryService.Instance = new MonoMulticastDiscoveryService();
                 IxvoVoEndpointDescription self = new IxvoVoEndpointDescription();
                 self.Identifier = SystemInfo.deviceUniqueIdentifier;
@@ -485,10 +487,6 @@ namespace IxvoVo
                 self.DescriptionText = SystemInfo.deviceName;
                 MulticastDiscoveryService.Instance.SelfDescription = self;
                 MulticastDiscoveryService.Instance.AttemptToStartBroadcasting();
-
-                ConnectionRequestService.Instance = new MonoRemoteConnectionService();
-                ConnectionRequestService.Instance.AttemptToStartListening(description =>
-                    onMainThread(() => receivedConnectionRequest(description)));
             }
             catch (Exception e)
             {
@@ -539,7 +537,28 @@ namespace IxvoVo
         /// </summary>
         public void DoBrokerDiscovery()
         {
-            StartCoroutine(IxvoVoHub.getPublicExperiences(this));
+            StartCoroutine(IxvoVoHub.getPublicExperiences(new PublicExperiencesCaller()));
+        }
+
+        /// <summary>
+        /// The public list's own caller: its error is only logged, so that every error reaching
+        /// ConnectionManager ends a code lookup.
+        /// </summary>
+        private class PublicExperiencesCaller : IxvoVoHubCaller
+        {
+            public void error(string error)
+            {
+                Debug.Log("IxvoVoHub: " + error);
+            }
+
+            public void result(List<Experience> experiences)
+            {
+                Instance.result(experiences);
+            }
+
+            public void singleResult(Experience experience)
+            {
+            }
         }
 
         public void SkipDiscoveryState()
@@ -547,7 +566,6 @@ namespace IxvoVo
             stopListeningForMulticast();
             if (Settings.ExperienceCode != 0 && Settings.ExperienceCode != joinedCode)
             {
-                codeLookup = true;
                 setState(ConnectionState.CONNECTING, ConnectionStateChangeSource.UNDEFINED);
                 StartCoroutine(IxvoVoHub.getExperience(Settings.ExperienceCode.ToString(), this));
             }
@@ -594,13 +612,9 @@ namespace IxvoVo
         public void error(string error)
         {
             Debug.Log("IxvoVoHub: " + error);
-            // The public list's error is only logged.
-            if (codeLookup)
-            {
-                codeLookup = false;
-                setState(ConnectionState.DISCONNECTED, ConnectionStateChangeSource.CONNECTION_FAILED);
-                ApplicationUIState.showOKDialog("Not Found", "We couldn't find your experience. Check your code and try again. If you entered the code correctly, it may have expired.", null);
-            }
+            // A code looked up here (Skip, a deep link, a headset's address that isn't an IP) ends as a failed join.
+            setState(ConnectionState.DISCONNECTED, ConnectionStateChangeSource.CONNECTION_FAILED);
+            ApplicationUIState.showOKDialog("Not Found", "We couldn't find your experience. Check your code and try again. If you entered the code correctly, it may have expired.", null);
         }
 
         public void result(List<Experience> experiences)
@@ -614,7 +628,6 @@ namespace IxvoVo
 
         public void singleResult(Experience experience)
         {
-            codeLookup = false;
             ExperienceConnectionButtonClicked(experience);
             // A code looked up here was given (properties.txt, the unattended client, a deep link): Skip joins it again.
             joinedCode = 0;
