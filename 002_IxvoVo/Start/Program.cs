@@ -283,7 +283,7 @@ public static partial class Program
         HMDUIManager hmdUI = Wired<HMDUIManager>(null, "HMDUI");
         hmdUI.gameObject.AddComponent<GraphicRaycaster>();
         chooser.HMDUI = hmdUI.gameObject;
-        if (ClientMode() != ClientChooser.ClientType.HOLOLENS && ClientMode() != ClientChooser.ClientType.WMR)
+        if (!new[] { ClientChooser.ClientType.HOLOLENS, ClientChooser.ClientType.WMR }.Contains(ClientMode()))
         {
             scene.Remove(chooser.HMDUI);
         }
