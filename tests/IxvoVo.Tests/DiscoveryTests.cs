@@ -29,7 +29,7 @@ public partial class DiscoveryTests : IDisposable
         Assert.True(host.ready.Wait(5000), "server ready");
         string detail = "[{\"clientServiceName\":\"ZENBEVIO_WINDOW\",\"clientHost\":\"127.0.0.1\",\"clientPort\":" + port + ",\"transportType\":\"socket\"}]";
         string Experience(string layout, string name, bool isPrivate, int code) =>
-            "{\"layoutId\":\"" + layout + "\",\"description\":\"" + name + "\",\"privateExperience\":" + (isPrivate ? "true" : "false") + ",\"experienceCode\":" + code + ",\"connectionDetails\":" + detail + "}";
+            "{\"id\":" + code % 10 + ",\"layoutId\":\"" + layout + "\",\"description\":\"" + name + "\",\"privateExperience\":" + (isPrivate ? "true" : "false") + ",\"experienceCode\":" + code + ",\"connectionDetails\":" + detail + "}";
         int hubPort = StartTests.FreePort();
         hub = Hub.Program.Serve(hubPort, "[" + Experience("lobby", "Lobby", false, 123456789) + "," + Experience("lab", "Lab", false, 234567891) + ","
             + Experience("board", "Board Room", true, 345678912) + "]");
@@ -48,6 +48,8 @@ public partial class DiscoveryTests : IDisposable
     }
 
     static List<string> Listed() => DesktopUI.Instance.DiscoveryUI.ContentPanel.GetComponentsInChildren<PublicExperienceUI>().Select(e => e.FilenameText.text).ToList();
+
+    static List<string> Discovered() => ConnectionManager.Instance.experienceConnections.Select(w => w.experience.description).ToList();
 
     (string code, MessageData data) Received(string code) => host.Received(code);
 
@@ -90,6 +92,10 @@ public partial class DiscoveryTests : IDisposable
         using var designApp = DesignApp.Discovery.Answer(port);
         string name = "Design application on port " + port;
         Assert.True(StartTests.Frames(() => Listed().Contains(name)), "design application listed");
+        // The side bar's menu opened and closed over the discovery screen starts discovery again: it is found again.
+        StartTests.Click(DesktopUI.Instance.SideBarUI, "MenuAndCloseButton");
+        StartTests.Click(DesktopUI.Instance.SideBarUI, "MenuAndCloseButton");
+        Assert.True(StartTests.Frames(() => StartTests.State() == UIState.Discovery && Discovered().Contains(name)), "design application listed again");
 
         StartTests.Click(DesktopUI.Instance.DiscoveryUI.ContentPanel.GetComponentsInChildren<PublicExperienceUI>().First(e => e.FilenameText.text == name).GetComponent<UnityEngine.UI.Button>());
         Received("VER_PIN");
@@ -132,7 +138,14 @@ public partial class DiscoveryTests : IDisposable
         Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
         Assert.True(StartTests.Frames(() => Next("PLAYER_DESC")), "PLAYER_DESC arrived");
 
-        timers.AddRange(new[] { "disconnectTime", "reconnectTime" });
+        // Its leave goes through ClientChooser, which starts discovery and then the discovery screen, which starts it again:
+        // the hub's public experiences are listed once each.
+        timers.Add("disconnectTime");
+        Assert.True(StartTests.Frames(() => Due(automation, timers) && Discovered().Count >= 2), "public experiences listed");
+        StartTests.Frames(() => Discovered().Count > 2, 1000);
+        Assert.Equal(new[] { "Lobby", "Lab" }, Discovered());
+
+        timers.Add("reconnectTime");
         Assert.True(StartTests.Frames(() => Next("VER_PIN")), "VER_PIN arrived again");
         Assert.Equal(234567891, got.data.getInt("EXP"));
     }

@@ -470,10 +470,8 @@ namespace IxvoVo
         public void DoServerDiscovery()
         {
             experienceConnections.Clear();
-            if (MulticastDiscoveryService.Instance != null)
-            {
-                return;
-            }
+            // Already running, it starts again, so that a new announcer and listener find the design applications again.
+            stopListeningForMulticast();
             try
             {
                 ConnectionRequestService.Instance = new MonoRemoteConnectionService();
@@ -621,7 +619,11 @@ namespace IxvoVo
         {
             foreach (Experience experience in experiences)
             {
-                experienceConnections.Add(new ExperienceWrapper { experience = experience });
+                // Discovery started twice in a frame (a refresh through ClientChooser) gets the public list twice.
+                if (!experienceConnections.Exists(wrapper => wrapper.experience.id == experience.id))
+                {
+                    experienceConnections.Add(new ExperienceWrapper { experience = experience });
+                }
             }
             refreshExperienceConnectionsList();
         }
