@@ -1,6 +1,7 @@
 using System.Net;
 using System.Reflection;
 using IxvoVo;
+using IxvoVo.Discovery;
 using net.zalvevex.wellania.namedpipe.messaging;
 using net.zalvevex.wellania.namedpipe.messaging.message;
 using UnityEngine;
@@ -89,9 +90,17 @@ public partial class DiscoveryTests : IDisposable
     [Fact]
     public void DesignApplicationFoundByMulticastIsListedAndJoined()
     {
+        // Its request, taken by the listener that a restart in the same frame stops, is not listed: it is listed once.
+        Assert.True(StartTests.Frames(() => Discovered().Count == 2), "public experiences listed");
+        var taken = new ManualResetEventSlim();
+        ConnectionRequestService.Instance.receivedConnectionRequestCallbacks += description => taken.Set();
         using var designApp = DesignApp.Discovery.Answer(port);
+        Assert.True(taken.Wait(10000), "request taken");
+        ConnectionManager.Instance.DoServerDiscovery();
         string name = "Design application on port " + port;
         Assert.True(StartTests.Frames(() => Listed().Contains(name)), "design application listed");
+        StartTests.Frames(() => Discovered().Count(n => n == name) > 1, 1000);
+        Assert.Single(Discovered(), name);
         // The side bar's menu opened and closed over the discovery screen starts discovery again: it is found again.
         StartTests.Click(DesktopUI.Instance.SideBarUI, "MenuAndCloseButton");
         StartTests.Click(DesktopUI.Instance.SideBarUI, "MenuAndCloseButton");

@@ -474,9 +474,15 @@ namespace IxvoVo
             stopListeningForMulticast();
             try
             {
-                ConnectionRequestService.Instance = new MonoRemoteConnectionService();
-                ConnectionRequestService.Instance.AttemptToStartListening(description =>
-                    onMainThread(() => receivedConnectionRequest(description)));
+                ConnectionRequestService listener = ConnectionRequestService.Instance = new MonoRemoteConnectionService();
+                // A request taken by a listener stopped since (a restart in the same frame) is not listed.
+                listener.AttemptToStartListening(description => onMainThread(() =>
+                {
+                    if (ConnectionRequestService.Instance == listener)
+                    {
+                        receivedConnectionRequest(description);
+                    }
+                }));
 
                 MulticastDiscoveryService.Instance = new MonoMulticastDiscoveryService();
                 IxvoVoEndpointDescription self = new IxvoVoEndpointDescription();
