@@ -316,7 +316,16 @@ namespace net.zalvevex.wellania.namedpipe.messaging
                 if (ancillaryServices != null)
                 {
                     foreach (AncillaryService ancillaryService in ancillaryServices)
-                        ancillaryService.close(crashed);
+                    {
+                        try
+                        {
+                            ancillaryService.close(crashed);
+                        }
+                        catch (Exception e)
+                        {
+                            log.Error("Error closing ancillary service", e);
+                        }
+                    }
                 }
 
                 lock (internalLock)
