@@ -67,7 +67,11 @@ namespace net.zalvevex.wellania.namedpipe.messaging
             finally
             {
                 //spec required that store is emptied on shutdown.
-                store.Clear();
+                lock (queueLock)
+                {
+                    if (!Running)
+                        store.Clear();
+                }
             }
         }
 
@@ -128,6 +132,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging
             lock (queueLock)
             {
                 base.close();
+                store.Clear();
             }
         }
     }
