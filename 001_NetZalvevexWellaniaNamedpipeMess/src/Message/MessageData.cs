@@ -319,8 +319,8 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
 
         /// <summary>
         /// A null dictionary equals only another null dictionary, so an empty dictionary and a null
-        /// one compare unequal. Entries are compared in enumeration order, so two dictionaries
-        /// holding the same pairs but filled in a different order may compare unequal.
+        /// one compare unequal. Entries are matched by key, so two dictionaries holding the same
+        /// pairs compare equal whatever order they were filled in.
         /// </summary>
         public override bool Equals(object obj) {
             if (obj == null || !(obj is MessageData))
@@ -338,7 +338,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.INT_DATA == null)
                     return false;
-                if (!this.INT_DATA.SequenceEqual (objData.INT_DATA))
+                if (!SameEntries(this.INT_DATA, objData.INT_DATA))
                     return false;
             }
 
@@ -351,7 +351,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
                     return false;
                 // Array values need ArrayCompare because the default pair equality would compare
                 // array references, not their contents.
-                if (!this.INT_ARRAY_DATA.SequenceEqual(objData.INT_ARRAY_DATA, new ArrayCompare<int>()))
+                if (!SameEntries(this.INT_ARRAY_DATA, objData.INT_ARRAY_DATA, new ArrayCompare<int>()))
                     return false;
             }
 
@@ -362,7 +362,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.LONG_DATA == null)
                     return false;
-                if (!this.LONG_DATA.SequenceEqual(objData.LONG_DATA))
+                if (!SameEntries(this.LONG_DATA, objData.LONG_DATA))
                     return false;
             }
 
@@ -373,7 +373,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.LONG_ARRAY_DATA == null)
                     return false;
-                if (!this.LONG_ARRAY_DATA.SequenceEqual (objData.LONG_ARRAY_DATA, new ArrayCompare<long>()))
+                if (!SameEntries(this.LONG_ARRAY_DATA, objData.LONG_ARRAY_DATA, new ArrayCompare<long>()))
                     return false;
             }
 
@@ -384,7 +384,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.FLOAT_DATA == null)
                     return false;
-                if (!this.FLOAT_DATA.SequenceEqual (objData.FLOAT_DATA))
+                if (!SameEntries(this.FLOAT_DATA, objData.FLOAT_DATA))
                     return false;
             }
 
@@ -395,7 +395,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.FLOAT_ARRAY_DATA == null)
                     return false;
-                if (!this.FLOAT_ARRAY_DATA.SequenceEqual (objData.FLOAT_ARRAY_DATA, new ArrayCompare<float>()))
+                if (!SameEntries(this.FLOAT_ARRAY_DATA, objData.FLOAT_ARRAY_DATA, new ArrayCompare<float>()))
                     return false;
             }
                 
@@ -406,7 +406,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.DOUBLE_DATA == null)
                     return false;
-                if (!this.DOUBLE_DATA.SequenceEqual (objData.DOUBLE_DATA))
+                if (!SameEntries(this.DOUBLE_DATA, objData.DOUBLE_DATA))
                     return false;
             }
 
@@ -417,7 +417,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.DOUBLE_ARRAY_DATA == null)
                     return false;
-                if (!this.DOUBLE_ARRAY_DATA.SequenceEqual (objData.DOUBLE_ARRAY_DATA, new ArrayCompare<double>()))
+                if (!SameEntries(this.DOUBLE_ARRAY_DATA, objData.DOUBLE_ARRAY_DATA, new ArrayCompare<double>()))
                     return false;
             }
 
@@ -428,7 +428,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.BOOLEAN_DATA == null)
                     return false;
-                if (!this.BOOLEAN_DATA.SequenceEqual (objData.BOOLEAN_DATA))
+                if (!SameEntries(this.BOOLEAN_DATA, objData.BOOLEAN_DATA))
                     return false;
             }
 
@@ -439,7 +439,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.BOOLEAN_ARRAY_DATA == null)
                     return false;
-                if (!this.BOOLEAN_ARRAY_DATA.SequenceEqual (objData.BOOLEAN_ARRAY_DATA, new ArrayCompare<bool>()))
+                if (!SameEntries(this.BOOLEAN_ARRAY_DATA, objData.BOOLEAN_ARRAY_DATA, new ArrayCompare<bool>()))
                     return false;
             }
 
@@ -450,7 +450,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.STRING_DATA == null)
                     return false;
-                if (!this.STRING_DATA.SequenceEqual (objData.STRING_DATA))
+                if (!SameEntries(this.STRING_DATA, objData.STRING_DATA))
                     return false;
             }
 
@@ -461,7 +461,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.STRING_ARRAY_DATA == null)
                     return false;
-                if (!this.STRING_ARRAY_DATA.SequenceEqual (objData.STRING_ARRAY_DATA, new ArrayCompare<string>()))
+                if (!SameEntries(this.STRING_ARRAY_DATA, objData.STRING_ARRAY_DATA, new ArrayCompare<string>()))
                     return false;
             }
 
@@ -472,7 +472,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
             else {
                 if (objData.BYTE_ARRAY_DATA == null)
                     return false;
-                if (!this.BYTE_ARRAY_DATA.SequenceEqual (objData.BYTE_ARRAY_DATA, new ArrayCompare<byte>()))
+                if (!SameEntries(this.BYTE_ARRAY_DATA, objData.BYTE_ARRAY_DATA, new ArrayCompare<byte>()))
                     return false;
             }
 
@@ -480,28 +480,70 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message
         }
 
         /// <summary>
-        /// Uses the dictionaries' reference hash codes, so two instances that are equal by Equals
-        /// can still hash differently. BYTE_ARRAY_DATA and STRING_ARRAY_DATA are folded in the same
+        /// Uses order-independent hashes of the dictionaries' entries, so two instances that are
+        /// equal by Equals hash alike. BYTE_ARRAY_DATA and STRING_ARRAY_DATA are folded in the same
         /// way as the other dictionaries.
         /// </summary>
         public override int GetHashCode()
         {
             const int prime = 31;
             int result = 1;
-            result = prime * result + ((BOOLEAN_ARRAY_DATA == null) ? 0 : BOOLEAN_ARRAY_DATA.GetHashCode());
-            result = prime * result + ((BOOLEAN_DATA == null) ? 0 : BOOLEAN_DATA.GetHashCode());
-            result = prime * result + ((BYTE_ARRAY_DATA == null) ? 0 : BYTE_ARRAY_DATA.GetHashCode());
-            result = prime * result + ((DOUBLE_ARRAY_DATA == null) ? 0 : DOUBLE_ARRAY_DATA.GetHashCode());
-            result = prime * result + ((DOUBLE_DATA == null) ? 0 : DOUBLE_DATA.GetHashCode());
-            result = prime * result + ((FLOAT_ARRAY_DATA == null) ? 0 : FLOAT_ARRAY_DATA.GetHashCode());
-            result = prime * result + ((FLOAT_DATA == null) ? 0 : FLOAT_DATA.GetHashCode());
-            result = prime * result + ((INT_ARRAY_DATA == null) ? 0 : INT_ARRAY_DATA.GetHashCode());
-            result = prime * result + ((INT_DATA == null) ? 0 : INT_DATA.GetHashCode());
-            result = prime * result + ((LONG_ARRAY_DATA == null) ? 0 : LONG_ARRAY_DATA.GetHashCode());
-            result = prime * result + ((LONG_DATA == null) ? 0 : LONG_DATA.GetHashCode());
-            result = prime * result + ((STRING_ARRAY_DATA == null) ? 0 : STRING_ARRAY_DATA.GetHashCode());
-            result = prime * result + ((STRING_DATA == null) ? 0 : STRING_DATA.GetHashCode());
+            unchecked {
+            result = prime * result + ArrayEntriesHash(BOOLEAN_ARRAY_DATA);
+            result = prime * result + EntriesHash(BOOLEAN_DATA);
+            result = prime * result + ArrayEntriesHash(BYTE_ARRAY_DATA);
+            result = prime * result + ArrayEntriesHash(DOUBLE_ARRAY_DATA);
+            result = prime * result + EntriesHash(DOUBLE_DATA);
+            result = prime * result + ArrayEntriesHash(FLOAT_ARRAY_DATA);
+            result = prime * result + EntriesHash(FLOAT_DATA);
+            result = prime * result + ArrayEntriesHash(INT_ARRAY_DATA);
+            result = prime * result + EntriesHash(INT_DATA);
+            result = prime * result + ArrayEntriesHash(LONG_ARRAY_DATA);
+            result = prime * result + EntriesHash(LONG_DATA);
+            result = prime * result + ArrayEntriesHash(STRING_ARRAY_DATA);
+            result = prime * result + EntriesHash(STRING_DATA);
+            }
             return result;
+        }
+
+        private static bool SameEntries<T>(Dictionary<string, T> a, Dictionary<string, T> b, IEqualityComparer<KeyValuePair<string, T>> cmp = null)
+        {
+            cmp = cmp ?? EqualityComparer<KeyValuePair<string, T>>.Default;
+            if (a.Count != b.Count)
+                return false;
+            foreach (KeyValuePair<string, T> pair in a) {
+                T other;
+                if (!b.TryGetValue(pair.Key, out other) || !cmp.Equals(pair, new KeyValuePair<string, T>(pair.Key, other)))
+                    return false;
+            }
+            return true;
+        }
+
+        private static int EntriesHash<T>(Dictionary<string, T> data)
+        {
+            if (data == null)
+                return 0;
+            int sum = 0;
+            foreach (KeyValuePair<string, T> pair in data)
+                unchecked { sum += pair.Key.GetHashCode() * 31 + EqualityComparer<T>.Default.GetHashCode(pair.Value); }
+            return sum;
+        }
+
+        private static int ArrayEntriesHash<T>(Dictionary<string, T[]> data)
+        {
+            if (data == null)
+                return 0;
+            int sum = 0;
+            foreach (KeyValuePair<string, T[]> pair in data) {
+                unchecked {
+                    int h = pair.Key.GetHashCode();
+                    if (pair.Value != null)
+                        foreach (T item in pair.Value)
+                            h = h * 31 + EqualityComparer<T>.Default.GetHashCode(item);
+                    sum += h;
+                }
+            }
+            return sum;
         }
 
         /// <summary>
