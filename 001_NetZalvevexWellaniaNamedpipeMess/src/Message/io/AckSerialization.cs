@@ -34,7 +34,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.io
                 // Removes the prefix so that only the comma-separated pairs are left.
                 data = data.Substring(RANGE_MODE.Length, data.Length - RANGE_MODE.Length);
 
-                string[] rangesRaw = data.Split(ACK_RANGE_SEPARATOR);
+                string[] rangesRaw = data.Length == 0 ? new string[0] : data.Split(ACK_RANGE_SEPARATOR);
                 foreach (string rangeRaw in rangesRaw)
                 {
                     string[] rangeRawFields = rangeRaw.Split(ACK_FIELD_SEPARATOR);
