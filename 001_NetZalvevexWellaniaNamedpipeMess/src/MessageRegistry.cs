@@ -22,7 +22,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging
         /// Compared against DateTime ticks of 100 ns: 1.2e10 ticks is 20 minutes; half of it, 10
         /// minutes, triggers the warning.
         /// </summary>
-        private static long MAX_ACK_WAIT = 20 * 60 * 1000 * 1000L;
+        private static long MAX_ACK_WAIT = 20 * 60 * 1000 * 1000L * 10;
         /// <summary>
         /// Milliseconds between scans.
         /// </summary>
@@ -109,6 +109,8 @@ namespace net.zalvevex.wellania.namedpipe.messaging
             StringBuilder seqnos = new StringBuilder();
             bool first = true;
 
+            lock (locker)
+            {
             foreach (long num in toRetrieve)
             {
                 DataOutboundMessage data;
@@ -127,6 +129,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging
                     data.resetSentTime();
                     list.Add(data);
                 }
+            }
             }
 
             log.Info("Messages to be resent: " + seqnos.ToString());
