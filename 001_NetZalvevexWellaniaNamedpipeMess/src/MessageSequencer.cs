@@ -109,7 +109,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging
             {
                 log.Warn("Received a message with sequence older than current sequence.");
 
-                return false;
+                return this.buffer.Count > 0 && this.handleRecursive(this.buffer.Dequeue(), stillWaiting);
             }
         }
 
