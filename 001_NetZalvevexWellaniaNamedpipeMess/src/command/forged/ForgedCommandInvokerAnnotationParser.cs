@@ -78,7 +78,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command.forged
 			Type[] interfaces = clazz.GetInterfaces();
 			foreach (Type iface in interfaces)
 			{
-				methods.AddRange(getMethods(iface));
+				methods.AddRange(iface.GetMethods());
 			}
 
 			return methods;
