@@ -117,7 +117,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command.forged
             var result = new List<FieldInfo>();
             // Only non-public instance fields are collected; public fields are never seen, even
             // when annotated.
-            foreach (var field in clazz.GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            foreach (var field in clazz.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 result.Add(field);
 
             if (clazz.BaseType != null)
