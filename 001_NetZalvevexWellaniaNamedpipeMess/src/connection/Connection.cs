@@ -39,7 +39,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection
         }
         
         /// <summary>
-        /// Called for the first connection and again after a repair. The pulse in finally wakes a
+        /// Called for the first connection and again after a repair. The pulse in finally wakes every
         /// writer blocked in waitForReconnect, even if the setup throws.
         /// </summary>
         public void buildConnection(Stream inputStream, Stream outputStream)
@@ -56,7 +56,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection
                 }
                 finally
                 {
-                    System.Threading.Monitor.Pulse(internalLock);
+                    System.Threading.Monitor.PulseAll(internalLock);
                 }
             }
             log.Info("Connection built");
@@ -165,9 +165,9 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection
                         }
                         finally
                         {
-                            // Always wakes one writer blocked in waitForReconnect, whichever
+                            // Always wakes every writer blocked in waitForReconnect, whichever
                             // branch ran.
-                            System.Threading.Monitor.Pulse(internalLock);
+                            System.Threading.Monitor.PulseAll(internalLock);
                         }
                     }
                 }
@@ -211,7 +211,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection
                 }
                 finally
                 {
-                    System.Threading.Monitor.Pulse(internalLock);
+                    System.Threading.Monitor.PulseAll(internalLock);
                 }
             }
             log.Info("Closed");
