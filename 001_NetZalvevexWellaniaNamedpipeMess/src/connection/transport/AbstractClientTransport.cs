@@ -55,6 +55,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
                 }
                 catch (IOException e)
                 {
+                    setConnected(false);
                     try {
                         this.handleRecoverableFailedConnection(e, attemptNumber);
                     }
