@@ -23,7 +23,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
 			TcpClient client = tcpListener.AcceptTcpClient();
 			LocalCertificateSelectionCallback callback = new LocalCertificateSelectionCallback(ServerCertificateSelectionCallback);
 			log.Info("Creating TLS stream");
-			return new TcpIpClientConnectionTransportContext(new SslStream(client.GetStream(), true, null, callback));
+			return new TcpIpClientConnectionTransportContext(new SslStream(client.GetStream(), false, null, callback));
 		}
 
 		protected override ServerNewConnectionTask createNewConnectionTask(ClientConnectionTransportContext context)
