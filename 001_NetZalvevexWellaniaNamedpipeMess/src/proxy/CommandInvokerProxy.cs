@@ -198,6 +198,10 @@ namespace net.zalvevex.wellania.namedpipe.messaging.proxy
                 CommandInvocationStatus status;
                 if (Operation.CMD_STATUS_RESPONSE == message.Payload.Operation)
                 {
+                    if (CommandInvocationStatus.COMPLETE.Equals(commandInvocation.getCommandInvocationStatus()))
+                    {
+                        return;
+                    }
                     if (metadata.InProgress)
                     {
                         status = CommandInvocationStatus.IN_PROGRESS;
