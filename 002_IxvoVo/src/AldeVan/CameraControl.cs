@@ -372,7 +372,7 @@ namespace AldeVan
 
                         Animation.tplaying = true;
                         Animation.tstopped = false;
-                        StartCoroutine(playBookmarksCore(animation, null, restrictedPermissions, restorePrevious));
+                        StartCoroutine(playBookmarksCore(animation, bookmark, restrictedPermissions, restorePrevious));
                     }
                 }
                 else
@@ -1732,7 +1732,7 @@ namespace AldeVan
             }
             foreach (Animator animator in iceScapesAnimations)
             {
-                animator.Play(0, -1, (float)videoPlayerTime);
+                animator.PlayInFixedTime(0, -1, (float)videoPlayerTime);
             }
 
             setAnimatorsAndVideosTime();
