@@ -458,8 +458,12 @@ public class AssetBundleLoaderManager : MonoBehaviour
                                     }
                                 }
                                 // An item line without a name= field leaves itemName null, and
-                                // ContainsKey then throws on the null key.
-                                if (!itemNameToPrefabNameMap.ContainsKey(id.itemName))
+                                // such a line is skipped.
+                                if (id.itemName == null)
+                                {
+                                    Debug.LogError("Item line without a name on the server: " + line);
+                                }
+                                else if (!itemNameToPrefabNameMap.ContainsKey(id.itemName))
                                 {
                                     itemNameToPrefabNameMap.Add(id.itemName, id);
                                 }
