@@ -38,8 +38,8 @@ namespace Assets.IxvoVo.Scripts.Multiplayer.Transport {
         private bool connected;
 
         /// <summary>
-        /// Messages are queued from the socket's event thread and taken off in Read, and neither
-        /// side holds a lock.
+        /// Messages are queued from the socket's event thread and taken off in Read, and both
+        /// sides lock on the queue.
         /// </summary>
         private Queue<byte[]> buffer = new Queue<byte[]>();
 
@@ -62,16 +62,23 @@ namespace Assets.IxvoVo.Scripts.Multiplayer.Transport {
 
         /// <inheritdoc />
         public byte[] Read() {
-            if(buffer.Count > 0) {
-                return buffer.Dequeue();
+            lock (buffer) {
+                if(buffer.Count > 0) {
+                    return buffer.Dequeue();
+                }
+                return null;
             }
-            return null;
         }
 
         /// <inheritdoc />
         public void Write(byte[] b, int len) {
-            // The len argument is ignored and the whole array is sent.
-            webSocket.Send(b);
+            // Only the first len bytes are sent.
+            byte[] data = b;
+            if (len < b.Length) {
+                data = new byte[len];
+                Array.Copy(b, data, len);
+            }
+            webSocket.Send(data);
         }
 
         /// <inheritdoc />
@@ -125,7 +132,9 @@ namespace Assets.IxvoVo.Scripts.Multiplayer.Transport {
 
         public void OnMessage(object sender, MessageEventArgs e) {
             if (e.IsBinary) {
-                buffer.Enqueue(e.RawData);
+                lock (buffer) {
+                    buffer.Enqueue(e.RawData);
+                }
             }
             else {
                 // A text frame throws here, on the socket's event thread, rather than being passed
