@@ -82,6 +82,9 @@ namespace Assets.IxvoVo.Scripts.Utilities {
             catch (WebException e) {
                 Debug.LogError("WebException: " + e);
             }
+            catch (Exception e) {
+                Debug.LogError("Exception: " + e);
+            }
         }
     }
 
