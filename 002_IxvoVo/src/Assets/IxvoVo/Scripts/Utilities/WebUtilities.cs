@@ -99,8 +99,7 @@ namespace Assets.IxvoVo.Scripts.Utilities {
                 pendingRequests.Enqueue(new RequestInfo(uri, dataParams, tempFiles));
             }
             Debug.Log("Successfully queued up an ice jam log request");
-            // The thread is created only once and is never restarted. If it dies from an
-            // exception, the requests already queued and any added later are never sent.
+            // The thread is created only once and is never restarted.
             if (sendThread == null) {
                 sendThread = new Thread(SendThreadBody);
                 sendThread.Name = "ice jam Send Thread";
@@ -123,6 +122,7 @@ namespace Assets.IxvoVo.Scripts.Utilities {
                     }
                 }
                 if (currentRequest != null) {
+                    try {
                     DateTime now = System.DateTime.Now;
                     // The boundary comes from the clock ticks in hex. It must not appear inside
                     // any part content, or the server will split the body at the wrong place.
@@ -215,6 +215,10 @@ namespace Assets.IxvoVo.Scripts.Utilities {
                             Debug.Log("Web request error: " + httpWebResponse.StatusCode);
                             ApplicationStateManager.sendComplete = true;
                         }
+                    }
+                    }
+                    catch (Exception e) {
+                        Debug.Log("Web request failed: " + e.Message);
                     }
                 }
             }
