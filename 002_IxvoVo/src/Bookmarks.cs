@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -59,24 +60,24 @@ public class Bookmarks : MonoBehaviour
                         // rest of the file.
                         int whichBookmark = int.Parse(whole[i++]);
 
-                        // Parsing uses the current culture, matching how saveBookmark writes the
+                        // Parsing uses the invariant culture, matching how saveBookmark writes the
                         // numbers.
-                        float f1 = float.Parse(whole[i++]);
-                        float f2 = float.Parse(whole[i++]);
-                        float f3 = float.Parse(whole[i++]);
+                        float f1 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
+                        float f2 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
+                        float f3 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
                         bookmarks[whichBookmark].pos = new UnityEngine.Vector3(f1, f2, f3);
 
-                        f1 = float.Parse(whole[i++]);
-                        f2 = float.Parse(whole[i++]);
-                        float f4 = float.Parse(whole[i++]);
+                        f1 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
+                        f2 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
+                        float f4 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
                         bookmarks[whichBookmark].up = new UnityEngine.Vector3(f1, f2, f4);
 
-                        f1 = float.Parse(whole[i++]);
-                        f2 = float.Parse(whole[i++]);
-                        f3 = float.Parse(whole[i++]);
+                        f1 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
+                        f2 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
+                        f3 = float.Parse(whole[i++], CultureInfo.InvariantCulture);
                         bookmarks[whichBookmark].forward = new UnityEngine.Vector3(f1, f2, f3);
 
-                        float fov = float.Parse(whole[i++]);
+                        float fov = float.Parse(whole[i++], CultureInfo.InvariantCulture);
                         bookmarks[whichBookmark].fov = fov;
                     }
                 }
@@ -168,10 +169,10 @@ public class Bookmarks : MonoBehaviour
             Bookmark b = bookmarks[i];
 
             string content = i + ",";
-            content += b.pos.x + "," + b.pos.y + "," + b.pos.z + ",";
-            content += b.up.x + "," + b.up.y + "," + b.up.z + ",";
-            content += b.forward.x + "," + b.forward.y + "," + b.forward.z + ",";
-            content += b.fov;
+            content += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},", b.pos.x, b.pos.y, b.pos.z);
+            content += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},", b.up.x, b.up.y, b.up.z);
+            content += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},", b.forward.x, b.forward.y, b.forward.z);
+            content += b.fov.ToString(CultureInfo.InvariantCulture);
             file.WriteLine(content);
         }
         //clean up
