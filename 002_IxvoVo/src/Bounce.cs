@@ -14,9 +14,9 @@ public class Bounce : MonoBehaviour
         
         
             var newY = Mathf.Sin(Time.time * speed) * height + pos.y;
-            // Reads this object's local position but moves myObject. The whole vector is
-            // multiplied by height, not just the offset.
-            myObject.transform.localPosition = new Vector3(pos.x, newY, pos.z) * height;
+            // Reads this object's local position but moves myObject. Only the offset is
+            // multiplied by height.
+            myObject.transform.localPosition = new Vector3(pos.x, newY, pos.z);
         
     }
 }
