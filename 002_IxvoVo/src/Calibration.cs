@@ -771,14 +771,14 @@ public class Calibration : MonoBehaviour {
                 string data = IxvoVo.EntityManager.Instance.genericDataFromServer[key];
                 string[] components = data.Split(',');
                 // Data with fewer than 5 comma-separated fields is ignored. A field that does not
-                // parse as a number throws FormatException, and float.Parse uses the current
+                // parse as a number throws FormatException, and float.Parse uses the invariant
                 // culture's decimal separator.
                 if (components.Length >= 5) {
-                    long trackingAreaHash = long.Parse(components[0]);
-                    float x = float.Parse(components[1]);
-                    float y = float.Parse(components[2]);
-                    float z = float.Parse(components[3]);
-                    float rot = float.Parse(components[4]);
+                    long trackingAreaHash = long.Parse(components[0], System.Globalization.CultureInfo.InvariantCulture);
+                    float x = float.Parse(components[1], System.Globalization.CultureInfo.InvariantCulture);
+                    float y = float.Parse(components[2], System.Globalization.CultureInfo.InvariantCulture);
+                    float z = float.Parse(components[3], System.Globalization.CultureInfo.InvariantCulture);
+                    float rot = float.Parse(components[4], System.Globalization.CultureInfo.InvariantCulture);
                     Debug.Log("center reposition data = " + data);
 
                     GameObject camCenterRepositionObject = EntityManager.Instance.getCamCenterRepositionObject();
