@@ -29,12 +29,12 @@ public class CreateBox : MonoBehaviour
     {
         boxSize = mSize;
         GameObject ps = Instantiate(prefab, mPosition, Quaternion.identity);
-        ps.GetComponent<ParticleSystem>().Emit(5);
 
-        // These shape settings go to the ParticleSystem on this object, not to the spawned copy.
-        var shape = GetComponent<ParticleSystem>().shape;
+        // These shape settings go to the ParticleSystem on the spawned copy.
+        var shape = ps.GetComponent<ParticleSystem>().shape;
         shape.shapeType = boxShape;
         shape.scale = boxSize;
+        ps.GetComponent<ParticleSystem>().Emit(5);
     }
 
 }
