@@ -1,5 +1,6 @@
 using Assets.IxvoVo.Scripts.Messaging.Command.Invoker;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -301,6 +302,7 @@ public class DragNavigationController : MonoBehaviour
     {
         Debug.Log("OnPointerUp Detected!");
         // Stops Update from applying further drag movement.
+        bool wasDragging = currentlyDragging;
         currentlyDragging = false;
 
         if (DragEffectStarted == 0)
@@ -320,8 +322,7 @@ public class DragNavigationController : MonoBehaviour
             ClientChooser.getMainCamera().GetComponent<IxvoVo.SemiTransparentPass>().AlphaValue = backupAlphaValue;
         }
 
-        // Every release hands the lock back, so each drag needs a fresh toggle.
-        if (toggled)
+        if (wasDragging)
         {
             // Reset transforms
             GameObject markerTransform = IxvoVo.EntityManager.Instance.getVirtualCameraTransformGameObject();
@@ -340,6 +341,11 @@ public class DragNavigationController : MonoBehaviour
                 IxvoVo.EntityManager.updateGenericServerDataFromClient("CENTER_REPOSITION," + IxvoVo.Settings.getTrackingAreaHash(), getCenterRepositionString());
             }
 
+        }
+
+        // Every release hands the lock back, so each drag needs a fresh toggle.
+        if (toggled)
+        {
             // toggle back to disable movement engagement
             ToggledDragNavigationButton();
         }
@@ -356,7 +362,7 @@ public class DragNavigationController : MonoBehaviour
         Vector3 pos = markerTransform.transform.localPosition;
         Vector3 rot = markerTransform.transform.localRotation.eulerAngles;
         // Only yaw is kept, and rotation about x and z is dropped.
-        ret += IxvoVo.Multiplayer.CentralizedTelemetryService.GetDateTimeAsLong() + "," + pos.x + "," + pos.y + "," + pos.z + "," + rot.y;
+        ret += IxvoVo.Multiplayer.CentralizedTelemetryService.GetDateTimeAsLong() + "," + pos.x.ToString(CultureInfo.InvariantCulture) + "," + pos.y.ToString(CultureInfo.InvariantCulture) + "," + pos.z.ToString(CultureInfo.InvariantCulture) + "," + rot.y.ToString(CultureInfo.InvariantCulture);
         return ret;
     }
 }
