@@ -15,6 +15,7 @@ public class FPS : MonoBehaviour {
        
         // Smoothing weight dt/(0.5+dt). At 60 fps it is about 0.032, so the display settles within
         // roughly half a second.
+        if (Time.deltaTime <= 0.0f) return;
         var dt = Time.deltaTime / (0.5f+Time.deltaTime) ;
         var currentFPS = 1.0f/ Time.deltaTime;
         fps = Mathf.Lerp(fps, currentFPS, dt);
