@@ -89,7 +89,7 @@ public class FlyAround : MonoBehaviour
                     Vector3 euler = rotation.eulerAngles;
 
 
-                    if (euler.y > 0)
+                    if (euler.y > 0 && euler.y < 180)
                     {
                         euler.y = euler.y * RIGHT_TURN_BOOST;
 
