@@ -59,7 +59,7 @@ public class HandleVRInteraction : MonoBehaviour
     void OnEnable()
     {
         RelayToggleItem.OnClick += HandleRelayOnClick;
-        ICEToggleItem.OnClick += HandleRelayOnClick;
+        ICEToggleItem.OnClick += HandleICEOnClick;
         IPAddressInputFieldItem.OnClick += HandleIPAddressInputFieldOnClick;
         HeightInputFieldItem.OnClick += HandleHeightInputFieldOnClick;
         HeightInputFieldTextItem.OnClick += HandleHeightInputFieldOnClick;
@@ -70,7 +70,7 @@ public class HandleVRInteraction : MonoBehaviour
     void OnDisable()
     {
         RelayToggleItem.OnClick -= HandleRelayOnClick;
-        ICEToggleItem.OnClick -= HandleRelayOnClick;
+        ICEToggleItem.OnClick -= HandleICEOnClick;
         IPAddressInputFieldItem.OnClick -= HandleIPAddressInputFieldOnClick;
         HeightInputFieldItem.OnClick -= HandleHeightInputFieldOnClick;
         HeightInputFieldTextItem.OnClick -= HandleHeightInputFieldOnClick;
@@ -87,6 +87,15 @@ public class HandleVRInteraction : MonoBehaviour
         }
     }
 
+    private void HandleICEOnClick()
+    {
+        // Only do work if VR mode is enabled
+        if (UnityEngine.XR.XRSettings.enabled && UnityEngine.XR.XRSettings.isDeviceActive)
+        {
+            ICEToggleItem.GetComponent<UnityEngine.UI.Toggle>().isOn = !ICEToggleItem.GetComponent<UnityEngine.UI.Toggle>().isOn;
+        }
+    }
+
     /// <summary>
     /// Depth-first walk that gives every Button under the root a VRInteractiveItem, making it
     /// clickable in the headset. A null root does nothing.
@@ -98,7 +107,8 @@ public class HandleVRInteraction : MonoBehaviour
             if(child.GetComponent<Button>() != null)
             {
                 child.gameObject.AddComponent<VRInteractiveItem>();
-                child.gameObject.GetComponent<VRInteractiveItem>().OnClick += handleButtonClick;
+                Button button = child.GetComponent<Button>();
+                child.gameObject.GetComponent<VRInteractiveItem>().OnClick += () => handleButtonClick(button);
             }
 
             for(int i = 0; i < child.childCount; i++)
@@ -109,9 +119,8 @@ public class HandleVRInteraction : MonoBehaviour
         }
     }
 
-    private void handleButtonClick()
+    private void handleButtonClick(Button b)
     {
-        Button b = base.gameObject.GetComponent<Button>();
 
         PointerEventData pointerData = new PointerEventData(EventSystem.current);
 
@@ -138,6 +147,8 @@ public class HandleVRInteraction : MonoBehaviour
         }
         else
         {
+            activeTextInputObject = IPAddressInputFieldTextItem.GetComponent<UnityEngine.UI.Text>();
+
             // Prefills the keyboard with the last saved address.
             string textStr = PlayerPrefs.GetString("ICEIPAddress");
             if (textStr == null)
@@ -177,6 +188,8 @@ public class HandleVRInteraction : MonoBehaviour
         }
         else
         {
+            activeTextInputObject = HeightInputFieldTextItem.GetComponent<UnityEngine.UI.Text>();
+
             string textStr = PlayerPrefs.GetString("HeadHeight");
             if (textStr == null)
             {
