@@ -329,7 +329,7 @@ namespace IxvoVo
                             else
                             {
                                 result = AttachActionResult.Succes;
-                                var parentPath = "Prefabs" + Path.DirectorySeparatorChar + newObject;
+                                var parentPath = "Prefabs/" + newObject;
                                 GameObject prefab = Resources.Load<GameObject>(parentPath);
                                 // A prefab missing from Resources still counts as success, so the
                                 // command is not retried.
