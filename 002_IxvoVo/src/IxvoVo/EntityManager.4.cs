@@ -399,7 +399,7 @@ namespace IxvoVo
             Debug.Log("Thanos: destroyed all original entities.");
         }
 
-        void LateUpate () {
+        void LateUpdate () {
             // Pending interaction times are reset to zero and the set is emptied, so each entry is
             // handled once.
             if(clearPending.Count > 0) {
