@@ -466,7 +466,10 @@ namespace IxvoVo
                         }
                     }
                     mSelectedGroup = closestEntity;
-                    mSelectedGroup.SetHighlighted(true);
+                    if (mSelectedGroup != null)
+                    {
+                        mSelectedGroup.SetHighlighted(true);
+                    }
                 }
                 if (!leftControllerEvents.gripPressed || !rightControllerEvents.gripPressed)
                 {
