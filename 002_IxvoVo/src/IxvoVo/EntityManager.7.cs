@@ -791,6 +791,7 @@ namespace IxvoVo
                         // texture coordinate of its original.
                         uvs[i] = originalUVs[i % originalUVs.Length];
                     }
+                    if (vertices.Length > 65000) newMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
                     newMesh.vertices = vertices;
                     newMesh.triangles = triangles;
                     newMesh.uv = uvs;
