@@ -557,13 +557,15 @@ namespace IxvoVo
                 DigitalRuby.FastLineRenderer.FastLineRenderer prefabRenderer = FastLineRendererPrefab.GetComponent<DigitalRuby.FastLineRenderer.FastLineRenderer>();
                 fastLineRenderer = DigitalRuby.FastLineRenderer.FastLineRenderer.CreateWithParent(entity.gameObject, prefabRenderer);
                 // The colour is clamped in place, which also changes the primitive's own colour
-                // that UpdateEntityLines then reads. It indexes color[3], so a 3-component colour
-                // throws an index exception here.
+                // that UpdateEntityLines then reads. A 3-component colour gets an opaque tint.
                 primitive.color[0] = Mathf.Min(Mathf.Max(primitive.color[0], 0), 1);
                 primitive.color[1] = Mathf.Min(Mathf.Max(primitive.color[1], 0), 1);
                 primitive.color[2] = Mathf.Min(Mathf.Max(primitive.color[2], 0), 1);
-                primitive.color[3] = Mathf.Min(Mathf.Max(primitive.color[3], 0), 1);
-                fastLineRenderer.TintColor = new Color32((byte)(primitive.color[0] * 255), (byte)(primitive.color[1] * 255), (byte)(primitive.color[2] * 255), (byte)(primitive.color[3] * 255));
+                if (primitive.color.Length > 3)
+                {
+                    primitive.color[3] = Mathf.Min(Mathf.Max(primitive.color[3], 0), 1);
+                }
+                fastLineRenderer.TintColor = new Color32((byte)(primitive.color[0] * 255), (byte)(primitive.color[1] * 255), (byte)(primitive.color[2] * 255), primitive.color.Length > 3 ? (byte)(primitive.color[3] * 255) : (byte)255);
                 fastLineRenderer.LayerID = primitive.layerID;
             }
             return fastLineRenderer;
