@@ -398,7 +398,8 @@ namespace IxvoVo
             // middle of the render that triggered it.
             yield return new WaitForEndOfFrame();
             // Only ids with no probe yet are built, in both branches. The universal client also
-            // needs a live mainUniversalCamera. allowCreate affects only the windowed branch.
+            // needs a live mainUniversalCamera. allowCreate affects only the windowed branch; when
+            // false, an existing probe is rendered again.
             if(!reflectionProbes.ContainsKey(id) && ClientChooser.isUniversalClient() && mainUniversalCamera != null)
             {
                 var probeGameObject = new GameObject("ICE Reflection Probe " + id);
@@ -519,6 +520,10 @@ namespace IxvoVo
                     }
                 }
                 yield break;
+            }
+            else if (!allowCreate && reflectionProbes.ContainsKey(id))
+            {
+                reflectionProbes[id].RenderProbe();
             }
             yield break;
         }
