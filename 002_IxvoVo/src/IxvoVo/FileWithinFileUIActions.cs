@@ -145,7 +145,7 @@ namespace IxvoVo
                     }
 
                     // Try to get the material if it exists.
-                    if (fileMenuData.interactiveObject.interactive != null) {
+                    if ((fileMenuData.interactiveObject != null) && (fileMenuData.interactiveObject.interactive != null)) {
                         Texture image = fileMenuData.interactiveObject.interactive.GetComponentInChildren<MeshRenderer>().material.GetTexture("_MainTex");
                         if (image != null)
                         {
