@@ -786,7 +786,7 @@ public class ClientChooser : MonoBehaviour {
 				string[] offset = PlayerPrefs.GetString(HandControllerInput.CALIBRATION_OFFSET).Split(',');
 				if (offset.Length == 2)
 				{
-					EntityManager.Instance.getCamCalibrateToWSObject().transform.Translate(new Vector3(float.Parse(offset[0]), 0, float.Parse(offset[1])));
+					EntityManager.Instance.getCamCalibrateToWSObject().transform.Translate(new Vector3(float.Parse(offset[0], System.Globalization.CultureInfo.InvariantCulture), 0, float.Parse(offset[1], System.Globalization.CultureInfo.InvariantCulture)));
 				}
 			}
 		}

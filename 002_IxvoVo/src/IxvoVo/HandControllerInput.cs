@@ -8,6 +8,7 @@ using Assets.IxvoVo.Scripts.Messaging.Command.Invoker;
 using System;
 using IxvoVo.Multiplayer;
 using System.Collections;
+using System.Globalization;
 
 namespace IxvoVo
 {
@@ -2465,9 +2466,10 @@ namespace IxvoVo
                 if (ClientChooser.GetClientType() == ClientChooser.ClientType.OCULUS_RIFT || ClientChooser.GetClientType() == ClientChooser.ClientType.STEAMVR)
                 {
                     // Only Rift and SteamVR clients persist the result. The angle is written in
-                    // degrees and the offset as "x,z" using the current culture's number format.
+                    // degrees in the current culture's number format and the offset as "x,z" in the
+                    // invariant culture's.
                     PlayerPrefs.SetString(CALIBRATION_ROTATION_ANGLE, "" + angle);
-                    PlayerPrefs.SetString(CALIBRATION_OFFSET, (-localFirstPosition.x) + "," + (-localFirstPosition.z));
+                    PlayerPrefs.SetString(CALIBRATION_OFFSET, (-localFirstPosition.x).ToString(CultureInfo.InvariantCulture) + "," + (-localFirstPosition.z).ToString(CultureInfo.InvariantCulture));
                     PlayerPrefs.Save();
                 }
 
