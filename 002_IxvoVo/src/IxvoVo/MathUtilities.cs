@@ -26,8 +26,8 @@ namespace IxvoVo
             // Point lies behind the start as seen along the segment.
             if (dot < 0)
             {
-                closestPoint = endPoint;
-                return Vector3.Distance(point, endPoint);
+                closestPoint = startPoint;
+                return Vector3.Distance(point, startPoint);
             }
             else
             {
@@ -39,8 +39,8 @@ namespace IxvoVo
                 dot = Vector3.Dot(lineToProject, vectorToPoint);
                 if (dot < 0)
                 {
-                    closestPoint = startPoint;
-                    return Vector3.Distance(point, startPoint);
+                    closestPoint = endPoint;
+                    return Vector3.Distance(point, endPoint);
                 }
                 else
                 {
@@ -104,7 +104,7 @@ namespace IxvoVo
             if (Math.Abs(d1DotD2) > NORMAL_FLOAT_TOLERANCE)
             {
                 float inverseD1DotD2 = -1 / d1DotD2;
-                t1 = (-inverseD1DotD2 * rowEq1 + rowEq2) / (d1DotD1 * inverseD1DotD2 - reverseD1DotD2);
+                t1 = (-inverseD1DotD2 * rowEq1 - rowEq2) / (d1DotD1 * inverseD1DotD2 + reverseD1DotD2);
                 t2 = (-rowEq2 - reverseD1DotD2 * t1) / d2DotD2;
             }
             else
