@@ -103,7 +103,7 @@ namespace IxvoVo
                                 {
                                     for (int u = 2; u >= 0; u--)
                                     {
-                                        if (neighbors[j + u] == -1)
+                                        if (neighbors[j + (u + 2) % 3] == -1)
                                         {
                                             // The candidate edge runs from corner u back to u-1,
                                             // the opposite direction, which is how a shared edge
