@@ -54,7 +54,7 @@ namespace IxvoVo.Multiplayer
 	            position = entityRoot.InverseTransformPoint(position);
 
 	            // Compute relative orientation
-	            orientation = Quaternion.LookRotation(entityRoot.InverseTransformDirection(this.transform.forward));
+	            orientation = Quaternion.LookRotation(entityRoot.InverseTransformDirection(this.transform.forward), entityRoot.InverseTransformDirection(this.transform.up));
 	        }
 
 			// Unchanged poses are still resent every 5 seconds, so receivers recover a lost
