@@ -359,8 +359,8 @@ namespace IxvoVo.Multiplayer
         public void Update()
         {
 
-            // Each new hand starts its own bundle load. The callback reads the current
-            // avatarChoiceString, not the one in use when the hand was requested.
+            // Each new hand starts its own bundle load. The callback looks up the
+            // avatarChoiceString that was in use when the hand was requested.
             if (createLeftHand)
             {
                 handLeft = new GameObject(playerDescription.uniqueId + "-HandLeft").AddComponent<CentrallyTelemeteredObject>() as CentrallyTelemeteredObject;
@@ -369,9 +369,10 @@ namespace IxvoVo.Multiplayer
                 if (playerDescription.avatarChoice == AvatarChoice.Simple)
                 {
                     GameObject parentObj = EntityManager.Instance.getIcePlayersRootObject();
-                    AssetBundleLoaderManager.loadAssetBundle(AssetBundleLoaderManager.BundleType.Avatar, playerDescription.avatarChoiceString, parentObj, null,
+                    string handAvatarChoice = playerDescription.avatarChoiceString;
+                    AssetBundleLoaderManager.loadAssetBundle(AssetBundleLoaderManager.BundleType.Avatar, handAvatarChoice, parentObj, null,
                         () => {
-                            SimpleAvatarGeometryContainer simpleAvatarGeometryContainer = AssetBundleLoaderManager.Instance.avatarPrefabCache[playerDescription.avatarChoiceString].GetComponentInChildren<SimpleAvatarGeometryContainer>();
+                            SimpleAvatarGeometryContainer simpleAvatarGeometryContainer = AssetBundleLoaderManager.Instance.avatarPrefabCache[handAvatarChoice].GetComponentInChildren<SimpleAvatarGeometryContainer>();
                             if (handLeft != null)
                             {
                                 handLeft.assignParts(new GameObject[] { simpleAvatarGeometryContainer.GetCopyOfSimpleAvatarBodyPart(EntityManager.AvatarPart.LeftHand) }, false);
@@ -390,9 +391,10 @@ namespace IxvoVo.Multiplayer
                 if (playerDescription.avatarChoice == AvatarChoice.Simple)
                 {
                     GameObject parentObj = EntityManager.Instance.getIcePlayersRootObject();
-                    AssetBundleLoaderManager.loadAssetBundle(AssetBundleLoaderManager.BundleType.Avatar, playerDescription.avatarChoiceString, parentObj, null,
+                    string handAvatarChoice = playerDescription.avatarChoiceString;
+                    AssetBundleLoaderManager.loadAssetBundle(AssetBundleLoaderManager.BundleType.Avatar, handAvatarChoice, parentObj, null,
                         () => {
-                            SimpleAvatarGeometryContainer simpleAvatarGeometryContainer = AssetBundleLoaderManager.Instance.avatarPrefabCache[playerDescription.avatarChoiceString].GetComponentInChildren<SimpleAvatarGeometryContainer>();
+                            SimpleAvatarGeometryContainer simpleAvatarGeometryContainer = AssetBundleLoaderManager.Instance.avatarPrefabCache[handAvatarChoice].GetComponentInChildren<SimpleAvatarGeometryContainer>();
                             if (handRight != null)
                                 handRight.assignParts(new GameObject[] { simpleAvatarGeometryContainer.GetCopyOfSimpleAvatarBodyPart(EntityManager.AvatarPart.RightHand) },false);
                         });
@@ -618,6 +620,8 @@ namespace IxvoVo.Multiplayer
                 {  
                     if (count2 < ms.fadeMaterials.Count)
                         newMaterials[j] = ms.fadeMaterials[count2];
+                    else
+                        newMaterials[j] = allRenderersInAvatarGO2[i].materials[j];
                     count2++;
                 }
                 allRenderersInAvatarGO2[i].materials = newMaterials;
@@ -735,6 +739,8 @@ namespace IxvoVo.Multiplayer
                 {
                     if (count2 < ms.currentMaterials.Count)
                         newMaterials[j] = ms.currentMaterials[count2];
+                    else
+                        newMaterials[j] = allRenderersInAvatarGO2[i].materials[j];
                     count2++;
                 }
                 allRenderersInAvatarGO2[i].materials = newMaterials;
