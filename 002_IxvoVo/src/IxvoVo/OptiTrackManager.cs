@@ -20,7 +20,8 @@ namespace IxvoVo
         public GameObject AvatarOverridePrefab;
 
         /// <summary>
-        /// When set, every call to putAvatarUnderRightStage repositions the stage object. Nothing
+        /// When set, every call to putAvatarUnderRightStage repositions the stage object, except for
+        /// an off-stage remote avatar, which follows its off-stage pose. Nothing
         /// in this class clears it.
         /// </summary>
         [HideInInspector]
@@ -187,13 +188,12 @@ namespace IxvoVo
         public AvatarBodyParts getAvatarBodyPartsForPlayer(long playerId)
         {
             // An id of 0 returns the body parts of the first client the dictionary enumerates,
-            // with no fixed order among several clients; it also does not check for a missing
-            // avatar.
+            // with no fixed order among several clients, or null when it has no avatar.
             if (playerId == 0 && streamingClients.Count > 0)
             {
                 var enumerator = streamingClients.Values.GetEnumerator();
                 enumerator.MoveNext();
-                return enumerator.Current.avatarObject.GetComponent<AvatarBodyParts>();
+                return enumerator.Current != null && enumerator.Current.avatarObject != null ? enumerator.Current.avatarObject.GetComponent<AvatarBodyParts>() : null;
             }
             var to = default(OptitrackToFlurryStreamingClient);
             if (streamingClients.TryGetValue(playerId, out to) && to != null && to.avatarObject != null)
@@ -308,12 +308,13 @@ namespace IxvoVo
                     mca.transform.rotation = player.offStageRot;
                 }
             }
-            // Repositions the stage object when stages changed, when it was just created, or, for
+            // Unless it holds an off-stage remote avatar, repositions the stage object when stages
+            // changed, when it was just created, or, for
             // the local player at stage -999, when it has drifted from the last off-stage pose;
             // otherwise an existing stage object keeps its transform.
-            if (StagesChanged || newStage || (( MultiplayerManager.Instance.getUniqueSelfId() == player.playerDescription.uniqueId && player.stageId == -999) &&
+            if (lookup != -998 && (StagesChanged || newStage || (( MultiplayerManager.Instance.getUniqueSelfId() == player.playerDescription.uniqueId && player.stageId == -999) &&
                 (!obj.transform.position.Equals(EntityManager.Instance.lastOffStageLocation) ||
-                 !obj.transform.rotation.Equals(EntityManager.Instance.lastOffStageRotation))))
+                 !obj.transform.rotation.Equals(EntityManager.Instance.lastOffStageRotation)))))
             {
                 bool positionSet = false;
                 // Stage -1 never takes a VR destination; it keeps the pose copied from the
