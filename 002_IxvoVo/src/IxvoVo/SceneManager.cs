@@ -21,8 +21,8 @@ namespace IxvoVo
     public class SceneManager : MonoBehaviour
     {
         /// <summary>
-        /// Only created when Settings.captureInGameMode is set. Otherwise it stays null, and the
-        /// connection handler and ScheduleRequestTextureInvoker would dereference null.
+        /// Only created when Settings.captureInGameMode is set. Otherwise it stays null, and
+        /// ScheduleRequestTextureInvoker would dereference null.
         /// </summary>
         public BackgroundQueue backgroundQueue;
 
@@ -125,7 +125,7 @@ namespace IxvoVo
             if (newState == ConnectionState.CONNECTED && oldState != ConnectionState.CONNECTED)
             {
                 // start the background queue if connected
-                backgroundQueue.Start();
+                backgroundQueue?.Start();
             }
             else if (newState == ConnectionState.DISCONNECTED)
             {
@@ -141,7 +141,7 @@ namespace IxvoVo
                 lock (incomingTasks)
                 {
                     // stop the background queue if NOT connected
-                    backgroundQueue.Stop();
+                    backgroundQueue?.Stop();
                     stopProcessingQueue();
                     incomingTasks.Clear();
                     tasksToProcess.Clear();
