@@ -186,7 +186,9 @@ namespace IxvoVo {
                     switch (newState)
                     {
                         case ToolsMenuState.InvisibleActive:
+                            showMenu();
                             activateMenu(true);
+                            hideMenu();
                             break;
                         case ToolsMenuState.InactiveTools:
                             showMenu();
@@ -204,8 +206,8 @@ namespace IxvoVo {
                             hideMenu();
                             break;
                         case ToolsMenuState.InvisibleActive:
-                            hideMenu();
                             activateMenu(true);
+                            hideMenu();
                             break;
                         case ToolsMenuState.ActiveTools:
                             activateMenu();
@@ -216,9 +218,9 @@ namespace IxvoVo {
                     switch (newState)
                     {
                         case ToolsMenuState.InvisibleInactive:
-                            // Hiding right after starting the animation stops the coroutine,
-                            // because coroutines halt when their GameObject is deactivated.
-                            deactivateMenu();   //triggers animation with retraction
+                            // The ring snaps closed before hiding, because coroutines halt when
+                            // their GameObject is deactivated.
+                            deactivateMenu(true);   //retracts without animation
                             hideMenu();
                             break;
                         case ToolsMenuState.InvisibleActive:
@@ -233,11 +235,13 @@ namespace IxvoVo {
                     switch (newState)
                     {
                         case ToolsMenuState.InvisibleInactive:
-                            deactivateMenu(true); //triggers animation with retraction
+                            showMenu();
+                            deactivateMenu(true); //retracts without animation
+                            hideMenu();
                             break;
                         case ToolsMenuState.InactiveTools:
-                            deactivateMenu(true);
                             showMenu();
+                            deactivateMenu(true);
                             break;
                         case ToolsMenuState.ActiveTools:
                             showMenu();
