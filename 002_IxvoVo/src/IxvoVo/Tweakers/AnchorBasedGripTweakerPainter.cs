@@ -61,9 +61,8 @@ namespace IxvoVo.Tweakers
             Vector3 localPointInGripP2Space = localPoint - p2;
             dragDist = (float)grip.RoundOffDimension(Vector3.Dot(localPointInGripP2Space, grip.Direction));
 
-            // The returned point adds dragDist to p1 while the distance is measured from p2. The
-            // two agree only when the grip sits at its anchor.
-            return wrkTransform.TransformPoint(p1 + grip.Direction * dragDist);
+            // The returned point adds dragDist to p2, the same point the distance is measured from.
+            return wrkTransform.TransformPoint(p2 + grip.Direction * dragDist);
         }
     }
 }
