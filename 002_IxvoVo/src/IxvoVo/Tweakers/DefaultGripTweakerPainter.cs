@@ -133,13 +133,13 @@ namespace IxvoVo.Tweakers
             Vector3 p2 = Vector3.zero;
             CalculateCylinderP1P2(grip, ref p1, ref p2);
 
-            // The box moves from the base (p2) and the cylinder and label move from the tip (p1),
-            // all by the same offset. The whole grip translates rigidly.
+            // The box moves from the base (p2), the cylinder from its centre and the label from
+            // the tip (p1), all by the same offset. The whole grip translates rigidly.
             if (data.gripbox != null)
                 data.gripbox.transform.localPosition = p2 + p1moveToAdd;
 
             if (data.cylinder != null)
-                data.cylinder.transform.localPosition = p1 + p1moveToAdd;
+                data.cylinder.transform.localPosition = (p1 + p2) * 0.5f + p1moveToAdd;
 
             if (data.measurementText != null)
                 data.measurementText.transform.localPosition = p1 + p1moveToAdd;
