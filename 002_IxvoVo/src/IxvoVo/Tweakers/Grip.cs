@@ -303,7 +303,7 @@ namespace IxvoVo.Tweakers {
                 }
             }
             // Add units at the end if not already present.
-            if (unitSymbol.Length == 0 || !text.EndsWith(unitSymbol[0])) {
+            if (unitSymbol.Length > 0 && !text.EndsWith(unitSymbol[0])) {
                 text += unitSymbol[unitSymbol.Length - 1];
             }
             return text;
@@ -329,7 +329,7 @@ namespace IxvoVo.Tweakers {
             // If we already have a primary unit string, we need to separate the
             // secondary unit string from it. We can't use '-' as the separator,
             // since it is displayed for negative values
-            if (text.Length > 0) {
+            if (unitMultiplier.Length == 2 && unitSymbol.Length > 0 && text.EndsWith(unitSymbol[0])) {
                 // Primary and secondary parts are joined with " - ", as in "2' - 6", so the
                 // separator does not read as a minus sign.
                 b = " - ";
