@@ -55,17 +55,17 @@ namespace IxvoVo.Tweakers {
         /// </summary>
         public Vector3 getPos() { return new Vector3(pos[0] * ConversionUtilities.INCHES_TO_METERS, pos[2] * ConversionUtilities.INCHES_TO_METERS, pos[1] * ConversionUtilities.INCHES_TO_METERS); }
         /// <summary>
-        /// The setters store values unswapped and unconverted, so a get after a set does not return
+        /// setPos and setAnchorPos swap back and convert meters to inches, so a get after a set returns
         /// the same vector.
         /// </summary>
-        public void setPos(Vector3 pos) { this.pos = new float[] { (float)pos.x, (float)pos.y, (float)pos.z }; }
+        public void setPos(Vector3 pos) { this.pos = new float[] { (float)pos.x / ConversionUtilities.INCHES_TO_METERS, (float)pos.z / ConversionUtilities.INCHES_TO_METERS, (float)pos.y / ConversionUtilities.INCHES_TO_METERS }; }
 
         public Vector3 getAnchorPos() { return new Vector3(anchorPos[0] * ConversionUtilities.INCHES_TO_METERS, anchorPos[2] * ConversionUtilities.INCHES_TO_METERS, anchorPos[1] * ConversionUtilities.INCHES_TO_METERS); }
-        public void setAnchorPos(Vector3 anchorPos) { this.anchorPos = new float[] { anchorPos.x, anchorPos.y, anchorPos.z }; }
+        public void setAnchorPos(Vector3 anchorPos) { this.anchorPos = new float[] { anchorPos.x / ConversionUtilities.INCHES_TO_METERS, anchorPos.z / ConversionUtilities.INCHES_TO_METERS, anchorPos.y / ConversionUtilities.INCHES_TO_METERS }; }
 
 
         public Vector3 getDir() { return new Vector3(dir[0], dir[2], dir[1]); }
-        public void setDir(Vector3 dir) { this.dir = new float[] { (float)dir.x, (float)dir.y, (float)dir.z }; }
+        public void setDir(Vector3 dir) { this.dir = new float[] { (float)dir.x, (float)dir.z, (float)dir.y }; }
 
         /// <summary>
         /// Channels are 0 to 255 integers. Alpha is always 1.
