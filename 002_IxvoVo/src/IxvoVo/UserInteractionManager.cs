@@ -437,7 +437,7 @@ namespace IxvoVo
 						Ray ray = mainCamera.ScreenPointToRay(Input.mousePosition);
 
 						// Check to see if we intersect any object in the normal way or using retroreflective tokens
-						if (interactivityManager.handleIntersectingInteractiveObjects(true, ray, ref allowRetroReflectiveManipulation))
+						if (interactivityManager != null && interactivityManager.handleIntersectingInteractiveObjects(true, ray, ref allowRetroReflectiveManipulation))
 						{
 							// We hit something, don't
 							return;
