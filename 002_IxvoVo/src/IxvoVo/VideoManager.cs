@@ -92,6 +92,14 @@ namespace IxvoVo
 			{
 				if (mVideoTriggers[i].EntityId == entityId)
 				{
+					if (i == mCurrentVideo)
+					{
+						DeactivateTrigger();
+					}
+					else if (i < mCurrentVideo)
+					{
+						mCurrentVideo--;
+					}
 					mVideoTriggers[i].Destroy();
 					mVideoTriggers.RemoveAt(i);
 				}
