@@ -658,13 +658,13 @@ public class MagicCamTriangulationCalibrator : MonoBehaviour
         // This is to break it into "macro" and "micro" adjustment cycles, so we can break out when we are doing enough adjustment
         bool visualDebugging = debugAnimate;
         // With animation on, each frame does only a few evaluations so progress is visible:
-        // steps/25 is 0 when the position is unknown and 5 otherwise. Without animation, all 20
+        // one evaluation when the position is unknown and 4 otherwise. Without animation, all 20
         // steps run per call.
         if (visualDebugging)
         {
             if (NeedsToSolvePosition())
             {
-                areaCalcAdjust = 25;
+                areaCalcAdjust = steps;
             }
             else
             {
@@ -755,7 +755,7 @@ public class MagicCamTriangulationCalibrator : MonoBehaviour
                     positionSolveZ = 0;
 
                     recursionGridPositionBase = new Vector3(fineTuneBestOverallPosition.x - recursiveGridSideLength,
-                                                            knownHeightAboveGroundPlane ? (heightAboveGroundPlane - baseMarkerOffset.y) : (mainCamera.transform.position.y - recursiveGridSideLength - baseMarkerOffset.y),
+                                                            knownHeightAboveGroundPlane ? (heightAboveGroundPlane - baseMarkerOffset.y) : (fineTuneBestOverallPosition.y - recursiveGridSideLength),
                                                             fineTuneBestOverallPosition.z - recursiveGridSideLength);
                     mainCamera.transform.position = recursionGridPositionBase;
                     fineTuningCameraState = FineTuningCameraState.FINETUNING_BEGIN;
@@ -1098,6 +1098,7 @@ public class MagicCamTriangulationCalibrator : MonoBehaviour
 
         if (debugAnimatePositionSolve && debugAnimateNextStep)
         {
+            debugAnimateNextStep = false;
             return true;
         }
 
@@ -1129,6 +1130,11 @@ public class MagicCamTriangulationCalibrator : MonoBehaviour
 
                 // The base marker becomes the origin of the solve frame, so the orbit and pitch
                 // math around Vector3.zero is centered on it.
+                if (baseMarker == null)
+                {
+                    nextMacroState = MacroState.None;
+                    return false;
+                }
                 baseMarkerOffset = new Vector3(baseMarker.world.x, baseMarker.world.y, baseMarker.world.z);
 
                 DebugVisualize2DPickedMarkers();
@@ -1269,7 +1275,7 @@ public class MagicCamTriangulationCalibrator : MonoBehaviour
 
             for (int i = 0; i < numMarkers; i++)
             {
-                triangulationCircles[i] = CalculateTriangulationCircle(markers[i].world, markers[i].distToCamera, (anglesToGroundPlane != null && anglesToGroundPlane.Length > i) ? anglesToGroundPlane[i] : 0);
+                triangulationCircles[i] = CalculateTriangulationCircle(markers[i].world, markers[i].distToCamera, markers[i].angleToGroundPlane);
             }
 
             if (!knownHeightAboveGroundPlane)
