@@ -15,11 +15,14 @@ public class ManufacturingLabelUIActions : MonoBehaviour
         BarCode.sprite = BarCodeImages[Random.Range(0, BarCodeImages.Length)];
         Text.text = textInfo;
 
-        // A null texture hides the icon, and a later non-null call does not reactivate it.
+        // A null texture hides the icon, and a later non-null call shows it again.
         if (texture == null)
             IceIcon.gameObject.SetActive(false);
         else
+        {
             IceIcon.texture = texture;
+            IceIcon.gameObject.SetActive(true);
+        }
 
         gameObject.SetActive(true);
     }
