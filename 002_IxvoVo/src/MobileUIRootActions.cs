@@ -347,10 +347,9 @@ public class MobileUIRootActions : MonoBehaviour
                 }
                 else
                 {
-                    // With no multiplayer id the profile screen is not shown. CurrentState is set
-                    // back to PreviousState, and the assignment after the switch then records that
-                    // state again as current.
-                    this.CurrentState = this.PreviousState;
+                    // With no multiplayer id the profile screen is not shown. CurrentState and
+                    // PreviousState are left as they were.
+                    return;
                 }
                 break;
 
