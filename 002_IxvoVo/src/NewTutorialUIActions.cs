@@ -46,9 +46,14 @@ public class NewTutorialUIActions : MonoBehaviour
         //If the number of pages is not zero that shows the first page. This is for safety.
         if(Pages.Length != 0)
         {
-            // The other pages are not hidden here, so they must start inactive in the scene or
-            // more than one page will show.
+            // Every page is hidden first so that only the first page shows.
+            foreach (GameObject page in Pages)
+            {
+                page.SetActive(false);
+            }
             Pages[0].SetActive(true);
+
+            SkipButton.GetComponentInChildren<Text>().text = (currentPageIndex < (Pages.Length - 1)) ? "Skip" : "Done";
         }
 	}
 
