@@ -233,6 +233,7 @@ public class OptionsMenuUIActions : MonoBehaviour
             PlayerPrefs.SetString(MultiplayerManager.PREFS_PLAYER_NAME, AvatarNameInputField.text);
             PlayerPrefs.Save();
             MultiplayerManager.Instance.setSelfIdentifier(AvatarNameInputField.text);
+            backupText = AvatarNameInputField.text;
         }
     }
 
@@ -252,8 +253,8 @@ public class OptionsMenuUIActions : MonoBehaviour
     {
         SettingsSubMenu.gameObject.SetActive(true);
 
-        // While this flag is set, the toggle and slider callbacks that fire on the assignments
-        // below return early instead of flipping the saved settings.
+        // While this flag is set, the toggle, slider and dropdown callbacks that fire on the
+        // assignments below return early instead of changing the saved settings.
         initializing = true;
 
         GameObject camObject = ClientChooser.getMainCamera();
@@ -339,12 +340,16 @@ public class OptionsMenuUIActions : MonoBehaviour
             // Inches back to meters: 60 in times 0.0254 is 1.524 m.
             pos.y = height * 0.0254f;
             calibrationObject.transform.localPosition = pos;
+            backupHeight = OverrideHeightInputField.text;
         }
     }
     #endregion
 
     public void QualityDropdownChanged()
     {
+        if (initializing)
+            return;
+
         int val = QualityDropdown.value;
         // Dropdown index 0 maps to "Low", 1 to "Medium" and 2 to "High"; any other index also
         // falls back to "Low".
