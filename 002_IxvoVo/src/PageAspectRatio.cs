@@ -9,8 +9,8 @@ using UnityEngine;
 
 public class PageAspectRatio : MonoBehaviour {
     /// <summary>
-    /// Any slot may be left unassigned; the null-conditional calls skip it. Note that Unity's
-    /// overloaded null check does not apply to ?., so a destroyed object still gets called.
+    /// Any slot may be left unassigned; the explicit null checks skip it. Unity's overloaded
+    /// null check also skips a destroyed object.
     /// </summary>
     public GameObject Mobile16x9;
     public GameObject Mobile19Point5x9;
@@ -23,43 +23,43 @@ public class PageAspectRatio : MonoBehaviour {
         switch (aspect)
         {
             case ClientChooser.AspectRatioDevice.Mobile_AspectRatio_16x9:
-                Mobile16x9?.SetActive(true);
-                Mobile19Point5x9?.SetActive(false);
-                Mobile4x3?.SetActive(false);
-                Desktop16x9?.SetActive(false);
-                VR16x9?.SetActive(false);
+                if (Mobile16x9 != null) Mobile16x9.SetActive(true);
+                if (Mobile19Point5x9 != null) Mobile19Point5x9.SetActive(false);
+                if (Mobile4x3 != null) Mobile4x3.SetActive(false);
+                if (Desktop16x9 != null) Desktop16x9.SetActive(false);
+                if (VR16x9 != null) VR16x9.SetActive(false);
                 break;
 
             case ClientChooser.AspectRatioDevice.Mobile_AspectRatio_19Point5x9:
-                Mobile16x9?.SetActive(false);
-                Mobile19Point5x9?.SetActive(true);
-                Mobile4x3?.SetActive(false);
-                Desktop16x9?.SetActive(false);
-                VR16x9?.SetActive(false);
+                if (Mobile16x9 != null) Mobile16x9.SetActive(false);
+                if (Mobile19Point5x9 != null) Mobile19Point5x9.SetActive(true);
+                if (Mobile4x3 != null) Mobile4x3.SetActive(false);
+                if (Desktop16x9 != null) Desktop16x9.SetActive(false);
+                if (VR16x9 != null) VR16x9.SetActive(false);
                 break;
 
             case ClientChooser.AspectRatioDevice.Mobile_AspectRatio_4x3:
-                Mobile16x9?.SetActive(false);
-                Mobile19Point5x9?.SetActive(false);
-                Mobile4x3?.SetActive(true);
-                Desktop16x9?.SetActive(false);
-                VR16x9?.SetActive(false);
+                if (Mobile16x9 != null) Mobile16x9.SetActive(false);
+                if (Mobile19Point5x9 != null) Mobile19Point5x9.SetActive(false);
+                if (Mobile4x3 != null) Mobile4x3.SetActive(true);
+                if (Desktop16x9 != null) Desktop16x9.SetActive(false);
+                if (VR16x9 != null) VR16x9.SetActive(false);
                 break;
 
             case ClientChooser.AspectRatioDevice.Desktop_AspectRatio_16x9:
-                Mobile16x9?.SetActive(false);
-                Mobile19Point5x9?.SetActive(false);
-                Mobile4x3?.SetActive(false);
-                Desktop16x9?.SetActive(true);
-                VR16x9?.SetActive(false);
+                if (Mobile16x9 != null) Mobile16x9.SetActive(false);
+                if (Mobile19Point5x9 != null) Mobile19Point5x9.SetActive(false);
+                if (Mobile4x3 != null) Mobile4x3.SetActive(false);
+                if (Desktop16x9 != null) Desktop16x9.SetActive(true);
+                if (VR16x9 != null) VR16x9.SetActive(false);
                 break;
 
             case ClientChooser.AspectRatioDevice.VR_AspectRatio_16x9:
-                Mobile16x9?.SetActive(false);
-                Mobile19Point5x9?.SetActive(false);
-                Mobile4x3?.SetActive(false);
-                Desktop16x9?.SetActive(false);
-                VR16x9?.SetActive(true);
+                if (Mobile16x9 != null) Mobile16x9.SetActive(false);
+                if (Mobile19Point5x9 != null) Mobile19Point5x9.SetActive(false);
+                if (Mobile4x3 != null) Mobile4x3.SetActive(false);
+                if (Desktop16x9 != null) Desktop16x9.SetActive(false);
+                if (VR16x9 != null) VR16x9.SetActive(true);
                 break;
 
             default:
