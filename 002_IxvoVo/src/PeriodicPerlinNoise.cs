@@ -82,9 +82,9 @@ public class PeriodicPerlinNoise
 			// we defined scaleFactor = 1/scale, but we want to increment by 2^i/scale
 			scaleFactor *= lacunarity;
 			// Capped so the scaled period never exceeds the permutation size.
-			if (scaleFactor > (float)dirs.Length)
+			if ((float)period * scaleFactor > (float)perm.Length)
 			{
-				scaleFactor = (float)dirs.Length;
+				scaleFactor = (float)perm.Length / (float)period;
 			}
 		}
 		return val;
@@ -116,8 +116,8 @@ public class PeriodicPerlinNoise
 		float polyX = 1f - 6f * Mathf.Pow(distX, 5f) + 15f * Mathf.Pow(distX, 4f) - 10f * Mathf.Pow(distX, 3f);
 		float polyY = 1f - 6f * Mathf.Pow(distY, 5f) + 15f * Mathf.Pow(distY, 4f) - 10f * Mathf.Pow(distY, 3f);
 		// Wrapping both grid coordinates by period makes the noise repeat every period units;
-		// negative coordinates give negative indices here.
-		int hashed = perm[(perm[((int)gridX) % period] + gridY) % period];
+		// negative coordinates wrap to non-negative indices here.
+		int hashed = perm[((perm[(((int)gridX) % period + period) % period] + gridY) % period + period) % period];
 		float grad = (x - (float)gridX) * dirs[hashed][0] + (y - (float)gridY) * dirs[hashed][1];
 		return polyX * polyY * grad;
 	}
@@ -130,7 +130,7 @@ public class PeriodicPerlinNoise
 		float polyY = (float)(1 - 6 * Mathf.Pow(distY, 5) + 15 * Mathf.Pow(distY, 4) - 10 * Mathf.Pow(distY, 3));
 		float grad = (x - gridX + (y - gridY))*polyX*polyY;
 		
-		int hashed = perm[perm[gridX % period] + gridY % period];
+		int hashed = perm[perm[(gridX % period + period) % period] + (gridY % period + period) % period];
 
 		return dirs[hashed] * grad;
 	}
