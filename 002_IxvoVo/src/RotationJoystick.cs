@@ -51,7 +51,7 @@ public class RotationJoystick : MonoBehaviour
 			{
 				// Converts the drag offset to a fraction of the joystick width; subtracting
 				// dragOrigin makes the result relative to where the drag began.
-				float touchX = ((touchPosition.x - dragOrigin.x - transform.position.x) / transform.lossyScale.x - rectTransform.rect.xMin) / rectTransform.rect.width;
+				float touchX = ((touchPosition.x - dragOrigin.x) / transform.lossyScale.x) / rectTransform.rect.width;
 
 				float horizontalRotation = touchX * RotationDegreesPerScreenWidth;
 
@@ -62,7 +62,7 @@ public class RotationJoystick : MonoBehaviour
 			}
 			else
 			{
-				float touchX = ((touchPosition.x - dragOrigin.x - transform.position.x) / transform.lossyScale.x - rectTransform.rect.xMin) / rectTransform.rect.width;
+				float touchX = ((touchPosition.x - dragOrigin.x) / transform.lossyScale.x) / rectTransform.rect.width;
 
 				Vector3 cameraRight = ClientChooser.getMainCamera().transform.right;
 				// Flattening keeps the strafe horizontal; the vector is not normalised, so a
@@ -86,6 +86,7 @@ public class RotationJoystick : MonoBehaviour
 		PointerEventData eventPointerData = eventData as PointerEventData;
 			
 		dragOrigin = eventPointerData.position;
+		touchPosition = eventPointerData.position;
 		dragOriginOrientation = virtualNavigationTransformObject.rotation;
 		dragOriginPosition = virtualNavigationTransformObject.position;
 
