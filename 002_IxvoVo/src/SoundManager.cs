@@ -99,6 +99,9 @@ public class SoundManager : MonoBehaviour {
                 musicPlayer = xrPlayer.AddComponent<AudioSource>();
             }
             musicPlayer.loop = true;
+            if (isBackgroundMusicMuted) {
+                musicPlayer.volume = 0;
+            }
         }
         // destroy last track, if applicable
         if (musicPlayer.clip != null) {
