@@ -746,16 +746,19 @@ public class SubtractionManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Samples 3000 random pixels of the current frame and stores one coverage ratio per call. It
+    /// Samples 3000 random pixels of the low-res mask and stores one coverage ratio per call. It
     /// returns true once NUM_COVERAGE_PCNT_SAMPLES ratios are stored.
     /// </summary>
     bool calculateCoveragePcntForLowResMaskFrame()
     {
 
         Texture2D capturedFrame = new Texture2D(subtractionLowResMaskTexture.width, subtractionLowResMaskTexture.height, TextureFormat.RGB24, false);
-        // ReadPixels copies from the currently active render target, not from
-        // subtractionLowResMaskTexture itself. Only that texture's size is used here.
+        // ReadPixels copies from the currently active render target, so the mask texture is made
+        // active for the read and the previous target is restored afterwards.
+        RenderTexture previousActive = RenderTexture.active;
+        RenderTexture.active = subtractionLowResMaskTexture;
         capturedFrame.ReadPixels(new Rect(0, 0, subtractionLowResMaskTexture.width, subtractionLowResMaskTexture.height), 0, 0);
+        RenderTexture.active = previousActive;
 
         System.Random rnd = new System.Random();
 
@@ -764,11 +767,10 @@ public class SubtractionManager : MonoBehaviour {
         int maxLoop = 3000;
         for (int i = 0; i < maxLoop; i++)
         {
-            // Coordinates are drawn from the main camera's pixel size, while the texture has the
-            // low-res mask's size. GetPixel clamps or wraps coordinates outside the texture
-            // according to its wrap mode.
-            int x = rnd.Next(mainCamera.pixelWidth);
-            int y = rnd.Next(mainCamera.pixelHeight);
+            // Coordinates are drawn from the captured texture's own size, so every sample lies
+            // inside the low-res mask.
+            int x = rnd.Next(capturedFrame.width);
+            int y = rnd.Next(capturedFrame.height);
             Color pixColor = capturedFrame.GetPixel(x, y);
             // Only pixels where the mask camera drew red or blue count toward the total. Green
             // among them counts as the covered part.
@@ -1043,6 +1045,7 @@ public class SubtractionManager : MonoBehaviour {
 
         if (GUI.Button(new Rect(10, y, 300, h), "Finished")) {
             doSliderGUI = false;
+            UserInteractionManager.Instance.UnlockCameraMovement();
             SaveForegroundOcclusionSettings();
 
             // this forces the calculation
