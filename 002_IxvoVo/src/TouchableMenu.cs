@@ -510,11 +510,13 @@ public class TouchableMenu : MonoBehaviour
                 {
                     Debug.Log("UserInteractionManager.Instance.IceFinishMaterials is null!!!");
                 }
-
+                else
+                {
 				// The finish list is locked while the menu is built from it.
 				lock (UserInteractionManager.Instance.IceFinishMaterials)
                 {
                     ShowScrollingMenu(UserInteractionManager.Instance.IceFinishMaterials);
+                }
                 }
                 HandControllerInput.interactionMode = HandControllerInput.InteractionMode.ChangingFinishes;
 
