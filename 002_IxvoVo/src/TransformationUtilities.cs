@@ -310,7 +310,7 @@ public static class TransformationUtilities
         }
         x = Math.Atan2(mat.m02, -mat.m12 * Math.Sin(y) + mat.m22 * Math.Cos(y));
 
-        return new Vector3((float)Math.Atan2(mat.m10 * Math.Cos(y) + mat.m20 * Math.Sin(y), mat.m11 * Math.Cos(y) + mat.m21 * Math.Sin(y)), (float)x, (float)y);
+        return new Vector3((float)y, (float)x, (float)Math.Atan2(mat.m10 * Math.Cos(y) + mat.m20 * Math.Sin(y), mat.m11 * Math.Cos(y) + mat.m21 * Math.Sin(y)));
     }
 
     /// <summary>
