@@ -296,9 +296,9 @@ namespace UnigineApp.Messaging.Command.Invokeable {
                             continue;
                         }
                         int pos = indices[i] * dimensions;
-                        linePrimitiveToReturn.startPoints.Add(new Vector3(points[pos], points[pos + 1] + yOffset, points[pos + 2]));
+                        linePrimitiveToReturn.startPoints.Add(new Vector3(points[pos], points[pos + 2] + yOffset, points[pos + 1]));
                         pos = indices[i + 1] * dimensions;
-                        linePrimitiveToReturn.endPoints.Add(new Vector3(points[pos], points[pos + 1] + yOffset, points[pos + 2]));
+                        linePrimitiveToReturn.endPoints.Add(new Vector3(points[pos], points[pos + 2] + yOffset, points[pos + 1]));
                     }
                 }
                 else
