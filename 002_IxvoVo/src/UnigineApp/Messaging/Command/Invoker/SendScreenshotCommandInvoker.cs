@@ -35,6 +35,10 @@ namespace UnigineApp.Messaging.Command.Invoker
             imageTexture2d.Apply();
 
             byte[] imageData = imageTexture2d.EncodeToJPG();
+            UnityEngine.Object.Destroy(imageTexture2d);
+            RenderTexture.active = null;
+            ss.image.Release();
+            UnityEngine.Object.Destroy(ss.image);
             int[] intArray = new int[imageData.Length];
             // Bytes are widened to ints one by one, so the payload has one int per JPEG byte.
             for (int i = 0; i < intArray.Length; i++) intArray[i] = imageData[i];
