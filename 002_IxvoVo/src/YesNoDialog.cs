@@ -97,28 +97,32 @@ public class YesNoDialog : MonoBehaviour
     /// </summary>
     public void OnYesButtonClicked()
     {
+        bool toggleChecked = DontShowToggle.gameObject.activeSelf && DontShowToggle.isOn;
+        Action toggleAction = ToggleCheckedAction;
         Hide();
         if (YesAction != null)
         {
             YesAction();
         }
-        if (DontShowToggle.gameObject.activeSelf && DontShowToggle.isOn && ToggleCheckedAction != null)
+        if (toggleChecked && toggleAction != null)
         {
-            ToggleCheckedAction();
+            toggleAction();
         }
     }
 
     public void OnNoButtonClicked()
     {
+        bool toggleChecked = DontShowToggle.gameObject.activeSelf && DontShowToggle.isOn;
+        Action toggleAction = ToggleCheckedAction;
         Hide();
         if (NoAction != null)
         {
             NoAction();
         }
 
-        if (DontShowToggle.gameObject.activeSelf && DontShowToggle.isOn && ToggleCheckedAction != null)
+        if (toggleChecked && toggleAction != null)
         {
-            ToggleCheckedAction();
+            toggleAction();
         }
     }
 
