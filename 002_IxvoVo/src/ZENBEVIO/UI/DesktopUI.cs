@@ -956,7 +956,7 @@ namespace ZENBEVIO.UI
                 cameraParams = cameraParams + vecToString("pos", position) + ";";
                 cameraParams = cameraParams + vecToString("forward", forward) + ";";
                 cameraParams = cameraParams + vecToString("up", up) + ";";
-                cameraParams = cameraParams + "fov=" + mainCamera.GetComponent<Camera>().fieldOfView + ";";
+                cameraParams = cameraParams + "fov=" + mainCamera.GetComponent<Camera>().fieldOfView.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                 cameraParams = cameraParams + "width=" + Screen.width + ";";
                 // Height excludes the UI strip, matching the camera's viewport, while width is the
                 // full screen width.
@@ -1114,7 +1114,7 @@ namespace ZENBEVIO.UI
         private static string vecToString(string name, Vector3 vec)
         {
             // Formats as "name=x,y,z", e.g. "pos=1,2.5,-3".
-            return name + "=" + vec.x + "," + vec.y + "," + vec.z;
+            return name + "=" + vec.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + vec.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + vec.z.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         //*************************************************************************
