@@ -16,6 +16,7 @@ public class blendReset : MonoBehaviour
     float blendOne;
     float blendTwo;
     bool blendOneFinished;
+    bool blendWaiting;
 
     // Use this for initialization
     void Start()
@@ -59,12 +60,21 @@ public class blendReset : MonoBehaviour
                 }
                 else
                 {
-                    // This runs on every frame that blendTwo stays at 100, and each call starts
-                    // another blendWait.
-                    blendTime();
+                    // This runs on every frame that blendTwo stays at 100, but only the first
+                    // call starts a blendWait.
+                    if (!blendWaiting)
+                    {
+                        blendWaiting = true;
+                        blendTime();
+                    }
                 }
             }
         }
+    }
+    void OnDisable()
+    {
+        // Deactivation halts a running blendWait, which then never clears the flag itself.
+        blendWaiting = false;
     }
     void blendTime()
     {
@@ -79,6 +89,7 @@ public class blendReset : MonoBehaviour
         skinnedMeshRenderer.SetBlendShapeWeight(1, 0);
         // Clearing the counters lets the next ramps start again from 0.
         blendOneFinished = false;
+        blendWaiting = false;
         resetBlend = false;
         blendOne = 0;
         blendTwo = 0;
