@@ -2,11 +2,35 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using net.zalvevex.wellania.namedpipe.messaging;
+using net.zalvevex.wellania.namedpipe.messaging.command.forged.attribute;
 using net.zalvevex.wellania.namedpipe.messaging.exception;
 using net.zalvevex.wellania.namedpipe.messaging.message;
 using net.zalvevex.wellania.namedpipe.messaging.message.io;
 
 namespace Messaging.Tests;
+
+[ForgedComplexType]
+public class Named { [ForgedComplexElement] protected string name; }
+
+[ForgedComplexType]
+public class Tag : Named
+{
+    [ForgedComplexElement] private int n;
+    public Tag() { }
+    public Tag(string name, int n) { this.name = name; this.n = n; }
+    public override string ToString() => name + n;
+}
+
+public interface IGrandparent { Tag next(Tag t); }
+public interface IParent : IGrandparent { }
+[ForgedCommandInvoker("LINEAGE", true)]
+public interface ILineage : IParent { }
+
+[ForgedCommandInvokeable("LINEAGE")]
+public class Lineage
+{
+    [ForgedCommandMethod] public Tag next(Tag t) => new(t + "+", 1);
+}
 
 public class FaultTests
 {
@@ -92,5 +116,7 @@ public class FaultTests
         Assert.Equal(new[] { "3,b,[4]", "1,a,[2]" }, joined.Select(p => p.ToString()));
         var e = Assert.ThrowsAny<Exception>(() => c.getForgedCommand<IUnforgeable>());
         Assert.Contains("Unknown forged type System.Uri", e.ToString());
+        // A method of a grandparent interface and a base type's protected field are each taken once.
+        Assert.Equal("a0+1", c.getForgedCommand<ILineage>().next(new Tag("a", 0)).ToString());
     }
 }
