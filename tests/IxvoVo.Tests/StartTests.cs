@@ -239,6 +239,12 @@ public partial class StartTests : IDisposable
             .putInt("PRIMTYPE0", 1).putString("LYR0", "0").putInt("LT0", 1).putFloatArray("PS0", new[] { 0f, 0f, 0f, 10f, 0f, 0f }).build());
         Assert.True(Frames(() => EntityManager.Instance.Entities.ContainsKey(7)
             && EntityManager.Instance.Entities[7].GetComponentInChildren<DigitalRuby.FastLineRenderer.FastLineRenderer>() != null), "lines drawn");
+        // A colour of three values draws opaque.
+        Send("INIT_ENT", new MessageDataBuilder().putLong("ID", 8).putInt("NM", 0).build());
+        Send("INIT_ENT_LINES", new MessageDataBuilder().putLong("ID", 8).putInt("PRIMCT", 1).putFloatArray("COL0", new[] { 1f, 0f, 0f }).putFloat("LNW0", 1)
+            .putInt("PRIMTYPE0", 1).putString("LYR0", "0").putInt("LT0", 1).putFloatArray("PS0", new[] { 0f, 0f, 0f, 10f, 0f, 0f }).build());
+        Assert.True(Frames(() => EntityManager.Instance.Entities.ContainsKey(8)
+            && EntityManager.Instance.Entities[8].GetComponentInChildren<DigitalRuby.FastLineRenderer.FastLineRenderer>()?.TintColor.Equals(new Color32(255, 0, 0, 255)) == true), "opaque lines drawn");
     }
 
     [Fact]
