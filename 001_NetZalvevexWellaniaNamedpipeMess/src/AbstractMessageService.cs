@@ -256,7 +256,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging
 
         public Proxy createProxy(string proxyId, MessageCreateable createable)
         {
-            return proxyFactory.createProxy(proxyId, (Messageable)createable);
+            return proxyFactory.createProxy(proxyId, createable);
         }
 
         public Proxy getProxy(String proxyId)

@@ -10,7 +10,7 @@ public class AspectRatioAdjuster : MonoBehaviour
         scale.y = 1.0f;
         // Width over height keeps the plane at screen aspect, e.g. 1920x1080 gives x of about 1.78
         // with y fixed at 1.
-        scale.x = (float)Screen.width / (float)Screen.height;
+        scale.x = Screen.width / (float)Screen.height;
         this.gameObject.transform.localScale = scale;
     }
 }

@@ -511,7 +511,7 @@ public class AssetBundleLoaderManager : MonoBehaviour
     {
         if (Instance.avatarPrefabCache.ContainsKey(bundleName))
         {
-            GameObject go = Instantiate(Instance.avatarPrefabCache[bundleName]) as GameObject;
+            GameObject go = Instantiate(Instance.avatarPrefabCache[bundleName]);
             return go;
         }
         return null;
@@ -596,11 +596,11 @@ public class AssetBundleLoaderManager : MonoBehaviour
                 GameObject go = null;
                 if (bundleType == BundleType.Avatar)
                 {
-                    go = Instantiate(Instance.avatarPrefabCache[uniqueNameKey]) as GameObject;
+                    go = Instantiate(Instance.avatarPrefabCache[uniqueNameKey]);
                 }
                 else
                 {
-                    go = Instantiate(Instance.itemPrefabCache[uniqueNameKey]) as GameObject;
+                    go = Instantiate(Instance.itemPrefabCache[uniqueNameKey]);
                 }
                 go.transform.SetParent(liveParent.transform, false);
                 go.SetActive(true);

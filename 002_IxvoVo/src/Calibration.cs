@@ -1124,7 +1124,7 @@ public class Calibration : MonoBehaviour {
                     paneNextLine += (buttonUsedSize + buttonGap);
                 }
             }
-            RectTransform srt = (RectTransform)scrollPane.GetComponent<RectTransform>();
+            RectTransform srt = scrollPane.GetComponent<RectTransform>();
             srt.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0, paneNextLine + buttonSize);
 
         }

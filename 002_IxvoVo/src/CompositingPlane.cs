@@ -79,7 +79,7 @@ public class CompositingPlane : MonoBehaviour {
           scale.y = 1.0f;
           // Matches the plane's width to the screen's aspect ratio, for example 1920x1080 gives
           // 1.78 by 1.
-          scale.x = (float)Screen.width / (float)Screen.height;
+          scale.x = Screen.width / (float)Screen.height;
 
           gameObject.transform.localScale = scale;
         }

@@ -27,7 +27,7 @@ public class GameObjectUtilities
 		if (mr == null)
 		{
 			// may be added in a parent
-			mr = (MeshRenderer)go.GetComponentInChildren<MeshRenderer>();
+			mr = go.GetComponentInChildren<MeshRenderer>();
 		}
 		// A copy is made so that changing the colour or texture touches only this renderer and not
 		// every object sharing the source material.
@@ -52,7 +52,7 @@ public class GameObjectUtilities
 		if (mr == null)
 		{
 			// may be added in a parent
-			mr = (MeshRenderer)go.GetComponentInChildren<MeshRenderer>();
+			mr = go.GetComponentInChildren<MeshRenderer>();
 		}
 		Material m = new Material(material);
 		// color of material
@@ -72,7 +72,7 @@ public class GameObjectUtilities
 		if (mr == null)
 		{
 			// may be added in a parent
-			mr = (MeshRenderer)go.GetComponentInChildren<MeshRenderer>();
+			mr = go.GetComponentInChildren<MeshRenderer>();
 		}
 		// Reading mr.material already gives this renderer its own instance; the extra copy leaves
 		// that instance unused.

@@ -42,8 +42,8 @@ public class Grid : MonoBehaviour {
 
             // Snaps the offset to whole cells so the lines stay put as the camera moves, for
             // example x 0.1 with 0.0254 spacing gives 0.0762.
-            xRound = (float)System.Math.Floor((float)pos.x / trueSpacing) * trueSpacing;
-            zRound = (float)System.Math.Floor((float)pos.z / trueSpacing) * trueSpacing;
+            xRound = (float)System.Math.Floor(pos.x / trueSpacing) * trueSpacing;
+            zRound = (float)System.Math.Floor(pos.z / trueSpacing) * trueSpacing;
         }
 
         // Integer division runs first, so an odd count centres half a cell off; 100 columns start

@@ -467,7 +467,7 @@ public class MagicCamTriangulationCalibrator : MonoBehaviour
 
             for (int i = 0; i < angleIterations; i++)
             {
-                float angle = (2 * Mathf.PI) * i / (float)angleIterations;
+                float angle = (2 * Mathf.PI) * i / angleIterations;
 
                 calcCameraTargetAdjust.y = origCalcCameraTargetAdjust.y + Mathf.Cos(angle) * calcCameraTargetAdjustAmount;
                 calcCameraTargetAdjust.x = origCalcCameraTargetAdjust.x + Mathf.Sin(angle) * calcCameraTargetAdjustAmount;

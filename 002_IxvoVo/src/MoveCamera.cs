@@ -915,7 +915,7 @@ public class MoveCamera : MonoBehaviour
 
             // The centre is the average of the selected objects' world positions, computed once.
             // Moving the objects later does not change it.
-            this.rotationCenter = this.rotationCenter / ((float)(numberOfEntities));
+            this.rotationCenter = this.rotationCenter / numberOfEntities;
             this.isRotatingAroundEntity = true;
         }
     }

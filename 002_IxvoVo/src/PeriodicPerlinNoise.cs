@@ -11,7 +11,7 @@ public class PeriodicPerlinNoise
 	public PeriodicPerlinNoise(int maximumPeriod)
 	{
 		// Doubled length lets a lookup index up to twice maximumPeriod without wrapping.
-		perm = new int[(int)maximumPeriod * 2];
+		perm = new int[maximumPeriod * 2];
 
 		// fill array with numbers 0 to maximumPeriod-1
 		for (int i = 0; i < maximumPeriod; i++)
@@ -23,7 +23,7 @@ public class PeriodicPerlinNoise
 		{
 			// Range with int arguments excludes the upper bound, so the result stays in
 			// i..maximumPeriod-1, which gives an unbiased shuffle.
-			int someIndex = (int)UnityEngine.Random.Range(i, maximumPeriod);
+			int someIndex = UnityEngine.Random.Range(i, maximumPeriod);
 			int temp = perm[i];
 			perm[i] = perm[someIndex];
 			perm[someIndex] = temp;
@@ -49,10 +49,10 @@ public class PeriodicPerlinNoise
 	public float getNoise(float x, float y, int period)
 	{
 		// Sums the contributions of the four grid corners around (x, y).
-		return surflet((int)fastfloor(x), (int)fastfloor(y), x, y, period) +
-				surflet((int)fastfloor(x) + 1, (int)fastfloor(y), x, y, period) +
-				surflet((int)fastfloor(x), (int)fastfloor(y) + 1, x, y, period) +
-				surflet((int)fastfloor(x) + 1, (int)fastfloor(y) + 1, x, y, period);
+		return surflet(fastfloor(x), fastfloor(y), x, y, period) +
+				surflet(fastfloor(x) + 1, fastfloor(y), x, y, period) +
+				surflet(fastfloor(x), fastfloor(y) + 1, x, y, period) +
+				surflet(fastfloor(x) + 1, fastfloor(y) + 1, x, y, period);
 	}
 
 	/** Calculate terrain layers with different frequency and amplitude for a given x and y */
@@ -63,7 +63,7 @@ public class PeriodicPerlinNoise
 		{
 			// period must not exceed maximumPeriod, and each scaled period must stay at least 1,
 			// or the modulo below divides by zero.
-			val += weights[i] * this.getNoise(x / scaleFactors[i], y / scaleFactors[i], (int)((float)period / (float)scaleFactors[i]));
+			val += weights[i] * this.getNoise(x / scaleFactors[i], y / scaleFactors[i], (int)(period / scaleFactors[i]));
 		}
 		return val;
 	}
@@ -76,15 +76,15 @@ public class PeriodicPerlinNoise
 		float scaleFactor = 1f;
 		for (int i = 0; i < numOctaves; ++i)
 		{
-			val += amp * this.getNoise(x * scaleFactor, y * scaleFactor, (int)((float)period * scaleFactor));
+			val += amp * this.getNoise(x * scaleFactor, y * scaleFactor, (int)(period * scaleFactor));
 			amp *= gain;
 
 			// we defined scaleFactor = 1/scale, but we want to increment by 2^i/scale
 			scaleFactor *= lacunarity;
 			// Capped so the scaled period never exceeds the permutation size.
-			if ((float)period * scaleFactor > (float)perm.Length)
+			if (period * scaleFactor > perm.Length)
 			{
-				scaleFactor = (float)perm.Length / (float)period;
+				scaleFactor = perm.Length / (float)period;
 			}
 		}
 		return val;
@@ -94,10 +94,10 @@ public class PeriodicPerlinNoise
 	 */
 	public Vector2 getVectorNoise(float x, float y, int period)
 	{
-		return surfletVector((int)fastfloor(x), (int)fastfloor(y), x, y, period) +
-				surfletVector((int)fastfloor(x) + 1, (int)fastfloor(y), x, y, period) +
-				surfletVector((int)fastfloor(x), (int)fastfloor(y) + 1, x, y, period) +
-				surfletVector((int)fastfloor(x) + 1, (int)fastfloor(y) + 1, x, y, period);
+		return surfletVector(fastfloor(x), fastfloor(y), x, y, period) +
+				surfletVector(fastfloor(x) + 1, fastfloor(y), x, y, period) +
+				surfletVector(fastfloor(x), fastfloor(y) + 1, x, y, period) +
+				surfletVector(fastfloor(x) + 1, fastfloor(y) + 1, x, y, period);
 	}
 
 	private int fastfloor(float x)
@@ -109,23 +109,23 @@ public class PeriodicPerlinNoise
 
 	private float surflet(int gridX, int gridY, float x, float y, int period)
 	{
-		float distX = Mathf.Abs(x - (float)gridX);
-		float distY = Mathf.Abs(y - (float)gridY);
+		float distX = Mathf.Abs(x - gridX);
+		float distY = Mathf.Abs(y - gridY);
 		// This is 1 - (6d^5 - 15d^4 + 10d^3): 1 at the corner, 0 at distance 1, with flat slope at
 		// both ends.
 		float polyX = 1f - 6f * Mathf.Pow(distX, 5f) + 15f * Mathf.Pow(distX, 4f) - 10f * Mathf.Pow(distX, 3f);
 		float polyY = 1f - 6f * Mathf.Pow(distY, 5f) + 15f * Mathf.Pow(distY, 4f) - 10f * Mathf.Pow(distY, 3f);
 		// Wrapping both grid coordinates by period makes the noise repeat every period units;
 		// negative coordinates wrap to non-negative indices here.
-		int hashed = perm[((perm[(((int)gridX) % period + period) % period] + gridY) % period + period) % period];
-		float grad = (x - (float)gridX) * dirs[hashed][0] + (y - (float)gridY) * dirs[hashed][1];
+		int hashed = perm[((perm[(gridX % period + period) % period] + gridY) % period + period) % period];
+		float grad = (x - gridX) * dirs[hashed][0] + (y - gridY) * dirs[hashed][1];
 		return polyX * polyY * grad;
 	}
 
 	private Vector2 surfletVector(int gridX, int gridY, float x, float y, int period)
 	{
-		float distX = Mathf.Abs(x - (float)gridX);
-		float distY = Mathf.Abs(y - (float)gridY);
+		float distX = Mathf.Abs(x - gridX);
+		float distY = Mathf.Abs(y - gridY);
 		float polyX = (float)(1 - 6 * Mathf.Pow(distX, 5) + 15 * Mathf.Pow(distX, 4) - 10 * Mathf.Pow(distX, 3));
 		float polyY = (float)(1 - 6 * Mathf.Pow(distY, 5) + 15 * Mathf.Pow(distY, 4) - 10 * Mathf.Pow(distY, 3));
 		float grad = (x - gridX + (y - gridY))*polyX*polyY;

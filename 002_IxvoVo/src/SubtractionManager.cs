@@ -705,7 +705,7 @@ public class SubtractionManager : MonoBehaviour {
                 Debug.Log("TelemetryAdjustSubState.Waiting");
                 // DateTime ticks are 100 ns units, so the difference times 1e-7 is in seconds. For
                 // example, 2,000,000 ticks is 0.2 s.
-                if (((double)(currentTime - telemetryDelayWaitStartTime) * 100e-09) > telemetryDelayWaitTime)
+                if (((currentTime - telemetryDelayWaitStartTime) * 100e-09) > telemetryDelayWaitTime)
                 {
                     telemetryAdjustSubState = TelemetryAdjustSubState.TestFrame;
 

@@ -122,7 +122,7 @@ public class Visualizer : MonoBehaviour
     {
         // Thickness uses the same height-based units as the points. For example, 2 pixels on a
         // 1080-high screen gives about 0.00185.
-        return (float)screenThickness / (float)Screen.height;
+        return screenThickness / (float)Screen.height;
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.proxy
         /// With no message service no proxy is created, so createCommand must be called before
         /// Proxy is used.
         /// </summary>
-        public AbstractCommandInvoker() : this((MessageService<MessageServiceTransport>)null, true)
+        public AbstractCommandInvoker() : this(null, true)
         {
         }
 
@@ -24,7 +24,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.proxy
         {
         }
 
-        public AbstractCommandInvoker(bool responseRequired) : this((MessageService<MessageServiceTransport>)null, responseRequired)
+        public AbstractCommandInvoker(bool responseRequired) : this(null, responseRequired)
         {
         }
 

@@ -12,7 +12,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.proxy
         /// <summary>
         /// Never passes a message service, so createCommand has to be called separately.
         /// </summary>
-        public AbstractControlCommandInvoker(bool responseRequired) : base((MessageService<MessageServiceTransport>)null, responseRequired)
+        public AbstractControlCommandInvoker(bool responseRequired) : base(null, responseRequired)
         {
         }
 

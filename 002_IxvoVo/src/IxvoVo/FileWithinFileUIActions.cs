@@ -85,7 +85,7 @@ namespace IxvoVo
 
                 if (EntityManager.Instance.fileChoices.Count == 0) {
                     // Hmm, there are no files in the file list.
-                    GameObject menuText = (GameObject)GameObject.Instantiate(Calibration.Instance.NoneAvailableTextPrefab);
+                    GameObject menuText = GameObject.Instantiate(Calibration.Instance.NoneAvailableTextPrefab);
                     menuText.transform.SetParent(fileFileScrollPane.transform, false);
                     menuText.GetComponent<Text>().text = "No " + pluralThing + " available.";
                 }
@@ -94,7 +94,7 @@ namespace IxvoVo
                 foreach (EntityManager.FileMenuButton fileMenuData in EntityManager.Instance.fileChoices.Values) {
                     Debug.Log("Going to create object for " + oneThing + " "+j+".");
                     // The kind of game object we create now varies depending on the type of this File.
-                    GameObject currentMenuItemObj = (GameObject)GameObject.Instantiate(Calibration.Instance.GenericCalibrationButtonPrefab);
+                    GameObject currentMenuItemObj = GameObject.Instantiate(Calibration.Instance.GenericCalibrationButtonPrefab);
                     currentMenuItemObj.transform.SetParent(fileFileScrollPane.transform, false);
                     var itemRectTransform = currentMenuItemObj.GetComponent<RectTransform>();
                     var textComponents = currentMenuItemObj.GetComponentsInChildren<Text>();

@@ -2110,7 +2110,7 @@ namespace IxvoVo
                 // does not open the wrist menu.
                 if (ApplicationUIState.getState() != UIState.Running || HMDUIManager.Instance.PerformanceOptionsUI.gameObject.activeSelf)
                 {
-                    ((HMDUIManager)HMDUIManager.Instance).GetComponent<BillboardMenu>().resetMenuLocationImmediate();
+                    HMDUIManager.Instance.GetComponent<BillboardMenu>().resetMenuLocationImmediate();
                     return;
                 }
                
@@ -2250,7 +2250,7 @@ namespace IxvoVo
             {
                 Ray ray = new Ray(transform.position, transform.forward);
                 Vector3 pt;
-                InputUtilities.RayIntersectsRectTransform(((HMDUIManager)HMDUIManager.Instance).GetComponent<RectTransform>(), ray, out pt);
+                InputUtilities.RayIntersectsRectTransform(HMDUIManager.Instance.GetComponent<RectTransform>(), ray, out pt);
                 Vector2 screenSpace = ClientChooser.getMainCamera().GetComponent<Camera>().WorldToScreenPoint(pt);
                 PointerEventData ped = new PointerEventData(EventSystem.current)
                 {

@@ -113,7 +113,7 @@ namespace IxvoVo
                         {
                             JSONNode node = (JSONNode)z.Current;
                             z.MoveNext();
-                            JSONObject o = node.AsObject as JSONObject;
+                            JSONObject o = node.AsObject;
                             var r = o.GetEnumerator();
                             r.MoveNext();
                             // Each element is reserialized and parsed by JsonUtility, so field

@@ -185,7 +185,7 @@ namespace IxvoVo
             }
             double dt = 0;
             int cM = udtTime.iMonth;
-            dt = (double)udtTime.iDay; //1 for 1st of every month
+            dt = udtTime.iDay; //1 for 1st of every month
             for (cM--; cM >= 0; cM--) // Calculate how many days so far this year i.e. from December backwards
                 switch (cM)
                 {

@@ -123,7 +123,7 @@ namespace IxvoVo
                         RenderTexture.active = texture;
                         img2.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
                         img2.Apply();
-                        rawImage.texture = img2 as Texture;
+                        rawImage.texture = img2;
                         rawImage.material = null;
 
                         // A repeated key replaces the cached texture, so the latest render for
@@ -318,7 +318,7 @@ namespace IxvoVo
                 // slot holds anything other than a bool.
                 if (ss.options != null && ss.options.Length > 3)
                 {
-                    bool hideGeometry = (bool)ss.options[3];
+                    bool hideGeometry = ss.options[3];
                     ThumbnailCamera.setHideIceGeometry(hideGeometry);
                 }
             }

@@ -26,8 +26,8 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command.forged
 		{
 			ForgedCommandInvokerInvocationHandler handler = forgedCommand.InvocationHandler;
 
-			((CommandInvoker)handler).createCommand(messageService);
-			return Generator.CreateInterfaceProxyWithoutTarget(forgedCommand.ForgedClass, (IInterceptor)handler);
+			handler.createCommand(messageService);
+			return Generator.CreateInterfaceProxyWithoutTarget(forgedCommand.ForgedClass, handler);
 		}
 
 		/// <summary>

@@ -34,7 +34,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command.forged
 			// The handler is bound to its command here because both refer to each other, and the
 			// handler is created before the command.
 			invocationHandler.setForgedCommand(forgedCommand);
-			((CommandInvoker)invocationHandler).ResponseRequired = synchronous;
+			invocationHandler.ResponseRequired = synchronous;
 
 			return forgedCommand;
 		}

@@ -123,7 +123,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.connection.transport
             }
 
             // Truncates the fraction; with zero attempts the wait is 0.
-            maxWait = (int)((double)maxWait * 1.2); // 20% buffer
+            maxWait = (int)(maxWait * 1.2); // 20% buffer
 
             return maxWait;
         }

@@ -744,17 +744,17 @@ namespace IxvoVo.Multiplayer
 
 		private void addVector3D(Vector3 value)
 		{
-			addFloat((float)value.x);
-			addFloat((float)value.y);
-			addFloat((float)value.z);
+			addFloat(value.x);
+			addFloat(value.y);
+			addFloat(value.z);
 		}
 
 		private void addQuaternion(Quaternion value)
 		{
-			addFloat((float)value.x);
-			addFloat((float)value.y);
-			addFloat((float)value.z);
-			addFloat((float)value.w);
+			addFloat(value.x);
+			addFloat(value.y);
+			addFloat(value.z);
+			addFloat(value.w);
 		}
 
 		/// <summary>

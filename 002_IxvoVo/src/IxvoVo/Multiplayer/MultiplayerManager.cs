@@ -1276,7 +1276,7 @@ namespace IxvoVo.Multiplayer
         {
 
             // return object at correct relative position
-            long remoteStageId = ((Player)remotePlayer).stageId;
+            long remoteStageId = remotePlayer.stageId;
 
             long selfStageId = EntityManager.Instance.CurrentVRDestId;
 

@@ -170,7 +170,7 @@ namespace IxvoVo.Multiplayer
             {
                 // Channel numbers 0, 1 and 2 are used for head, left hand and right hand here and
                 // in Update.
-                head = new GameObject(playerDescription.uniqueId + "-Head").AddComponent<LocalTelemeteredObject>() as LocalTelemeteredObject;
+                head = new GameObject(playerDescription.uniqueId + "-Head").AddComponent<LocalTelemeteredObject>();
                 (head as LocalTelemeteredObject).Initialize(0, true);
                 this.head.TelemetryUpdated += new TelemetryUpdatedEventHandler(multiplayerManager.TelemetryUpdated);
                 head.gameObject.AddComponent<AttachToCamera>();
@@ -181,8 +181,7 @@ namespace IxvoVo.Multiplayer
                     GameObject rightControllerGO = UserInteractionManager.Instance.GetRightController();
                     if (leftControllerGO != null)
                     {
-                        LocalTelemeteredObject leftControllerLTO = leftControllerGO.AddComponent<LocalTelemeteredObject>()
-                            as LocalTelemeteredObject;
+                        LocalTelemeteredObject leftControllerLTO = leftControllerGO.AddComponent<LocalTelemeteredObject>();
                         if (leftControllerLTO!=null)
                         {
                             leftControllerLTO.Initialize(1, true);
@@ -191,8 +190,7 @@ namespace IxvoVo.Multiplayer
                     }  
                     if (rightControllerGO != null)
                     {
-                        LocalTelemeteredObject rightControllerLTO = rightControllerGO.AddComponent<LocalTelemeteredObject>()
-                            as LocalTelemeteredObject;
+                        LocalTelemeteredObject rightControllerLTO = rightControllerGO.AddComponent<LocalTelemeteredObject>();
                         if (rightControllerLTO!=null)
                         {
                             rightControllerLTO.Initialize(2, true);
@@ -205,7 +203,7 @@ namespace IxvoVo.Multiplayer
             else
             {
                 // CENTRAL
-                head = new GameObject(playerDescription.uniqueId + "-Head").AddComponent<CentrallyTelemeteredObject>() as CentrallyTelemeteredObject;
+                head = new GameObject(playerDescription.uniqueId + "-Head").AddComponent<CentrallyTelemeteredObject>();
                 (head as CentrallyTelemeteredObject).Initialize(playerDescription.flurryIdentifier, 0, false);
 
             }
@@ -363,7 +361,7 @@ namespace IxvoVo.Multiplayer
             // avatarChoiceString that was in use when the hand was requested.
             if (createLeftHand)
             {
-                handLeft = new GameObject(playerDescription.uniqueId + "-HandLeft").AddComponent<CentrallyTelemeteredObject>() as CentrallyTelemeteredObject;
+                handLeft = new GameObject(playerDescription.uniqueId + "-HandLeft").AddComponent<CentrallyTelemeteredObject>();
                 (handLeft as CentrallyTelemeteredObject).Initialize(playerDescription.flurryIdentifier, 1, false);
                 handLeft.transform.SetParent(this.transform, false);
                 if (playerDescription.avatarChoice == AvatarChoice.Simple)
@@ -385,7 +383,7 @@ namespace IxvoVo.Multiplayer
 
             if (createRightHand)
             {
-                handRight = new GameObject(playerDescription.uniqueId + "-HandRight").AddComponent<CentrallyTelemeteredObject>() as CentrallyTelemeteredObject;
+                handRight = new GameObject(playerDescription.uniqueId + "-HandRight").AddComponent<CentrallyTelemeteredObject>();
                 (handRight as CentrallyTelemeteredObject).Initialize(playerDescription.flurryIdentifier, 2, false);
                 handRight.transform.SetParent(this.transform, false);
                 if (playerDescription.avatarChoice == AvatarChoice.Simple)

@@ -99,7 +99,7 @@ namespace IxvoVo.Multiplayer
 
                 DateTime? remoteCutoffTime = MostRecentRemoteTime.HasValue
                     ? MostRecentRemoteTime.Value.Subtract(new TimeSpan(0, 0, 0, 0, (int)HISTORY_INTERVAL_MILLISECONDS))
-                    : (DateTime?)null;
+                    : null;
 
                 // filter out history older than HISTORY_INTERVAL_MILLISECONDS
                 history.RemoveAll(
@@ -127,7 +127,7 @@ namespace IxvoVo.Multiplayer
                         pos += datum.position;
                     }
 
-                    pos /= (float)history.Count;
+                    pos /= history.Count;
 
                     // With steady motion, the window's mean position lags the current one by half
                     // the window, 0.25 s. Example: at 1 m/s the mean is 0.25 m behind, so 2 * 0.25

@@ -74,9 +74,9 @@ namespace IxvoVo.Tweakers {
             // becomes about 39.37, giving inches per meter, while 1/12 still gives feet per inch.
             for (int i = 0; i < gtd.getUnitMultiplier().Length; ++i) {
                 if (i == gtd.getUnitMultiplier().Length - 1) {
-                    unitMultiplier[i] = ((double)gtd.getUnitMultiplier()[i]) * ConversionUtilities.METERS_TO_INCHES;
+                    unitMultiplier[i] = gtd.getUnitMultiplier()[i] * ConversionUtilities.METERS_TO_INCHES;
                 } else {
-                    unitMultiplier[i] = ((double)gtd.getUnitMultiplier()[i]);
+                    unitMultiplier[i] = gtd.getUnitMultiplier()[i];
                 }
             }
             unitDenominator = gtd.getUnitDenominator();
@@ -393,7 +393,7 @@ namespace IxvoVo.Tweakers {
             // Fractions are displayed only when the logarithm to base 10
             // of the unitDenominator is not a whole number. For example,
             // a denominator of 16 shows 3/16 inch, while 10 shows decimals.
-            double log10 = Math.Log10(((double)unitDenominator));
+            double log10 = Math.Log10(unitDenominator);
             // Powers of ten, such as 1, 10 and 100, give decimals. Any other denominator gives
             // fractions.
             return Math.Abs(Math.Round(log10) - log10) > 0.001;

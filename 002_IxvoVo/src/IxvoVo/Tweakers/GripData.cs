@@ -58,19 +58,19 @@ namespace IxvoVo.Tweakers {
         /// setPos and setAnchorPos swap back and convert meters to inches, so a get after a set returns
         /// the same vector.
         /// </summary>
-        public void setPos(Vector3 pos) { this.pos = new float[] { (float)pos.x / ConversionUtilities.INCHES_TO_METERS, (float)pos.z / ConversionUtilities.INCHES_TO_METERS, (float)pos.y / ConversionUtilities.INCHES_TO_METERS }; }
+        public void setPos(Vector3 pos) { this.pos = new float[] { pos.x / ConversionUtilities.INCHES_TO_METERS, pos.z / ConversionUtilities.INCHES_TO_METERS, pos.y / ConversionUtilities.INCHES_TO_METERS }; }
 
         public Vector3 getAnchorPos() { return new Vector3(anchorPos[0] * ConversionUtilities.INCHES_TO_METERS, anchorPos[2] * ConversionUtilities.INCHES_TO_METERS, anchorPos[1] * ConversionUtilities.INCHES_TO_METERS); }
         public void setAnchorPos(Vector3 anchorPos) { this.anchorPos = new float[] { anchorPos.x / ConversionUtilities.INCHES_TO_METERS, anchorPos.z / ConversionUtilities.INCHES_TO_METERS, anchorPos.y / ConversionUtilities.INCHES_TO_METERS }; }
 
 
         public Vector3 getDir() { return new Vector3(dir[0], dir[2], dir[1]); }
-        public void setDir(Vector3 dir) { this.dir = new float[] { (float)dir.x, (float)dir.z, (float)dir.y }; }
+        public void setDir(Vector3 dir) { this.dir = new float[] { dir.x, dir.z, dir.y }; }
 
         /// <summary>
         /// Channels are 0 to 255 integers. Alpha is always 1.
         /// </summary>
-        public Color getColor() { return new Color((float)color[0] / 255f, (float)color[1] / 255, (float)color[2] / 255f); }
+        public Color getColor() { return new Color(color[0] / 255f, (float)color[1] / 255, color[2] / 255f); }
         public void setColor(Color color) { this.color = new int[] { (int)(color.r * 255), (int)(color.g * 255), (int)(color.b * 255) }; }
 
         public string getId() { return id; }

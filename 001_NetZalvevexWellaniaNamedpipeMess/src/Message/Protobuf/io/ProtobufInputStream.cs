@@ -46,7 +46,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.protobuf.io {
             //Limit the data read from the stream
             limitedStream.SetLimit(messageSize);
             //Create the message
-            message.MergeFrom(((CodedInputStream)codedInput));
+            message.MergeFrom(codedInput);
             return message;
         }
 

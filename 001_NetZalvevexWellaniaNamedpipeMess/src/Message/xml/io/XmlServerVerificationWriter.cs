@@ -20,7 +20,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.message.xml.io
             // one text line.
             byte[] toSend = System.Text.Encoding.ASCII.GetBytes(toWrite);
             stream.Write(toSend, 0, toSend.Length);
-            stream.WriteByte((byte)10);
+            stream.WriteByte(10);
             stream.Flush();
         }
     }

@@ -25,7 +25,7 @@ namespace net.zalvevex.wellania.namedpipe.messaging.command.forged.broadcast
 			DefaultForgedBroadcastCommandInvokerInvocationHandler defaultForgedBroadcastCommandInvokerInvocationHandler = (DefaultForgedBroadcastCommandInvokerInvocationHandler)forgedCommand.InvocationHandler;
 			// Proxy without a target: every call goes to the handler, which must implement
 			// IInterceptor.
-			object invoker = Generator.CreateInterfaceProxyWithoutTarget(forgedCommand.ForgedClass, (IInterceptor)defaultForgedBroadcastCommandInvokerInvocationHandler);
+			object invoker = Generator.CreateInterfaceProxyWithoutTarget(forgedCommand.ForgedClass, defaultForgedBroadcastCommandInvokerInvocationHandler);
 			// Registering the handler is what lets it see later service joins and closes.
 			handlers.Add(defaultForgedBroadcastCommandInvokerInvocationHandler);
 			return invoker;

@@ -98,7 +98,7 @@ namespace Assets.IxvoVo.Scripts.Messaging.Command.Invokeable
             }
             else if (type.Equals(AldeVan.Animation.STOP_TYPE))
             {
-                Execute(new PlaybackControlCommandTask(type, (AldeVan.Animation)null, null, PlayOptions.DEFAULT));
+                Execute(new PlaybackControlCommandTask(type, null, null, PlayOptions.DEFAULT));
             }
             else if (type.Equals(AldeVan.Animation.GOTO_TYPE))
             {
