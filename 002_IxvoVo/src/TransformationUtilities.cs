@@ -294,7 +294,7 @@ public static class TransformationUtilities
     }
 
     /// <summary>
-    /// Returns angles in radians. When m22 and m12 are both near zero, atan2 is undefined, so y is
+    /// Returns angles in radians. When m22 and m12 are both near zero, atan2 is undefined, so x is
     /// pinned to 0.
     /// </summary>
     public static Vector3 rotationMatrixToEulerAngles(Matrix4x4 mat)
@@ -302,15 +302,15 @@ public static class TransformationUtilities
         double x, y;
         if (Math.Abs(mat.m22) < 0.00001 && Math.Abs(mat.m12) < 0.00001)
         {
-            y = 0;
+            x = 0;
         }
         else
         {
-            y = Math.Atan2(-mat.m12, mat.m22);
+            x = Math.Atan2(-mat.m12, mat.m22);
         }
-        x = Math.Atan2(mat.m02, -mat.m12 * Math.Sin(y) + mat.m22 * Math.Cos(y));
+        y = Math.Atan2(mat.m02, -mat.m12 * Math.Sin(x) + mat.m22 * Math.Cos(x));
 
-        return new Vector3((float)y, (float)x, (float)Math.Atan2(mat.m10 * Math.Cos(y) + mat.m20 * Math.Sin(y), mat.m11 * Math.Cos(y) + mat.m21 * Math.Sin(y)));
+        return new Vector3((float)x, (float)y, (float)Math.Atan2(mat.m10 * Math.Cos(x) + mat.m20 * Math.Sin(x), mat.m11 * Math.Cos(x) + mat.m21 * Math.Sin(x)));
     }
 
     /// <summary>
