@@ -765,7 +765,7 @@ public class Calibration : MonoBehaviour {
         if (IxvoVo.Settings.getTrackingAreaHash() != IxvoVo.Settings.UNIQUE_TRACKING_AREA_LOCATION_HASH) {
             Debug.Log("Updating center reposition data...");
             // Lookup key is "CENTER_REPOSITION,<tracking area hash>". The value is
-            // "hash,x,y,z,yawDegrees".
+            // "timestamp,x,y,z,yawDegrees".
             string key = "" + CENTER_REPOSITION_KEY_STRING + "," + IxvoVo.Settings.getTrackingAreaHash();
             if (IxvoVo.EntityManager.Instance.genericDataFromServer.ContainsKey(key)) {
                 string data = IxvoVo.EntityManager.Instance.genericDataFromServer[key];
@@ -774,7 +774,7 @@ public class Calibration : MonoBehaviour {
                 // parse as a number throws FormatException, and float.Parse uses the invariant
                 // culture's decimal separator.
                 if (components.Length >= 5) {
-                    long trackingAreaHash = long.Parse(components[0], System.Globalization.CultureInfo.InvariantCulture);
+                    long timestamp = long.Parse(components[0], System.Globalization.CultureInfo.InvariantCulture);
                     float x = float.Parse(components[1], System.Globalization.CultureInfo.InvariantCulture);
                     float y = float.Parse(components[2], System.Globalization.CultureInfo.InvariantCulture);
                     float z = float.Parse(components[3], System.Globalization.CultureInfo.InvariantCulture);
