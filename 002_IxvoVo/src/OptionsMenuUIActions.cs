@@ -1,4 +1,5 @@
 using System;
+using Assets.IxvoVo.Scripts.Utilities;
 using IxvoVo;
 using IxvoVo.Multiplayer;
 using UnityEngine;
@@ -313,7 +314,7 @@ public class OptionsMenuUIActions : MonoBehaviour
         OverrideHeightSubMenu.gameObject.SetActive(true);
 
         // convert current offset to inches
-        float heightInInches = EntityManager.Instance.getCamCalibrateToWSObject().transform.localPosition.y * 39.37008f;
+        float heightInInches = EntityManager.Instance.getCamCalibrateToWSObject().transform.localPosition.y * ConversionUtilities.METERS_TO_INCHES;
         OverrideHeightInputField.text = "" + heightInInches;
         backupHeight = OverrideHeightInputField.text;
     }
@@ -338,7 +339,7 @@ public class OptionsMenuUIActions : MonoBehaviour
             // current culture's decimal separator.
             float height = float.Parse(OverrideHeightInputField.text);
             // Inches back to meters: 60 in times 0.0254 is 1.524 m.
-            pos.y = height * 0.0254f;
+            pos.y = height * ConversionUtilities.INCHES_TO_METERS;
             calibrationObject.transform.localPosition = pos;
             backupHeight = OverrideHeightInputField.text;
         }
