@@ -222,9 +222,9 @@ namespace IxvoVo
             // local player keeps -999 and gets a plain "Stage -999" object.
             if (MultiplayerManager.Instance.getUniqueSelfId() != player.playerDescription.uniqueId)  // don't putting local to hidden location
             {
-                if (player.stageId == -999)
+                if (player.stageId == EntityManager.OFF_STAGE_ID)
                 {
-                    lookup = -998;
+                    lookup = EntityManager.OTHERS_OFF_STAGE_ID;
                 }
             }
             if(client.transform.parent != null)
@@ -236,7 +236,7 @@ namespace IxvoVo
                 {
                     justBefore = obj;
                 }
-                if (lookup != -998)
+                if (lookup != EntityManager.OTHERS_OFF_STAGE_ID)
                 {
                     if (!obj.name.Equals("Stage " + lookup))
                     {
@@ -254,7 +254,7 @@ namespace IxvoVo
             }
             if (needsAttach)
             {
-                if (lookup != -998)
+                if (lookup != EntityManager.OTHERS_OFF_STAGE_ID)
                 {
                     obj = GameObject.Find("Stage " + lookup);
                 }
@@ -265,7 +265,7 @@ namespace IxvoVo
 
                 if (obj == null)
                 {
-                    if (lookup != -998)
+                    if (lookup != EntityManager.OTHERS_OFF_STAGE_ID)
                     {
                         obj = new GameObject("Stage " + lookup);
                         obj.transform.SetParent(EntityManager.Instance.getIcePlayersRootObject().transform, false);
@@ -299,7 +299,7 @@ namespace IxvoVo
 
             // Off-stage remote avatars follow the player's off-stage pose on every call, whether
             // or not the client was moved.
-            if (lookup == -998)
+            if (lookup == EntityManager.OTHERS_OFF_STAGE_ID)
             {
                 if (client.transform.parent != null)
                 {
@@ -312,7 +312,7 @@ namespace IxvoVo
             // changed, when it was just created, or, for
             // the local player at stage -999, when it has drifted from the last off-stage pose;
             // otherwise an existing stage object keeps its transform.
-            if (lookup != -998 && (StagesChanged || newStage || (( MultiplayerManager.Instance.getUniqueSelfId() == player.playerDescription.uniqueId && player.stageId == -999) &&
+            if (lookup != EntityManager.OTHERS_OFF_STAGE_ID && (StagesChanged || newStage || (( MultiplayerManager.Instance.getUniqueSelfId() == player.playerDescription.uniqueId && player.stageId == EntityManager.OFF_STAGE_ID) &&
                 (!obj.transform.position.Equals(EntityManager.Instance.lastOffStageLocation) ||
                  !obj.transform.rotation.Equals(EntityManager.Instance.lastOffStageRotation)))))
             {
@@ -330,7 +330,7 @@ namespace IxvoVo
                         obj.transform.localRotation = Quaternion.LookRotation(destination.getUnityDirection());
                         positionSet = true;
                     }
-                    else if (player.stageId == -999 && player.playerDescription.uniqueId == MultiplayerManager.Instance.getUniqueSelfId())
+                    else if (player.stageId == EntityManager.OFF_STAGE_ID && player.playerDescription.uniqueId == MultiplayerManager.Instance.getUniqueSelfId())
                     {
                         obj.transform.position = EntityManager.Instance.lastOffStageLocation;
                         obj.transform.rotation = EntityManager.Instance.lastOffStageRotation;
