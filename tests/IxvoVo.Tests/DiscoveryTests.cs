@@ -101,6 +101,10 @@ public partial class DiscoveryTests : IDisposable
         Assert.True(StartTests.Frames(() => Listed().Contains(name)), "design application listed");
         StartTests.Frames(() => Discovered().Count(n => n == name) > 1, 1000);
         Assert.Single(Discovered(), name);
+        // A second design application's request, taken after the first's, is listed too.
+        string secondName = "Design application on port " + logsPort;
+        using var second = DesignApp.Discovery.Answer(logsPort);
+        Assert.True(StartTests.Frames(() => Discovered().Contains(secondName)), "second design application listed");
         // The side bar's menu opened and closed over the discovery screen starts discovery again: it is found again.
         StartTests.Click(DesktopUI.Instance.SideBarUI, "MenuAndCloseButton");
         StartTests.Click(DesktopUI.Instance.SideBarUI, "MenuAndCloseButton");

@@ -54,6 +54,12 @@ namespace IxvoVo.Discovery {
                 client.Close();
                 return;
             }
+            // Accepts the next request, from this peer or another.
+            try {
+                listener.BeginAcceptTcpClient(HandleConnection, listener);
+            } catch (Exception) when (!isListening) {
+                // StopListening stopped the listener meanwhile.
+            }
 
             Debug.Log("Received connection request connection!");
 
