@@ -195,7 +195,8 @@ public partial class StartTests : IDisposable
 
     static MessageData GenericData(string key, string value) => new MessageDataBuilder().putString("K", key).putString("V", value).build();
 
-    // Two picks on a face 2 m apart give a dimension labelled in inches and centimetres.
+    // Two picks on a face 2 m apart, after a longer preview of 3 m, give a dimension labelled in inches and centimetres, and
+    // it keeps the 99 markers of its own 2 cm spacing.
     [Fact]
     public void MeasuringToolGivesTheDistanceOfTwoPicks()
     {
@@ -204,12 +205,15 @@ public partial class StartTests : IDisposable
         GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
         wall.transform.position = new Vector3(0, 0, 5);
         wall.transform.localScale = new Vector3(10, 10, 0.1f);
-        var pick = typeof(MeasuringToolManager).GetMethod("handleMeasuringTool", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-        foreach (float x in new[] { -1f, 1f })
+        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var pick = typeof(MeasuringToolManager).GetMethod("handleMeasuringTool", flags);
+        foreach ((float x, bool click) in new[] { (-1f, true), (2f, false), (1f, true) })
         {
-            pick.Invoke(MeasuringToolManager.Instance, new object[] { true, new Ray(new Vector3(x, 0, 0), Vector3.forward), true, UserInteractionManager.Instance });
+            pick.Invoke(MeasuringToolManager.Instance, new object[] { true, new Ray(new Vector3(x, 0, 0), Vector3.forward), click, UserInteractionManager.Instance });
         }
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<BillboardDimension>(), label => label.GetComponentInChildren<UnityEngine.UI.Text>().text == "78.7\"  |  200.0 cm");
+        object saved = ((System.Collections.IList)typeof(MeasuringToolManager).GetField("listOfDimensions", flags).GetValue(MeasuringToolManager.Instance))[0];
+        Assert.Equal(99, ((List<GameObject>)saved.GetType().GetField("dimensionLineMarker", flags | System.Reflection.BindingFlags.Public).GetValue(saved)).Count);
         UnityEngine.Object.Destroy(wall);
     }
 

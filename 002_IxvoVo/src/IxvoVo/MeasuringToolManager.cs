@@ -993,11 +993,12 @@ namespace IxvoVo
                         tempDim.lastLineMarker.transform.position = origin + d * vec;
                         tempDim.lastLineMarker.SetActive(true);
                     }
-                }
 
-                lastIndex = i;
+                    lastIndex = i;
+                }
             }
-            // Pooled markers beyond this call's count are hidden rather than destroyed.
+            // Pooled markers beyond the last one placed (the skipped last slot included) are
+            // hidden rather than destroyed.
             for (int i = lastIndex + 1; i < line.Count; i++)
             {
                 line[i].SetActive(false);
