@@ -487,10 +487,10 @@ public class AssetBundleLoaderManager : MonoBehaviour
                     availableItemsReady = true;
                 }
             }
-            // Counts a response without an error even if the text was null, so the wait in the
-            // loader can still end.
-            available_bundles++;
         }
+        // Counts every finished download, a failed one or one whose text was null included, so
+        // the wait in the loader can still end.
+        available_bundles++;
         www.Dispose();
         oneLock = 0;
     }

@@ -42,6 +42,9 @@ public partial class StartTests
     public void TwoPlayerListsInARowTheSecondDroppingAPlayerBothRun()
     {
         Assert.True(Frames(() => AssetBundleLoaderManager.Instance.AvatarExists("Robot")), "avatar list read");
+        // The asset folder has no item list: its failed download is counted too, which ends a bundle load's wait for both lists.
+        var lists = typeof(AssetBundleLoaderManager).GetField("available_bundles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Assert.True(Frames(() => (int)lists.GetValue(AssetBundleLoaderManager.Instance) == 2), "both lists answered");
 
         Send("UPDATE_LIST_OF_PLAYERS", Players(11, 12));
         Send("UPDATE_LIST_OF_PLAYERS", Players(11));
