@@ -203,9 +203,11 @@ public class SceneTests
         {
             Run(new InitializeEntityCommandInvokeable(), new MessageDataBuilder().putLong("ID", id).putInt("NM", 1));
             FrameLoop.Step();
-            Run(new UpdateEntityWithMeshCommandInvokeable(), new MessageDataBuilder().putLong("CID", 3).putLong("ID", id).putLong("H", 9001)
+            // The second is a pulsing light (a period, no brightness).
+            MessageDataBuilder mesh = new MessageDataBuilder().putLong("CID", 3).putLong("ID", id).putLong("H", 9001)
                 .putFloatArray("M", new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0 }).putFloatArray("C", new float[] { 1, 1, 1 })
-                .putString("MAT", "").putLong("T", -1).putString("GC", ""));
+                .putString("MAT", id == 4741 ? "ice_light" : "").putLong("T", -1).putString("GC", "");
+            Run(new UpdateEntityWithMeshCommandInvokeable(), id == 4741 ? mesh.putFloat("MP_LPP", 2) : mesh);
             FrameLoop.Step();
             filters.Add(EntityManager.Instance.Entities[id].transform.Find("Mesh 0").GetComponent<MeshFilter>());
         }

@@ -168,9 +168,8 @@ namespace IxvoVo
                         iceLight.materials.Add(meshRenderer.material);
                         iceLight.pulsePeriod = (float)meshParams[LIGHT_PULSATING_PERIOD];
                         iceLight.randomStart = UnityEngine.Random.Range(0f, 1f);
-                        // Assumes a brightness entry is present whenever a pulse period is; a
-                        // missing one makes the indexer throw.
-                        iceLight.maxIntensity = (float)meshParams[LIGHT_BRIGHTNESS];
+                        // Without a brightness entry the record keeps its intensity.
+                        iceLight.maxIntensity = meshParams.ContainsKey(LIGHT_BRIGHTNESS) ? (float)meshParams[LIGHT_BRIGHTNESS] : iceLight.maxIntensity;
                         UnityEngine.Color albedo = meshRenderer.material.GetColor("_Color");
 
                         if (iceLight.albedos == null)
@@ -241,7 +240,7 @@ namespace IxvoVo
                             iceLight.materials.Add(meshRenderer.material);
                             iceLight.pulsePeriod = (float)meshParams[LIGHT_PULSATING_PERIOD];
                             iceLight.randomStart = UnityEngine.Random.Range(0f, 1f);
-                            iceLight.maxIntensity = (float)meshParams[LIGHT_BRIGHTNESS];
+                            iceLight.maxIntensity = meshParams.ContainsKey(LIGHT_BRIGHTNESS) ? (float)meshParams[LIGHT_BRIGHTNESS] : iceLight.maxIntensity;
                             UnityEngine.Color albedo = meshRenderer.material.GetColor("_Color");
 
                             if (iceLight.albedos == null)
