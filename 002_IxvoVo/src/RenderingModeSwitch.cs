@@ -28,8 +28,9 @@ public class RenderingModeSwitch : MonoBehaviour
             dropOptions.Add(ms.ToString());
         }
 
-        RenderingMode.value = m;
+        // The options go in first: a dropdown with none ignores the value.
         RenderingMode.AddOptions(dropOptions);
+        RenderingMode.value = m;
         // SetPath receives the dropdown index, which follows the order of renderingOptions.
         RenderingMode.onValueChanged.AddListener(delegate { SetPath(RenderingMode.value); });
     }

@@ -55,15 +55,11 @@ public class VirtualButton : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// This method sets the state to Normal, not Highlighted, and only acts if the current state is
-	/// not already Normal.
-	/// </summary>
 	public void Highlight()
 	{
-		if (m_currentState != State.Normal)
+		if (m_currentState != State.Highlighted)
 		{
-			m_currentState = State.Normal;
+			m_currentState = State.Highlighted;
 			UpdateVisibility();
 		}
 	}

@@ -505,7 +505,7 @@ namespace IxvoVo
                         animatingPathData.points.Add(pathStartPoint);
                         animatingPathData.points.Add(pathMidPoint);
                         animatingPathData.points.Add(pathEndPoint);
-                        animatingPathData.angle = radiusArc;
+                        animatingPathData.angle = angle;
                         animateTransform(itemId, newState, e, translate, new Vector3(pathScalingX, pathScalingY, pathScalingZ),
                             radiusArc, animatingPathData, AnimateTransformType.AnimatePositionAlongPath, speed, filterTokens, clipChoice, -1);
                     }

@@ -33,7 +33,8 @@ namespace IxvoVo
         private static readonly TimeSpan TokenExpiration = TimeSpan.FromSeconds(300); // vivox access token timeout
         /// <summary>
         /// Shared retry budget across every failure path below; with 3, at most two reconnects
-        /// happen before giving up. Only a successful client build resets it to zero.
+        /// happen before giving up. Only a new connection and joining both channels reset it to
+        /// zero.
         /// </summary>
         private static readonly int MAX_CONNECTION_ATTEMPTS = 3;
 
@@ -178,6 +179,7 @@ namespace IxvoVo
                 }
                 else
                 {
+                    connectionAttempts = 0;
                     doConnect = true;
                 }
             }
@@ -228,8 +230,6 @@ namespace IxvoVo
                     try
                     {
                         mClient = EndBuildClient(ar);
-
-                        connectionAttempts = 0;
                     }
                     catch(Exception e)
                     {
@@ -813,6 +813,7 @@ namespace IxvoVo
                             }
 
                             currentState = VivoxState.InChannel;
+                            connectionAttempts = 0;
 
                             // Upon connect/reconnect set PrefState
                             AudioStateType prefState = (AudioStateType)Enum.Parse(typeof(AudioStateType), PlayerPrefs.GetString(PLAYER_PREFS_AUDIO_STATE, AudioStateType.NORMAL.ToString()));

@@ -184,8 +184,10 @@ namespace IxvoVo.Multiplayer
 							// Ticks are 100 ns, so multiplying by 1e-7 gives seconds.
 							while (telemetryPacketQueue.Count > 0 && (currentTime - tp.timeStamp) * 1e-7 > multiplayerService.telemetryTimeDelayInSeconds)
 							{
-								ProcessMessage(tp.data);
+								// Taken off the queue first, so a packet that fails to process does not
+								// stay at its head.
 								telemetryPacketQueue.RemoveFirst();
+								ProcessMessage(tp.data);
 								// First() throws once the last queued packet is removed; the outer
 								// catch then abandons the rest of this frame's reads.
 								tp = telemetryPacketQueue.First();

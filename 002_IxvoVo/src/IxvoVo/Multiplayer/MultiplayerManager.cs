@@ -365,14 +365,13 @@ namespace IxvoVo.Multiplayer
         }
 
         /// <summary>
-        /// Takes the first IPv4 address of this host. If there is none, FirstOrDefault returns null
-        /// and ToString throws, leaving the loopback default in place.
+        /// Takes the first IPv4 address of this host. If there is none, the loopback default stays.
         /// </summary>
         public void cacheLocalIP()
         {
             localIPAddress = "127.0.0.1";
             IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
-            localIPAddress = host.AddressList.FirstOrDefault(ip => ip.AddressFamily == AddressFamily.InterNetwork).ToString();
+            localIPAddress = host.AddressList.FirstOrDefault(ip => ip.AddressFamily == AddressFamily.InterNetwork)?.ToString() ?? localIPAddress;
             Debug.Log("Local IP Address = " + localIPAddress);
         }
 
@@ -1098,6 +1097,7 @@ namespace IxvoVo.Multiplayer
                         // different ones. The -1 and -999 destination ids exclude the cases where
                         // self has no stage.
                         if (  player != selfPlayer 
+                            && selfPlayer != null
                             && destination != null 
                             && Settings.areTrackingAreasTheSame(selfPlayer.playerDescription.trackedAreaName, player.playerDescription.trackedAreaName)
                             && EntityManager.Instance.CurrentVRDestId != -1L 
@@ -1139,7 +1139,7 @@ namespace IxvoVo.Multiplayer
                     } 
                     else if (ClientChooser.GetClientType() != ClientChooser.ClientType.WMR && 
                             ClientChooser.GetClientType() != ClientChooser.ClientType.HOLOLENS && 
-						   ClientChooser.GetClientType() == ClientChooser.ClientType.ANDROID_VR)
+						   ClientChooser.GetClientType() != ClientChooser.ClientType.ANDROID_VR)
                     {
                         // UI Window on Desktop for Demo
                         ZENBEVIO.UI.DesktopUI.Instance.ProfileUI.Show();
@@ -1900,13 +1900,12 @@ namespace IxvoVo.Multiplayer
         /// <param name="value"></param>
         public void SetSelfArmDistance(float value)
         {
-            // ClearSelfArmDistances also resets HasSelfArmDistance to false, so the flag set just
-            // before is undone. EstimateHeadPosition then takes the single-distance branch only
-            // when this flag is true.
+            // ClearSelfArmDistances resets HasSelfArmDistance to false, so the flag is set after
+            // it. EstimateHeadPosition then takes the single-distance branch.
             selfArmDistance = value;
-            HasSelfArmDistance = true;
 
             ClearSelfArmDistances();
+            HasSelfArmDistance = true;
         }
 
         public void ClearSelfArmDistances()
