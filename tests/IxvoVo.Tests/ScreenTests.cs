@@ -11,7 +11,7 @@ namespace IxvoVo.Tests;
 // The in-session screens of the start without -direct, joined by an experience code.
 public partial class DiscoveryTests
 {
-    static MessageData Stage(string name, long id, int index) => new MessageDataBuilder().putString("N", name).putLong("ID", id)
+    internal static MessageData Stage(string name, long id, int index) => new MessageDataBuilder().putString("N", name).putLong("ID", id)
         .putFloatArray("EYE", new[] { 100f * index, 0f, 60f }).putFloatArray("DIR", new[] { 1f, 0f, 0f }).putFloat("FH", 0).putInt("T", 0).putInt("UI", index).build();
 
     // Two stages from the design application get a button each in the stages panel (opened from the menu); a click takes the viewer to its stage.

@@ -31,8 +31,9 @@ public class TelemetryTests : IDisposable
     }
 
     // A packet as SendSelfPacket writes it (big-endian): version, length, multiplayer id, one sample group (sender,
-    // time) holding one head sample (PLAYER_EFFECTOR, effector HEAD, position, orientation), then the closing value.
-    static byte[] HeadPacket(long sender, Vector3 position, Quaternion orientation)
+    // time) holding one head sample (PLAYER_EFFECTOR, effector HEAD, position, orientation), after the sender's stage (STAGE,
+    // its id) if one is given, then the closing value.
+    static byte[] HeadPacket(long sender, Vector3 position, Quaternion orientation, long stage = -1)
     {
         var packet = new List<byte>(CentralizedTelemetryService.ICE_FLURRY_VERSION);
         void Add(byte[] little) => packet.AddRange(CentralizedTelemetryService.flipEndianness(little));
@@ -41,7 +42,12 @@ public class TelemetryTests : IDisposable
         Add(BitConverter.GetBytes((ushort)1));
         Add(BitConverter.GetBytes(sender));
         Add(BitConverter.GetBytes(CentralizedTelemetryService.GetDateTimeAsLong()));
-        Add(BitConverter.GetBytes((ushort)1));
+        Add(BitConverter.GetBytes((ushort)(stage == -1 ? 1 : 2)));
+        if (stage != -1)
+        {
+            packet.Add((byte)SampleType.STAGE);
+            Add(BitConverter.GetBytes(stage));
+        }
         packet.Add((byte)SampleType.PLAYER_EFFECTOR);
         Add(BitConverter.GetBytes((ushort)PlayerEffectorType.HEAD));
         foreach (float f in new[] { position.x, position.y, position.z, orientation.x, orientation.y, orientation.z, orientation.w }) Add(BitConverter.GetBytes(f));
@@ -69,17 +75,23 @@ public class TelemetryTests : IDisposable
         return viewer;
     }
 
+    // The player list does not hold this viewer (yet): the other player, on a stage that the design application sent, is
+    // placed at each of their head samples all the same.
     [Fact]
     public void AnotherPlayersHeadSampleFromTheTelemetryServerPlacesTheirHead()
     {
         IPEndPoint viewer = Join();
-        host.Send("UPDATE_LIST_OF_PLAYERS", StartTests.Players(11, 12));
-
-        telemetry.Send(HeadPacket(12, new Vector3(1, 2, 3), Quaternion.identity), viewer);
+        host.Send("UPDATE_LIST_OF_PLAYERS", StartTests.Players(12));
+        host.Send("UPD_VR_DEST", DiscoveryTests.Stage("Entrance", 101, 0));
+        Assert.True(StartTests.Frames(() => EntityManager.Instance.getVRDestination(101) != null), "stage received");
 
         Player other = null;
-        Assert.True(StartTests.Frames(() => (other = MultiplayerManager.Instance.GetPlayer(12)) != null && other.head != null
-            && (other.head.transform.localPosition - new Vector3(1, 3, 2)).magnitude < 1e-4f), "head at " + other?.head?.transform.localPosition);
+        foreach (Vector3 at in new[] { new Vector3(1, 2, 3), new Vector3(4, 5, 6) })
+        {
+            telemetry.Send(HeadPacket(12, at, Quaternion.identity, 101), viewer);
+            Assert.True(StartTests.Frames(() => (other = MultiplayerManager.Instance.GetPlayer(12)) != null && other.head != null
+                && (other.head.transform.localPosition - new Vector3(at.x, at.z, at.y)).magnitude < 1e-4f), "head at " + other?.head?.transform.localPosition);
+        }
     }
 
     public void Dispose()
