@@ -217,6 +217,20 @@ public partial class StartTests : IDisposable
         UnityEngine.Object.Destroy(wall);
     }
 
+    // An interactive arc door (ANIMATE PATH DOOR on an Arc path: pivot, move, turn axis, angle, "Arc", radius, then the arc's
+    // centre and its ends for states 1 and 0, each in the file's X,Z,Y order), sent to its closed state, swings a quarter turn
+    // about the vertical around the arc's centre on its way.
+    [Fact]
+    public void ArcPathDoorSwingsAroundTheArcsCentreByItsAngle()
+    {
+        Box(host, 7, 0);
+        Transform door = EntityManager.Instance.Entities[7].transform;
+        Vector3 centre = door.position - Vector3.forward;
+        Send("UPD_GEN_DAT", GenericData("GenericCommand:7", "ANIMATE BY PATH;[Entity]objects[Item]7"));
+        Send("UPD_GEN_DAT", GenericData("GenericCommand:7", "ANIMATE PATH DOOR;[Entity]objects[Item]7;7;0;0,0,0,0,0,0,0,0,1,90,Arc,5,0,0,0,1,0,0,0,1,0;2;7"));
+        Assert.True(Frames(() => Vector3.Angle(door.position - centre, Vector3.forward) is > 20 and < 70), "door at " + door.position);
+    }
+
     // ZOOM_TO flies the main camera to the ending height, the minimum view distance short of the box's centre along the
     // look vector, and it stays there (once the first quiet second after the scene's first commands has reset the view).
     [Fact]
