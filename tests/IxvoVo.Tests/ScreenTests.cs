@@ -14,6 +14,22 @@ public partial class DiscoveryTests
     internal static MessageData Stage(string name, long id, int index) => new MessageDataBuilder().putString("N", name).putLong("ID", id)
         .putFloatArray("EYE", new[] { 100f * index, 0f, 60f }).putFloatArray("DIR", new[] { 1f, 0f, 0f }).putFloat("FH", 0).putInt("T", 0).putInt("UI", index).build();
 
+    // In demo mode (PIN_VERFD's DEMO), the desktop client shows its profile once the design application's player list holds it.
+    [Fact]
+    public void DemoModeShowsTheProfileOnceThePlayerListHoldsThisViewer()
+    {
+        StartTests.Click(DesktopUI.Instance.DiscoveryUI, "SkipDiscoveryButton");
+        FrameLoop.Step();
+        DesktopUI.Instance.EnterExperienceCodeUI.experienceCodeBox.text = "345678912";
+        Received("VER_PIN");
+        Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").putBoolean("DEMO", true).build());
+        Received("ACQ_PLYR_LK");
+        Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
+        Assert.False(DesktopUI.Instance.ProfileUI.gameObject.activeSelf, "no profile before");
+        Send("UPDATE_LIST_OF_PLAYERS", StartTests.Players(9));
+        Assert.True(StartTests.Frames(() => DesktopUI.Instance.ProfileUI.gameObject.activeSelf), "profile shown");
+    }
+
     // Two stages from the design application get a button each in the stages panel (opened from the menu); a click takes the viewer to its stage.
     [Fact]
     public void TwoStagesAreListedAndAClickTakesTheViewerToOne()

@@ -304,6 +304,7 @@ public partial class StartTests : IDisposable
         currentState.SetValue(null, UIState.Initial);
         typeof(Settings).GetProperty("ExperienceCode").SetValue(null, 0);
         Settings.FakeCodeChance = 0;
+        Settings.demosAndShows = false;
         // RenderingManager fills its finishes' maps as it wakes, once a program.
         foreach (string map in new[] { "classicFxFinishes", "requiresSecondMaterial" })
             ((System.Collections.IDictionary)typeof(RenderingManager).GetField(map, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
