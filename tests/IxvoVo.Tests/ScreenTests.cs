@@ -14,17 +14,23 @@ public partial class DiscoveryTests
     internal static MessageData Stage(string name, long id, int index) => new MessageDataBuilder().putString("N", name).putLong("ID", id)
         .putFloatArray("EYE", new[] { 100f * index, 0f, 60f }).putFloatArray("DIR", new[] { 1f, 0f, 0f }).putFloat("FH", 0).putInt("T", 0).putInt("UI", index).build();
 
-    // In demo mode (PIN_VERFD's DEMO), the desktop client shows its profile once the design application's player list holds it.
-    [Fact]
-    public void DemoModeShowsTheProfileOnceThePlayerListHoldsThisViewer()
+    // The private experience's code typed on the code screen joins; the host's PIN_VERFD carries what pin holds besides.
+    void JoinByCode(MessageDataBuilder pin)
     {
         StartTests.Click(DesktopUI.Instance.DiscoveryUI, "SkipDiscoveryButton");
         FrameLoop.Step();
         DesktopUI.Instance.EnterExperienceCodeUI.experienceCodeBox.text = "345678912";
         Received("VER_PIN");
-        Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").putBoolean("DEMO", true).build());
+        Send("PIN_VERFD", pin.putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").build());
         Received("ACQ_PLYR_LK");
         Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
+    }
+
+    // In demo mode (PIN_VERFD's DEMO), the desktop client shows its profile once the design application's player list holds it.
+    [Fact]
+    public void DemoModeShowsTheProfileOnceThePlayerListHoldsThisViewer()
+    {
+        JoinByCode(new MessageDataBuilder().putBoolean("DEMO", true));
         Assert.False(DesktopUI.Instance.ProfileUI.gameObject.activeSelf, "no profile before");
         Send("UPDATE_LIST_OF_PLAYERS", StartTests.Players(9));
         Assert.True(StartTests.Frames(() => DesktopUI.Instance.ProfileUI.gameObject.activeSelf), "profile shown");
@@ -34,13 +40,7 @@ public partial class DiscoveryTests
     [Fact]
     public void TwoStagesAreListedAndAClickTakesTheViewerToOne()
     {
-        StartTests.Click(DesktopUI.Instance.DiscoveryUI, "SkipDiscoveryButton");
-        FrameLoop.Step();
-        DesktopUI.Instance.EnterExperienceCodeUI.experienceCodeBox.text = "345678912";
-        Received("VER_PIN");
-        Send("PIN_VERFD", new MessageDataBuilder().putLong("UNIQ_ID", 9).putString("VERSION", "2.1.1").build());
-        Received("ACQ_PLYR_LK");
-        Send("PLYR_LK_ACQD", new MessageDataBuilder().build());
+        JoinByCode(new MessageDataBuilder());
         Send("UPD_VR_DEST", Stage("Entrance", 101, 0));
         Send("UPD_VR_DEST", Stage("Gallery", 102, 1));
         Assert.True(StartTests.Frames(() => EntityManager.Instance.getVRDestinationList().Count == 2), "stages received");
