@@ -31,9 +31,9 @@ public class TelemetryTests : IDisposable
     }
 
     // A packet as SendSelfPacket writes it (big-endian): version, length, multiplayer id, one sample group (sender,
-    // time) holding one head sample (PLAYER_EFFECTOR, effector HEAD, position, orientation), after the sender's stage (STAGE,
-    // its id) if one is given, then the closing value.
-    static byte[] HeadPacket(long sender, Vector3 position, Quaternion orientation, long stage = -1)
+    // time) holding the sender's stage (STAGE, its id) and one head sample (PLAYER_EFFECTOR, effector HEAD, position,
+    // orientation), then the closing value.
+    static byte[] HeadPacket(long sender, Vector3 position, Quaternion orientation, long stage)
     {
         var packet = new List<byte>(CentralizedTelemetryService.ICE_FLURRY_VERSION);
         void Add(byte[] little) => packet.AddRange(CentralizedTelemetryService.flipEndianness(little));
@@ -42,12 +42,9 @@ public class TelemetryTests : IDisposable
         Add(BitConverter.GetBytes((ushort)1));
         Add(BitConverter.GetBytes(sender));
         Add(BitConverter.GetBytes(CentralizedTelemetryService.GetDateTimeAsLong()));
-        Add(BitConverter.GetBytes((ushort)(stage == -1 ? 1 : 2)));
-        if (stage != -1)
-        {
-            packet.Add((byte)SampleType.STAGE);
-            Add(BitConverter.GetBytes(stage));
-        }
+        Add(BitConverter.GetBytes((ushort)2));
+        packet.Add((byte)SampleType.STAGE);
+        Add(BitConverter.GetBytes(stage));
         packet.Add((byte)SampleType.PLAYER_EFFECTOR);
         Add(BitConverter.GetBytes((ushort)PlayerEffectorType.HEAD));
         foreach (float f in new[] { position.x, position.y, position.z, orientation.x, orientation.y, orientation.z, orientation.w }) Add(BitConverter.GetBytes(f));
